@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ShieldRotate : MonoBehaviour
+{
+    public void RotateFinished()
+    {
+        SendMessageUpwards("ShieldRotateFinished");
+    }
+}

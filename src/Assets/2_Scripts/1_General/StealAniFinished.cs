@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class StealAniFinished : MonoBehaviour 
+{
+    void Start () {
+	
+	}
+	
+	void Update () {
+	
+	}
+}

@@ -1,0 +1,85 @@
+using UnityEngine;
+using UnityEngine.UI;
+using System.Collections;
+using System.Collections.Generic;
+using LitJson;
+
+public class HelpPanel : MonoBehaviour {
+
+	private static HelpPanel mInstance;
+	private static GameAssetRequest request;
+
+	[HideInInspector]
+	public Popup popup;
+
+	public RectTransform list;
+
+	public Button closeButton;
+	public GameObject itemPrefab;
+
+	private HelpListItem[] items;
+
+	void Awake() {
+		closeButton.onClick.AddListener(HideInternal);
+
+		popup.independent = true;
+	}
+
+	IEnumerator Start() {
+		string[] questions = Language.GetArray("Help.question");
+		string[] answers = Language.GetArray("Help.answer");
+
+		int length = Mathf.Min(questions.Length, answers.Length);
+		items = new HelpListItem[length];
+		for (int i = 0; i < length; i++) {
+			GameObject go = GameObject.Instantiate(itemPrefab) as GameObject;
+			HelpListItem item = go.GetComponent<HelpListItem>();
+			item.transform.SetParent(list, false);
+			item.questionText.text = questions[i];
+			item.answerText.text = answers[i];
+
+			items[i] = item;
+
+			yield return 0;
+		}
+	}
+
+	void OnDestroy() {
+		request.Unload();
+	}
+
+	public static IEnumerator Show() {
+		if (mInstance == null) {
+			Global.locked = true;
+			request = GameAssets.LoadAsync<GameObject>("Settings/HelpPanel");
+			yield return request;
+
+			GameObject prefab = request.asset as GameObject;
+			GameObject go = GameObject.Instantiate(prefab) as GameObject;
+			mInstance = go.GetComponent<HelpPanel>();
+
+			Global.locked = false;
+		}
+
+		yield return mInstance.ShowInternal();
+	}
+
+	IEnumerator ShowInternal() {
+		BackInfo info = new BackInfo(name);
+		info.close = HideInternal;
+		EventCenter.Invoke("WindowChange", info);
+
+		SettingsPanel.OnChildShow(false);
+
+		yield return popup.Show(false);
+	}
+
+	void HideInternal() {
+		BackInfo info = new BackInfo(name);
+		EventCenter.Invoke("CloseWindow", info);
+
+		SettingsPanel.OnChildHide(false);
+
+		CoroutineProxy.Start(popup.Hide(false));
+	}
+}

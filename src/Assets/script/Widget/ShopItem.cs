@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ShopItem : MonoBehaviour {
+
+	public void buy(){
+		SendMessageUpwards("buyItem", gameObject.name);
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class RewardGain : MonoBehaviour {
+
+	public SpriteRenderer SR;
+
+	public RewardGain(){
+	}
+}

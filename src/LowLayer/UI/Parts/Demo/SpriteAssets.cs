@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.Events;
+using LitJson;
+
+
+
+public class SpriteAssets:MonoBehaviour
+{
+
+	public Sprite[] sprites;
+	
+}

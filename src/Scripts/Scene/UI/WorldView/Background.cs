@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class Background : MonoBehaviour
+{
+    void Start()
+    {
+    }
+}
