@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using strange.extensions.mediation.impl;
 using System;
 
 public class Utils

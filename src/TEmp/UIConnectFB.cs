@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using Facebook.Unity;
-using HighlightingSystem;
 using LitJson;
 using UnityEngine.Events;
 

@@ -362,7 +362,7 @@ public class UserData
             versionCode = Utils.GetVersionCode(version);
             device = platform.ToLower();
             channel = platform.ToLower();
-            if (AlnotraDelegate.isSpam) channel += "_spam";
+            if (OasisDelegate.isSpam) channel += "_spam";
         }
     }
 

@@ -50,7 +50,7 @@ public class GuideText : MonoBehaviour
         }
     }
 
-    private void Show(GameObject go, float firstLineDelay = 0, float secondLineDelay = 1)
+    public void Show(GameObject go, float firstLineDelay = 0, float secondLineDelay = 1)
     {
         if (go.transform.childCount < 2) return;
         HOTween.Kill(canvasGroup);

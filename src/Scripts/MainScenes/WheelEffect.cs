@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections;
-using Cocos.SimpleJson;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using Holoville.HOTween;

@@ -2,9 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using LitJson;
-using DarkTonic.MasterAudio;
 using Holoville.HOTween;
-using DragonBones;
 
 public class Starfish : PetModel
 {

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Holoville.HOTween;
-using Path = Holoville.HOTween.Path;
 
 public class WheelRotate : MonoBehaviour
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
-using Holoville.HOTween.Core.Easing;
 
 public class NewGuideSwipe : MonoBehaviour {
     public static NewGuideSwipe Instance;

@@ -18,15 +18,15 @@ public enum VIPStatus
     /// <summary>
     /// 不是VIP
     /// </summary>
-    not,
+    notVIP = 2, not = notVIP, NO = notVIP,
     /// <summary>
-    /// VIP但是未验证
+    /// VIP但已过期
     /// </summary>
-    nocheck,
+    overdue = 1,
     /// <summary>
     /// VIP
     /// </summary>
-    vip
+    vip = 0
 }
 
 

@@ -235,7 +235,7 @@ public class ShipLevelUp : MonoBehaviour
                 MapManager.Instance.collectFishController.Working = false;
                 MapManager.Instance.collectFishController.CalculationCoroutine = CoroutineProxy.Start(MapManager.Instance.collectFishController.StartCalculation());
                 AudioPlayer.Play("MapShipLevelUp.mp3");
-                yield return MapManager.Instance.map.SetShipModelLevel(currentPlanet - 1, buyLevel);
+                yield return MapManager.Instance.map.SetShipModelLevel(currentPlanet - 1, buyLevel, 0.5f);
                 yield return animation_UIShips;
                 setLevel((Level)(0 + level));
                 yield return new WaitForSeconds(0.5f);

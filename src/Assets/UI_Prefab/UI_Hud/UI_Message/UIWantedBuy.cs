@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using JsonFx.Json;
 using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
-using Debug = UnityEngine.Debug;
 using UnityEngine.Events;
 
 public class UIWantedBuy : MonoBehaviour {

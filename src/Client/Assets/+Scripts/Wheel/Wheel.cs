@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using LitJson;
-using AssetLoadingSystem;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Swrve.UI;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.Assertions;
 

@@ -1,0 +1,7 @@
+public enum GameStatus
+{
+	Login,
+	Loading,
+	Playing,
+	Unloaded,
+}

@@ -1,0 +1,33 @@
+using UnityEngine;
+
+/// <summary>
+/// 游戏协议请求：发出 WWW 请求，完成（或超时）后经 beforeCallback 整理回包再交给回调。
+/// 新手引导期间由 GuideServer 在本地应答它认领的请求。
+/// </summary>
+public static class HTTP
+{
+	public delegate void BeforeRequest(ref string url, ref WWWForm form);
+	public delegate void BeforeCallback(HTTPCallback callback, HTTPOperation operation);
+
+	public static BeforeRequest beforeReqeust;
+	public static BeforeCallback beforeCallback;
+
+	public static HTTPOperation Submit(string url, WWWForm form = null, HTTPCallback callback = null)
+	{
+		if (beforeReqeust != null)
+			beforeReqeust(ref url, ref form);
+
+		HTTPOperation operation = new HTTPOperation(callback);
+		if (GuideServer.IsGuideRequest(url))
+		{
+			GuideServer.Respond(url, form, operation.Finish);
+			operation.isDone = true;
+		}
+		else
+		{
+			operation.www = form == null ? new WWW(url) : new WWW(url, form);
+			CoroutineProxy.StartWithoutStop(operation.Wait());
+		}
+		return operation;
+	}
+}

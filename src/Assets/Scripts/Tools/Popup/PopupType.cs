@@ -1,0 +1,7 @@
+public enum PopupType
+{
+	Slider,
+	Fade,
+	Scale,
+	Drop,
+}

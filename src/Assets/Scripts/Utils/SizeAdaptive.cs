@@ -1,0 +1,25 @@
+using UnityEngine;
+
+/// <summary>
+/// 按屏幕宽高比相对设计分辨率 640x960 的比例缩放
+/// </summary>
+public static class SizeAdaptive
+{
+	const float designWidth = 640f;
+	const float designHeight = 960f;
+
+	/// <summary>
+	/// 屏幕比设计分辨率宽时，把选中的轴按比例放大；shrink 为 true 时屏幕较窄也按比例缩小
+	/// </summary>
+	public static Vector3 Vec3Change(Vector3 scale, bool x, bool y, bool z, bool shrink)
+	{
+		Vector2 resolution = ScreenAdaptive.GetResolution();
+		float rate = resolution.x * designHeight / (resolution.y * designWidth);
+		if (rate <= 1 && !shrink)
+			return scale;
+		if (x) scale.x *= rate;
+		if (y) scale.y *= rate;
+		if (z) scale.z *= rate;
+		return scale;
+	}
+}

@@ -1,0 +1,11 @@
+public enum GuideEvent
+{
+	WheelRotating,
+	BuildActive,
+	BuildActiveComplete,
+	AttackTabChanged,
+	AttackTabChanging,
+	AttackSelectShow,
+	AttackSelectHide,
+	SkipGuide,
+}

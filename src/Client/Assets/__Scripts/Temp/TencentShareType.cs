@@ -1,0 +1,8 @@
+public enum TencentShareType
+{
+	Attack,
+	Steel,
+	Lottery,
+	BOSS,
+	Puzzle,
+}

@@ -1,0 +1,5 @@
+public enum UserImageType
+{
+	Facebook,
+	System,
+}

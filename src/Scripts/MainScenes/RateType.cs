@@ -1,0 +1,7 @@
+/// <summary>
+/// 评分界面的类型
+/// </summary>
+public enum RateType
+{
+    Rate
+}

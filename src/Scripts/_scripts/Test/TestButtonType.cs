@@ -1,0 +1,5 @@
+public enum TestButtonType
+{
+	Build,
+	Repair
+}

@@ -1,0 +1,7 @@
+public enum HandleType
+{
+	Attack,
+	Destroy,
+	Shield,
+	Steal,
+}
