@@ -189,7 +189,7 @@ public class Utils
         }
     }
 
-    public static void MergeDictionary<T1, T2>(Dictionary<T1, T2> mainDictionary, Dictionary<T1, T2> mergeDictionary, bool coverMain)
+    public static void MergeDictionary<T1, T2>(Dictionary<T1, T2> mainDictionary, Dictionary<T1, T2> mergeDictionary, bool coverMain = true)
     {
         if (mainDictionary == null)
         {

@@ -28,6 +28,7 @@ public class Language : MonoBehaviour {
 		White 		= 109,
 
 		TitleWhite	= 201,
+		bonusClaim	= Green, btnNormal3 = Orange,
 		Custom 		= 10000,
 	}
 	public enum TextColorType{

@@ -10,6 +10,7 @@ public class ObjectPool
 {
 	GameObject mPrefab;
 	bool mResetParent;
+	bool mDontDestroyOnLoad;
 	Transform mRoot;
 	List<GameObject> mIdles = new List<GameObject>();
 	List<GameObject> mUseds = new List<GameObject>();
@@ -18,9 +19,7 @@ public class ObjectPool
 	{
 		mPrefab = prefab;
 		mResetParent = resetParent;
-		mRoot = new GameObject("ObjectPool." + prefab.name).transform;
-		if (dontDestroyOnLoad)
-			Object.DontDestroyOnLoad(mRoot.gameObject);
+		mDontDestroyOnLoad = dontDestroyOnLoad;
 		for (int i = 0; i < count; i++)
 		{
 			GameObject go = Create();
@@ -49,8 +48,8 @@ public class ObjectPool
 		if (go == null || !mUseds.Remove(go))
 			return;
 		go.SetActive(false);
-		if (mResetParent && mRoot != null)
-			go.transform.SetParent(mRoot, false);
+		if (mResetParent)
+			go.transform.SetParent(root, false);
 		mIdles.Add(go);
 	}
 
@@ -59,6 +58,7 @@ public class ObjectPool
 	/// </summary>
 	public void Recycle()
 	{
+		mUseds.RemoveAll(go => go == null);
 		foreach (GameObject go in mUseds.ToArray())
 			Recycle(go);
 	}
@@ -93,7 +93,24 @@ public class ObjectPool
 	GameObject Create()
 	{
 		GameObject go = Object.Instantiate(mPrefab);
-		go.transform.SetParent(mRoot, false);
+		go.transform.SetParent(root, false);
 		return go;
+	}
+
+	/// <summary>
+	/// 对象池的根节点，随场景销毁后再用时重建
+	/// </summary>
+	Transform root
+	{
+		get
+		{
+			if (mRoot == null)
+			{
+				mRoot = new GameObject("ObjectPool." + mPrefab.name).transform;
+				if (mDontDestroyOnLoad)
+					Object.DontDestroyOnLoad(mRoot.gameObject);
+			}
+			return mRoot;
+		}
 	}
 }

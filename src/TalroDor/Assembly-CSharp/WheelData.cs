@@ -1,4 +1,5 @@
 using LitJson;
+using UnityEngine;
 
 public class WheelData
 {

@@ -23,6 +23,7 @@ public class IslandData
     public int level;
     public int attackTargetTab;
     public int attackTargetType;
+    public static class Building { public const int Destroyed = 2; }
 
     public bool TryFindNewIsland()
     {

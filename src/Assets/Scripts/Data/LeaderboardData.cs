@@ -20,7 +20,7 @@ public class LeaderboardData
     public bool isVIP;
     static string[] vlaueKeys = new string[] { "star", "money" };
 
-    public void Parse(JsonData json, int type)
+    public void Parse(JsonData json, int type = LeaderboardItemType.LEVEL)
     {
         this.type = type;
         nick = Utils.ConvertText(JsonUtils.GetString(json, "name", string.Empty));

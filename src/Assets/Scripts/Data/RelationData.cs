@@ -5,7 +5,7 @@ public class RelationData
 {
     public enum inviteStatus
     {
-        notManage = 0,
+        notManage = 0, none = notManage,
         accept
     }
 

@@ -38,7 +38,7 @@ public class HTTPOperation : IEnumerator
 		errorTimes = 0;
 	}
 
-	public IEnumerator Wait()
+	internal IEnumerator Wait()
 	{
 		DateTime startTime = DateTime.Now;
 		while (!www.isDone && (DateTime.Now - startTime).TotalSeconds < Config.DefaultTimeout)
@@ -78,7 +78,7 @@ public class HTTPOperation : IEnumerator
 			www.Dispose();
 	}
 
-	public void Finish(JsonData json)
+	internal void Finish(JsonData json)
 	{
 		mJson = json;
 		if (mCallback != null)

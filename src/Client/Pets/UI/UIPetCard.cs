@@ -157,7 +157,7 @@ public class UIPetCard : MonoBehaviour
         energyBar.GetComponent<Image>().sprite = Pet.datas[id].canUseSkill ? enerBarCanUseSprite : enerBarSprite;
         energyBar.sizeDelta = new Vector2(offsetMin, 14);
 
-        light.SetActive(Pet.datas[id].status == PetStatus.isCarry && !Pet.datas[id].isMpFull);
+        light.SetActive(Pet.datas[id].status == PetStatus.carry && !Pet.datas[id].isMpFull);
         //重置下 不然显示不出来 -_-||
         light.transform.parent.GetComponent<RectMask2D>().enabled = light.activeSelf;
     }

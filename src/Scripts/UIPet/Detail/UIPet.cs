@@ -182,7 +182,7 @@ public class UIPet : MonoBehaviour
 
         uiPet.uiPets.RefreshPanel();
         uiPet.MaskAll(false);
-        if (PetGuide.isValidStep(PetGuideSign.Carry))
+        if (PetGuide.isValidStep(4, (int)PetGuideSign.Carry))
         {
             PetGuide.uiPetShow = true;
         }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using LitJson;
 
 
 public class MyFriendsMgr : MonoBehaviour {
@@ -25,7 +26,7 @@ public class MyFriendsMgr : MonoBehaviour {
     public bool isRequestingSpins { get; private set; }
     public bool isSpinsBack { get; private set; }
     public int spinsClaimLimit { get; private set; }
-    public int spinsHaveClaimed { get; private set; }
+    public int spinsHaveClaimed { get { return spinsClaimed; } private set { spinsClaimed = value; } }
     public int spinsClaimed { get; private set; }
     public bool isRequestingRelation { get; private set; }
     public bool isRelationBack { get; private set; }

@@ -316,7 +316,7 @@ public class AssetBundleManager
     /// </summary>
     /// <param name="assetBundleName"></param>
     /// <param name="unloadAllLoadedObjects"></param>
-    public static void Unload(string assetBundleName, bool unloadAllLoadedObjects)
+    public static void Unload(string assetBundleName, bool unloadAllLoadedObjects = true)
     {
         loader.Unload(assetBundleName, unloadAllLoadedObjects);
     }

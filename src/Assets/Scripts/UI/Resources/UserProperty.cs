@@ -311,7 +311,7 @@ public class UserProperty
 		return this;
 	}
 
-	public UserProperty Settings(bool waitBusy,bool playEffect)
+	public UserProperty Settings(bool waitBusy = true,bool playEffect = true)
 	{
 		this.waitBusy = waitBusy;
 		this.playEffect = playEffect;

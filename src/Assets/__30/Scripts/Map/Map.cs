@@ -125,7 +125,7 @@ public class Map {
 			return mShipClick.LevelZero;
 		}
 	}
-	public System.Collections.IEnumerable MoveToIsLandSlowly(int index, float speedFactor = 1) {
+	public System.Collections.IEnumerator MoveToIsLandSlowly(int index, float speedFactor = 1) {
 		Debug.LogError(index);
 		yield return mMapOperate.MoveToIsLandSlowly(index, speedFactor);
 

@@ -168,7 +168,7 @@ public class AttackTargetPanel : MonoBehaviour {
 		}
 	}
 
-	public static IEnumerator Show(JsonData json,float delay = 0){
+	public static IEnumerator Show(JsonData json = null,float delay = 0){
 		float startTime = Time.time;
 		if(mInstance == null){
 			request = GameAssets.LoadAsync<GameObject>("Attack/AttackTargetPanel");

@@ -1,0 +1,5 @@
+public enum PetSkillType
+{
+    passive,
+    initiative,
+}

@@ -1,0 +1,5 @@
+public enum PetUseScene
+{
+    attack,
+    steal,
+}
