@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 
-/// 鲨鱼助手的说明面板, 由 SharkAssistant 和宠物界面的助手按钮打开
+// 鲨鱼助手的说明面板, 由 SharkAssistant 和宠物界面的助手按钮打开
 public class UIAssistant : MonoBehaviour
 {
     public static UIAssistant mModel;
