@@ -7,32 +7,9 @@ using Xunit;
 [Collection("Engine")]
 public class HttpTests : IDisposable
 {
-	public HttpTests()
-	{
-		EngineHost.Reset();
-		EventCenter.RemoveAll();
-		Global.Reset();
-	}
-
 	public void Dispose()
 	{
-		HTTP.beforeReqeust = null;
-		HTTP.beforeCallback = null;
-		EventCenter.RemoveAll();
-		EngineHost.Reset();
-	}
-
-	// What GameController.Awake does: the game's request and reply hooks, the base URL pointed at the test's server.
-	static void InstallGameHooks(LoopbackServer server)
-	{
-		PlayerPrefs.SetString("User.Language", "English");
-		GameObject go = new GameObject("GameController");
-		go.SetActive(false);
-		GameController controller = go.AddComponent<GameController>();
-		HTTP.beforeReqeust = (HTTP.BeforeRequest)Delegate.CreateDelegate(typeof(HTTP.BeforeRequest), controller, "GameHTTPBeforeRequest");
-		HTTP.beforeCallback = (HTTP.BeforeCallback)Delegate.CreateDelegate(typeof(HTTP.BeforeCallback), controller, "GameHTTPBeforeCallback");
-		Global.userData.uid = 1001;
-		Global.CgiBaseUrl = server.BaseUrl;
+		GameTestHost.Clear();
 	}
 
 	[Fact]
@@ -41,7 +18,8 @@ public class HttpTests : IDisposable
 		using (var server = new LoopbackServer())
 		{
 			server.Reply("game/update/", "{\"_d\":{\"ret\":0,\"money\":500},\"_t\":1500000000}");
-			InstallGameHooks(server);
+			GameTestHost.Start(server);
+			Global.userData.uid = 1001;
 			var form = new WWWForm();
 			form.AddField("id", 3);
 			JsonData reply = null;
@@ -68,7 +46,7 @@ public class HttpTests : IDisposable
 		using (var server = new LoopbackServer())
 		{
 			server.Reply("game/login/", "Internal error", 500);
-			InstallGameHooks(server);
+			GameTestHost.Start(server);
 			JsonData reply = new JsonData();
 			int calls = 0;
 
@@ -92,7 +70,7 @@ public class HttpTests : IDisposable
 			using (var server = new LoopbackServer())
 			{
 				server.Reply("zhuanpan/play/", "{\"_d\":{\"ret\":0}}", 200, 3000);
-				InstallGameHooks(server);
+				GameTestHost.Start(server);
 				JsonData reply = new JsonData();
 				int calls = 0;
 
@@ -116,7 +94,7 @@ public class HttpTests : IDisposable
 	{
 		using (var server = new LoopbackServer())
 		{
-			InstallGameHooks(server);
+			GameTestHost.Start(server);
 			Global.userData.guide = 1;
 			GuideServer.Initialize(JsonMapper.ToObject("[{},{},{},{},{},{},{\"petNew_list\":{\"ret\":0,\"pets\":[1]}}]"), null);
 			JsonData reply = null;

@@ -11,7 +11,7 @@ public class StarFly : MonoBehaviour {
 	/// </summary>
 	public static int activeCount { get; set; }
 
-	public float duration = 0.8f;
+	const float duration = 0.8f;
 
 	public IEnumerator Fly(Vector3 startPosition) {
 		activeCount++;

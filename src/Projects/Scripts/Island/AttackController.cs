@@ -198,7 +198,7 @@ public partial class AttackController : MonoBehaviour {
         GameObject prefab = request.asset as GameObject;
         cannon = Instantiate(prefab).transform;
         cannon.transform.SetParent(attack, false);
-        cannonAnimation = cannon.GetComponentInChildren<Animation>();
+        cannonAnimation = cannon.GetComponentInChildren<Animation>(true);
         cannonAnimation["TakeAim"].speed = 0.5f;
         cannonAnimation["Shoot"].speed = 0.8f;
 

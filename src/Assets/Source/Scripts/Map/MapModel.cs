@@ -181,7 +181,6 @@ public class MapModel
     {
         CollectFishController controller = MapManager.Instance.collectFishController;
         controller.Collecting = true;
-        controller.Working = false;
         WWWForm form = new WWWForm();
         form.AddField("fish", fishCount);
         HTTPOperation operation = HTTP.Submit("bigMap/collect", form);

@@ -1,0 +1,529 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Spine.Unity;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The big map's jobs as the game runs them: entering and leaving the map, buying a fishing ship, collecting the fish.
+[Collection("Engine")]
+public class MapTests : IDisposable
+{
+	// Three islands: the first with all its ships, the second with none yet, the third still locked.
+	const string MapList = "{\"_d\":{\"ret\":0,\"island\":["
+		+ "{\"level\":3,\"ship\":[{\"money\":0,\"reward\":5},{\"money\":50,\"reward\":8},{\"money\":80,\"reward\":12}]},"
+		+ "{\"level\":0,\"ship\":[{\"money\":100,\"reward\":10},{\"money\":200,\"reward\":20},{\"money\":300,\"reward\":30}],"
+		+ "\"friends\":[{\"uid\":7,\"cur_pic\":2,\"name\":\"Ann\",\"fb_pic\":\"\"}]},"
+		+ "{\"level\":0,\"ship\":[{\"money\":400,\"reward\":40},{\"money\":500,\"reward\":50},{\"money\":600,\"reward\":60}]}]}}";
+	const string FishReply = "{\"_d\":{\"ret\":0,\"fish\":340,\"collectFish\":4,\"recoverTime\":10,\"indicatorTime\":60}}";
+	const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+	readonly LoopbackServer server = new LoopbackServer();
+
+	public MapTests()
+	{
+		EngineHost.Reset();
+		EventCenter.RemoveAll();
+		Global.Reset();
+		// a fresh start: no map, asset requests or guide left in the game's statics by an earlier test
+		typeof(MapManager).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		MapModel.maxRotation = 0;
+		MapShipGuide.needInit = true;
+		ShipLevelUp.isBuying = false;
+		InstallGameHooks();
+		Global.userData.maxIslandId = 3;
+		Global.islandData.islandId = 2;
+		Global.userData.money = 1000;
+		TopTips();
+	}
+
+	public void Dispose()
+	{
+		HTTP.beforeReqeust = null;
+		HTTP.beforeCallback = null;
+		EventCenter.RemoveAll();
+		EngineHost.Reset();
+		server.Dispose();
+	}
+
+	#region Host
+	// What GameController.Awake does: the game's request and reply hooks, the base URL pointed at the test's server.
+	void InstallGameHooks()
+	{
+		PlayerPrefs.SetString("User.Language", "English");
+		GameObject go = new GameObject("GameController");
+		go.SetActive(false);
+		GameController controller = go.AddComponent<GameController>();
+		HTTP.beforeReqeust = (HTTP.BeforeRequest)Delegate.CreateDelegate(typeof(HTTP.BeforeRequest), controller, "GameHTTPBeforeRequest");
+		HTTP.beforeCallback = (HTTP.BeforeCallback)Delegate.CreateDelegate(typeof(HTTP.BeforeCallback), controller, "GameHTTPBeforeCallback");
+		Global.userData.uid = 1001;
+		Global.CgiBaseUrl = server.BaseUrl;
+	}
+
+	static bool Run(IEnumerator routine)
+	{
+		bool done = false;
+		CoroutineProxy.Start(Then(routine, () => done = true));
+		return EngineHost.RunUntil(() => done);
+	}
+
+	static IEnumerator Then(IEnumerator routine, Action after)
+	{
+		yield return routine;
+		after();
+	}
+
+	static void Set(object target, string field, object value)
+	{
+		target.GetType().GetField(field, AnyInstance).SetValue(target, value);
+	}
+
+	static GameObject Node(string name, GameObject parent, params Type[] components)
+	{
+		GameObject go = new GameObject(name, components);
+		if (parent != null) go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	static Transform[] Nodes(GameObject parent, int count)
+	{
+		var nodes = new Transform[count];
+		for (int i = 0; i < count; i++) nodes[i] = Node("e" + i, parent).transform;
+		return nodes;
+	}
+
+	// An asset bundle file in the player's StreamingAssets, as the build ships it; its assets are what the host registered.
+	static void Bundle(string name)
+	{
+		string file = Path.Combine(Application.streamingAssetsPath, Config.AssetBundlePath, Utils.GetPlatformFolder(), name);
+		Directory.CreateDirectory(Path.GetDirectoryName(file));
+		File.WriteAllBytes(file, new byte[1]);
+		AssetBundleManager.Load(name);
+	}
+
+	// A prefab: built inactive (no messages), registered, then active as an asset is.
+	static GameObject Prefab(string path, GameObject root)
+	{
+		EngineHost.RegisterAsset(path, root);
+		root.SetActive(true);
+		return root;
+	}
+
+	// What StartScene loads first: the top tip that NetUtils.BadNetwork shows.
+	static void TopTips()
+	{
+		((Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		GameObject tip = Node("TopTip", null, typeof(RectTransform));
+		tip.SetActive(false);
+		TopTip topTip = tip.AddComponent<TopTip>();
+		topTip.panel = tip.transform as RectTransform;
+		topTip.mask = Node("Mask", tip, typeof(RectTransform));
+		Node("Text", topTip.mask, typeof(RectTransform), typeof(Text));
+		Prefab("TopTip/TopTip", tip);
+		Bundle("assets/toptip");
+		Prefab("Prefabs/Common/GlobalCanvas", Node("GlobalCanvas", null, typeof(RectTransform), typeof(Canvas)));
+		Assert.True(Run(TopTip.Initialize()));
+	}
+
+	void LoadMapData()
+	{
+		server.Reply("bigMap/list", MapList);
+		Assert.True(Run(MapManager.Instance.RequestMapData()));
+	}
+
+	// The main camera; its animator's clips end at once.
+	static void Camera()
+	{
+		Node("Main Camera", null, typeof(Camera), typeof(Animator), typeof(Shaker)).AddComponent<GameCamera>();
+		GameObject loading = Node("LoadingPage", null);
+		loading.SetActive(false);
+		Node("progress", loading, typeof(RectTransform), typeof(Text));
+		Node("animation", loading, typeof(SkeletonGraphic)).AddComponent<LoadingAnimation>();
+		Prefab("LoadingPage/LoadingPage", loading);
+		Bundle("assets/loadingpage");
+	}
+
+	// The build's map prefabs and asset bundles: the map UI, the map guide, the 3D map with three islands in one sea scene.
+	static GameObject[] MapPrefabs()
+	{
+		GameObject ui = Node("UI_Map", null, typeof(RectTransform));
+		ui.SetActive(false);
+		UI_Map uiMap = ui.AddComponent<UI_Map>();
+		GameObject panels = Node("UI", ui, typeof(RectTransform));
+		foreach (string name in new[] { "Right", "Left", "TotalFishUI" }) Node(name, panels, typeof(RectTransform));
+		Set(uiMap, "Back_FromMapToIsland", Node("Back_FromMapToIsland", panels, typeof(RectTransform)));
+		uiMap.FishCollect = Node("FishCollect", ui);
+		GameObject states = Node("states", uiMap.FishCollect);
+		Node("canCollect", states);
+		Node("cannotCollect", states);
+		Node("count", uiMap.FishCollect, typeof(Text));
+		GameObject fishCount = Node("FishCount", ui, typeof(Text), typeof(Animator));
+		MapFishCount mapFishCount = fishCount.AddComponent<MapFishCount>();
+		mapFishCount.text_fishNumPerDay = Node("PerDay", fishCount, typeof(Text)).GetComponent<Text>();
+		Set(uiMap, "mMapFishCount", mapFishCount);
+		Prefab("Map/UI_Map", ui);
+
+		GameObject friends = Node("FriendForMap", null);
+		friends.SetActive(false);
+		FriendForMap friendForMap = friends.AddComponent<FriendForMap>();
+		foreach (string name in new[] { "oneFriendGO", "twoFriendGO", "threeFriendGO", "jiantou" }) Set(friendForMap, name, Node(name, friends));
+		Prefab("Map/FriendForMap", friends);
+		Bundle("assets/map");
+
+		GameObject guide = Node("MapGuide", null);
+		guide.SetActive(false);
+		MapShipGuide mapShipGuide = guide.AddComponent<MapShipGuide>();
+		GameObject mask = Node("Mask", guide, typeof(RectTransform));
+		mask.SetActive(false);
+		Set(mapShipGuide, "mask", mask.AddComponent<GuideMask>());
+		Set(mapShipGuide, "Welcome", Node("Welcome", guide));
+		Prefab("Guide/MapGuide", guide);
+		Bundle("assets/guide");
+
+		GameObject gangkou = Node("gangkou", null);
+		gangkou.SetActive(false);
+		var ships = new GameObject[3];
+		for (int i = 0; i < 3; i++) ships[i] = Node("Chuan" + (i + 1), gangkou);
+		Set(gangkou.AddComponent<MapGangkou>(), "ships", ships);
+		gangkou.SetActive(true);
+		GameObject map = Node("DaDiTu", null);
+		map.SetActive(false);
+		MapScene scene = map.AddComponent<MapScene>();
+		map.AddComponent<MapOperate>();
+		map.AddComponent<ShipClick>();
+		Set(scene, "isLandRoot", Node("Islands", map));
+		scene.roadSAndSceneSRoot = Node("Roads", map).AddComponent<RoadsRoot>();
+		scene.background = Node("Background", map);
+		scene.Scene = Node("Scene", map);
+		Set(scene, "sky", Node("Sky", Node("SkyBox", map), typeof(MeshRenderer)));
+		Set(scene, "gangkouPrefab", gangkou);
+		Prefab("Map/DaDiTu", map);
+		Prefab("Map/ShipLevelUp", ShipPanel());
+
+		GameObject island = Node("Island", null);
+		island.SetActive(false);
+		Node("ShipPosition", island);
+		Node("Root", island);
+		Prefab("Island", island);
+		GameObject road = Node("Road", null);
+		road.SetActive(false);
+		RoadsRootChildren roads = road.AddComponent<RoadsRootChildren>();
+		roads.Roads = new GameObject[3];
+		for (int i = 0; i < 3; i++) roads.Roads[i] = Node("Road" + (i + 1), road);
+		Prefab("Road", road);
+		for (int i = 1; i <= 3; i++)
+		{
+			AssetBundleManager.islandAssets[i] = new IslandAsset { islandId = i, sceneIndex = 1, mapAssetBundle = "map_" + i };
+			Bundle("map_" + i);
+		}
+		AssetBundleManager.scenesAssets[1] = new ScenesAssets { sceneId = 1, mapSceneAssetBundle = "map_scene_1" };
+		Bundle("map_scene_1");
+		return ships;
+	}
+
+	// What the "Map" menu item does (UIMenu.ClickEventHandler): the map UI, then into the map.
+	void EnterMap()
+	{
+		Camera();
+		MapPrefabs();
+		Assert.True(Run(MapManager.Instance.InitMapUI()));
+		MapManager.Instance.ToMap();
+	}
+	#endregion
+
+	#region Enter and leave the map
+	[Fact]
+	public void EnteringTheMapBuildsItsPartsAndRequestsTheMapData()
+	{
+		server.Reply("bigMap/list", MapList);
+		server.Reply("bigMap/fish", FishReply);
+		bool entered = false;
+		EventCenter.AddListener("MapEnter", o => entered = true);
+
+		EnterMap();
+		Assert.True(EngineHost.RunUntil(() => MapManager.Instance.mapModel.canMove, 3000));
+
+		Assert.Contains(server.Requests, r => r.Cgi == "bigMap/list");
+		Assert.Contains(server.Requests, r => r.Cgi == "bigMap/fish");
+		Assert.True(entered);
+		Assert.Equal(CameraStatus.Map, Global.camera.status);
+		Assert.True(MapManager.Instance.map.mapScene.IsInitAllParts);
+		Assert.True(MapManager.Instance.uiMap.gameObject.activeSelf);
+		Assert.True(MapManager.Instance.map.ShipLevelUpIsInit());
+		// the map opens on the first island whose next ship is affordable, with its harbour placed there
+		Assert.Equal(2, MapManager.Instance.mapModel.CurrentIslandNum);
+		Transform shipPosition = MapManager.Instance.map.GetShipPositonByNO(2);
+		Assert.NotNull(shipPosition.GetComponentInChildren<MapGangkou>());
+		Assert.Equal(340, Global.userData.fishCount);
+		Assert.Equal("12", MapManager.Instance.uiMap.GetComponentInChildren<MapFishCount>().text_fishNumPerDay.text);
+	}
+
+	[Fact]
+	public void WithoutMapDataTheCameraGoesBackToTheIsland()
+	{
+		server.Reply("bigMap/list", "Internal error", 500);
+
+		EnterMap();
+		Assert.True(EngineHost.RunUntil(() => MapManager.Instance.uiMap == null, 3000));
+
+		Assert.Contains(server.Requests, r => r.Cgi == "bigMap/list");
+		Assert.Equal(CameraStatus.Play, Global.camera.status);
+		Assert.Null(MapManager.Instance.map.mapScene);
+		Assert.False(Global.locked);
+	}
+
+	[Fact]
+	public void LeavingTheMapReturnsToTheIsland()
+	{
+		server.Reply("bigMap/list", MapList);
+		server.Reply("bigMap/fish", FishReply);
+		EnterMap();
+		Assert.True(EngineHost.RunUntil(() => MapManager.Instance.mapModel.canMove, 3000));
+
+		MapManager.Instance.uiMap.BackToIsland();
+		Assert.True(EngineHost.RunUntil(() => MapManager.Instance.uiMap == null, 3000));
+
+		Assert.Equal(CameraStatus.Play, Global.camera.status);
+		Assert.Equal(-1, MapManager.Instance.mapModel.CurrentIslandNum);
+		Assert.True(MapManager.Instance.map.mapScene == null);
+		Assert.False(MapManager.Instance.mapModel.canMove);
+	}
+	#endregion
+
+	#region Map data
+	[Fact]
+	public void MapDataGivesEachIslandItsShipsAndNextPrice()
+	{
+		LoadMapData();
+
+		MapModel model = MapManager.Instance.mapModel;
+		Assert.Equal("bigMap/list", Assert.Single(server.Requests).Cgi);
+		Assert.True(model.requestSuccess);
+		Assert.Equal(3, model.totalMap);
+		Assert.Equal(0, model.IslandInfos[1].CurrentlLevel);
+		Assert.Equal("Ann", Assert.Single(model.IslandInfos[1].Friends).Name);
+		Assert.Equal(long.MaxValue, model.GetMoneyForUpgradeShip(1));
+		Assert.Equal(100, model.GetMoneyForUpgradeShip(2));
+		Assert.Equal(1, model.CanLevelUpShips());
+		Assert.False(MapModel.Value_NeedMapShipGuide);
+	}
+
+	[Fact]
+	public void FailedMapDataRequestIsReportedToTheMapDoor()
+	{
+		server.Reply("bigMap/list", "Internal error", 500);
+
+		Assert.True(Run(MapManager.Instance.RequestMapData()));
+
+		Assert.False(MapManager.Instance.mapModel.requesting);
+		Assert.False(MapManager.Instance.mapModel.requestSuccess);
+		Assert.Null(MapManager.Instance.mapModel.IslandInfos);
+	}
+
+	[Fact]
+	public void RotationPicksTheIslandInView()
+	{
+		LoadMapData();
+		MapModel model = MapManager.Instance.mapModel;
+
+		model.Rotation = model.GetRotation4IslandNO(3);
+		Assert.Equal(3, model.CurrentIslandNum);
+		model.Rotation = model.GetRotation4IslandNO(2) + 0.005f;
+		Assert.Equal(2, model.CurrentIslandNum);
+		model.Rotation = 5f;
+		Assert.Equal(3, model.GetCurrentIslandNumber());
+	}
+
+	[Fact]
+	public void FishCountComesFromTheServerAndStartsTheCollectCount()
+	{
+		server.Reply("bigMap/fish", FishReply);
+
+		Assert.True(Run(MapModel.GetFishCount()));
+
+		Assert.Equal("bigMap/fish", Assert.Single(server.Requests).Cgi);
+		Assert.Equal(340, Global.userData.fishCount);
+		Assert.Equal(4, MapManager.Instance.collectFishController.fishCollect);
+		Assert.True(MapManager.Instance.collectFishController.Working);
+	}
+	#endregion
+
+	#region Buy a ship
+	// The host's part: the map with island 2's harbour (its three ship models), and the ship panel (ShipLevelUp prefab).
+	static GameObject[] BuildHarbour()
+	{
+		GameObject island = Node("2", null);
+		GameObject gangkouGo = Node("gangkou 0", Node("ShipPosition", island));
+		var ships = new GameObject[3];
+		for (int i = 0; i < 3; i++) ships[i] = Node("Chuan" + (i + 1), gangkouGo);
+		MapGangkou gangkou = gangkouGo.AddComponent<MapGangkou>();
+		Set(gangkou, "ships", ships);
+		gangkou.SetLevel(0);
+
+		GameObject map = Node("DaDiTu", null);
+		map.SetActive(false);
+		MapScene scene = map.AddComponent<MapScene>();
+		MapOperate operate = map.AddComponent<MapOperate>();
+		ShipClick click = map.AddComponent<ShipClick>();
+		Set(scene, "isLands", new GameObject[] { null, island, null });
+		MapManager.Instance.map.SetModel(scene, operate, click);
+		operate.SetModel(MapManager.Instance.map);
+		return ships;
+	}
+
+	// The ship panel (ShipLevelUp prefab): three ship tiers, built inactive.
+	static GameObject ShipPanel()
+	{
+		GameObject panel = Node("ShipLevelUp", null, typeof(CanvasGroup));
+		panel.SetActive(false);
+		ShipLevelUp shipLevelUp = panel.AddComponent<ShipLevelUp>();
+		var elements = new GameObject[3];
+		for (int i = 0; i < 3; i++)
+		{
+			elements[i] = Node("UIShipElement" + i, panel);
+			elements[i].SetActive(false);
+			UIShipElement element = elements[i].AddComponent<UIShipElement>();
+			Set(element, "ships", Node("ships", elements[i]).transform);
+			Set(element, "shipsElement", Nodes(elements[i], 2));
+			Set(element, "fishingElement", Nodes(elements[i], 2));
+			Set(element, "chooseElement", Nodes(elements[i], 5));
+		}
+		Set(shipLevelUp, "uiShipelements", elements);
+		Set(shipLevelUp, "button", Node("button", panel));
+		Set(shipLevelUp, "shipLevels", Node("shipLevels", panel));
+		Set(shipLevelUp, "notice", Node("notice", panel));
+		shipLevelUp.background = Node("background", panel, typeof(RectTransform));
+		return panel;
+	}
+
+	// The panel as ShipClick opens it on island 2.
+	static ShipLevelUp OpenShipPanel()
+	{
+		MapManager.Instance.mapModel.CurrentIslandNum = 2;
+		GameObject panel = ShipPanel();
+		ShipLevelUp shipLevelUp = panel.GetComponent<ShipLevelUp>();
+		shipLevelUp.SetModel(MapManager.Instance.map.shipClick);
+		panel.SetActive(true);
+		EngineHost.Step();
+		return shipLevelUp;
+	}
+
+	[Fact]
+	public void BuyingAShipSendsBigMapBuyAndShowsTheNewShip()
+	{
+		LoadMapData();
+		server.Reply("bigMap/buy", "{\"_d\":{\"ret\":0,\"money\":900,\"planet\":2,\"level\":1,\"collectFish\":7,\"recoverTime\":20,\"indicatorTime\":60}}");
+		GameObject[] ships = BuildHarbour();
+		ShipLevelUp shipLevelUp = OpenShipPanel();
+
+		shipLevelUp.click();
+		Assert.True(EngineHost.RunUntil(() => ships[0].activeSelf, 300));
+
+		LoopbackServer.Request request = Assert.Single(server.Requests, r => r.Cgi == "bigMap/buy");
+		Assert.Equal("2", request.Form["planet"]);
+		Assert.Equal("1", request.Form["level"]);
+		Assert.Equal(900, Global.userData.money);
+		Assert.Equal(1, MapManager.Instance.mapModel.IslandInfos[1].CurrentlLevel);
+		Assert.Equal(200, MapManager.Instance.mapModel.GetMoneyForUpgradeShip(2));
+		Assert.Equal(7, MapManager.Instance.collectFishController.fishCollect);
+		Assert.False(ships[1].activeSelf);
+	}
+
+	[Fact]
+	public void RefusedPurchaseKeepsTheMoneyAndTheShips()
+	{
+		LoadMapData();
+		server.Reply("bigMap/buy", "{\"_d\":{\"ret\":-41}}");
+		GameObject[] ships = BuildHarbour();
+		ShipLevelUp shipLevelUp = OpenShipPanel();
+
+		shipLevelUp.click();
+		Assert.True(EngineHost.RunUntil(() => !ShipLevelUp.isBuying, 300));
+
+		Assert.Single(server.Requests, r => r.Cgi == "bigMap/buy");
+		Assert.Equal(1000, Global.userData.money);
+		Assert.Equal(0, MapManager.Instance.mapModel.IslandInfos[1].CurrentlLevel);
+		Assert.True(MapManager.Instance.mapModel.canMove);
+		Assert.False(ships[0].activeSelf);
+	}
+	#endregion
+
+	#region Collect fish
+	// The host's part: the map UI (UI_Map prefab) with its fish-collect button and effects.
+	static UI_Map BuildMapUI()
+	{
+		GameObject root = Node("UI_Map", null);
+		root.SetActive(false);
+		UI_Map uiMap = root.AddComponent<UI_Map>();
+		uiMap.FishCollect = Node("FishCollect", root);
+		GameObject states = Node("states", uiMap.FishCollect);
+		Node("canCollect", states);
+		Node("cannotCollect", states);
+		Node("count", uiMap.FishCollect, typeof(Text));
+		Set(uiMap, "fishUIshaker", Node("shaker", root).AddComponent<UIShaker>());
+		Set(uiMap, "FishLoading", Node("FishLoading", root, typeof(Image)).GetComponent<Image>());
+		Set(uiMap, "FishCollectClickEffect", Node("ClickEffect", root, typeof(ParticleSystem)));
+		Set(uiMap, "FishIncreaseEffect", Node("IncreaseEffect", root, typeof(ParticleSystem)));
+		Set(uiMap, "FishPrototype", Node("FishPrototype", root, typeof(RectTransform)));
+		Set(uiMap, "FishEndPositin", Node("FishEndPosition", root, typeof(RectTransform)));
+		MapManager.Instance.uiMap = uiMap;
+		return uiMap;
+	}
+
+	[Fact]
+	public void CollectingFishSendsTheCollectAndAddsTheFishToThePlayer()
+	{
+		server.Reply("bigMap/collect", "{\"_d\":{\"ret\":0,\"fish\":112,\"collectFish\":0,\"recoverTime\":60,\"indicatorTime\":60}}");
+		UI_Map uiMap = BuildMapUI();
+		CollectFishController controller = MapManager.Instance.collectFishController;
+		controller.fishCollect = 12;
+		Global.userData.fishCount = 100;
+		var records = new List<Hashtable>();
+		EventCenter.AddListener("DailyTaskRecord", o => records.Add((Hashtable)o));
+
+		uiMap.CollectFish();
+		Assert.True(EngineHost.RunUntil(() => Global.userData.fishCount == 112 && !controller.Collecting, 300));
+
+		LoopbackServer.Request request = Assert.Single(server.Requests);
+		Assert.Equal("bigMap/collect", request.Cgi);
+		Assert.Equal("12", request.Form["fish"]);
+		Assert.Equal(0, controller.fishCollect);
+		Assert.Contains(records, r => (string)r["id"] == "collectFish");
+		Assert.True(EngineHost.RunUntil(() => !uiMap.UIAnimation(), 300));
+	}
+
+	[Fact]
+	public void FailedCollectKeepsTheFishAndLetsThePlayerLeaveTheMap()
+	{
+		server.Reply("bigMap/collect", "Internal error", 500);
+		UI_Map uiMap = BuildMapUI();
+		CollectFishController controller = MapManager.Instance.collectFishController;
+		controller.fishCollect = 12;
+		Global.userData.fishCount = 100;
+
+		uiMap.CollectFish();
+		Assert.True(EngineHost.RunUntil(() => server.Requests.Count == 1 && !controller.Collecting, 300));
+
+		Assert.Equal(100, Global.userData.fishCount);
+		Assert.Equal(12, controller.fishCollect);
+		Assert.True(EngineHost.RunUntil(() => !uiMap.UIAnimation(), 300));
+	}
+
+	[Fact]
+	public void TooFewFishAreNotCollected()
+	{
+		UI_Map uiMap = BuildMapUI();
+		MapManager.Instance.collectFishController.fishCollect = 0;
+
+		uiMap.CollectFish();
+		EngineHost.Step();
+
+		Assert.Empty(server.Requests);
+		Assert.False(uiMap.UIAnimation());
+	}
+	#endregion
+}
