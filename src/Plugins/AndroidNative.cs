@@ -404,8 +404,6 @@ public class AndroidNative : MonoBehaviour
         var form = new WWWForm();
         form.AddField("token", regId);
 
-        HTTP.Submit("report/token/", form);
-
         float retryDelay = 2;
         while (true)
         {

@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using LitJson;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -19,31 +20,47 @@ public class FriendsTests : IDisposable
 	readonly MyFriendsMgr friends;
 	readonly MyChatMgr chat;
 
-	// What GameController.Awake does: the game's HTTP hooks (base URL pointed at the test's server), then the two managers.
 	public FriendsTests()
 	{
-		EngineHost.Reset();
-		EventCenter.RemoveAll();
-		Global.Reset();
-		GameObject hooks = new GameObject("GameController");
-		hooks.SetActive(false);
-		GameController controller = hooks.AddComponent<GameController>();
-		HTTP.beforeReqeust = (HTTP.BeforeRequest)Delegate.CreateDelegate(typeof(HTTP.BeforeRequest), controller, "GameHTTPBeforeRequest");
-		HTTP.beforeCallback = (HTTP.BeforeCallback)Delegate.CreateDelegate(typeof(HTTP.BeforeCallback), controller, "GameHTTPBeforeCallback");
-		Global.CgiBaseUrl = server.BaseUrl;
+		// a fresh game process: no invite singleton left by an earlier test
+		typeof(FriendsController).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		GameController controller = GameTestHost.Start(server);
 		Global.userData.uid = Self;
-		GameObject managers = new GameObject("GameController");
-		friends = managers.AddComponent<MyFriendsMgr>();
-		chat = managers.AddComponent<MyChatMgr>();
-		InitTopTip();
+		Global.platform = Platform.Oasis;
+		friends = controller.GetComponent<MyFriendsMgr>();
+		chat = controller.GetComponent<MyChatMgr>();
+		// What StartScene does: the top-tip pool on the global canvas, from the build's TopTip prefab.
+		EngineHost.RegisterAsset("Prefabs/Common/GlobalCanvas", new GameObject("GlobalCanvas", typeof(RectTransform)));
+		Prefab("TopTip/TopTip", root =>
+		{
+			TopTip tip = root.AddComponent<TopTip>();
+			tip.panel = Child(root, "Panel").AddComponent<RectTransform>();
+			tip.mask = Child(tip.panel.gameObject, "Mask");
+			tip.mask.AddComponent<RectTransform>();
+			Child(tip.mask, "Text").AddComponent<Text>();
+		});
+		// a fresh start: no asset requests or queued toasts left in the game's statics by an earlier test
+		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		((Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		// What GlobalAssets.LoadAssets keeps for every screen: the heads, the VIP badge, the loading spinner.
+		Global.assets.heads = new Sprite[30];
+		Global.assets.vip = new GameObject("vip", typeof(Image), typeof(Button)).AddComponent<VIPImgAsset>();
+		Global.assets.loadingPrefab = new GameObject("Loading");
+		bool ready = false;
+		IEnumerator Init() { yield return TopTip.Initialize(); ready = true; }
+		CoroutineProxy.Start(Init());
+		Assert.True(EngineHost.RunUntil(() => ready));
 	}
 
 	public void Dispose()
 	{
-		HTTP.beforeReqeust = null;
-		HTTP.beforeCallback = null;
-		EventCenter.RemoveAll();
-		EngineHost.Reset();
+		Global.platform = Platform.Oasis;
+		said.ForEach(key => Texts.Remove(key));
+		Global.tj = new StatisticsData();
+		Global.assets.vip = null;
+		Global.assets.heads = null;
+		Global.assets.loadingPrefab = null;
+		GameTestHost.Clear();
 		server.Dispose();
 	}
 
@@ -60,28 +77,59 @@ public class FriendsTests : IDisposable
 		return go;
 	}
 
-	// What StartScene does: the top-tip pool on the global canvas, from the build's TopTip prefab (its bundle file and the prefab).
-	static void InitTopTip()
+	// The build's prefab at a GameAssets path: its asset bundle file, and what the host registers as the prefab.
+	static void Prefab(string path, Action<GameObject> build)
 	{
-		EngineHost.RegisterAsset("Prefabs/Common/GlobalCanvas", new GameObject("GlobalCanvas", typeof(RectTransform)));
-		string bundle = Path.Combine(Application.streamingAssetsPath, "AssetBundles", "Android", "assets", "toptip");
+		string bundle = Path.Combine(Application.streamingAssetsPath, "AssetBundles", "Android", ("assets/" + Path.GetDirectoryName(path)).ToLower());
 		Directory.CreateDirectory(Path.GetDirectoryName(bundle));
 		File.WriteAllBytes(bundle, new byte[] { 1 });
-		GameObject root = new GameObject("TopTip", typeof(RectTransform));
+		GameObject root = new GameObject(Path.GetFileName(path), typeof(RectTransform));
 		root.SetActive(false);
-		TopTip tip = root.AddComponent<TopTip>();
-		tip.panel = Child(root, "Panel").AddComponent<RectTransform>();
-		tip.mask = Child(tip.panel.gameObject, "Mask");
-		tip.mask.AddComponent<RectTransform>();
-		Child(tip.mask, "Text").AddComponent<Text>();
-		EngineHost.RegisterAsset("TopTip/TopTip", root);
-		// a fresh start: no asset requests or queued toasts left in the game's statics by an earlier test
-		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		bool ready = false;
-		IEnumerator Init() { yield return TopTip.Initialize(); ready = true; }
-		CoroutineProxy.Start(Init());
-		Assert.True(EngineHost.RunUntil(() => ready));
+		build(root);
+		EngineHost.RegisterAsset(path, root);
+		root.SetActive(true);
+	}
+
+	// A VirtualList as the build's scroll views hold it: a ScrollRect whose content has a vertical layout.
+	static VirtualList AddList(GameObject parent, string name)
+	{
+		GameObject go = Child(parent, name, false);
+		go.AddComponent<RectTransform>();
+		ScrollRect scroll = go.AddComponent<ScrollRect>();
+		GameObject content = Child(go, "Content");
+		scroll.content = content.AddComponent<RectTransform>();
+		content.AddComponent<VerticalLayoutGroup>();
+		VirtualList list = go.AddComponent<VirtualList>();
+		go.SetActive(true);
+		return list;
+	}
+
+	static T Shown<T>() where T : UnityEngine.Object
+	{
+		return UnityEngine.Object.FindObjectOfType<T>();
+	}
+
+	static Popup AddPopup(GameObject root)
+	{
+		Popup popup = root.AddComponent<Popup>();
+		popup.type = PopupType.Fade;
+		return popup;
+	}
+
+	// What the language file says for a key (for this test only).
+	readonly List<string> said = new List<string>();
+	static Dictionary<string, string> Texts => (Dictionary<string, string>)typeof(Language).GetField("dictionary", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+	void Say(string key, string text)
+	{
+		said.Add(key);
+		Texts[key] = text;
+	}
+
+	// The text of the toast shown.
+	static string Toast()
+	{
+		TopTip tip = UnityEngine.Object.FindObjectOfType<TopTip>();
+		return tip == null ? null : tip.GetComponentInChildren<Text>().text;
 	}
 
 	// The wheel's energy counter, which sets the player's energy on "AddEnergy".
@@ -234,18 +282,72 @@ public class FriendsTests : IDisposable
 	#endregion
 
 	#region Friend requests
-	[Fact]
-	public void AddingAFriendByUidRefusesEmptyOrOwnUidAndSendsRelationAddOtherwise()
+	// The hub's add-friends view, as the MyFriends prefab holds it.
+	static UIMyRelations BuildRelations()
 	{
 		GameObject go = new GameObject("UIMyRelations");
 		go.SetActive(false);
 		go.AddComponent<Canvas>();
 		UIMyRelations relations = go.AddComponent<UIMyRelations>();
-		InputField input = Child(go, "Input").AddComponent<InputField>();
-		Set(relations, "inviteInput", input);
-		Set(relations, "vlist", Child(go, "List", false).AddComponent<VirtualList>());
+		Set(relations, "inviteInput", Child(go, "Input").AddComponent<InputField>());
+		Set(relations, "vlist", AddList(go, "List"));
+		Set(relations, "loading", Child(go, "Loading"));
+		Set(relations, "ignoreAll", Child(go, "IgnoreAll"));
 		Set(relations, "prefabRelationItem", Child(go, "RelationItem", false));
 		go.SetActive(true);
+		return relations;
+	}
+
+	// A row of the requests list, as its item prefab holds it.
+	static UIMyFriendsRelationItem RelationRow()
+	{
+		GameObject go = new GameObject("RelationItem", typeof(RectTransform));
+		go.SetActive(false);
+		UIMyFriendsRelationItem row = go.AddComponent<UIMyFriendsRelationItem>();
+		GameObject nick = Child(go, "Nick");
+		Set(row, "nick", nick.AddComponent<Text>());
+		nick.AddComponent<VIPName>();
+		Set(row, "btn", Child(go, "Accept"));
+		Set(row, "accept", Child(go, "Accepted", false));
+		GameObject head = Child(go, "Head");
+		head.AddComponent<Image>();
+		Set(row, "head", head.AddComponent<HeadImage>());
+		Set(row, "lv", Child(go, "Lv").AddComponent<Text>());
+		go.SetActive(true);
+		return row;
+	}
+
+	[Fact]
+	public void TheRequestsViewListsTheRequestsAndAcceptingOneMakesAFriendAndReloadsTheSpins()
+	{
+		server.Reply("relation/get/", "{\"_d\":{\"ret\":0,\"data\":[{\"uid\":5,\"name\":\"Eve\",\"status\":1},{\"uid\":6,\"name\":\"Fay\",\"status\":2}]}}");
+		server.Reply("relation/agree/", "{\"_d\":{\"ret\":0}}");
+		server.Reply("userfriend/list/", "{\"_d\":{\"ret\":0,\"max\":50,\"cur\":0,\"list\":[{\"uid\":5,\"name\":\"Eve\",\"src\":2}]}}");
+		UIMyRelations relations = BuildRelations();
+
+		relations.Show();
+		VirtualList list = (VirtualList)typeof(UIMyRelations).GetField("vlist", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(relations);
+		Assert.True(EngineHost.RunUntil(() => list.itemCount == 2));
+		Assert.True(relations.transform.FindChild("IgnoreAll").gameObject.activeSelf);
+		UIMyFriendsRelationItem row = RelationRow();
+		row.Init(friends.GetRelationByIndex(friends.GetRelationByIndex(0).uid == 5 ? 0 : 1));
+		Assert.Equal("Eve", row.GetComponentInChildren<Text>().text);
+
+		row.OnBtnclick();
+		Assert.True(EngineHost.RunUntil(() => !Global.loadingActive && friends.isSpinsBack));
+
+		Assert.Equal("5", LastRequest("relation/agree/").Form["fuid"]);
+		Assert.False(row.transform.FindChild("Accept").gameObject.activeSelf);
+		Assert.True(row.transform.FindChild("Accepted").gameObject.activeSelf);
+		Assert.True(friends.HasFriend(5));
+		Assert.False(friends.relationNotManaged);
+	}
+
+	[Fact]
+	public void AddingAFriendByUidRefusesEmptyOrOwnUidAndSendsRelationAddOtherwise()
+	{
+		UIMyRelations relations = BuildRelations();
+		InputField input = relations.GetComponentInChildren<InputField>();
 		server.Reply("relation/add/", "{\"_d\":{\"ret\":0}}");
 
 		input.text = string.Empty;
@@ -284,6 +386,556 @@ public class FriendsTests : IDisposable
 		Assert.Equal("5,7", LastRequest("relation/reject/").Form["fuid"]);
 		Assert.Equal(1, friends.relationsCount);
 		Assert.False(friends.relationNotManaged);
+	}
+	#endregion
+
+	#region Invites
+	// What the last day's Facebook fetch left in the invite cache: one page of invitable friends.
+	static void CachedInvitableFriends(string page)
+	{
+		string prefix = "User.Invite" + Self + ".";
+		PlayerPrefs.SetString(prefix + "date", Utils.GetDate());
+		PlayerPrefs.SetInt(prefix + "totalPages", 1);
+		PlayerPrefs.SetString(prefix + "page.0", page);
+	}
+
+	[Fact]
+	public void AfterARelogInviteWaitsForTheFacebookListThenSaysThereIsNobodyToInvite()
+	{
+		Prefab("NoFriends/UI_friends_NoFriendsToInvite", root => { AddPopup(root); root.AddComponent<UINoFriendsToInvite>(); });
+		// what the logout loads: the login screen (controller, buttons, loading bar), then scene 1 with its GameController
+		Prefab("Login/Login", root =>
+		{
+			root.AddComponent<CanvasGroup>();
+			LoginController login = root.AddComponent<LoginController>();
+			login.loginButtons = Child(root, "LoginButtons").AddComponent<LoginButtons>();
+			LoadingProgress loading = Child(root, "Loading").AddComponent<LoadingProgress>();
+			loading.mask = Child(loading.gameObject, "Mask").AddComponent<RectTransform>();
+			loading.tips = Child(loading.gameObject, "Tips").AddComponent<Text>();
+			login.loadingPanel = loading.transform;
+			login.describe = Child(loading.gameObject, "Describe").AddComponent<Text>();
+		});
+		EngineHost.RegisterScene(1, () => new GameObject("GameController").AddComponent<GameController>());
+		FriendsController.GetInstance().RequestData();
+		EventCenter.Invoke("Logout");
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectsOfType<GameController>().Length == 1 && SceneManager.GetActiveScene().buildIndex == 1));
+		Global.CgiBaseUrl = server.BaseUrl;
+		Global.userData.uid = Self;
+
+		FriendsController.GetInstance().RequestData(); // the relogin's (GameController.cs:205); nobody is signed in to Facebook: the fetch fails
+		FriendsController.GetInstance().Route();
+		Assert.True(Global.locked);
+
+		Assert.True(EngineHost.RunUntil(() => Shown<UINoFriendsToInvite>() != null && Shown<UINoFriendsToInvite>().GetComponent<Popup>().visible));
+		Assert.False(Global.locked);
+	}
+
+	[Fact]
+	public void AFacebookInviteThatFacebookRefusesReportsNothingAndKeepsTheListToInvite()
+	{
+		CachedInvitableFriends("{\"data\":[{\"id\":\"fb1\",\"name\":\"Ann\"},{\"id\":\"fb2\",\"name\":\"Cid\"}]}");
+		Prefab("InviteFriend/UI_Friends_InviteList", root =>
+		{
+			AddPopup(root);
+			UIFriendsInviteList ui = root.AddComponent<UIFriendsInviteList>();
+			ui._mask = Child(root, "Mask");
+			ui._friendInviteItem = Child(root, "Item", false);
+			ui._friendInvite = Child(root, "Invite");
+			Child(Child(ui._friendInvite, "ProgressBar"), "Mask").AddComponent<RectTransform>();
+			ui.virtualList = AddList(root, "List");
+		});
+		FriendsController.GetInstance().RequestData();
+
+		FriendsController.GetInstance().Route();
+		Assert.True(EngineHost.RunUntil(() => Shown<UIFriendsInviteList>() != null && Shown<UIFriendsInviteList>().virtualList.itemCount == 2));
+		Shown<UIFriendsInviteList>().Invite();
+		EngineHost.RunUntil(() => false, 10);
+
+		Assert.Empty(server.Requests);
+		Assert.Equal(2, FriendsController.GetInstance().FriendsData.notInvitedCount);
+		Assert.Equal(0, FriendsController.GetInstance().FriendsData.invitedCount);
+	}
+
+	[Fact]
+	public void ATencentInviteThatWeChatRefusesSaysSoAndClaimsNoReward()
+	{
+		Global.platform = Platform.Tencent;
+		Global.loginType = (int)LoginType.WeChat;
+		Say("Tencent.invite.fail", "The invite was not sent");
+		Prefab("InviteFriendTencent/UI_Friends_InviteTencent", root =>
+		{
+			AddPopup(root);
+			root.AddComponent<UIGroupAppear>();
+			UIFriendsTencent ui = root.AddComponent<UIFriendsTencent>();
+			ui.itemPrefab = Child(root, "Item", false);
+			ui.weixinButton = Child(root, "WeiXin").AddComponent<Button>();
+			ui.qqButton = Child(root, "QQ").AddComponent<Button>();
+			ui.container = Child(root, "Container").transform;
+			Child(Child(root, "Content"), "Text");
+		});
+
+		FriendsController.GetInstance().Route();
+		Assert.True(EngineHost.RunUntil(() => Shown<UIFriendsTencent>() != null));
+		UIFriendsTencent shown = Shown<UIFriendsTencent>();
+		Assert.True(shown.weixinButton.gameObject.activeSelf);
+		Assert.False(shown.qqButton.gameObject.activeSelf);
+		shown.weixinButton.onClick.Invoke();
+
+		Assert.True(EngineHost.RunUntil(() => Toast() == "The invite was not sent"));
+		Assert.Empty(server.Requests);
+	}
+	#endregion
+
+	#region Recall lapsed friends
+	const string RecallList = "{\"_d\":{\"ret\":0,\"isCall\":0,\"friend\":[{\"uid\":\"3003\",\"name\":\"Cid\",\"siteuid\":\"fb3\"},"
+		+ "{\"uid\":\"4004\",\"name\":\"Dee\",\"siteuid\":\"fb4\"}],\"reward\":{\"callR\":{\"tili\":5}},\"callReward\":{\"succCallCount\":2,"
+		+ "\"round\":0,\"step1\":1,\"step2\":0,\"step3\":0,\"rewards\":[{\"tili\":10},{\"fish\":2},{\"money\":100}]}}}";
+
+	// Opens the recall panel (its prefab as the build holds it), as ActBtnBase "callBack" does, on a fresh game's statics.
+	UIRecallFriends OpenRecall()
+	{
+		foreach (string field in new[] { "_root", "friendsData", "currentFriends", "friendsSelectedList" })
+			typeof(UIRecallFriends).GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).SetValue(null, null);
+		typeof(UIRecallFriends).GetField("isFriendsRecalled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		RecallFriendsData.data = null;
+		Prefab("Recall/UI_RecallFriends", root =>
+		{
+			UIRecallFriends ui = root.AddComponent<UIRecallFriends>();
+			Set(ui, "popup", AddPopup(root));
+			ui.mask = Child(root, "Mask").AddComponent<FadeImage>();
+			ui.nofriends_text = Child(root, "NoFriends");
+			ui.nofriends_text.AddComponent<Text>();
+			ui.loading = Child(root, "Loading");
+			ui._friendRecall = Child(root, "Recall");
+			ui._friendRecallItem = Child(root, "Item", false);
+			ui.virtualList = AddList(root, "List");
+			Set(ui, "progressMask", Child(root, "Progress").AddComponent<RectTransform>());
+			Set(ui, "progressText", Child(root, "ProgressText").AddComponent<Text>());
+			Set(ui, "btnRecall", Child(root, "RecallButton").AddComponent<Image>());
+			ui.giftBoxs = new RecallGiftBox[3];
+			for (int i = 0; i < 3; i++)
+			{
+				RecallGiftBox box = ui.giftBoxs[i] = Child(Child(root, "Gift" + i), "Box").AddComponent<RecallGiftBox>();
+				Set(box, "effect", Child(box.gameObject, "Effect", false));
+				Set(box, "text", Child(box.gameObject, "Text").AddComponent<Text>());
+				Set(box, "gou", Child(box.gameObject, "Gou", false));
+			}
+		});
+		PlayerPrefs.SetString(Self + "RecallFriendsDate", Self + Utils.GetDate()); // Cid was recalled earlier today
+		PlayerPrefs.SetString(Self + "RecallFriendsUIDs", "3003");
+		server.Reply("callBackAction/getcallBackList", RecallList);
+		CoroutineProxy.Start(UIRecallFriends.Show());
+		Assert.True(EngineHost.RunUntil(() => Shown<UIRecallFriends>() != null && !Shown<UIRecallFriends>().loading.activeSelf));
+		return Shown<UIRecallFriends>();
+	}
+
+	[Fact]
+	public void TheRecallPanelListsTheLapsedFriendsNotRecalledTodayAndLightsAClaimableGift()
+	{
+		var notices = Listen("ActivitiesUpdate");
+
+		UIRecallFriends recall = OpenRecall();
+
+		Assert.Equal(1, recall.virtualList.itemCount);
+		Assert.Equal("Dee", ((Hashtable)UIRecallFriends.currentFriends[0])["name"]);
+		Assert.Equal(RecallGiftBoxStatus.CanGet, recall.giftBoxs[0].Status);
+		Assert.True(recall.giftBoxs[0].transform.FindChild("Effect").gameObject.activeSelf);
+		Hashtable notice = (Hashtable)notices.FindLast(n => "callBack".Equals(((Hashtable)n)["id"]));
+		Assert.Equal(true, notice["notice"]);
+	}
+
+	[Fact]
+	public void ARecallThatFacebookRefusesSendsNothingAndKeepsTheFriendListed()
+	{
+		UIRecallFriends recall = OpenRecall();
+
+		recall.Recall_Btn();
+		EngineHost.RunUntil(() => false, 10);
+
+		Assert.DoesNotContain(server.Requests, r => r.Cgi == "callBackAction/callBack");
+		Assert.Single(UIRecallFriends.currentFriends);
+	}
+
+	[Fact]
+	public void ClaimingARecallGiftSendsItsStepAndMarksTheBoxGot()
+	{
+		UIRecallFriends recall = OpenRecall();
+		server.Reply("callBackAction/callReward", "{\"_d\":{\"ret\":0,\"success\":true,\"result\":{\"tili\":40},\"step\":{\"step1\":2,\"step2\":0,\"step3\":0}}}");
+
+		recall.GiftBoxClick(1);
+		Assert.True(Global.locked);
+		Assert.True(EngineHost.RunUntil(() => !Global.locked));
+
+		Assert.Equal("0", LastRequest("callBackAction/callReward").Form["num"]);
+		Assert.Equal(RecallGiftBoxStatus.Got, recall.giftBoxs[0].Status);
+		Assert.True(recall.giftBoxs[0].transform.FindChild("Gou").gameObject.activeSelf);
+		Assert.Equal(2, RecallFriendsData.data.recallRewards[0].canReward);
+	}
+	#endregion
+
+	#region Messages
+	const string Messages = "{\"_d\":{\"ret\":0,\"data\":[{\"type\":102,\"id\":\"77\",\"time\":100,\"money\":500},"
+		+ "{\"type\":101,\"id\":\"8\",\"uid\":\"2002\",\"name\":\"Ann\",\"time\":90,\"count\":1,\"tili\":5},"
+		+ "{\"type\":1,\"uid\":\"3003\",\"name\":\"Cid\",\"time\":80,\"star\":7,\"tj\":1}]}}";
+
+	// Opens the message center (its prefab as the build holds it), as UIMenu "News" does.
+	UIMessage OpenMessages()
+	{
+		UIMessage.model = null; // a fresh game's
+		Prefab("Message/UI_Message", root =>
+		{
+			UIMessage ui = root.AddComponent<UIMessage>();
+			ui.popup = AddPopup(root);
+			ui.loading = Child(root, "Loading");
+			ui.list = Child(root, "List");
+			ui.empty = Child(root, "Empty");
+			ui.itemPrefab = Child(root, "Item", false);
+			ui.wantedCount = Child(root, "WantedCount");
+			ui.wantedCountText = Child(root, "WantedCountText").AddComponent<Text>();
+			ui.addWantedEffect = Child(root, "AddWanted").AddComponent<RectTransform>();
+			ui.virtualList = AddList(ui.list, "Scroll");
+			ui.assets = root.AddComponent<ObjectCache>();
+			ui.assets.objects = new UnityEngine.Object[0];
+		});
+		server.Reply("msgcenter/get/", Messages);
+		UIMessage.Show();
+		Assert.True(EngineHost.RunUntil(() => Shown<UIMessage>() != null && Shown<UIMessage>().list.activeSelf));
+		return Shown<UIMessage>();
+	}
+
+	// A row of the message list, as its item prefab holds it.
+	static UIMessageItem MessageRow()
+	{
+		GameObject go = new GameObject("MessageItem", typeof(RectTransform));
+		go.SetActive(false);
+		UIMessageItem row = go.AddComponent<UIMessageItem>();
+		foreach (string name in new[] { "NormalBg", "SpecialBg", "Rbg", "RbgBtn", "wantedButton", "askButton" })
+			Set(row, name, Child(go, name));
+		row.Icon = Child(go, "Icon").AddComponent<Image>();
+		GameObject head = Child(go, "Head");
+		head.AddComponent<Image>();
+		row.Head = head.AddComponent<HeadImage>();
+		row.Name = Child(go, "Name").AddComponent<Text>();
+		row.Msg = Child(go, "Msg").AddComponent<Text>();
+		row.Time = Child(go, "Time").AddComponent<Text>();
+		row.Level = Child(Child(go, "Star"), "Level").AddComponent<Text>();
+		row.RbgBtnText = Child(go, "RbgBtnText").AddComponent<Text>();
+		row.pets = new Image[0];
+		go.SetActive(true);
+		return row;
+	}
+
+	[Fact]
+	public void TheMessageCenterListsTheMessagesAndCountsTheRewardsToClaim()
+	{
+		var notices = Listen("UpdateNoticeNum");
+
+		UIMessage messages = OpenMessages();
+
+		Assert.Equal("msgcenter/get/", Assert.Single(server.Requests).Cgi);
+		Assert.Equal(3, messages.virtualList.itemCount);
+		Assert.False(messages.empty.activeSelf);
+		Assert.Equal(2, UIMessage.model.SystemRewardCount);
+		Assert.NotEmpty(notices);
+	}
+
+	[Fact]
+	public void ClaimingAGiftMessageSendsItsIdAddsTheRewardAndClosesTheCenter()
+	{
+		UIMessage messages = OpenMessages();
+		UIMessageItem row = MessageRow();
+		row.SetData(UIMessage.model.datas[0]);
+		Assert.True(row.RbgBtn.activeSelf);
+		server.Reply("msgcenter/reward", "{\"_d\":{\"ret\":0,\"data\":{\"money\":1500}}}");
+		var notices = Listen("UpdateNoticeNum");
+
+		row.OnGetClick();
+		Assert.True(EngineHost.RunUntil(() => notices.Count > 0 && !messages.popup.visible));
+
+		Assert.Equal("77", LastRequest("msgcenter/reward").Form["id"]);
+		Assert.Equal(1, UIMessage.model.SystemRewardCount);
+		Assert.Equal(1500, Global.userData.money);
+	}
+
+	[Fact]
+	public void UsingAWantedTokenFromAnAttackMessageSendsItAndMarksTheMessageDone()
+	{
+		UIMessage messages = OpenMessages();
+		Prefab("Wanted/UI_Wanted_Use", root =>
+		{
+			UIWantedUse use = root.AddComponent<UIWantedUse>();
+			use.popup = AddPopup(root);
+			use.content = Child(root, "Content").AddComponent<Text>();
+		});
+		Global.userData.SetWantedCount(2, false);
+		server.Reply("tongji/use/", "{\"_d\":{\"ret\":0,\"tongjiling\":1}}");
+		server.Reply("userfriend/list/", "{\"_d\":{\"ret\":0,\"max\":50,\"cur\":0,\"list\":[]}}");
+		UIMessageItem row = MessageRow();
+		row.SetData(UIMessage.model.datas[2]);
+		Assert.True(row.wantedButton.activeSelf);
+
+		row.OnWantedClick();
+		Assert.True(EngineHost.RunUntil(() => Shown<UIWantedUse>() != null && Shown<UIWantedUse>().popup.visible));
+		Shown<UIWantedUse>().OnUseClick();
+		Assert.True(EngineHost.RunUntil(() => !Global.loadingActive && LastRequest("tongji/use/") != null));
+
+		Assert.Equal(2, server.Requests.FindAll(r => r.Cgi == "report/unity/").Count);
+		Assert.Equal("3003", LastRequest("tongji/use/").Form["puid"]);
+		Assert.Equal(1, Global.userData.wantedCount);
+		Assert.False(row.wantedButton.activeSelf);
+		Assert.True(row.NormalBg.activeSelf);
+	}
+	#endregion
+
+	#region Friends hub
+	// A part of a prefab as the build holds it: each serialized field still empty gets a child of its own
+	// (a GameObject with a Text, a VirtualList with its scroll view, or the component on a child).
+	static T Part<T>(GameObject parent, string name, params Type[] with) where T : Component
+	{
+		GameObject go = Child(parent, name, false);
+		go.AddComponent<RectTransform>();
+		foreach (Type type in with) go.AddComponent(type);
+		T part = go.AddComponent<T>();
+		Fill(part);
+		go.SetActive(true);
+		return part;
+	}
+
+	static void Fill(Component part)
+	{
+		foreach (FieldInfo f in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+		{
+			if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(part) != null) continue;
+			GameObject go = f.FieldType == typeof(VirtualList) ? null : Child(part.gameObject, f.Name);
+			if (f.FieldType == typeof(GameObject)) { go.AddComponent<RectTransform>(); go.AddComponent<Text>(); f.SetValue(part, go); }
+			else if (f.FieldType == typeof(VirtualList)) f.SetValue(part, AddList(part.gameObject, f.Name));
+			else if (f.FieldType == typeof(HeadImage)) { go.AddComponent<Image>(); f.SetValue(part, go.AddComponent<HeadImage>()); }
+			else if (typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(UIMyFriends)) f.SetValue(part, go.AddComponent(f.FieldType));
+		}
+	}
+
+	// A row of the friend lists, as its item prefab holds it.
+	static UIMyFriendsFriendItem FriendRow(GameObject parent)
+	{
+		UIMyFriendsFriendItem row = Part<UIMyFriendsFriendItem>(parent, "FriendItem");
+		row.transform.FindChild("nick").gameObject.AddComponent<VIPName>();
+		return row;
+	}
+
+	// The Friends hub as its prefab holds it: the tabs, the title, the free-spin list, the chat views and feet.
+	static void HubPrefab()
+	{
+		Prefab("MyFriends/UI_MyFriends", root =>
+		{
+			UIMyFriends hub = root.AddComponent<UIMyFriends>();
+			Set(hub, "popUp", AddPopup(root));
+			Set(hub, "bg", Child(root, "Bg").AddComponent<RectTransform>());
+			Set(hub, "loading", Child(root, "Loading"));
+			Set(hub, "prefabDelete", Child(root, "Delete", false));
+			UIMyFriendsTab tab = Part<UIMyFriendsTab>(root, "Tab", typeof(Canvas), typeof(TabGroup));
+			tab.GetComponent<TabGroup>().buttons = new Button[0];
+			Set(tab, "uiMyFriends", hub);
+			Set(hub, "tab", tab);
+			Set(hub, "title", Part<UIMyFriendsTitle>(root, "Title", typeof(Canvas)));
+			GameObject row = FriendRow(root).gameObject;
+			row.SetActive(false);
+			GameObject more = Child(root, "MoreFriend", false);
+			more.AddComponent<InviteListItem>().inviteButton = Child(more, "Invite").AddComponent<Button>();
+			GameObject spins = Child(root, "Spins", false);
+			spins.AddComponent<Canvas>();
+			UIMyFriendsSpins list = spins.AddComponent<UIMyFriendsSpins>();
+			Set(list, "uiMyFriends", hub);
+			Set(list, "prefabFriend", row);
+			Set(list, "prefabMoreFriend", more);
+			Fill(list);
+			list.transform.FindChild("searchFriend").gameObject.AddComponent<InputField>();
+			spins.SetActive(true);
+			Set(hub, "spins", list);
+			Set(hub, "chatContent", Part<UIMyChat>(root, "Chat", typeof(Canvas)));
+			Set(hub, "privateChatList", Part<UIMyFriendsPrivateList>(root, "PrivateList", typeof(Canvas)));
+			Set(hub, "foot4Chat", Part<UIMyFriendsFootChat>(root, "FootChat", typeof(Canvas)));
+			Set(hub, "despose", Part<UIMyFriendsFootDespose>(root, "FootSpins", typeof(Canvas)));
+			GameObject relations = BuildRelations().gameObject;
+			relations.transform.SetParent(root.transform, false);
+			Set(hub, "newFriends", relations.GetComponent<UIMyRelations>());
+		});
+	}
+
+	[Fact]
+	public void OpeningTheHubLoadsFriendsAndRequestsAndListsTheFriendsWithThreeInviteRows()
+	{
+		server.Reply("userfriend/list/", "{\"_d\":{\"ret\":0,\"max\":50,\"cur\":0,\"list\":[" + AnnListed + ",{\"uid\":3003,\"name\":\"Cid\",\"src\":2}]}}");
+		server.Reply("relation/get/", "{\"_d\":{\"ret\":0,\"data\":[{\"uid\":5,\"name\":\"Eve\",\"status\":1}]}}");
+		HubPrefab();
+		var windows = Listen("WindowChange");
+
+		CoroutineProxy.Start(UIMyFriends.Show(UIMyFriends.showType.freeSpins));
+		Assert.True(EngineHost.RunUntil(() => Shown<UIMyFriendsSpins>() != null && friends.isSpinsBack && friends.isRelationBack
+			&& Shown<UIMyFriendsSpins>().transform.FindChild("vlist").GetComponent<VirtualList>().itemCount > 0));
+
+		UIMyFriendsSpins spins = Shown<UIMyFriendsSpins>();
+		Assert.True(UIMyFriends.active);
+		Assert.Equal(UIMyFriends.showType.freeSpins, UIMyFriends.showingPanel);
+		Assert.Equal(2 + 3, spins.transform.FindChild("vlist").GetComponent<VirtualList>().itemCount);
+		Assert.True(spins.transform.FindChild("addNotice").gameObject.activeSelf); // Eve's request waits
+		Assert.Single(windows);
+	}
+
+	[Fact]
+	public void AChatListRowShowsTheNewestMessageOfItsFriendAsItArrives()
+	{
+		LoadFriends(AnnListed);
+		chat.OnRecvMessage(new YIM.TextMessage { ChatType = YIM.ChatType.PrivateChat, SenderID = "2002", Content = "{\"msg\":\"Hi\"}" });
+		EngineHost.Step();
+		chat.ClearPersonalChatNewTag(Ann);
+		GameObject list = new GameObject("List");
+		UIMyFriendsFriendItem row = FriendRow(list);
+		row.Init(friends.GetFriendByUID(Ann), UIMyFriends.showType.chatList, null);
+		Assert.Equal("Hi", row.transform.FindChild("msg").GetComponent<Text>().text);
+		Assert.False(row.transform.FindChild("notice").gameObject.activeSelf);
+
+		chat.OnRecvMessage(new YIM.TextMessage { ChatType = YIM.ChatType.PrivateChat, SenderID = "2002", Content = "{\"msg\":\"Are you there?\"}" });
+		EngineHost.Step();
+
+		Assert.Equal("Are you there?", row.transform.FindChild("msg").GetComponent<Text>().text);
+		Assert.True(row.transform.FindChild("notice").gameObject.activeSelf);
+	}
+	#endregion
+
+	#region Leaderboard and visits
+	const string Ranks = "{\"_d\":{\"ret\":0,\"self\":12,\"list\":[{\"uid\":7,\"name\":\"Gus\",\"star\":30,\"rank\":1},{\"uid\":8,\"name\":\"Hal\",\"star\":20,\"rank\":2}]}}";
+
+	// The main camera, whose animator's moves end at once.
+	static void MainCamera()
+	{
+		new GameObject("Main Camera", typeof(Camera), typeof(Animator), typeof(Shaker)).AddComponent<GameCamera>();
+	}
+
+	// The leaderboard's prefabs: the panel (three tabs, each a list) and its row.
+	static void LeaderboardPrefabs()
+	{
+		Prefab("Leaderboard/LeaderboardItem", root => Fill(root.AddComponent<LeaderboardListItem>()));
+		Prefab("Leaderboard/LeaderboardPanel", root =>
+		{
+			LeaderboardPanel panel = root.AddComponent<LeaderboardPanel>();
+			panel.popup = AddPopup(root);
+			panel.inviteItem = Part<InviteListItem>(root, "Invite");
+			panel.connectItem = Part<ConnectListItem>(root, "Connect");
+			panel.tabGroup = Child(root, "Tabs").AddComponent<TabGroup>();
+			panel.tabGroup.buttons = new Button[3];
+			for (int i = 0; i < 3; i++)
+			{
+				panel.tabGroup.buttons[i] = Child(panel.tabGroup.gameObject, "Tab" + i).AddComponent<Button>();
+				panel.lists[i] = AddList(root, "List" + i);
+				panel.scrollRects[i] = panel.lists[i].GetComponent<ScrollRect>();
+			}
+			panel.closeButton = Child(root, "Close").AddComponent<Button>();
+			panel.panelCloseButton = Child(root, "PanelClose").AddComponent<Button>();
+			panel.titleText = Child(root, "Title");
+			panel.loading = Child(root, "Loading");
+		});
+	}
+
+	// Opens the leaderboard on its global tab, as UIMenu "Leaderboards" does.
+	LeaderboardPanel OpenLeaderboard()
+	{
+		Global.gameStatus = GameStatus.Playing;
+		Global.userData.maxIslandId = 9;
+		MainCamera();
+		LeaderboardPrefabs();
+		FriendsController.GetInstance().RequestData();
+		server.Reply("rank/getNew/", Ranks);
+		CoroutineProxy.Start(LeaderboardPanel.Initialize());
+		Assert.True(EngineHost.RunUntil(() => Shown<LeaderboardPanel>() != null));
+		LeaderboardPanel panel = Shown<LeaderboardPanel>();
+		LeaderboardPanel.Show(0);
+		Assert.True(EngineHost.RunUntil(() => panel.lists[0].itemCount == 2));
+		return panel;
+	}
+
+	[Fact]
+	public void TheLeaderboardAsksForEachTabsRanksAndListsThem()
+	{
+		LeaderboardPanel panel = OpenLeaderboard();
+		Assert.Equal("global", LastRequest("rank/getNew/").Form["type"]);
+
+		panel.tabGroup.buttons[1].onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => panel.lists[1].itemCount == 2));
+		Assert.Equal("local", LastRequest("rank/getNew/").Form["type"]);
+		Assert.Equal(2, server.Requests.Count);
+	}
+
+	[Fact]
+	public void VisitingARankedPlayersIslandFliesTheCameraThereAndAsksForTheIsland()
+	{
+		OpenLeaderboard();
+		Prefab("Common/IslandLoading", root => root.AddComponent<IslandLoading>().text = Child(root, "Text").AddComponent<Text>());
+		GameObject visited = new GameObject("FriendIsland"); // the main scene's island for visits
+		visited.SetActive(false);
+		visited.AddComponent<Island>();
+		visited.AddComponent<FriendIsland>();
+		visited.SetActive(true);
+		server.Reply("userplanet/get/", "{\"_d\":{\"ret\":0,\"name\":\"Gus\",\"planet\":{\"cur_planet\":1,\"star\":30,\"building\":[{\"lv\":3,\"hp\":1}]}}}");
+		// Gus's leaderboard row with its check button, as the list shows it
+		LeaderboardListItem row = Part<LeaderboardListItem>(new GameObject("List"), "Row");
+		LeaderboardData gus = new LeaderboardData();
+		gus.Parse(JsonMapper.ToObject("{\"uid\":7,\"name\":\"Gus\",\"star\":30,\"rank\":4}"));
+		row.nick.gameObject.AddComponent<VIPName>();
+		row.data = gus;
+		Child(row.gameObject, "Nick").AddComponent<Text>();
+		GameObject check = Child(row.gameObject, "Check", false);
+		check.AddComponent<Button>();
+		check.AddComponent<LeaderboardCheckBtn>().instance = row;
+		check.SetActive(true);
+
+		check.GetComponent<Button>().onClick.Invoke();
+
+		Assert.True(EngineHost.RunUntil(() => Global.camera.status == CameraStatus.ToFriendIsland));
+		Global.camera.PauseAnimation(CameraStatus.FriendIsland); // the host ends the clip, as the animator's event does
+		Assert.True(EngineHost.RunUntil(() => Global.camera.status == CameraStatus.FriendIsland && server.Requests.Count == 2));
+		Assert.Equal("7", LastRequest("userplanet/get/").Form["puid"]);
+	}
+	#endregion
+
+	#region Profile
+	[Fact]
+	public void TheProfileShowsTheStealStatisticsAndTheRanksFromTheServer()
+	{
+		Global.tj.Parse(JsonMapper.ToObject("{\"steal_total\":5,\"steal_succ\":4,\"steal_fail\":1}"));
+		Say("Map.DailyMoneyForm", "{0}/day");
+		Say("UI.info.world", "World ");
+		UIMain.shields = UIMain.shields ?? new Sprite[2];
+		Prefab("Profile/UI_Profile", root =>
+		{
+			AddPopup(root);
+			UIProfile ui = root.AddComponent<UIProfile>();
+			GameObject nick = Child(root, "Nick");
+			nick.AddComponent<Text>();
+			Set(ui, "vipName", nick.AddComponent<VIPName>());
+			ui.pets = new Image[Pet.datas.Count];
+			for (int i = 0; i < ui.pets.Length; i++) ui.pets[i] = Child(root, "Pet" + i).AddComponent<Image>();
+			Fill(ui);
+			foreach (string stat in new[] { "stealSucTimes", "stealFailTimes", "worldRank" })
+			{
+				GameObject go = Child(root, stat);
+				go.AddComponent<Text>();
+				go.AddComponent<UITextManager>().attr = stat;
+			}
+		});
+		server.Reply("profile/get", "{\"_d\":{\"ret\":0,\"rank\":{\"world\":12,\"local\":3,\"friend\":1},\"pet\":[]}}");
+		bool ready = false;
+		IEnumerator Open() { yield return UIProfile.Initialize(); UIProfile.show(); ready = true; }
+
+		CoroutineProxy.Start(Open());
+		Assert.True(EngineHost.RunUntil(() => ready));
+		EngineHost.Step();
+
+		Transform profile = Shown<UIProfile>().transform;
+		Assert.Equal("profile/get", Assert.Single(server.Requests).Cgi);
+		Assert.Equal("4", profile.FindChild("stealSucTimes").GetComponent<Text>().text);
+		Assert.Equal("1", profile.FindChild("stealFailTimes").GetComponent<Text>().text);
+		Assert.StartsWith("World ", profile.FindChild("worldRank").GetComponent<Text>().text);
+		Assert.Contains("12", profile.FindChild("worldRank").GetComponent<Text>().text);
 	}
 	#endregion
 }

@@ -10,27 +10,35 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Signing in: the Facebook profile and the QQ/WeChat sign-in the login form carries, and a guest login through the login screen.
+// Boot to the login screen, the guest, Facebook and QQ/WeChat logins, the login reply, game start, resume, relogin and logout,
+// binding Facebook, server push, localised text and the push token report.
 [Collection("Engine")]
 public class LoginTests : IDisposable
 {
 	readonly LoopbackServer server = new LoopbackServer();
+	readonly List<object> logouts = new List<object>();
 
 	public LoginTests()
 	{
-		EngineHost.Reset();
-		EventCenter.RemoveAll();
-		Global.Reset();
-		Popup.Reset();
+		GameTestHost.Start(server);
 		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		((Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		// a fresh launch: the saved login type is read on the first login screen only
+		typeof(LoginController).GetField("firstIn", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+		Global.autoLoginType = -1;
+		AssetBundleManager.islandAssets.Clear();
+		AssetBundleManager.UnloadIslandAssets();
+		Prefab("Prefabs/Common/Adjust", Node("Adjust", null, typeof(com.adjust.sdk.Adjust)));
+		foreach (FieldInfo field in typeof(FacebookDelegate).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+			if (typeof(Delegate).IsAssignableFrom(field.FieldType)) field.SetValue(null, null);
+		EngineHost.Step();
+		EventCenter.AddListener("Logout", arg => logouts.Add(arg));
 	}
 
 	public void Dispose()
 	{
-		HTTP.beforeReqeust = null;
-		HTTP.beforeCallback = null;
-		EventCenter.RemoveAll();
-		EngineHost.Reset();
+		AssetBundleManager.islandAssets.Clear();
+		GameTestHost.Clear();
 		server.Dispose();
 	}
 
@@ -43,6 +51,14 @@ public class LoginTests : IDisposable
 			fields[WebUtility.UrlDecode(kv[0])] = WebUtility.UrlDecode(kv[1]);
 		}
 		return fields;
+	}
+
+	// The messages TopTip.Show has queued (shown one after another at the top of the screen).
+	static List<string> Tips()
+	{
+		var tips = new List<string>();
+		foreach (TopTipData data in (Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)) tips.Add(data.message);
+		return tips;
 	}
 
 	#region FacebookUserData
@@ -104,28 +120,21 @@ public class LoginTests : IDisposable
 	}
 	#endregion
 
-	#region Guest login
-	// What GameController.Awake does: the game's request and reply hooks, the base URL pointed at the test's server.
-	void InstallGameHooks()
+	#region Host
+	// A prefab of the build: built inactive, registered (a GameAssets path also gets its bundle file in StreamingAssets), then active as an asset is.
+	static GameObject Prefab(string path, GameObject root)
 	{
-		PlayerPrefs.SetString("User.Language", "English");
-		GameObject go = new GameObject("GameController");
-		go.SetActive(false);
-		GameController controller = go.AddComponent<GameController>();
-		HTTP.beforeReqeust = (HTTP.BeforeRequest)Delegate.CreateDelegate(typeof(HTTP.BeforeRequest), controller, "GameHTTPBeforeRequest");
-		HTTP.beforeCallback = (HTTP.BeforeCallback)Delegate.CreateDelegate(typeof(HTTP.BeforeCallback), controller, "GameHTTPBeforeCallback");
-		Global.CgiBaseUrl = server.BaseUrl;
-	}
-
-	// A prefab of the build: its asset bundle file in StreamingAssets, the prefab registered, active as an asset is.
-	static T Prefab<T>(string path, GameObject root) where T : Component
-	{
-		string bundle = Path.Combine(Application.streamingAssetsPath, Config.AssetBundlePath, Utils.GetPlatformFolder(), "assets", path.Substring(0, path.IndexOf('/')).ToLower());
-		Directory.CreateDirectory(Path.GetDirectoryName(bundle));
-		File.WriteAllBytes(bundle, new byte[1]);
+		if (!path.StartsWith("Prefabs/")) Bundle("assets/" + path.Substring(0, path.LastIndexOf('/')).ToLower());
 		EngineHost.RegisterAsset(path, root);
 		root.SetActive(true);
-		return root.GetComponent<T>();
+		return root;
+	}
+
+	static void Bundle(string name)
+	{
+		string file = Path.Combine(Application.streamingAssetsPath, Config.AssetBundlePath, Utils.GetPlatformFolder(), name);
+		Directory.CreateDirectory(Path.GetDirectoryName(file));
+		File.WriteAllBytes(file, new byte[1]);
 	}
 
 	static GameObject Node(string name, Transform parent, params Type[] components)
@@ -144,22 +153,26 @@ public class LoginTests : IDisposable
 		return popup;
 	}
 
-	// The login screen's prefabs: Login (controller, buttons, loading bar), the Facebook/guest buttons, the guest warning, the tips panel.
+	static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+	// The login screen's prefabs: Login (controller, buttons, loading bar with tips), the Facebook/guest buttons, the guest warning,
+	// the tips panel, the top tip and the native object with the Facebook SDK's delegate.
 	static void LoginPrefabs()
 	{
 		GameObject login = Node("Login", null, typeof(CanvasGroup));
 		LoginController controller = login.AddComponent<LoginController>();
 		controller.loginButtons = Node("LoginButtons", login.transform, typeof(LoginButtons)).GetComponent<LoginButtons>();
-		GameObject loading = Node("Loading", login.transform, typeof(LoadingProgress));
-		loading.GetComponent<LoadingProgress>().mask = (RectTransform)Node("Mask", loading.transform).transform;
+		LoadingProgress loading = Node("Loading", login.transform, typeof(LoadingProgress)).GetComponent<LoadingProgress>();
+		loading.mask = (RectTransform)Node("Mask", loading.transform).transform;
+		loading.tips = Node("Tips", loading.transform, typeof(Text)).GetComponent<Text>();
 		controller.loadingPanel = loading.transform;
 		controller.describe = Node("Describe", loading.transform, typeof(Text)).GetComponent<Text>();
-		Prefab<LoginController>("Login/Login", login);
+		Prefab("Login/Login", login);
 
 		GameObject buttons = Node("FacebookButtons", null, typeof(FacebookButtons));
 		buttons.GetComponent<FacebookButtons>().guestButton = Node("Guest", buttons.transform, typeof(Button)).GetComponent<Button>();
 		buttons.GetComponent<FacebookButtons>().facebookButton = Node("Facebook", buttons.transform, typeof(Button)).GetComponent<Button>();
-		Prefab<FacebookButtons>("Login/FacebookButtons", buttons);
+		Prefab("Login/FacebookButtons", buttons);
 
 		GameObject remind = Node("FbRemind", null, typeof(CanvasGroup));
 		FadePopup(remind);
@@ -168,7 +181,7 @@ public class LoginTests : IDisposable
 		fbRemind.confirmButton = Node("Confirm", remind.transform, typeof(Button)).GetComponent<Button>();
 		fbRemind.cancelButton = Node("Cancel", remind.transform, typeof(Button)).GetComponent<Button>();
 		fbRemind.spineAni = Node("Shark", remind.transform, typeof(SkeletonGraphic)).GetComponent<SkeletonGraphic>();
-		Prefab<FbRemind>("FBRemind/FbRemind", remind);
+		Prefab("FBRemind/FbRemind", remind);
 
 		GameObject tips = Node("Tips", null);
 		TipsPanel panel = tips.AddComponent<TipsPanel>();
@@ -177,24 +190,124 @@ public class LoginTests : IDisposable
 		panel.popup = FadePopup(popup);
 		panel.tittle = Node("Title", popup.transform, typeof(Text)).GetComponent<Text>();
 		panel.content = Node("Content", popup.transform, typeof(Text)).GetComponent<Text>();
-		Prefab<TipsPanel>("SmallFunction/Tips", tips);
+		Prefab("SmallFunction/Tips", tips);
+
+		TopTip tip = Node("TopTip", null, typeof(TopTip)).GetComponent<TopTip>();
+		tip.panel = (RectTransform)tip.transform;
+		tip.mask = Node("Mask", tip.transform);
+		Node("Text", tip.mask.transform, typeof(Text));
+		Prefab("TopTip/TopTip", tip.gameObject);
+		Prefab("Prefabs/Common/GlobalCanvas", Node("GlobalCanvas", null, typeof(Canvas)));
+		Prefab("Prefabs/Common/Native", Node("Native", null, typeof(AndroidNative), typeof(PushDelegate), typeof(FacebookDelegate)));
 	}
 
+	// What StartScene sets up for the login scene: the native object (with the Facebook SDK's delegate) and the top tip.
+	static void StartServices()
+	{
+		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Common/Native"));
+		bool done = false;
+		IEnumerator Load() { yield return TopTip.Initialize(); done = true; }
+		CoroutineProxy.Start(Load());
+		Assert.True(EngineHost.RunUntil(() => done));
+	}
+
+	// The login screen as StartScene leaves it: services up, then the login UI over scene 1 with its buttons shown.
+	static void OpenLoginScreen()
+	{
+		LoginPrefabs();
+		StartServices();
+		CoroutineProxy.Start(LoginController.LoadScene());
+		Assert.True(EngineHost.RunUntil(() => Find<FacebookButtons>() != null && Find<FacebookButtons>().gameObject.activeInHierarchy));
+	}
+
+	// The login reply of player 1001, whose assets come from the test's server.
+	string LoginReply()
+	{
+		return "{\"_d\":{\"ret\":0,\"uid\":1001,\"mtkey\":\"mt-77\",\"skey\":\"sk-77\",\"name\":\"Captain Ann\",\"cur_pic\":5,\"money\":12500,"
+			+ "\"diamond\":40,\"planet\":{\"star\":9,\"cur_planet\":2,\"building\":[{\"lv\":2,\"hp\":1},{\"lv\":1,\"hp\":1},{\"lv\":0,\"hp\":1},{\"lv\":0,\"hp\":1},{\"lv\":0,\"hp\":1}]},"
+			+ "\"planetConfig\":{\"price\":[[100,200,300,400,500],[100,200,300,400,500],[100,200,300,400,500],[100,200,300,400,500],[100,200,300,400,500]]},\"planetCount\":3,\"AssetBundles\":\"config.json\",\"APP_ROOT\":\"" + server.BaseUrl + "\","
+			+ "\"props\":{\"heart\":4,\"vip\":-1},\"deviceToken\":\"tok-1\"},\"_t\":1500000000}";
+	}
+	#endregion
+
+	#region Boot and login screen
+	[Fact]
+	public void BootLoadsTheLoginSceneAndShowsTheLoginButtons()
+	{
+		Bundle(Utils.GetPlatformFolder());
+		Bundle(Config.AudioAssetBundle);
+		LoginPrefabs();
+		Prefab("Common/ShopAssets", Node("ShopAssets", null, typeof(ObjectCache)));
+		Prefab("Common/HeadAssets", Node("HeadAssets", null, typeof(SpriteAssets)));
+		Prefab("Common/PetIcon", Node("PetIcon", null, typeof(SpriteAssets)));
+		Prefab("Common/vip", Node("vip", null, typeof(Image), typeof(VIPImgAsset)));
+		Prefab("Common/FriendSrcIcon", Node("FriendSrcIcon", null, typeof(FriendSrcIconSprite)));
+		foreach (string path in new[] { "Common/Loading", "Main/UI_Main", "Main/UI_Menu", "Wheel/Wheel", "Common/SecondPopMask" })
+			Prefab(path, Node(path.Substring(path.IndexOf('/') + 1), null));
+		int sceneOne = 0;
+		EngineHost.RegisterScene(1, () => sceneOne++);
+		GameObject start = Node("StartScene", null, typeof(Canvas), typeof(CanvasScaler));
+		StartScene startScene = start.AddComponent<StartScene>();
+		startScene.splash = Node("splash", start.transform, typeof(Image)).GetComponent<Image>();
+		startScene.canvasScaler = start.GetComponent<CanvasScaler>();
+
+		start.SetActive(true);
+		Assert.True(EngineHost.RunUntil(() => Find<FacebookButtons>() != null && Find<FacebookButtons>().gameObject.activeInHierarchy));
+
+		Assert.Equal(1, sceneOne);
+		Assert.NotNull(GameObject.Find("Native"));
+		Assert.Null(Find<StartScene>());
+		Assert.Equal(GameStatus.Login, Global.gameStatus);
+		Assert.False(Find<LoginController>().loadingPanel.gameObject.activeSelf);
+		Assert.Empty(server.Requests.FindAll(r => r.Cgi == "game/login/"));
+	}
+	[Fact]
+	public void TencentBuildShowsItsTestNoticeOnceThenTheQQAndWeChatButtons()
+	{
+		Global.platform = Platform.Tencent;
+		try
+		{
+			LoginPrefabs();
+			GameObject buttons = Node("TencentButtons", null, typeof(TencentButtons));
+			buttons.GetComponent<TencentButtons>().QQButton = Node("QQ", buttons.transform, typeof(Button)).GetComponent<Button>();
+			buttons.GetComponent<TencentButtons>().WXButton = Node("WX", buttons.transform, typeof(Button)).GetComponent<Button>();
+			Prefab("Login/TencentButtons", buttons);
+			TecentTestPanel notice = Node("TencentTestPanel", null).AddComponent<TecentTestPanel>();
+			notice.pop = FadePopup(notice.gameObject);
+			notice.button = Node("OK", notice.transform, typeof(Button)).GetComponent<Button>();
+			Prefab("SmallFunction/TencentTestPanel", notice.gameObject);
+			StartServices();
+
+			CoroutineProxy.Start(LoginController.LoadScene());
+			Assert.True(EngineHost.RunUntil(() => (notice = Find<TecentTestPanel>()) != null && notice.pop.visible));
+			Assert.Null(Find<TencentButtons>());
+			notice.Close();
+			Assert.True(EngineHost.RunUntil(() => Find<TencentButtons>() != null));
+
+			Assert.True(notice == null);
+			Assert.True(PlayerPrefs.HasKey("HaveShowTencentTest"));
+			Find<TencentButtons>().QQButton.onClick.Invoke();
+			Assert.Equal(3, Global.loginType);
+			Assert.Equal(Language.GetText("Tencent.connectToQQ"), Find<LoginController>().describe.text);
+		}
+		finally
+		{
+			Global.platform = Platform.Oasis;
+		}
+	}
+	#endregion
+
+	#region Guest login
 	[Fact]
 	public void GuestLoginSendsTheLoginRequestAndShowsTheServersRefusal()
 	{
-		InstallGameHooks();
-		LoginPrefabs();
+		OpenLoginScreen();
 		server.Reply("game/login/", "{\"_d\":{\"ret\":-10001,\"msg\":\"Server maintenance\\r\\nuntil 10:00 UTC\"},\"_t\":1500000000}");
-		var logouts = new List<object>();
-		EventCenter.AddListener("Logout", arg => logouts.Add(arg));
 
-		CoroutineProxy.Start(LoginController.LoadScene());
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<FacebookButtons>() != null));
-		UnityEngine.Object.FindObjectOfType<FacebookButtons>().guestButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<FbRemind>() != null && UnityEngine.Object.FindObjectOfType<FbRemind>().GetComponent<Popup>().visible));
-		UnityEngine.Object.FindObjectOfType<FbRemind>().cancelButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<TipsPanel>() != null && UnityEngine.Object.FindObjectOfType<TipsPanel>().popup.visible, 3000));
+		Find<FacebookButtons>().guestButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Find<FbRemind>() != null && Find<FbRemind>().GetComponent<Popup>().visible));
+		Find<FbRemind>().cancelButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Find<TipsPanel>() != null && Find<TipsPanel>().popup.visible && server.Requests.FindAll(r => r.Cgi == "report/info/").Count == 2, 3000));
 
 		List<LoopbackServer.Request> logins = server.Requests.FindAll(r => r.Cgi == "game/login/");
 		Assert.Equal(2, logins.Count);
@@ -207,9 +320,354 @@ public class LoginTests : IDisposable
 		Assert.Equal("0", form["_uid"]);
 		Assert.Equal(0, Global.loginType);
 		Assert.Contains(server.Requests, r => r.Cgi == "report/info/" && r.Form["subType"] == "LoginFailed" && r.Form["error"] == "ret:-10001");
-		Assert.Equal("Server maintenance  until 10:00 UTC", UnityEngine.Object.FindObjectOfType<TipsPanel>().content.text);
+		Assert.Equal("Server maintenance  until 10:00 UTC", Find<TipsPanel>().content.text);
 		Assert.Single(logouts);
-		Assert.Null(UnityEngine.Object.FindObjectOfType<LoginController>());
+	}
+
+	[Fact]
+	public void LoginReplyFillsThePlayerAndTheGameAsksAppRootForTheAssetConfig()
+	{
+		OpenLoginScreen();
+		server.Reply("game/login/", LoginReply());
+
+		Find<FacebookButtons>().guestButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Find<FbRemind>() != null && Find<FbRemind>().GetComponent<Popup>().visible));
+		Find<FbRemind>().cancelButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => logouts.Count > 0 && server.Requests.Exists(r => r.Cgi == "report/info/"), 3000));
+
+		Assert.Equal(1001, Global.userData.uid);
+		Assert.Equal("Captain Ann", Global.userData.nick);
+		Assert.Equal(12500, Global.userData.money);
+		Assert.Equal(40, Global.userData.diamond);
+		Assert.Equal(9, Global.userData.stars);
+		Assert.Equal(5, Global.userData.head);
+		Assert.Equal("1001", PlayerPrefs.GetString("User.uid"));
+		Assert.Equal("tok-1", PlayerPrefs.GetString("deviceToken"));
+		// the asset config comes from APP_ROOT; without it the login fails, is reported, and the game goes back to the login scene
+		Assert.Contains(server.Requests, r => r.Cgi == "AssetBundles/Android/config.json");
+		Assert.Equal("manifest", server.Requests.Find(r => r.Cgi == "report/info/").Form["error"]);
+		Assert.Contains(Language.GetText("Common.loginFail"), Tips());
+		Assert.False(PlayerPrefs.HasKey("AutoLoginType"));
+	}
+
+	[Fact]
+	public void GuestWhoPlayedWithFacebookIsOfferedThatSaveFirst()
+	{
+		PlayerPrefs.SetString("Facebook.nick", "Captain Ann");
+		PlayerPrefs.SetInt("Facebook.star", 9);
+		OpenLoginScreen();
+		GameObject go = Node("AnotherSavePanel", null, typeof(CanvasGroup));
+		FadePopup(go);
+		AnotherSavePanel save = go.AddComponent<AnotherSavePanel>();
+		save.canvasGroup = go.GetComponent<CanvasGroup>();
+		save.nickText = Node("Nick", go.transform, typeof(Text)).GetComponent<Text>();
+		save.levelText = Node("Level", go.transform, typeof(Text)).GetComponent<Text>();
+		save.confirmButton = Node("Confirm", go.transform, typeof(Button)).GetComponent<Button>();
+		save.cancelButton = Node("Cancel", go.transform, typeof(Button)).GetComponent<Button>();
+		save.closeButton = Node("Close", go.transform, typeof(Button)).GetComponent<Button>();
+		save.spineAni = Node("Shark", go.transform, typeof(SkeletonGraphic)).GetComponent<SkeletonGraphic>();
+		Prefab("AnotherSave/AnotherSavePanel", go);
+
+		Find<FacebookButtons>().guestButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => (save = Find<AnotherSavePanel>()) != null && save.GetComponent<Popup>().visible));
+		Assert.Equal("Captain Ann", save.nickText.text);
+		Assert.Equal("9", save.levelText.text);
+
+		save.confirmButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Tips().Count > 0));
+
+		Assert.Equal(1, Global.loginType);
+		Assert.Equal(new[] { Language.GetText("Common.connectFBFailed") }, Tips());
+		Assert.Empty(server.Requests.FindAll(r => r.Cgi == "game/login/"));
+	}
+
+	[Fact]
+	public void LoadingShowsTheLoginStatusAndATipForThePlayersIsland()
+	{
+		PlayerPrefs.SetInt("IslandId", 5);
+		OpenLoginScreen();
+		server.Reply("game/login/", "{\"_d\":{\"ret\":-1}}", 200, 400);
+
+		Find<FacebookButtons>().guestButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Find<FbRemind>() != null && Find<FbRemind>().GetComponent<Popup>().visible));
+		Find<FbRemind>().cancelButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Find<LoginController>().describe.text == Language.GetText("Login.prepareLogin")));
+
+		Assert.Equal(GameStatus.Loading, Global.gameStatus);
+		Assert.Contains(Find<LoadingProgress>().tips.text, Language.GetArray("Login.island3_5tips"));
+	}
+	#endregion
+
+	#region Facebook and QQ
+	[Fact]
+	public void FacebookLoginThatNobodySignsIntoGoesBackToTheButtons()
+	{
+		OpenLoginScreen();
+
+		Find<FacebookButtons>().facebookButton.onClick.Invoke();
+		Assert.Equal(Language.GetText("Login.connectToFacebook"), Find<LoginController>().describe.text);
+		Assert.True(EngineHost.RunUntil(() => Tips().Count > 0));
+
+		Assert.Equal(new[] { "Could not connect to Facebook." }, Tips());
+		Assert.Equal(1, Global.loginType);
+		Assert.True(Find<LoginController>().loginButtons.gameObject.activeSelf);
+		Assert.False(Find<LoginController>().loadingPanel.gameObject.activeSelf);
+		Assert.Empty(server.Requests.FindAll(r => r.Cgi == "game/login/"));
+	}
+
+	[Theory]
+	[InlineData(3, "Tencent.QQLoginCanceled")]
+	[InlineData(4, "Tencent.WXLoginCanceled")]
+	public void TencentLoginThatTheUserCancelsSaysSo(int loginType, string tip)
+	{
+		OpenLoginScreen();
+
+		if (loginType == 3) Find<LoginController>().OnQQLogin();
+		else Find<LoginController>().OnWXLogin();
+		Assert.True(EngineHost.RunUntil(() => Tips().Count > 0));
+
+		Assert.Equal(new[] { Language.GetText(tip) }, Tips());
+		Assert.True(Find<LoginController>().loginButtons.gameObject.activeSelf);
+		Assert.Empty(server.Requests.FindAll(r => r.Cgi == "game/login/"));
+	}
+
+	[Fact]
+	public void BindingFacebookThatNobodySignsIntoSendsNoBindAndSaysSo()
+	{
+		LoginPrefabs();
+		StartServices();
+
+		EventCenter.Invoke("BindAccount", 1);
+		Assert.True(EngineHost.RunUntil(() => Tips().Count > 0));
+
+		Assert.Equal(new[] { Language.GetText("Common.connectFBFailed") }, Tips());
+		Assert.Empty(server.Requests.FindAll(r => r.Cgi == "game/bind/"));
+		Assert.Empty(logouts);
+	}
+	#endregion
+
+	#region Auto-login, relogin and logout
+	[Fact]
+	public void SavedLoginTypeLogsInWithoutTheButtons()
+	{
+		PlayerPrefs.SetInt("AutoLoginType", 0);
+		LoginPrefabs();
+		server.Reply("game/login/", "{\"_d\":{\"ret\":-1}}");
+
+		CoroutineProxy.Start(LoginController.LoadScene());
+		Assert.True(EngineHost.RunUntil(() => server.Requests.Exists(r => r.Cgi == "game/login/")));
+
+		Assert.Equal("0", server.Requests.Find(r => r.Cgi == "game/login/").Form["loginType"]);
+		Assert.Null(Find<FacebookButtons>());
+	}
+
+	[Fact]
+	public void LogoutReloadsTheLoginSceneAndLogsInAgainAsTheSameType()
+	{
+		OpenLoginScreen();
+		server.Reply("game/login/", "{\"_d\":{\"ret\":-1}}");
+		GameController first = Find<GameController>();
+		EngineHost.RegisterScene(1, () =>
+		{
+			new GameObject("GameController", typeof(GameController));
+			Global.CgiBaseUrl = server.BaseUrl;
+		});
+		LoginController firstLogin = Find<LoginController>();
+		Global.gameStatus = GameStatus.Playing;
+
+		EventCenter.Invoke("Logout", 0);
+		Assert.True(EngineHost.RunUntil(() => server.Requests.Exists(r => r.Cgi == "game/login/")));
+
+		Assert.True(first == null);
+		Assert.True(firstLogin == null);
+		Assert.NotNull(Find<GameController>());
+		Assert.Equal("0", server.Requests.Find(r => r.Cgi == "game/login/").Form["loginType"]);
+		Assert.Equal(GameStatus.Loading, Global.gameStatus);
+	}
+
+	[Fact]
+	public void ReturningAfterTheReloginTimeLogsOutAsTheSameLoginType()
+	{
+		GameController controller = Find<GameController>();
+		Global.gameStatus = GameStatus.Playing;
+		Global.loginType = 1;
+		typeof(GameController).GetField("pauseTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, DateTime.Now.AddSeconds(-Config.ReloginTime - 1));
+
+		controller.SendMessage("OnApplicationPause", false);
+
+		Assert.Equal(new object[] { 1 }, logouts);
+		Assert.Empty(server.Requests);
+	}
+
+	[Fact]
+	public void ReturningAfterTheUpdateTimeRefreshesMoneyAndBuildings()
+	{
+		GameController controller = Find<GameController>();
+		Global.gameStatus = GameStatus.Playing;
+		Global.userData.money = 100;
+		Island island = Node("Island", null).AddComponent<Island>();
+		island.data = Global.islandData;
+		Global.selfIsland = island;
+		var updated = new List<object>();
+		EventCenter.AddListener("GameUpdated", arg => updated.Add(arg));
+		server.Reply("game/update/", "{\"_d\":{\"ret\":0,\"money\":777,\"planet\":{\"building\":[{\"lv\":3,\"hp\":1},{\"lv\":1,\"hp\":0.5}]}}}");
+		typeof(GameController).GetField("pauseTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, DateTime.Now.AddSeconds(-Config.UpdateTime - 1));
+
+		controller.SendMessage("OnApplicationPause", false);
+		Assert.True(EngineHost.RunUntil(() => updated.Count > 0));
+
+		Assert.Single(server.Requests, r => r.Cgi == "game/update/");
+		Assert.Equal(777, Global.userData.money);
+		Assert.Equal(new[] { 3, 1, 0, 0, 0 }, Global.islandData.buildings);
+		Assert.Equal(0.5f, Global.islandData.buildingHps[1]);
+		Assert.Empty(logouts);
+	}
+
+	[Fact]
+	public void ReturningAfterAShortPauseChangesNothing()
+	{
+		GameController controller = Find<GameController>();
+		Global.gameStatus = GameStatus.Playing;
+		controller.SendMessage("OnApplicationPause", true);
+
+		controller.SendMessage("OnApplicationPause", false);
+		EngineHost.Step();
+
+		Assert.Empty(server.Requests);
+		Assert.Empty(logouts);
+	}
+	#endregion
+
+	#region Game start and server push
+	[Fact]
+	public void GameStartPutsThePlayerInTheGameAndRunsThePostLoginQueue()
+	{
+		LoginPrefabs();
+		StartServices();
+		new GameObject("Main Camera", typeof(Camera), typeof(Animator)).AddComponent<GameCamera>();
+		for (int id = 1; id <= 3; id++) AssetBundleManager.islandAssets[id] = new IslandAsset { islandId = id, islandAssetBundle = "island_" + id };
+		LitJson.JsonData login = LitJson.JsonMapper.ToObject(LoginReply())["_d"];
+		login["vipReward"] = 1;
+		EventCenter.Invoke("LoginSuccess", login);
+
+		EventCenter.Invoke("GameStart");
+		// its own requests, and the post-login queue's: the notice board, the VIP reward, the message check
+		string[] cgis = { "feedback/get/", "bigMap/fish", "bigMap/list", "changeLog/get", "props/reward/", "msgcenter/get/" };
+		Assert.True(EngineHost.RunUntil(() => Array.TrueForAll(cgis, cgi => server.Requests.Exists(r => r.Cgi == cgi))));
+
+		Assert.Equal(GameStatus.Playing, Global.gameStatus);
+		Assert.Equal("1", server.Requests.Find(r => r.Cgi == "feedback/get/").Form["limit"]);
+		Assert.Equal("1001", server.Requests.Find(r => r.Cgi == "feedback/get/").Form["_uid"]);
+	}
+
+	// Plays the game's push server: a websocket on 127.0.0.1 that records what the game sends and sends what the test gives.
+	sealed class PushServer : IDisposable
+	{
+		readonly HttpListener mListener = new HttpListener();
+		public readonly string Url;
+		public readonly List<string> Received = new List<string>();
+		public System.Net.WebSockets.WebSocket Socket;
+
+		public PushServer()
+		{
+			var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			mListener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+			mListener.Start();
+			Url = "ws://127.0.0.1:" + port + "/";
+			System.Threading.Tasks.Task.Run(async () =>
+			{
+				Socket = (await (await mListener.GetContextAsync()).AcceptWebSocketAsync(null)).WebSocket;
+				var buffer = new byte[4096];
+				while (true)
+				{
+					var r = await Socket.ReceiveAsync(new ArraySegment<byte>(buffer), System.Threading.CancellationToken.None);
+					if (r.MessageType == System.Net.WebSockets.WebSocketMessageType.Close) return;
+					lock (Received) Received.Add(Encoding.UTF8.GetString(buffer, 0, r.Count));
+				}
+			});
+		}
+
+		public void Send(string message)
+		{
+			Socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(message)), System.Net.WebSockets.WebSocketMessageType.Text, true, System.Threading.CancellationToken.None).Wait();
+		}
+
+		public void Dispose() { mListener.Close(); }
+	}
+
+	// Frames until the push server's socket has done its part (it runs on the thread pool, not on the frame loop).
+	static bool Until(Func<bool> done)
+	{
+		return EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(2); return done(); }, 2000);
+	}
+
+	[Fact]
+	public void PushServerHearsTheLoginAndItsStealFeedbackAndGiftNewsReachThePlayer()
+	{
+		using (var push = new PushServer())
+		{
+			Global.userData.uid = 1001;
+			Global.userData.mtkey = "mt-77";
+			Global.userData.money = 5000;
+			Global.userData.socketUrl = push.Url;
+			LoginPrefabs();
+			StartServices();
+			SettingsPanel.feedbackNoticeVisible = false;
+			var client = new WebSocketClient();
+			Assert.True(Until(() => { lock (push.Received) return push.Received.Count > 0; }));
+
+			LitJson.JsonData login = LitJson.JsonMapper.ToObject(push.Received[0]);
+			Assert.Equal("login", (string)login["msgType"]);
+			Assert.Equal(1001, (int)login["uid"]);
+			Assert.Equal("mt-77", (string)login["mtkey"]);
+
+			push.Send("{\"msgType\":\"UserSteal\",\"name\":\"Bob\",\"totalMoney\":5000,\"stealMoney\":300}");
+			push.Send("{\"msgType\":\"Feedback\"}");
+			Assert.True(Until(() => SettingsPanel.feedbackNoticeVisible));
+			Assert.Equal(4700, Global.userData.money);
+
+			push.Send("{\"msgType\":\"AddAsset\",\"reason\":\"A gift from the crew\",\"money\":5200,\"diamond\":3}");
+			Assert.True(Until(() => Global.userData.money == 5200));
+			Assert.Equal(3, Global.userData.diamond);
+			Assert.Equal(new[] { "A gift from the crew" }, Tips());
+			client.Disconnect();
+			SettingsPanel.feedbackNoticeVisible = false;
+		}
+	}
+	#endregion
+
+	#region Localisation
+	[Fact]
+	public void TextWithALanguageKeyShowsItsTextInThePlayersLanguage()
+	{
+		GameObject go = Node("Status", null, typeof(Text));
+		go.AddComponent<Language>().key = " Login.prepareLogin ";
+
+		go.SetActive(true);
+
+		Assert.Equal("English", Language.CurrentLanguage);
+		Assert.Equal("Logging in...", go.GetComponent<Text>().text);
+		Assert.Equal(new[] { "Pets help you defend and attack.", "Invite friends to get free spins." }, Language.GetArray("Login.island6_tips"));
+	}
+	#endregion
+
+	#region Native bridges
+	[Fact]
+	public void PushRegistrationReportsTheTokenOnce()
+	{
+		Global.userData.uid = 1001;
+		server.Reply("report/token/", "{\"_d\":{\"ret\":0}}");
+		AndroidNative native = Node("Native", null).AddComponent<AndroidNative>();
+
+		native.OnRegistered("{\"regId\":\"gcm-4711\"}");
+		EngineHost.RunUntil(() => false, 30);
+
+		LoopbackServer.Request report = Assert.Single(server.Requests, r => r.Cgi == "report/token/");
+		Assert.Equal("gcm-4711", report.Form["token"]);
+		Assert.Equal("1001", report.Form["_uid"]);
 	}
 	#endregion
 }

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The big map's jobs as the game runs them: entering and leaving the map, buying a fishing ship, collecting the fish.
+// The big map's jobs as the game runs them: entering and leaving the map, the map guide, buying a fishing ship, collecting the fish, the gold mine.
 [Collection("Engine")]
 public class MapTests : IDisposable
 {
@@ -25,16 +25,15 @@ public class MapTests : IDisposable
 
 	public MapTests()
 	{
-		EngineHost.Reset();
-		EventCenter.RemoveAll();
-		Global.Reset();
+		GameTestHost.Start(server);
 		// a fresh start: no map, asset requests or guide left in the game's statics by an earlier test
 		typeof(MapManager).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		MapModel.maxRotation = 0;
 		MapShipGuide.needInit = true;
+		MapShipGuide.isGuiding = false;
 		ShipLevelUp.isBuying = false;
-		InstallGameHooks();
+		Global.userData.uid = 1001;
 		Global.userData.maxIslandId = 3;
 		Global.islandData.islandId = 2;
 		Global.userData.money = 1000;
@@ -43,27 +42,14 @@ public class MapTests : IDisposable
 
 	public void Dispose()
 	{
-		HTTP.beforeReqeust = null;
-		HTTP.beforeCallback = null;
-		EventCenter.RemoveAll();
-		EngineHost.Reset();
+		// the island list the map's bundles were registered in is the game's own static: later logins read it
+		AssetBundleManager.islandAssets.Clear();
+		AssetBundleManager.scenesAssets.Clear();
+		GameTestHost.Clear();
 		server.Dispose();
 	}
 
 	#region Host
-	// What GameController.Awake does: the game's request and reply hooks, the base URL pointed at the test's server.
-	void InstallGameHooks()
-	{
-		PlayerPrefs.SetString("User.Language", "English");
-		GameObject go = new GameObject("GameController");
-		go.SetActive(false);
-		GameController controller = go.AddComponent<GameController>();
-		HTTP.beforeReqeust = (HTTP.BeforeRequest)Delegate.CreateDelegate(typeof(HTTP.BeforeRequest), controller, "GameHTTPBeforeRequest");
-		HTTP.beforeCallback = (HTTP.BeforeCallback)Delegate.CreateDelegate(typeof(HTTP.BeforeCallback), controller, "GameHTTPBeforeCallback");
-		Global.userData.uid = 1001;
-		Global.CgiBaseUrl = server.BaseUrl;
-	}
-
 	static bool Run(IEnumerator routine)
 	{
 		bool done = false;
@@ -89,10 +75,10 @@ public class MapTests : IDisposable
 		return go;
 	}
 
-	static Transform[] Nodes(GameObject parent, int count)
+	static Transform[] Nodes(GameObject parent, int count, params Type[] components)
 	{
 		var nodes = new Transform[count];
-		for (int i = 0; i < count; i++) nodes[i] = Node("e" + i, parent).transform;
+		for (int i = 0; i < count; i++) nodes[i] = Node("e" + i, parent, components).transform;
 		return nodes;
 	}
 
@@ -171,16 +157,31 @@ public class MapTests : IDisposable
 		friends.SetActive(false);
 		FriendForMap friendForMap = friends.AddComponent<FriendForMap>();
 		foreach (string name in new[] { "oneFriendGO", "twoFriendGO", "threeFriendGO", "jiantou" }) Set(friendForMap, name, Node(name, friends));
+		Node("head", Node("slot", friends.transform.GetChild(0).gameObject));
 		Prefab("Map/FriendForMap", friends);
 		Bundle("assets/map");
 
 		GameObject guide = Node("MapGuide", null);
 		guide.SetActive(false);
 		MapShipGuide mapShipGuide = guide.AddComponent<MapShipGuide>();
-		GameObject mask = Node("Mask", guide, typeof(RectTransform));
+		GameObject mask = Node("Mask", guide, typeof(RectTransform), typeof(CanvasGroup));
 		mask.SetActive(false);
-		Set(mapShipGuide, "mask", mask.AddComponent<GuideMask>());
+		GuideMask guideMask = mask.AddComponent<GuideMask>();
+		guideMask.top = Node("Top", mask, typeof(RectTransform)).GetComponent<RectTransform>();
+		guideMask.bottom = Node("Bottom", mask, typeof(RectTransform)).GetComponent<RectTransform>();
+		guideMask.right = Node("Right", mask, typeof(RectTransform)).GetComponent<RectTransform>();
+		guideMask.left = Node("Left", mask, typeof(RectTransform)).GetComponent<RectTransform>();
+		guideMask.clickArea = Node("ClickArea", mask, typeof(RectTransform)).GetComponent<RectTransform>();
+		guideMask.clickAreaChild = Node("Highlight", mask, typeof(RectTransform), typeof(Image)).GetComponent<RectTransform>();
+		Set(mapShipGuide, "mask", guideMask);
 		Set(mapShipGuide, "Welcome", Node("Welcome", guide));
+		GuideClick finger = Node("Finger", guide).AddComponent<GuideClick>();
+		finger.content = Node("Hand", finger.gameObject, typeof(RectTransform)).transform;
+		Set(mapShipGuide, "clickfinger", finger.gameObject);
+		GameObject seaArea = Node("SeaAreaUIForNewbieGuide", null);
+		seaArea.SetActive(false);
+		Node("Area", seaArea, typeof(RectTransform));
+		Prefab("Map/SeaAreaUIForNewbieGuide", seaArea);
 		Prefab("Guide/MapGuide", guide);
 		Bundle("assets/guide");
 
@@ -260,6 +261,8 @@ public class MapTests : IDisposable
 		Assert.NotNull(shipPosition.GetComponentInChildren<MapGangkou>());
 		Assert.Equal(340, Global.userData.fishCount);
 		Assert.Equal("12", MapManager.Instance.uiMap.GetComponentInChildren<MapFishCount>().text_fishNumPerDay.text);
+		// island 2's friend over the island
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<FriendForMap>().transform.GetChild(0).gameObject.activeSelf));
 	}
 
 	[Fact]
@@ -291,6 +294,28 @@ public class MapTests : IDisposable
 		Assert.Equal(-1, MapManager.Instance.mapModel.CurrentIslandNum);
 		Assert.True(MapManager.Instance.map.mapScene == null);
 		Assert.False(MapManager.Instance.mapModel.canMove);
+	}
+	#endregion
+
+	#region Map guide
+	[Fact]
+	public void APlayerWithoutShipsIsGuidedToTheFirstIslandsHarbour()
+	{
+		server.Reply("bigMap/list", MapList.Replace("\"level\":3", "\"level\":0"));
+		server.Reply("bigMap/fish", "{\"_d\":{\"ret\":0,\"fish\":0,\"collectFish\":12,\"recoverTime\":10,\"indicatorTime\":3600}}");
+
+		EnterMap();
+		Assert.True(EngineHost.RunUntil(() => MapShipGuide.isGuiding && MapManager.Instance.mapshipguide.GetComponentInChildren<GuideClick>().content.gameObject.activeSelf, 3000));
+
+		Assert.True(MapModel.Value_NeedMapShipGuide);
+		Assert.Equal(1, MapManager.Instance.mapModel.CurrentIslandNum);
+		Assert.Equal(MapShipGuideStatus.SeaArea, MapManager.Instance.mapshipguide.CurrentMapShipGuideStatus);
+
+		// the player taps island 2's ship instead (what a raycast hit on it runs): the guide steps aside, the map keeps taking taps
+		MapManager.Instance.mapModel.canMove = true;
+		CoroutineProxy.Start((IEnumerator)typeof(ShipClick).GetMethod("ShowUI", AnyInstance).Invoke(MapManager.Instance.map.shipClick, new object[] { 2, true }));
+		Assert.True(EngineHost.RunUntil(() => MapManager.Instance.mapshipguide.CurrentMapShipGuideStatus == MapShipGuideStatus.Hide, 600));
+		Assert.True(MapShipGuide.canRaycast);
 	}
 	#endregion
 
@@ -389,8 +414,10 @@ public class MapTests : IDisposable
 			UIShipElement element = elements[i].AddComponent<UIShipElement>();
 			Set(element, "ships", Node("ships", elements[i]).transform);
 			Set(element, "shipsElement", Nodes(elements[i], 2));
-			Set(element, "fishingElement", Nodes(elements[i], 2));
-			Set(element, "chooseElement", Nodes(elements[i], 5));
+			Transform[] fishing = Nodes(elements[i], 2);
+			foreach (Transform f in fishing) Node("count", f.gameObject, typeof(Text));
+			Set(element, "fishingElement", fishing);
+			Set(element, "chooseElement", Nodes(elements[i], 5, typeof(Text)));
 		}
 		Set(shipLevelUp, "uiShipelements", elements);
 		Set(shipLevelUp, "button", Node("button", panel));
@@ -431,6 +458,39 @@ public class MapTests : IDisposable
 		Assert.Equal(200, MapManager.Instance.mapModel.GetMoneyForUpgradeShip(2));
 		Assert.Equal(7, MapManager.Instance.collectFishController.fishCollect);
 		Assert.False(ships[1].activeSelf);
+		// the map takes taps again once the panel has closed
+		Assert.True(EngineHost.RunUntil(() => !ShipLevelUp.isBuying, 300));
+	}
+
+	[Fact]
+	public void TooLittleMoneyOpensTheQuickPaymentForTheShipsPrice()
+	{
+		LoadMapData();
+		Global.userData.money = 40;
+		BuildHarbour();
+		ShipLevelUp shipLevelUp = OpenShipPanel();
+
+		shipLevelUp.click();
+		EngineHost.Step();
+
+		Assert.DoesNotContain(server.Requests, r => r.Cgi == "bigMap/buy");
+		Assert.Equal(100, ShortCutManager.quickPayMoeny);
+		Assert.False(ShipLevelUp.isBuying);
+	}
+
+	[Fact]
+	public void AnIslandWithAllItsShipsBuysNothingAndKeepsTakingTaps()
+	{
+		LoadMapData();
+		BuildHarbour();
+		ShipLevelUp shipLevelUp = OpenShipPanel();
+		MapManager.Instance.mapModel.CurrentIslandNum = 1;
+
+		shipLevelUp.click();
+		EngineHost.Step();
+
+		Assert.DoesNotContain(server.Requests, r => r.Cgi == "bigMap/buy");
+		Assert.False(ShipLevelUp.isBuying);
 	}
 
 	[Fact]
@@ -524,6 +584,32 @@ public class MapTests : IDisposable
 
 		Assert.Empty(server.Requests);
 		Assert.False(uiMap.UIAnimation());
+	}
+	#endregion
+
+	#region Gold mine
+	const string MineList = "{\"_d\":{\"ret\":0,\"nowGrade\":1,\"maxGrade\":5,\"sumProduct\":8640,\"maxProduct\":500,\"nextProduct\":100,"
+		+ "\"nextUpMoney\":300,\"getMoney\":20,\"open\":2,\"star\":9,\"totalMoney\":1200}}";
+
+	[Fact]
+	public void GoldMineDataComesFromTheServerAndARefreshCountsNoSpending()
+	{
+		server.Reply("mineShell/list/", MineList);
+		long spent = -1;
+		EventCenter.AddListener("MoneyCost", o => spent = (long)o);
+
+		UIMapGold.InitData();
+		Assert.True(EngineHost.RunUntil(() => MapGoldData.requestSuccess));
+
+		Assert.Equal("mineShell/list/", Assert.Single(server.Requests).Cgi);
+		Assert.Equal(1, UIMapGold.mapGoldData.levelNow);
+		Assert.Equal(300, UIMapGold.mapGoldData.levelupCost);
+		Assert.Equal(1200, Global.userData.money);
+		Assert.Equal(9, Global.userData.__stars);
+		// a new island lists the mine again: nothing was bought
+		EventCenter.Invoke("NewIsland");
+		Assert.True(EngineHost.RunUntil(() => server.Requests.FindAll(r => r.Cgi == "mineShell/list/").Count == 2 && MapGoldData.requestSuccess));
+		Assert.Equal(-1, spent);
 	}
 	#endregion
 }

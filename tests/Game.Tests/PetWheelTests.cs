@@ -1,13 +1,16 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The wheel's spin and the pets' roster and level-up, as the game runs them against the server's replies.
+// The wheel's spins, prizes, energy and cash-king banner, and the pets' roster, carrying, feeding, level-up, skills,
+// entrance and detail page, as the game runs them against the server's replies.
 [Collection("Engine")]
 public class PetWheelTests : IDisposable
 {
@@ -29,31 +32,24 @@ public class PetWheelTests : IDisposable
 
 	public PetWheelTests()
 	{
-		EngineHost.Reset();
-		EventCenter.RemoveAll();
-		Global.Reset();
-		Pet.Reset();
-		// What GameController.Awake does: the game's request and reply hooks, the base URL pointed at the test's server.
-		PlayerPrefs.SetString("User.Language", "English");
-		GameObject go = new GameObject("GameController");
-		go.SetActive(false);
-		GameController controller = go.AddComponent<GameController>();
-		HTTP.beforeReqeust = (HTTP.BeforeRequest)Delegate.CreateDelegate(typeof(HTTP.BeforeRequest), controller, "GameHTTPBeforeRequest");
-		HTTP.beforeCallback = (HTTP.BeforeCallback)Delegate.CreateDelegate(typeof(HTTP.BeforeCallback), controller, "GameHTTPBeforeCallback");
-		new GameObject("MyFriendsMgr").AddComponent<MyFriendsMgr>();
+		GameTestHost.Start(server);
 		Global.userData.uid = 1001;
-		Global.CgiBaseUrl = server.BaseUrl;
+		ClearAssetsAndTips();
 	}
 
 	public void Dispose()
 	{
-		HTTP.beforeReqeust = null;
-		HTTP.beforeCallback = null;
-		Pet.Reset();
-		EventCenter.RemoveAll();
-		EngineHost.Reset();
-		Wheel.playing = false;
+		UISkillSelector.CleanUsing();
+		GameTestHost.Clear();
+		ClearAssetsAndTips();
 		server.Dispose();
+	}
+
+	// no asset requests or queued top tips left in the game's statics between tests
+	static void ClearAssetsAndTips()
+	{
+		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		((Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 	}
 
 	static GameObject Node(string name, Transform parent, params Type[] components)
@@ -66,6 +62,30 @@ public class PetWheelTests : IDisposable
 	static void Field(object target, string name, object value)
 	{
 		target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+	}
+
+	// The build's prefab at a GameAssets path: its asset bundle file, and what the host registers as the prefab.
+	static void Prefab(string path, Action<GameObject> build)
+	{
+		string bundle = Path.Combine(Application.streamingAssetsPath, "AssetBundles", "Android", ("assets/" + Path.GetDirectoryName(path)).ToLower());
+		Directory.CreateDirectory(Path.GetDirectoryName(bundle));
+		File.WriteAllBytes(bundle, new byte[] { 1 });
+		GameObject root = new GameObject(Path.GetFileName(path), typeof(RectTransform));
+		root.SetActive(false);
+		build(root);
+		EngineHost.RegisterAsset(path, root);
+		root.SetActive(true);
+	}
+
+	// A pet's model prefab (Resources "Prefabs/Pet/{id}"): the model's script, its animated body as first child.
+	static void PetModelPrefab<T>(int id) where T : PetModel
+	{
+		GameObject root = new GameObject(id.ToString(), typeof(Animator));
+		root.SetActive(false);
+		Node("Body", root.transform, typeof(Animator), typeof(SphereCollider));
+		root.AddComponent<T>();
+		EngineHost.RegisterAsset("Prefabs/Pet/" + id, root);
+		root.SetActive(true);
 	}
 
 	static string EnergyText(Wheel wheel)
@@ -86,6 +106,10 @@ public class PetWheelTests : IDisposable
 		Node("Rotate", body.transform, typeof(MeshRenderer));
 		wheel.wheelRotate = body.AddComponent<WheelRotate>();
 		wheel.wheelRotate.Canvas = Node("Canvas", body.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+		Transform cashKing = Node("CashKing", Node("Container", wheel.wheelRotate.Canvas.transform).transform).transform;
+		foreach (string attr in new[] { "name", "head" })
+			Node(attr, cashKing, typeof(Text), typeof(UITextManager)).GetComponent<UITextManager>().attr = attr;
+		wheel.cashKingPanel = Node("CashKingPanel", root.transform).transform;
 
 		GameObject effects = Node("Effect", root.transform);
 		WheelEffect effect = wheel.wheelEffect = effects.AddComponent<WheelEffect>();
@@ -100,6 +124,12 @@ public class PetWheelTests : IDisposable
 		effect.tiliEffectTrans = Node("TiliEffect", effects.transform).transform;
 		effect.Coins = new[] { Node("Coins0", effects.transform), Node("Coins1", effects.transform), Node("Coins2", effects.transform) };
 		foreach (GameObject coins in effect.Coins) coins.SetActive(false);
+		Node("Steal", effects.transform).SetActive(false);
+		Node("CashkingChange", effects.transform).SetActive(false);
+		effect.Shield = Node("Shield", effects.transform, typeof(Animator));
+		effect.Shield.SetActive(false);
+		effect.energyEffectPrefab = new GameObject("EnergyEffect");
+		effect.energyEffectPrefab.SetActive(false);
 
 		GameObject panel = Node("EnergyPanel", root.transform);
 		Node("Energy", panel.transform, typeof(MeshRenderer));
@@ -118,6 +148,103 @@ public class PetWheelTests : IDisposable
 	{
 		Pet.LoadDatas();
 		Assert.True(EngineHost.RunUntil(() => !Pet.isLoading && Pet.datas.Count > 0));
+	}
+
+	// A spin the server answers with these fields of its reply's data (rewardId: the 1-based slot).
+	Wheel Spin(string data)
+	{
+		server.Reply("zhuanpan/play/", "{\"_d\":{\"ret\":0,\"data\":{" + data + "}}}");
+		Wheel wheel = BuildWheel();
+		EngineHost.Step();
+		wheel.PlayWheel();
+		return wheel;
+	}
+
+	// The attack screen's pet skill row: the selector and its option button (PetSkill bundle).
+	static void SkillSelectorPrefabs()
+	{
+		Prefab("PetSkill/UI_SkillPet", root =>
+		{
+			root.AddComponent<Button>();
+			Node("icon", root.transform, typeof(RectTransform), typeof(Image));
+			Node("mp", root.transform, typeof(RectTransform), typeof(Image));
+			UISkillPet option = root.AddComponent<UISkillPet>();
+			Field(option, "iconOwn", new Sprite[6]);
+			Field(option, "iconNotOwn", new Sprite[6]);
+		});
+		Prefab("PetSkill/UI_SkillSelector", root =>
+		{
+			root.AddComponent<Popup>().type = PopupType.Fade;
+			UISkillSelector selector = root.AddComponent<UISkillSelector>();
+			foreach (string text in new[] { "left", "petNick", "contentText", "energyText" })
+				Field(selector, text, Node(text, root.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+			foreach (string rect in new[] { "soon", "energyVolume", "petSocket" })
+				Field(selector, rect, Node(rect, root.transform, typeof(RectTransform)).GetComponent<RectTransform>());
+			Field(selector, "icon", Node("icon", root.transform, typeof(RectTransform), typeof(Button)).GetComponent<RectTransform>());
+			GameObject content = Node("content", root.transform, typeof(RectTransform), typeof(Image));
+			Field(selector, "content", content);
+			Transform panel = Node("panel", content.transform, typeof(RectTransform)).transform;
+			foreach (string go in new[] { "energy", "btnUse", "btnFeed" })
+				Field(selector, go, Node(go, panel, typeof(RectTransform)));
+			foreach (string button in new[] { "contentBtn", "btnCloseContent" })
+				Field(selector, button, Node(button, panel, typeof(RectTransform), typeof(Button)).GetComponent<Button>());
+		});
+	}
+
+	// The pet book's detail page (UI_Pet's Container/detail) with the fields its prefab sets, and the feeding effect it plays.
+	static UIPetDetail BuildDetail()
+	{
+		GameObject container = new GameObject("Container", typeof(RectTransform));
+		container.SetActive(false);
+		GameObject go = Node("detail", container.transform, typeof(RectTransform));
+		UIPetDetail detail = go.AddComponent<UIPetDetail>();
+		Node("Information", go.transform, typeof(RectTransform));
+		foreach (string group in new[] { "canvasGroup", "effectMask" })
+			Field(detail, group, Node(group, go.transform, typeof(RectTransform), typeof(CanvasGroup)).GetComponent<CanvasGroup>());
+		foreach (string text in new[] { "titleLevel", "titleName", "energyText", "describe", "txtBtnBottom" })
+			Field(detail, text, Node(text, go.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+		Field(detail, "lvUpConsume", Node("lvUpConsume", Node("cost", go.transform).transform, typeof(RectTransform), typeof(Text), typeof(Outline)).GetComponent<Text>());
+		foreach (string child in new[] { "unknown", "descCommon", "descUnlock", "goEnergy" })
+			Field(detail, child, Node(child, go.transform));
+		foreach (string rect in new[] { "volume", "petEffectPos", "updateInfo" })
+			Field(detail, rect, Node(rect, go.transform, typeof(RectTransform)).GetComponent<RectTransform>());
+		foreach (string button in new[] { "btnFeed", "btnLvUp" })
+			Field(detail, button, Node(button, go.transform, typeof(RectTransform), typeof(Button)).GetComponent<Button>());
+		foreach (string line in new[] { "line1", "line2" })
+		{
+			Transform row = Node(line, go.transform).transform;
+			Field(detail, line, new[] { 0, 1, 2 }.Select(i => Node(line + i, row, typeof(RectTransform), typeof(Text)).GetComponent<Text>()).ToArray());
+		}
+		Field(detail, "shadow", Node("shadow", go.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+		container.SetActive(true);
+
+		GameObject effect = new GameObject("addEnergy");
+		effect.SetActive(false);
+		PetAddEnergyEffect addEnergy = effect.AddComponent<PetAddEnergyEffect>();
+		addEnergy.hit = Node("hit", effect.transform);
+		addEnergy.mask = Node("mask", effect.transform);
+		addEnergy.movings = new[] { 0, 1, 2 }.Select(i => Node("moving" + i, effect.transform).transform).ToArray();
+		EngineHost.RegisterAsset("Prefabs/Pet/Effect/addEnergy", effect);
+		effect.SetActive(true);
+		return detail;
+	}
+
+	// What StartScene loads first: the global canvas and the top tip (TopTip bundle) shown on it.
+	static RectTransform TopTips()
+	{
+		EngineHost.RegisterAsset("Prefabs/Common/GlobalCanvas", new GameObject("GlobalCanvas", typeof(RectTransform)));
+		Prefab("TopTip/TopTip", root =>
+		{
+			TopTip tip = root.AddComponent<TopTip>();
+			tip.panel = Node("Panel", root.transform, typeof(RectTransform)).GetComponent<RectTransform>();
+			tip.mask = Node("Mask", tip.panel, typeof(RectTransform));
+			Node("Text", tip.mask.transform, typeof(RectTransform), typeof(Text));
+		});
+		bool ready = false;
+		IEnumerator Load() { yield return TopTip.Initialize(); ready = true; }
+		CoroutineProxy.Start(Load());
+		Assert.True(EngineHost.RunUntil(() => ready));
+		return CanvasSingleton.GetCanvas();
 	}
 
 	#region Wheel
@@ -158,6 +285,152 @@ public class PetWheelTests : IDisposable
 		Assert.Equal("31/50", EnergyText(wheel));
 		Assert.Equal(10000, Global.userData.money);
 		Assert.DoesNotContain(wheel.wheelEffect.Coins, c => c.activeSelf);
+	}
+
+	[Fact]
+	public void FireSlotHandsTheRepliedTargetOnToTheAttack()
+	{
+		var handedOn = new List<string>();
+		JsonData attack = null;
+		EventCenter.AddListener("AttackInitialize", e => handedOn.Add("AttackInitialize"));
+		EventCenter.AddListener("Attack", e => attack = (JsonData)e);
+		Spin("\"rewardId\":3,\"tili\":30,\"time\":90,\"uid\":2002");
+
+		Assert.True(EngineHost.RunUntil(() => attack != null, 3000));
+		Assert.Equal(new[] { "AttackInitialize" }, handedOn);
+		Assert.Equal(2002, JsonUtils.GetInt(attack, "uid"));
+		Assert.Equal(30, Global.wheelData.energy);
+	}
+
+	[Fact]
+	public void StealSlotHandsTheThreeRepliedIslandsOnToTheSteal()
+	{
+		bool prepared = false;
+		IslandData[] islands = null;
+		EventCenter.AddListener("StealInitialize", e => prepared = true);
+		EventCenter.AddListener("Steal", e => islands = (IslandData[])e);
+		Spin("\"rewardId\":5,\"tili\":30,\"time\":90,\"stealTarget\":[{\"uid\":7,\"name\":\"Ann\"},{\"uid\":8,\"name\":\"Bo\"},{\"uid\":9,\"name\":\"Cy\"}]");
+
+		Assert.True(EngineHost.RunUntil(() => islands != null, 3000));
+		Assert.True(prepared);
+		Assert.Equal(new[] { 7, 8, 9 }, Array.ConvertAll(islands, i => i.uid));
+		Assert.Equal("Cy", islands[2].nick);
+	}
+
+	[Fact]
+	public void SpinsSlotAddsTheRepliedEnergyWithOneBarEffect()
+	{
+		int barEffects = 0;
+		EventCenter.AddListener("TiliEffect", e => barEffects++);
+		Wheel wheel = Spin("\"rewardId\":7,\"tili\":40,\"time\":90");
+
+		Assert.True(EngineHost.RunUntil(() => Global.wheelData.energy == 40, 3000));
+		EngineHost.Step();
+		Assert.Equal("40/50", EnergyText(wheel));
+		Assert.Equal("+10", wheel.wheelEffect.addEnergy.text);
+		Assert.Equal(1, barEffects); // the spin's own; the prize's energy comes "noeffect", after its own effect
+	}
+
+	[Fact]
+	public void ShieldSlotSetsTheRepliedShieldsAndTheSpinEndsWhenTheShieldFlies()
+	{
+		object flown = null;
+		EventCenter.AddListener("ShieldFly", e => flown = e);
+		Wheel wheel = Spin("\"rewardId\":9,\"tili\":30,\"time\":90,\"shield\":2,\"preShield\":1");
+
+		Assert.True(EngineHost.RunUntil(() => wheel.wheelEffect.Shield.activeSelf, 3000));
+		Assert.Equal(2, Global.islandData.shield);
+		Assert.Equal(1, Global.islandData.preShield);
+		Assert.True(Wheel.playing); // until the shield's animation ends (its animation event)
+		wheel.wheelEffect.ShieldRotateFinished();
+		Assert.True(EngineHost.RunUntil(() => flown != null));
+		Assert.False(Wheel.playing);
+	}
+
+	[Fact]
+	public void EnergyIsExchangedWhenTheCountdownEnds()
+	{
+		server.Reply("zhuanpan/exchange", "{\"_d\":{\"ret\":0,\"data\":{\"tili\":32,\"time\":600}}}");
+		Wheel wheel = BuildWheel();
+		Global.wheelData.nextEnergyTime = 3;
+		float start = Time.time;
+		EngineHost.RunUntil(() => Time.time - start > 1.5f);
+		Assert.Empty(server.Requests);
+
+		Assert.True(EngineHost.RunUntil(() => Global.wheelData.energy == 32, 300));
+		Assert.Equal("zhuanpan/exchange", Assert.Single(server.Requests).Cgi);
+		Assert.Equal("32/50", EnergyText(wheel));
+		Assert.InRange(Global.wheelData.nextEnergyTime, 590, 600); // the next countdown runs from the reply's time
+	}
+
+	[Fact]
+	public void SpinAfterThreeSpinsAsksForThePetRewardAndShowsTheNewPet()
+	{
+		server.Reply("zhuanpan/reward/", "{\"_d\":{\"ret\":0,\"tili\":30,\"petId\":4}}");
+		server.Reply("petNew/list/", PetList);
+		new GameObject("Main Camera", typeof(Camera), typeof(Animator), typeof(Shaker)).AddComponent<GameCamera>();
+		Prefab("Wheel/WheelReward", root => { });
+		Prefab("SmallFunction/UI_NewPet", root =>
+		{
+			UINewPet newPet = root.AddComponent<UINewPet>();
+			newPet.popup = root.AddComponent<Popup>();
+			newPet.popup.type = PopupType.Fade;
+			newPet.petName = Node("Name", root.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+			newPet.petSkillInfo = Node("Skill", root.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+		});
+		for (int i = 0; i < 3; i++) Global.wheelData.NotifyUseEnergy();
+		Wheel wheel = BuildWheel();
+		EngineHost.Step();
+
+		wheel.PlayWheel();
+		Assert.True(EngineHost.RunUntil(() => UINewPet.Instance != null && UINewPet.Instance.popup.visible && server.Requests.Count == 2, 3000));
+		Assert.Equal(new[] { "zhuanpan/reward/", "petNew/list/" }, server.Requests.ConvertAll(r => r.Cgi));
+		Assert.True(EngineHost.RunUntil(() => !Wheel.playing && Pet.datas.Count > 0));
+		Assert.Equal(30, Global.wheelData.energy);
+		Assert.True(Global.wheelData.isPetGuided); // a carried pet in the roster: the pet entrance may show
+	}
+
+	[Fact]
+	public void NewCashKingWaitsForThePlayCameraThenShowsOnTheWheel()
+	{
+		Wheel wheel = BuildWheel();
+		Text name = wheel.transform.FindChild("WheelBody/Canvas/Container/CashKing/name").GetComponent<Text>();
+		EngineHost.Step();
+		// a steal's reply named the next cash king while the camera was away
+		Global.wheelData.cashKing = new BasicInfo { name = "Rich", money = 12000, cur_pic = 3 };
+		EventCenter.Invoke("CashKingChange", false);
+		float start = Time.time;
+		EngineHost.RunUntil(() => Time.time - start > 2f);
+		Assert.Equal(string.Empty, name.text ?? string.Empty);
+
+		EventCenter.Invoke("CameraStatus", CameraStatus.Play);
+		Assert.True(EngineHost.RunUntil(() => name.text == "Rich"));
+		Assert.Equal("head/3", wheel.transform.FindChild("WheelBody/Canvas/Container/CashKing/head").GetComponent<Text>().text);
+	}
+
+	[Fact]
+	public void PressWithoutEnergyFlashesTheEnergyRed()
+	{
+		Wheel wheel = BuildWheel();
+		EngineHost.Step();
+		Text energy = wheel.transform.FindChild("EnergyPanel/EnergyMeter/Container/Energy").GetComponent<Text>();
+
+		wheel.EnergyNotEnough(); // what WheelButton calls on a press with no spins left
+		Assert.Equal(new Color32(255, 0, 0, 255), (Color32)energy.color);
+		Assert.True(EngineHost.RunUntil(() => energy.color == Color.white));
+	}
+
+	[Fact]
+	public void ShieldSlotWithAllShieldsUpTurnsIntoTheSpinBack()
+	{
+		Wheel wheel = Spin("\"rewardId\":9,\"tili\":31,\"time\":90,\"shield\":3,\"preShield\":3,\"fullShield\":1");
+		Assert.True(EngineHost.RunUntil(() => wheel.wheelEffect.Shield.activeSelf, 3000));
+		Assert.Equal(31, Global.wheelData.energy);
+		Assert.Equal("30/50", EnergyText(wheel)); // shown once the shield has turned into the spin
+
+		EventCenter.Invoke("WheelShieldToSpin", Utils.Hash("source", "Wheel")); // what UIMain does when its shield bar is full
+		Assert.True(EngineHost.RunUntil(() => wheel.wheelEffect.addEnergy.text == "+1"));
+		Assert.Equal("31/50", EnergyText(wheel));
 	}
 	#endregion
 
@@ -221,6 +494,229 @@ public class PetWheelTests : IDisposable
 		Assert.Single(server.Requests); // nothing asked before the 2 s back-off
 		Assert.True(EngineHost.RunUntil(() => Pet.datas.Count > 0));
 		Assert.Equal(2, server.Requests.Count);
+	}
+
+	[Fact]
+	public void CarryChangesAreSentAndTheRepliedStatusApplied()
+	{
+		server.Reply("petNew/list/", PetList);
+		server.Reply("petNew/status/", "{\"_d\":{\"ret\":0,\"pet\":[{\"id\":4,\"st\":1,\"time\":60},{\"id\":1,\"st\":1,\"time\":60}]}}");
+		LoadPets();
+		// what UIPets.ReplaceCarry does when pet 4 is put on pet 1's socket
+		Pet.datas[4].status = PetStatus.carry;
+		Pet.datas[1].status = PetStatus.rest;
+
+		Pet.RequestStatusChange(); // as UIPet.HidePanel does when the panel closes
+		Assert.True(Pet.isCarring);
+		Assert.True(EngineHost.RunUntil(() => !Pet.isCarring));
+
+		LoopbackServer.Request request = Assert.Single(server.Requests, r => r.Cgi == "petNew/status/");
+		Assert.Equal("4", request.Form["_id"]);
+		Assert.Equal("1", request.Form["_pid"]);
+		Assert.Equal(new[] { 4, 1 }, Pet.carryList); // the server kept pet 1 carried too
+	}
+
+	[Fact]
+	public void RefusedCarryChangeReloadsTheRoster()
+	{
+		server.Reply("petNew/list/", PetList);
+		server.Reply("petNew/status/", "{\"_d\":{\"ret\":3}}");
+		LoadPets();
+		Pet.datas[4].status = PetStatus.carry;
+
+		Pet.RequestStatusChange();
+		Assert.True(EngineHost.RunUntil(() => server.Requests.Count == 3 && !Pet.isLoading && Pet.datas.Count > 0));
+		Assert.Equal("petNew/list/", server.Requests[2].Cgi);
+		Assert.Equal(PetStatus.rest, Pet.datas[4].status);
+		Assert.Equal(new[] { 1 }, Pet.carryList);
+	}
+
+	[Fact]
+	public void FeedingSendsThePetAndFillsItsEnergyOnce()
+	{
+		server.Reply("petNew/list/", PetList);
+		server.Reply("petNew/feed/", "{\"_d\":{\"ret\":0,\"heart\":2,\"lv\":2,\"mp\":10,\"time\":0}}");
+		var changes = new List<Hashtable>();
+		EventCenter.AddListener("PetDataChange", e => changes.Add((Hashtable)e));
+		EventCenter.AddListener("DailyTaskRecord", e => events.Add(((Hashtable)e)["id"]));
+		LoadPets();
+
+		Pet.Feed(4);
+		Assert.True(EngineHost.RunUntil(() => changes.Count > 0));
+		LoopbackServer.Request request = Assert.Single(server.Requests, r => r.Cgi == "petNew/feed/");
+		Assert.Equal("1", request.Form["_feed"]);
+		Assert.Equal("4", request.Form["_id"]);
+		Assert.Equal(4, changes[0]["id"]);
+		Assert.Equal(10, Pet.datas[4].mp);
+		Assert.Equal(2, Global.userData.heart);
+		Assert.Equal(new object[] { "petFeedheart" }, events);
+
+		Pet.Feed(4); // full now: nothing is sent
+		EngineHost.Step();
+		Assert.Single(server.Requests, r => r.Cgi == "petNew/feed/");
+	}
+
+	[Theory]
+	[InlineData(0, 6)]    // its next point is due: one more
+	[InlineData(3600, 5)] // the next point an hour away
+	public void PetEnergyRecoversAPointWhenItsTimeComes(int secondsToNext, int mp)
+	{
+		PetData pet = new PetData(JsonMapper.ToObject("{\"id\":4,\"isType\":1,\"type\":\"steal\",\"lv\":1,\"mp\":5,\"maxMP\":10,\"st\":1,"
+			+ "\"time\":" + secondsToNext + ",\"recoverTime\":720}"));
+		Assert.Equal(mp, pet.mp);
+	}
+
+	[Fact]
+	public void SkillRowOffersToFeedAPetShortOfEnergyAndUsesAReadyPetsSkill()
+	{
+		server.Reply("petNew/list/", "{\"_d\":{\"ret\":0,\"heart\":3,\"fish\":0,\"pMaxLv\":10,\"tnum\":2,\"pet\":["
+			+ "{\"id\":3,\"isType\":1,\"type\":\"shield\",\"lv\":1,\"mp\":10,\"maxMP\":10,\"sp\":3,\"st\":1},"
+			+ "{\"id\":6,\"isType\":1,\"type\":\"fire\",\"lv\":1,\"mp\":1,\"maxMP\":10,\"sp\":5,\"st\":1,\"time\":3600}]}}");
+		PetModelPrefab<Turtle>(3);
+		SkillSelectorPrefabs();
+		LoadPets();
+
+		CoroutineProxy.Start(UISkillSelector.Show(Pet.attackShows.ToArray()));
+		Assert.True(EngineHost.RunUntil(() => UISkillSelector.GetOptionByID(6) != null)); // the row opens: pet 3 is ready
+		UISkillSelector.GetOptionByID(6).GetComponent<Button>().onClick.Invoke();
+		Transform panel = UISkillSelector.GetOptionByID(6).root.FindChild("content/panel");
+		Assert.True(panel.FindChild("btnFeed").gameObject.activeSelf);
+		Assert.Equal("1/10", UnityEngine.Object.FindObjectOfType<UISkillSelector>().transform.FindChild("energyText").GetComponent<Text>().text);
+		panel.FindChild("contentBtn").GetComponent<Button>().onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => server.Requests.Exists(r => r.Cgi == "petNew/feed/")));
+		Assert.Equal("6", server.Requests.Find(r => r.Cgi == "petNew/feed/").Form["_id"]);
+
+		UISkillSelector.GetOptionByID(3).GetComponent<Button>().onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => UISkillSelector.isPlayingEffect));
+		Assert.True(UISkillSelector.isUsingPet);
+		Assert.NotNull(GameObject.Find("3(Clone)")); // the turtle comes out
+		Assert.True(EngineHost.RunUntil(() => !UISkillSelector.isPlayingEffect && GameObject.Find("3(Clone)") == null));
+	}
+
+	[Fact]
+	public void GuideStepBelongsToThePlayerAndEndsWhenThePetIsFed()
+	{
+		server.Reply("petNew/list/", PetList);
+		LoadPets();
+		PetGuide.SetGuideStep(4, (int)PetGuideSign.Carry); // where the octopus steal guide hands on to the pet book
+		Assert.True(PetGuide.isValidStep(4, (int)PetGuideSign.Carry));
+		Global.userData.uid = 1002;
+		Assert.Equal(0, PetGuide.GetGuideStep(4)); // another player on this phone has no step
+
+		Global.userData.uid = 1001;
+		Pet.Feed(4);
+		Assert.Equal(0, PetGuide.GetGuideStep(4));
+	}
+
+	[Fact]
+	public void EntranceShowsOnceTheRosterIsBackWithItsBadges()
+	{
+		server.Reply("petNew/list/", PetList);
+		Global.gameStatus = GameStatus.Playing;
+		Global.mainUIVisible = true;
+		new GameObject("Main Camera", typeof(Camera), typeof(Animator), typeof(Shaker)).AddComponent<GameCamera>();
+		// the pet render cameras (GameController starts them after login) and the seahorse drawn on the button
+		GameObject petCamera = new GameObject("PetCamera", typeof(Camera));
+		petCamera.SetActive(false);
+		Node("GameObject", petCamera.transform);
+		Field(petCamera.AddComponent<PetShow>(), "container", Node("Container", petCamera.transform).transform);
+		EngineHost.RegisterAsset("Prefabs/Pet/PetCamera", petCamera);
+		PetModelPrefab<Starfish>(5);
+		PetCameraController.Init();
+		Prefab("ActCenter/UI_PetEntrance", root =>
+		{
+			Transform container = Node("Container", root.transform, typeof(RectTransform)).transform;
+			Node("Button", container, typeof(RectTransform), typeof(Image), typeof(Button));
+			UIPetEntrance entrance = root.AddComponent<UIPetEntrance>();
+			Field(entrance, "icon", Node("Icon", container, typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>());
+			foreach (string badge in new[] { "newIcon", "up", "notice" })
+				Field(entrance, badge, Node(badge, container, typeof(RectTransform)));
+		});
+
+		LoadPets();
+		Assert.True(EngineHost.RunUntil(() => UIPetEntrance.visible));
+		Transform button = UIPetEntrance.btn;
+		Assert.True(button.gameObject.activeInHierarchy);
+		Assert.NotNull(button.parent.FindChild("Icon").GetComponent<RawImage>().texture);
+		Assert.True(button.parent.FindChild("newIcon").gameObject.activeSelf); // pets 1 and 4 not looked at yet
+		Assert.True(button.parent.FindChild("up").gameObject.activeSelf);      // pet 4's level-up is affordable
+	}
+
+	[Fact]
+	public void DetailPageShowsThePetAndItsFeedButtonFillsTheEnergyBar()
+	{
+		server.Reply("petNew/list/", PetList);
+		server.Reply("petNew/feed/", "{\"_d\":{\"ret\":0,\"heart\":2,\"lv\":2,\"mp\":10,\"time\":0}}");
+		RectTransform canvas = TopTips();
+		LoadPets();
+		UIPetDetail detail = BuildDetail();
+		Text energy = detail.transform.FindChild("energyText").GetComponent<Text>();
+		EngineHost.Step();
+
+		detail.Show(4); // what UIPet.Go2Detail does for a card's click
+		Assert.True(UIPetDetail.isShowing);
+		Assert.Equal("2", detail.transform.FindChild("titleLevel").GetComponent<Text>().text);
+		Assert.Equal("100", detail.transform.FindChild("cost/lvUpConsume").GetComponent<Text>().text);
+		Assert.Equal("5/10", energy.text);
+		Assert.Equal(1, PlayerPrefs.GetInt("PetNew10014")); // no longer "new"
+		EngineHost.RunUntil(() => !Global.locked);
+
+		detail.OnBtnFeedClick();
+		Assert.True(EngineHost.RunUntil(() => PetAddEnergyEffect.isPlaying)); // the reply's hearts fly into the pet
+		Assert.Equal("4", Assert.Single(server.Requests, r => r.Cgi == "petNew/feed/").Form["_id"]);
+		Assert.True(EngineHost.RunUntil(() => energy.text == "10/10" && !PetAddEnergyEffect.isPlaying, 300));
+
+		detail.OnBtnFeedClick(); // full: a tip, no request
+		EngineHost.Step();
+		Assert.Single(server.Requests, r => r.Cgi == "petNew/feed/");
+		Assert.True(canvas.GetComponentInChildren<TopTip>().gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void LockedPetInTheSkillRowShowsHowToUnlockIt()
+	{
+		server.Reply("petNew/list/", PetList); // pet 6 not owned yet
+		SkillSelectorPrefabs();
+		Prefab("PetSkill/UI_PetUnlockTip", root =>
+		{
+			root.AddComponent<Button>(); // the dark background closes the tip
+			Transform box = Node("box", Node("container", root.transform, typeof(RectTransform), typeof(CanvasGroup)).transform).transform;
+			Node("name", box, typeof(RectTransform), typeof(Text));
+			Node("btnGo", box, typeof(RectTransform), typeof(Button));
+			UIPetUnlockTip tip = root.AddComponent<UIPetUnlockTip>();
+			Field(tip, "leTitle", new[] { Node("title", box, typeof(Text), typeof(LayoutElement)).GetComponent<LayoutElement>() });
+			Field(tip, "leContent", new[] { "skill", "unlock" }.Select(n => Node(n, box, typeof(Text), typeof(LayoutElement)).GetComponent<LayoutElement>()).ToArray());
+		});
+		LoadPets();
+		CoroutineProxy.Start(UISkillSelector.Show(Pet.attackShows.ToArray()));
+		Assert.True(EngineHost.RunUntil(() => UISkillSelector.active));
+		UnityEngine.Object.FindObjectOfType<UISkillSelector>().transform.FindChild("icon").GetComponent<Button>().onClick.Invoke(); // no pet ready: the row opens on a tap
+		Assert.True(EngineHost.RunUntil(() => UISkillSelector.GetOptionByID(6) != null));
+
+		UISkillSelector.GetOptionByID(6).GetComponent<Button>().onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIPetUnlockTip>() != null
+			&& UnityEngine.Object.FindObjectOfType<UIPetUnlockTip>().transform.FindChild("container").GetComponent<CanvasGroup>().alpha > 0.99f));
+		Assert.False(UnityEngine.Object.FindObjectOfType<UIPetUnlockTip>().transform.FindChild("container/box/btnGo").gameObject.activeSelf); // the shark has no "Go"
+		Assert.Empty(server.Requests.FindAll(r => r.Cgi != "petNew/list/"));
+	}
+
+	[Fact]
+	public void AbilityIconTapShowsItsDescriptionUnderTheIcon()
+	{
+		var carryEffects = new List<object>();
+		EventCenter.AddListener("PetCarryEffect", e => carryEffects.Add(e));
+		Prefab("Pet/UI_PetPropDesc", root =>
+			Field(root.AddComponent<UIPetPropDesc>(), "_content", Node("Text", root.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>()));
+		GameObject icon = new GameObject("Ability", typeof(RectTransform), typeof(Image), typeof(Button), typeof(UIPetPropBtn));
+		icon.transform.position = new Vector3(3, 4, 0);
+		EngineHost.Step();
+
+		icon.GetComponent<Button>().onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => carryEffects.Count > 0));
+		UIPetPropDesc desc = UnityEngine.Object.FindObjectOfType<UIPetPropDesc>();
+		Assert.True(EngineHost.RunUntil(() => desc.transform.localScale == Vector3.one)); // it pops up
+		Assert.Equal(new object[] { false }, carryEffects); // the carry sockets' effects pause under it
+		Assert.Equal(3f, desc.transform.position.x, 3);
 	}
 	#endregion
 }

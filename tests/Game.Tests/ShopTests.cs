@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -14,52 +15,43 @@ using Xunit;
 public class ShopTests : IDisposable
 {
 	const string Catalogue = "{\"_d\":{\"ret\":0,\"list\":{" +
-		"\"diamond\":[{\"pid\":\"diamond_100\",\"buyType\":2,\"buyNum\":100,\"price\":\"$0.99\"}," +
-		"{\"pid\":\"diamond_500\",\"buyType\":2,\"buyNum\":500,\"price\":\"$4.99\",\"quickDis\":1.1}]," +
+		"\"diamond\":[{\"pid\":\"diamond_100\",\"buyType\":2,\"buyNum\":100,\"price\":\"0.99\"}," +
+		"{\"pid\":\"diamond_500\",\"buyType\":2,\"buyNum\":500,\"price\":\"4.99\",\"dis\":1.2,\"quickDis\":1.1}]," +
+		"\"money\":[{\"pid\":\"money_1\",\"buyType\":0,\"buyNum\":10000,\"price\":\"100\"}," +
+		"{\"pid\":\"money_2\",\"buyType\":0,\"buyNum\":50000,\"price\":\"400\",\"quickDis\":1.2}]," +
+		"\"tili\":[{\"pid\":\"tili_1\",\"buyType\":1,\"buyNum\":200,\"price\":\"200\"}]," +
 		"\"item\":[{\"pid\":\"speaker_5\",\"buyType\":5,\"price\":\"250\",\"buyItem\":{\"speaker\":5}}," +
 		"{\"pid\":\"vip_30\",\"buyType\":5,\"price\":\"300\",\"buyItem\":{\"vip\":30}}]," +
-		"\"other\":[]}}}";
+		"\"other\":[{\"pid\":\"first_pay\",\"buyType\":4,\"price\":\"1.99\",\"buyMoney\":50000,\"buyTili\":100}]}}}";
 
 	readonly LoopbackServer server = new LoopbackServer();
+	internal static GameObject assets;
 
 	public ShopTests()
 	{
-		EngineHost.Reset();
-		EventCenter.RemoveAll();
-		PlayerPrefs.SetString("User.Language", "English");
-		GameObject go = new GameObject("GameController");
-		go.SetActive(false);
-		GameController controller = go.AddComponent<GameController>();
-		HTTP.beforeReqeust = (HTTP.BeforeRequest)Delegate.CreateDelegate(typeof(HTTP.BeforeRequest), controller, "GameHTTPBeforeRequest");
-		HTTP.beforeCallback = (HTTP.BeforeCallback)Delegate.CreateDelegate(typeof(HTTP.BeforeCallback), controller, "GameHTTPBeforeCallback");
-		Global.CgiBaseUrl = server.BaseUrl;
-		Global.userData.uid = 1001;
 		Global.platform = Platform.Oasis;
+		GameTestHost.Start(server);
+		Start();
+	}
 
-		// What StartScene does: the top-tip pool on the global canvas, from the build's prefabs.
-		GameObject canvas = new GameObject("GlobalCanvas", typeof(RectTransform));
-		EngineHost.RegisterAsset("Prefabs/Common/GlobalCanvas", canvas);
-		Prefab("TopTip/TopTip", root =>
-		{
-			TopTip tip = root.AddComponent<TopTip>();
-			tip.panel = new GameObject("Panel", typeof(RectTransform)).GetComponent<RectTransform>();
-			tip.panel.SetParent(root.transform, false);
-			tip.mask = new GameObject("Mask", typeof(RectTransform));
-			tip.mask.transform.SetParent(tip.panel, false);
-			new GameObject("Text", typeof(RectTransform), typeof(Text)).transform.SetParent(tip.mask.transform, false);
-		});
+	// What the game has by the time its shop opens: a player, and StartScene's top-tip pool on the global canvas.
+	internal static void Start()
+	{
+		Popup.Reset();
+		Global.userData.uid = 1001;
 		// a fresh start: no asset requests or queued toasts left in the game's statics by an earlier test
 		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		((Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		bool ready = false;
-		CoroutineProxy.Start(Then(TopTip.Initialize(), () => ready = true));
-		Assert.True(EngineHost.RunUntil(() => ready));
-	}
-
-	static IEnumerator Then(IEnumerator routine, Action done)
-	{
-		yield return routine;
-		done();
+		assets = new GameObject("Assets");
+		assets.SetActive(false);
+		Global.assets.loadingPrefab = Node("Loading", assets);
+		Global.assets.shopAssets = Node("ShopAssets", assets, typeof(ObjectCache)).GetComponent<ObjectCache>();
+		EngineHost.RegisterAsset("Prefabs/Common/GlobalCanvas", new GameObject("GlobalCanvas", typeof(RectTransform)));
+		TopTip tip = Prefab("TopTip/TopTip", typeof(TopTip)).GetComponent<TopTip>();
+		tip.panel = Node("Panel", tip.gameObject).GetComponent<RectTransform>();
+		tip.mask = Node("Mask", tip.panel.gameObject);
+		Node("Text", tip.mask, typeof(Text));
+		Assert.True(Run(TopTip.Initialize()));
 	}
 
 	public void Dispose()
@@ -68,43 +60,68 @@ public class ShopTests : IDisposable
 		typeof(PayController).GetField("payChannel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new PayGoogle());
 		PayController.loadingActive = false;
 		Global.platform = Platform.Oasis;
-		HTTP.beforeReqeust = null;
-		HTTP.beforeCallback = null;
-		EventCenter.RemoveAll();
-		EngineHost.Reset();
+		ForgetTexts();
+		typeof(UIDailyBonus).GetField("mModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		GameTestHost.Clear();
 		server.Dispose();
 	}
 
-	// The build's prefab at a GameAssets path: its asset bundle file, and what the host registers as the prefab.
-	static void Prefab(string path, Action<GameObject> build)
+	internal static bool Run(IEnumerator routine)
+	{
+		bool done = false;
+		CoroutineProxy.Start(Then(routine, () => done = true));
+		return EngineHost.RunUntil(() => done);
+	}
+
+	static IEnumerator Then(IEnumerator routine, Action done)
+	{
+		yield return routine;
+		done();
+	}
+
+	// A node of a prefab or of the scene (RectTransform first, as UI objects have).
+	internal static GameObject Node(string name, GameObject parent, params Type[] components)
+	{
+		GameObject go = new GameObject(name, typeof(RectTransform));
+		if (parent != null) go.transform.SetParent(parent.transform, false);
+		foreach (Type type in components) go.AddComponent(type);
+		return go;
+	}
+
+	internal static Text AddText(GameObject root, string name)
+	{
+		return Node(name, root, typeof(Text)).GetComponent<Text>();
+	}
+
+	// The build's prefab at a GameAssets path: its asset bundle file, and the prefab the host registers, kept out of
+	// the scene as an asset is (its copies get the messages).
+	internal static GameObject Prefab(string path, params Type[] components)
 	{
 		string bundle = Path.Combine(Application.streamingAssetsPath, "AssetBundles", "Android", ("assets/" + Path.GetDirectoryName(path)).ToLower());
 		Directory.CreateDirectory(Path.GetDirectoryName(bundle));
 		File.WriteAllBytes(bundle, new byte[] { 1 });
-		GameObject root = new GameObject(Path.GetFileName(path), typeof(RectTransform));
-		root.SetActive(false);
-		build(root);
+		GameObject root = Node(Path.GetFileName(path), assets, components);
 		EngineHost.RegisterAsset(path, root);
-		root.SetActive(true);
+		return root;
 	}
 
-	static Text AddText(GameObject root, string name)
-	{
-		GameObject go = new GameObject(name, typeof(RectTransform), typeof(Text));
-		go.transform.SetParent(root.transform, false);
-		return go.GetComponent<Text>();
-	}
-
-	static void SetField(object target, string field, object value)
+	internal static void SetField(object target, string field, object value)
 	{
 		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 	}
 
-	static Popup AddPopup(GameObject root)
+	internal static Popup AddPopup(GameObject root)
 	{
-		Popup popup = root.AddComponent<Popup>();
+		Popup popup = root.GetComponent<Popup>() ?? root.AddComponent<Popup>();
 		popup.type = PopupType.Fade;
 		return popup;
+	}
+
+	internal static List<object> Listen(string evt)
+	{
+		var args = new List<object>();
+		EventCenter.AddListener(evt, arg => args.Add(arg));
+		return args;
 	}
 
 	bool Sent(string cgi)
@@ -112,7 +129,7 @@ public class ShopTests : IDisposable
 		return server.Requests.Any(r => r.Cgi == cgi);
 	}
 
-	// What the game does after login (PaymentData.Init), with Google Play answering the product query.
+	// What the game does after login (PaymentData.Init), with Google Play answering the product query in local prices.
 	void LoadCatalogue()
 	{
 		server.Reply("paycenter/get/", "{\"_d\":{\"ret\":0,\"list\":[{\"type\":\"android\"}]}}");
@@ -120,7 +137,7 @@ public class ShopTests : IDisposable
 		PaymentData.Init();
 		Assert.True(EngineHost.RunUntil(() => PaymentData.GetItemList("item").Count > 0));
 		AndroidNative native = new GameObject("Native").AddComponent<AndroidNative>();
-		native.OnProductInfoBack("[{\"sku\":\"diamond_100\",\"price\":\"$0.99\"},{\"sku\":\"diamond_500\",\"price\":\"$4.99\"}]");
+		native.OnProductInfoBack("[{\"sku\":\"diamond_100\",\"price\":\"$0.99\"},{\"sku\":\"diamond_500\",\"price\":\"$4.99\"},{\"sku\":\"first_pay\",\"price\":\"$1.99\"}]");
 		Assert.True(EngineHost.RunUntil(() => PaymentData.IsDataBack()));
 	}
 
@@ -170,13 +187,11 @@ public class ShopTests : IDisposable
 	public void TooFewDiamondsOfferTheSmallestDiamondPackThatCoversTheShortfall()
 	{
 		LoadCatalogue();
-		Prefab("Shop/UIPayVerify", root =>
-		{
-			UIPayVerify verify = root.AddComponent<UIPayVerify>();
-			SetField(verify, "popUp", AddPopup(root));
-			SetField(verify, "count", AddText(root, "Count"));
-			SetField(verify, "price", AddText(root, "Price"));
-		});
+		GameObject root = Prefab("Shop/UIPayVerify", typeof(UIPayVerify));
+		UIPayVerify verify = root.GetComponent<UIPayVerify>();
+		SetField(verify, "popUp", AddPopup(root));
+		SetField(verify, "count", AddText(root, "Count"));
+		SetField(verify, "price", AddText(root, "Price"));
 		Global.userData.diamond = 30;
 		ShopListItem speaker = PaymentData.GetPropItem("speaker");
 
@@ -197,7 +212,6 @@ public class ShopTests : IDisposable
 	{
 		LoadCatalogue();
 		server.Reply("androidPay/order/", "{\"_d\":{\"ret\":0,\"orderId\":\"GPA.1\"}}");
-		PayController.Init();
 		Global.userData.diamond = 30;
 		ShopListItem pack = PaymentData.GetItemList("diamond")[1];
 
@@ -218,7 +232,6 @@ public class ShopTests : IDisposable
 	{
 		LoadCatalogue();
 		server.Reply("androidPay/order/", "{\"_d\":{\"ret\":0,\"orderId\":\"GPA.1\"}}");
-		PayController.Init();
 		Global.userData.diamond = 30;
 		PayController.Pay(PaymentData.GetItemList("diamond")[0], ReportType.Shop);
 		Assert.True(EngineHost.RunUntil(() => Sent("androidPay/order/")));
@@ -263,16 +276,12 @@ public class ShopTests : IDisposable
 	{
 		LoadCatalogue();
 		server.Reply("paycenter/exchange/", "{\"_d\":{\"ret\":0,\"diamond\":700}}");
-		Prefab("VIP/UI_VIP", root =>
-		{
-			UIVIP vip = root.AddComponent<UIVIP>();
-			SetField(vip, "popUp", AddPopup(root));
-			SetField(vip, "timeLeft", AddText(root, "TimeLeft"));
-			SetField(vip, "price", AddText(root, "Price"));
-			GameObject loading = new GameObject("Loading");
-			loading.transform.SetParent(root.transform, false);
-			SetField(vip, "loading", loading);
-		});
+		GameObject root = Prefab("VIP/UI_VIP", typeof(UIVIP));
+		UIVIP vip = root.GetComponent<UIVIP>();
+		SetField(vip, "popUp", AddPopup(root));
+		SetField(vip, "timeLeft", AddText(root, "TimeLeft"));
+		SetField(vip, "price", AddText(root, "Price"));
+		SetField(vip, "loading", Node("Loading", root));
 		Global.userData.diamond = 1000;
 		bool closed = false;
 
@@ -286,6 +295,548 @@ public class ShopTests : IDisposable
 		TradeController.VerifyTradeGoods("vip_30");
 		Assert.True(EngineHost.RunUntil(() => closed));
 		Assert.Equal("vip_30", server.Requests.Single(r => r.Cgi == "paycenter/exchange/").Form["pid"]);
+	}
+	#endregion
+
+	// The shop popup as the build's Shop/UI_Shop prefab holds it, and its row prefab.
+	void ShopPrefabs()
+	{
+		Prefab("Shop/UI_ShopListItem", typeof(UIShopListItem));
+		GameObject root = Prefab("Shop/UI_Shop", typeof(Popup), typeof(UIShop));
+		AddPopup(root);
+		UIShop shop = root.GetComponent<UIShop>();
+		Node("Panel", root);
+		shop.titles = Node("Titles", root, typeof(UIShopTitles)).GetComponent<UIShopTitles>();
+		foreach (string title in new[] { "money", "spin", "food", "wanted", "diamond", "fish" })
+			SetField(shop.titles, title, AddText(Node(title, shop.titles.gameObject), "Text").transform.parent.gameObject);
+		GameObject list = Node("List", root, typeof(ScrollRect), typeof(VirtualList));
+		list.GetComponent<ScrollRect>().content = Node("Content", list, typeof(VerticalLayoutGroup)).GetComponent<RectTransform>();
+		shop.tabGroup = Node("Tabs", root, typeof(TabGroup)).GetComponent<TabGroup>();
+		shop.tabGroup.buttons = Enumerable.Range(0, 4).Select(i => Node("Tab" + i, shop.tabGroup.gameObject, typeof(Button)).GetComponent<Button>()).ToArray();
+		shop.loading = Node("Loading", root);
+		shop.itemDesc = Node("ItemDesc", root).transform;
+		UIShopTemporary temporary = Node("Temporary", root, typeof(UIShopTemporary)).GetComponent<UIShopTemporary>();
+		SetField(temporary, "btnInvite", Node("Invite", temporary.gameObject, typeof(Image)).GetComponent<Image>());
+		SetField(temporary, "icon", Node("Icon", temporary.gameObject, typeof(Image)).GetComponent<Image>());
+		SetField(shop, "tTemp", temporary);
+	}
+
+	#region Opening the shop
+	[Theory]
+	[InlineData(250, 1, 1)]
+	[InlineData(30, 3, 2)]
+	public void TheShopOpensOnTheEnergyTabWhenDiamondsBuyItElseOnTheDiamondTab(int diamonds, int tab, int rows)
+	{
+		LoadCatalogue();
+		ShopPrefabs();
+		server.Reply("report/unity", "{\"_d\":{\"ret\":0}}");
+		Global.userData.diamond = diamonds;
+		var windows = Listen("WindowChange");
+
+		UIShop.Show();
+		Assert.True(EngineHost.RunUntil(() => UIShop.active && Sent("report/unity")));
+		EngineHost.RunUntil(() => false, 15);
+
+		LoopbackServer.Request report = server.Requests.Single(r => r.Cgi == "report/unity");
+		Assert.Equal("openPay", report.Form["type"]);
+		Assert.Equal((tab + 1).ToString(), report.Form["_Tab"]);
+		UIShop shown = UnityEngine.Object.FindObjectOfType<UIShop>();
+		Assert.Equal(tab, shown.tabGroup.selectedIndex);
+		Assert.Equal(rows, shown.GetComponentInChildren<VirtualList>().itemCount);
+		Assert.False(shown.loading.activeSelf);
+		Assert.Equal("UI_Shop(Clone)", ((BackInfo)Assert.Single(windows)).name);
+	}
+
+	[Fact]
+	public void ATabButtonListsThatTabsGoods()
+	{
+		LoadCatalogue();
+		ShopPrefabs();
+		Global.userData.diamond = 30;
+		UIShop.Show(0);
+		Assert.True(EngineHost.RunUntil(() => UIShop.active));
+		UIShop shown = UnityEngine.Object.FindObjectOfType<UIShop>();
+		VirtualList list = shown.GetComponentInChildren<VirtualList>();
+		Assert.True(EngineHost.RunUntil(() => list.itemCount == 2));
+		EngineHost.Step();
+
+		shown.tabGroup.buttons[2].onClick.Invoke();
+		EngineHost.RunUntil(() => false, 5);
+		Assert.Equal(2, shown.tabGroup.selectedIndex);
+		Assert.Equal(2, list.itemCount);
+		shown.tabGroup.buttons[1].onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => list.itemCount == 1));
+	}
+
+	[Fact]
+	public void TheShopDoesNotOpenWhileTheWheelTurns()
+	{
+		ShopPrefabs();
+		Wheel.playing = true;
+		try
+		{
+			UIShop.Show(2);
+			EngineHost.RunUntil(() => false, 10);
+		}
+		finally { Wheel.playing = false; }
+		Assert.False(UIShop.active);
+		Assert.Empty(server.Requests);
+	}
+	#endregion
+
+	#region Delivery of a purchase
+	// What the billing SDK reports for a finished Google purchase (a test's own call: the stand-in never reports one).
+	void GoogleReports(string sku)
+	{
+		UnityEngine.Object.FindObjectOfType<AndroidNative>().OnTransactionComplete("{\"sku\":\"" + sku + "\",\"originalJson\":\"{}\",\"signature\":\"sig\"}");
+	}
+
+	[Fact]
+	public void ADeliveredPurchaseCreditsTheDiscountedDiamondsAndCountsForTheDailyTask()
+	{
+		LoadCatalogue();
+		server.Reply("androidPay/order/", "{\"_d\":{\"ret\":0,\"orderId\":\"GPA.1\"}}");
+		server.Reply("androidPay/delivery/", "{\"_d\":{\"ret\":0}}");
+		Global.userData.diamond = 30;
+		var records = Listen("DailyTaskRecord");
+		PayController.Pay(PaymentData.GetItemList("diamond")[1], ReportType.Shop);
+		Assert.True(EngineHost.RunUntil(() => Sent("androidPay/order/")));
+		EngineHost.RunUntil(() => false, 10);
+
+		GoogleReports("diamond_500");
+		Assert.True(EngineHost.RunUntil(() => Global.userData.diamond != 30));
+
+		LoopbackServer.Request delivery = server.Requests.Single(r => r.Cgi == "androidPay/delivery/");
+		Assert.Equal("{}", delivery.Form["receipt"]);
+		Assert.Equal("sig", delivery.Form["signature"]);
+		Assert.Equal(30 + 600, Global.userData.diamond);
+		Assert.Equal("had_pay", ((Hashtable)Assert.Single(records))["id"]);
+		Assert.False(PayController.loadingActive);
+	}
+
+	[Fact]
+	public void DeliveryRepliesWithoutAnAnswerFailThePurchaseAfterFiveTries()
+	{
+		LoadCatalogue();
+		server.Reply("androidPay/order/", "{\"_d\":{\"ret\":0,\"orderId\":\"GPA.1\"}}");
+		server.Reply("androidPay/delivery/", "{\"_d\":{}}");
+		Global.userData.diamond = 30;
+		PayController.Pay(PaymentData.GetItemList("diamond")[0], ReportType.Shop);
+		Assert.True(EngineHost.RunUntil(() => Sent("androidPay/order/")));
+		EngineHost.RunUntil(() => false, 10);
+
+		Texts("UI.shop.payFail");
+		GoogleReports("diamond_100");
+		Assert.True(EngineHost.RunUntil(() => !PayController.loadingActive, 400));
+
+		Assert.Equal(5, server.Requests.Count(r => r.Cgi == "androidPay/delivery/"));
+		Assert.Equal(30, Global.userData.diamond);
+		Assert.Contains(Language.GetText("UI.shop.payFail"), ShownTips());
+	}
+
+	[Fact]
+	public void ACancelledPurchaseLeavesNoPackOrTradeForALaterRestoredPurchase()
+	{
+		LoadCatalogue();
+		server.Reply("androidPay/order/", "{\"_d\":{\"ret\":0,\"orderId\":\"GPA.1\"}}");
+		server.Reply("androidPay/delivery/", "{\"_d\":{\"ret\":0,\"diamond\":130}}");
+		Global.userData.diamond = 30;
+		Global.gameStatus = GameStatus.Playing;
+		PayController.Pay(PaymentData.GetItemList("diamond")[1], ReportType.Quick, "speaker_5");
+		Assert.True(EngineHost.RunUntil(() => Sent("androidPay/order/")));
+		EngineHost.RunUntil(() => false, 10);
+		UnityEngine.Object.FindObjectOfType<AndroidNative>().OnTransactionCanceled("{}");
+
+		GoogleReports("diamond_100");
+		Assert.True(EngineHost.RunUntil(() => Global.userData.diamond != 30));
+		EngineHost.RunUntil(() => false, 30);
+
+		Assert.Equal(130, Global.userData.diamond);
+		Assert.False(Sent("paycenter/exchange/"));
+	}
+
+	// The texts the build's language file holds for these keys (the tree's Resources ship only the login screens' texts).
+	static readonly List<string> addedTexts = new List<string>();
+	static Dictionary<string, string> LanguageTexts
+	{
+		get { return (Dictionary<string, string>)typeof(Language).GetField("dictionary", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
+	}
+
+	internal static void Texts(params string[] keys)
+	{
+		foreach (string key in keys)
+			if (LanguageTexts.TryAdd(key, key)) addedTexts.Add(key);
+	}
+
+	internal static void ForgetTexts()
+	{
+		foreach (string key in addedTexts) LanguageTexts.Remove(key);
+		addedTexts.Clear();
+	}
+
+	internal static List<string> ShownTips()
+	{
+		return UnityEngine.Object.FindObjectsOfType<TopTip>().Select(t => t.GetComponentInChildren<Text>().text).ToList();
+	}
+	#endregion
+
+	#region First pay
+	[Fact]
+	public void TheFirstPayOfferShowsItsPackAndBuysItWithTheOffersSource()
+	{
+		LoadCatalogue();
+		server.Reply("report/unity", "{\"_d\":{\"ret\":0}}");
+		server.Reply("androidPay/order/", "{\"_d\":{\"ret\":-1}}");
+		GameObject root = Prefab("FirstPay/UI_FirstPay", typeof(Popup), typeof(UIFirstPay));
+		AddPopup(root);
+		UIFirstPay offer = root.GetComponent<UIFirstPay>();
+		foreach (string field in new[] { "buttonPrice", "moneyNum", "tiliNum", "itemNum", "detail" }) SetField(offer, field, AddText(root, field));
+		SetField(offer, "itemImg", Node("Item", root, typeof(Image)).GetComponent<Image>());
+		SetField(offer, "itemSp", new Sprite[3]);
+		SetField(offer, "itemName", Enumerable.Range(0, 3).Select(i => AddText(root, "Name" + i)).ToArray());
+		SetField(offer, "timeUnit", Enumerable.Range(0, 6).Select(i => AddText(root, "Time" + i)).ToArray());
+		offer.updatePayIcon = Node("PayIcon", root, typeof(Image), typeof(UpdatePayIcon)).GetComponent<UpdatePayIcon>();
+		offer.updatePayIcon.currentIcon = offer.updatePayIcon.GetComponent<Image>();
+		offer.loading = Node("Loading", root);
+		Global.islandData.islandId = 2;
+		Global.islandData.buildings = new[] { 5, 5, 5, 5 };
+		FirstPayModel.canShow = true;
+		Assert.True(UIFirstPay.model.needShow);
+
+		UIFirstPay.source = "firstPay_click";
+		Assert.True(Run(UIFirstPay.Show(Utils.Hash("hasOpen", true))));
+		UIFirstPay shown = UnityEngine.Object.FindObjectOfType<UIFirstPay>();
+		Assert.True(EngineHost.RunUntil(() => shown.transform.FindChild("buttonPrice").GetComponent<Text>().text == "$1.99"));
+		Assert.Equal(Utils.FormatNum(50000), shown.transform.FindChild("moneyNum").GetComponent<Text>().text);
+		shown.BuyDelegate();
+		Assert.True(EngineHost.RunUntil(() => !PayController.loadingActive));
+
+		Assert.Equal("firstPay_click", server.Requests.Single(r => r.Cgi == "report/unity").Form["subType"]);
+		LoopbackServer.Request order = server.Requests.Single(r => r.Cgi == "androidPay/order/");
+		Assert.Equal("first_pay", order.Form["pid"]);
+		Assert.Equal("firstPay_click", order.Form["src"]);
+	}
+	#endregion
+
+	#region Quick payment
+	[Fact]
+	public void QuickPaymentOffersTheMoneyPackThatCoversTheShortfallAndTheNextOne()
+	{
+		LoadCatalogue();
+		server.Reply("report/unity", "{\"_d\":{\"ret\":0}}");
+		GameObject root = Prefab("Shop/UI_QuickPayment", typeof(Popup), typeof(UIQuickPayment));
+		AddPopup(root);
+		UIQuickPayment quick = root.GetComponent<UIQuickPayment>();
+		quick.mDiamondNum = AddText(root, "Diamonds");
+		quick.diamondObj = Node("Diamond", root);
+		quick.loading = Node("Loading", root);
+		quick.vipHiddenObjs = new GameObject[0];
+		quick.updatePayIcon = Node("PayIcon", root, typeof(Image), typeof(UpdatePayIcon)).GetComponent<UpdatePayIcon>();
+		quick.updatePayIcon.currentIcon = quick.updatePayIcon.GetComponent<Image>();
+		foreach (string attr in new[] { "num_1", "price_1", "DiscountNew_2", "price_2", "vip_price" })
+			Node(attr, root, typeof(Text), typeof(UITextManager)).GetComponent<UITextManager>().attr = attr;
+		Global.userData.money = 1000;
+		ShortCutManager.quickPayMoeny = 9000;
+
+		ShortCutManager.Show(ShopType.Money);
+		Assert.True(EngineHost.RunUntil(() => Sent("report/unity") && UnityEngine.Object.FindObjectOfType<UIQuickPayment>() != null));
+		Transform shown = UnityEngine.Object.FindObjectOfType<UIQuickPayment>().transform;
+		Assert.True(EngineHost.RunUntil(() => shown.FindChild("price_1").GetComponent<Text>().text == "100"));
+
+		Assert.Equal(Utils.FormatNum(10000), shown.FindChild("num_1").GetComponent<Text>().text);
+		Assert.Equal(Utils.FormatNum(60000), shown.FindChild("DiscountNew_2").GetComponent<Text>().text);
+		Assert.Equal("400", shown.FindChild("price_2").GetComponent<Text>().text);
+		Assert.Equal("300", shown.FindChild("vip_price").GetComponent<Text>().text);
+		LoopbackServer.Request report = server.Requests.Single(r => r.Cgi == "report/unity");
+		Assert.Equal("openQuickPay", report.Form["type"]);
+		Assert.Equal("build", report.Form["subType"]);
+	}
+	#endregion
+
+	#region Daily tasks
+	const string Tasks = "{\"_d\":{\"ret\":0,\"data\":[{\"class\":0,\"id\":\"steal\",\"max\":2,\"done\":1,\"reward\":{\"money\":500}}," +
+		"{\"class\":1,\"id\":\"attack\",\"max\":2,\"done\":0,\"reward\":{\"tili\":5}}]}}";
+
+	static UIDailyTaskItem TaskItem()
+	{
+		GameObject go = Node("TaskItem", null);
+		go.SetActive(false);
+		UIDailyTaskItem item = go.AddComponent<UIDailyTaskItem>();
+		SetField(item, "schedule", Node("Schedule", go).GetComponent<RectTransform>());
+		SetField(item, "icon", Node("Icon", go, typeof(Image)).GetComponent<Image>());
+		foreach (string field in new[] { "desc", "proportion", "reward" }) SetField(item, field, AddText(go, field));
+		GameObject btn = Node("Button", go, typeof(Image));
+		AddText(btn, "Label");
+		SetField(item, "btn", btn);
+		SetField(item, "done", Node("Done", go));
+		go.SetActive(true);
+		return item;
+	}
+
+	[Fact]
+	public void ARecordedTaskBecomesClaimableAndItsClaimSendsTheReward()
+	{
+		server.Reply("task/list/", Tasks);
+		server.Reply("task/reward/", "{\"_d\":{\"ret\":0,\"data\":{\"money\":1500}}}");
+		Global.userData.money = 1000;
+		DailyTaskModule.LoadDatas();
+		Assert.True(EngineHost.RunUntil(() => !DailyTaskModule.isLoading && DailyTaskModule.datas.Count == 2));
+		var updates = Listen("ActivitiesUpdate");
+
+		EventCenter.Invoke("DailyTaskRecord", Utils.Hash("id", "steal", "record", 1));
+		DailyTaskData steal = DailyTaskModule.datas[0];
+		Assert.True(steal.canClaim);
+		Assert.True((bool)((Hashtable)Assert.Single(updates))["notice"]);
+		DailyTaskModule.Sort();
+		Assert.Same(steal, DailyTaskModule.datas[0]);
+
+		Texts("UI.DailyTask.claim", "UI.DailyTask.btnGo");
+		UIDailyTaskItem item = TaskItem();
+		item.Init(steal);
+		Assert.Equal("2/2", item.transform.FindChild("proportion").GetComponent<Text>().text);
+		Assert.Equal("X500", item.transform.FindChild("reward").GetComponent<Text>().text);
+		Assert.Equal(Language.GetText("UI.DailyTask.claim"), item.transform.FindChild("Button/Label").GetComponent<Text>().text);
+		item.OnBtnClick();
+		Assert.True(EngineHost.RunUntil(() => steal.hasReward));
+
+		Assert.Equal("steal", server.Requests.Single(r => r.Cgi == "task/reward/").Form["id"]);
+		Assert.Equal(1500, Global.userData.money);
+		Assert.True(item.transform.FindChild("Done").gameObject.activeSelf);
+		Assert.False(item.transform.FindChild("Button").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ARecordForAnUnfinishedTaskOnlyAddsProgress()
+	{
+		server.Reply("task/list/", Tasks);
+		DailyTaskModule.LoadDatas();
+		Assert.True(EngineHost.RunUntil(() => !DailyTaskModule.isLoading && DailyTaskModule.datas.Count == 2));
+		var updates = Listen("ActivitiesUpdate");
+
+		EventCenter.Invoke("DailyTaskRecord", Utils.Hash("id", "attack", "record", 1));
+		EventCenter.Invoke("DailyTaskRecord", Utils.Hash("id", "unknown", "record", 1));
+
+		Assert.Equal(1, DailyTaskModule.datas[1].cur);
+		Assert.False(DailyTaskModule.datas[1].canClaim);
+		Assert.Empty(updates);
+	}
+	#endregion
+
+	#region Daily bonus
+	[Fact]
+	public void TheDailyBonusShowsTheDaysAndTodaysClaimSendsTheReward()
+	{
+		server.Reply("dailybonus/get/", "{\"_d\":{\"ret\":0,\"data\":{\"count\":1,\"isReward\":0,\"rewardList\":[" +
+			"{\"money\":{\"num\":1000,\"img\":\"money\"}},{\"fish\":{\"num\":2,\"img\":\"fish\"}},{\"tili\":{\"num\":5,\"img\":\"tili\"}}]}}}");
+		server.Reply("dailybonus/reward", "{\"_d\":{\"ret\":0,\"fish\":7}}");
+		GameObject item = Node("Item", assets, typeof(UIDailyBonusItem));
+		UIDailyBonusItem day = item.GetComponent<UIDailyBonusItem>();
+		day.icon = Node("Icon", item, typeof(Image)).GetComponent<Image>();
+		day.dayIndex = AddText(item, "Day");
+		day.num = AddText(item, "Num");
+		day.numText = AddText(item, "NumText");
+		day.hook = Node("Hook", item);
+		day.claim = Node("Claim", item, typeof(Button)).GetComponent<Button>();
+		SetField(day, "bg", Node("Bg", item, typeof(Image)).GetComponent<Image>());
+		GameObject root = Prefab("DailyBonus/UI_DailyBonus", typeof(Popup), typeof(UIDailyBonus));
+		UIDailyBonus bonus = root.GetComponent<UIDailyBonus>();
+		bonus.popup = AddPopup(root);
+		bonus.itemPrefab = item;
+		foreach (string field in new[] { "_connectFB", "_doubleTips", "effect", "loading" }) SetField(bonus, field, Node(field, root));
+		bonus.list = Node("List", root).transform;
+		bonus.fbButton = Node("FB", root, typeof(Button)).GetComponent<Button>();
+		bonus.weixinButton = Node("WeiXin", root, typeof(Button)).GetComponent<Button>();
+		bonus.qqButton = Node("QQ", root, typeof(Button)).GetComponent<Button>();
+		bonus.spine = Node("Spine", root, typeof(Spine.Unity.SkeletonGraphic)).GetComponent<Spine.Unity.SkeletonGraphic>();
+		bonus.desc = Node("Desc", root);
+		AddText(bonus.desc, "Text");
+		Texts("UI.shop.desc.fish", "UI.shop.desc.heart");
+		var windows = Listen("CloseWindow");
+
+		Assert.True(Run(UIDailyBonus.Show()));
+		Transform list = UnityEngine.Object.FindObjectOfType<UIDailyBonus>().list;
+		Assert.True(EngineHost.RunUntil(() => list.childCount == 3));
+		UIDailyBonusItem today = list.GetChild(1).GetComponent<UIDailyBonusItem>();
+		Assert.True(list.GetChild(0).GetComponent<UIDailyBonusItem>().hook.activeSelf);
+		Assert.True(today.claim.gameObject.activeSelf);
+		Assert.False(list.GetChild(2).GetComponent<UIDailyBonusItem>().claim.gameObject.activeSelf);
+		today.ShowDesc();
+		Assert.Equal(Language.GetText("UI.shop.desc.fish"), list.parent.FindChild("Desc/Text").GetComponent<Text>().text);
+
+		today.claim.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => UIDailyBonus.model.rewarded));
+
+		Assert.True(Sent("dailybonus/reward"));
+		Assert.Equal(7, Global.userData.fishCount);
+		Assert.Single(windows);
+		Assert.False(UIDailyBonus.model.canReward);
+	}
+	#endregion
+
+	#region Activities
+	[Fact]
+	public void TheActivityListIsAskedUntilTheServerAnswersAndStartsEachActivitysData()
+	{
+		server.Reply("action/get/", "{\"_d\":{\"ret\":-1}}");
+		server.Reply("task/list/", Tasks);
+		bool done = false;
+		CoroutineProxy.Start(Then(ActivityModule.LoadDatas(), () => done = true));
+		Assert.True(EngineHost.RunUntil(() => server.Requests.Count == 1));
+		server.Reply("action/get/", "{\"_d\":{\"ret\":0,\"ACT_LIST\":[{\"id\":\"dailyTask\",\"redStatus\":0},{\"id\":\"loginReward\",\"redStatus\":1}]," +
+			"\"EXT_LIST\":[{\"id\":\"dungeon\",\"open\":3,\"flick\":1}]}}");
+		Assert.True(EngineHost.RunUntil(() => done));
+		Assert.True(EngineHost.RunUntil(() => DailyTaskModule.datas.Count == 2));
+
+		Assert.Equal(2, server.Requests.Count(r => r.Cgi == "action/get/"));
+		Assert.True(ActivityModule.mInstance.actDatas["loginReward"].notice);
+		EventCenter.Invoke("ActivitiesUpdate", Utils.Hash("id", "dailyTask", "notice", true, "done", true));
+		Assert.True(ActivityModule.mInstance.actDatas["dailyTask"].notice);
+		Assert.True(ActivityModule.mInstance.actDatas["dailyTask"].isDone);
+		Global.islandData.islandId = 3;
+		EventCenter.Invoke("NewIsland");
+		Assert.True(ActivityModule.mInstance.extDatas["dungeon"].notice);
+	}
+
+	static GameObject ActButtonNodes(GameObject go)
+	{
+		AddText(go, "time");
+		AddText(go, "content");
+		Node("Icon", Node("Button", go, typeof(Button)), typeof(Image));
+		Node("redPoint", go);
+		Node("bg", go);
+		return go;
+	}
+
+	[Fact]
+	public void TheActivityBarHasAButtonPerActivityWhoseRedDotFollowsTheUpdates()
+	{
+		server.Reply("action/get/", "{\"_d\":{\"ret\":0,\"ACT_LIST\":[{\"id\":\"vip\",\"redStatus\":0},{\"id\":\"loginReward\",\"redStatus\":1,\"dis\":\"20\"}]," +
+			"\"EXT_LIST\":[{\"id\":\"dungeon\",\"open\":3}]}}");
+		GameObject root = Prefab("ActCenter/ActivityCenter", typeof(Canvas), typeof(ActivityCenter));
+		ActivityCenter center = root.GetComponent<ActivityCenter>();
+		center.container = Node("Container", root).transform;
+		SetField(center, "actList", Node("ActList", root).transform);
+		SetField(center, "extList", Node("ExtList", root).transform);
+		SetField(center, "canvas", root.GetComponent<Canvas>());
+		SetField(center, "particle", Node("Particle", root));
+		GameObject spread = ActButtonNodes(Node("Spread", center.container.gameObject, typeof(ActiveSpread)));
+		GameObject spreadList = Node("List", spread);
+		Node("Content", spreadList);
+		SetField(spread.GetComponent<ActiveSpread>(), "actList", spreadList.GetComponent<RectTransform>());
+		SetField(center, "spread", spread.GetComponent<ActiveSpread>());
+		Prefab("ActCenter/ActivityAssets", typeof(ObjectCache));
+		ActButtonNodes(Prefab("ActCenter/ActButton"));
+
+		Assert.True(Run(ActivityCenter.Initialize()));
+		Assert.True(Run(ActivityCenter.InitData()));
+		EngineHost.Step();
+		Transform actList = ActivityCenter.mInstance.transform.FindChild("ActList");
+
+		Transform login = actList.Cast<Transform>().Single(t => ((ActData)typeof(ActBtnBase).GetField("_data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(t.GetComponent<ActButton>())).id == "loginReward");
+		Assert.Equal(2, actList.childCount);
+		Assert.Equal(1, ActivityCenter.mInstance.transform.FindChild("ExtList").childCount);
+		Assert.True(login.FindChild("redPoint").gameObject.activeSelf);
+		Assert.Equal("+20%", login.FindChild("content").GetComponent<Text>().text);
+		EventCenter.Invoke("ActivitiesUpdate", Utils.Hash("id", "loginReward", "notice", false));
+		EventCenter.Invoke("ActivitiesUpdate", Utils.Hash("id", "vip", "done", true));
+		EngineHost.RunUntil(() => false, 3);
+
+		Assert.False(login.FindChild("redPoint").gameObject.activeSelf);
+		Assert.Equal(1, actList.childCount);
+	}
+	#endregion
+
+	#region Gift code
+	GameObject GiftCodePanel()
+	{
+		GameObject root = Prefab("Settings/BonusExchangePanel", typeof(Popup), typeof(BonusExchangePanel));
+		BonusExchangePanel panel = root.GetComponent<BonusExchangePanel>();
+		panel.popup = AddPopup(root);
+		panel.inputField = Node("Input", root, typeof(InputField)).GetComponent<InputField>();
+		panel.exchangButton = Node("Exchange", root, typeof(Button)).GetComponent<Button>();
+		panel.fanPageButton = Node("FanPage", root, typeof(Button)).GetComponent<Button>();
+		panel.closeButton = Node("Close", root, typeof(Button)).GetComponent<Button>();
+		Assert.True(Run(BonusExchangePanel.Show()));
+		return UnityEngine.Object.FindObjectOfType<BonusExchangePanel>().gameObject;
+	}
+
+	[Fact]
+	public void AGiftCodeIsExchangedForItsRewardAndThePanelCloses()
+	{
+		server.Reply("code/reward/", "{\"_d\":{\"ret\":0,\"rewardDesc\":\"5 diamonds\",\"diamond\":35}}");
+		Global.userData.diamond = 30;
+		BonusExchangePanel panel = GiftCodePanel().GetComponent<BonusExchangePanel>();
+
+		panel.inputField.text = "GIFT2016";
+		panel.exchangButton.onClick.Invoke();
+		Assert.False(panel.exchangButton.interactable);
+		Assert.True(EngineHost.RunUntil(() => panel.exchangButton.interactable));
+
+		Assert.Equal("GIFT2016", server.Requests.Single(r => r.Cgi == "code/reward/").Form["code"]);
+		Assert.Contains("5 diamonds", ShownTips());
+		Assert.Equal(35, Global.userData.diamond);
+		Assert.True(EngineHost.RunUntil(() => !panel.popup.visible));
+	}
+
+	[Theory]
+	[InlineData(1, "BonusExchange.exchanged")]
+	[InlineData(-1, "BonusExchange.invalidCode")]
+	[InlineData(-2, "BonusExchange.errorTime")]
+	[InlineData(-4, "BonusExchange.exchangedFull")]
+	public void ARefusedGiftCodeSaysWhyAndKeepsThePanelOpen(int ret, string text)
+	{
+		server.Reply("code/reward/", "{\"_d\":{\"ret\":" + ret + "}}");
+		Texts(text);
+		BonusExchangePanel panel = GiftCodePanel().GetComponent<BonusExchangePanel>();
+
+		panel.inputField.text = "USED";
+		panel.exchangButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => panel.exchangButton.interactable));
+
+		Assert.Contains(Language.GetText(text), ShownTips());
+		Assert.Equal(string.Empty, panel.inputField.text);
+		Assert.True(panel.popup.visible);
+	}
+
+	[Fact]
+	public void AnEmptyGiftCodeIsNotSent()
+	{
+		BonusExchangePanel panel = GiftCodePanel().GetComponent<BonusExchangePanel>();
+		panel.exchangButton.onClick.Invoke();
+		EngineHost.RunUntil(() => false, 5);
+		Assert.Empty(server.Requests);
+	}
+	#endregion
+
+	#region Cash king
+	[Fact]
+	public void TheCashKingPanelShowsTheKingsNameAndMoneyAndHidesOnSelect()
+	{
+		GameObject go = Node("CashKing", null);
+		go.SetActive(false);
+		CashKingPanel panel = go.AddComponent<CashKingPanel>();
+		panel.canvasGroup = go.AddComponent<CanvasGroup>();
+		AddPopup(Node("Popup", go));
+		panel.headContainer = Node("HeadContainer", go).transform;
+		panel.head = Node("Head", panel.headContainer.gameObject, typeof(Image)).GetComponent<Image>();
+		panel.border = Node("Border", go, typeof(Image)).GetComponent<Image>();
+		panel.crown = Node("Crown", go, typeof(Image)).GetComponent<Image>();
+		panel.nick = AddText(go, "Nick");
+		panel.money = AddText(go, "Money");
+		go.SetActive(true);
+		Assert.False(go.activeSelf);
+		Global.wheelData.cashKing = new BasicInfo { name = "Ann", money = 1234567 };
+
+		panel.OnSteal();
+		panel.Show();
+		EngineHost.Step();
+
+		Assert.True(go.activeSelf);
+		Assert.Equal("Ann", panel.nick.text);
+		Assert.Equal(Utils.FormatNum(1234567), panel.money.text);
+		Assert.True(go.GetComponentInChildren<Popup>().visible);
+		panel.OnSelect();
+		Assert.True(EngineHost.RunUntil(() => !go.activeSelf));
 	}
 	#endregion
 }

@@ -52,7 +52,7 @@ public static class GuideServer
             localData["money"] = 50000;
             localData["tili"] = 8;
             localData["star"] = 0;
-            localData["shild"] = 0;
+            localData["shield"] = 0;
             localData["guide"] = 1;
             int random = 0;
             if (!string.IsNullOrEmpty(initBuildings))
@@ -305,7 +305,7 @@ public static class GuideServer
         money -= spentMoney;
         Global.userData.money = money;
         localData["money"] = money;
-        localData["energy"] = 0;
+        localData["tili"] = 0;
         EventCenter.Invoke("AddEnergy", Utils.Hash("energy", 0));
 
         if(guide <= GuideStep.Steal)

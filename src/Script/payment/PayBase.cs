@@ -91,6 +91,8 @@ public abstract class PayBase
             }
             yield break;
         }
+        Clean();
+        PayController.OnPayFail();
     }
 
     protected abstract bool IsRechargeSucc(JsonData json);

@@ -53,6 +53,14 @@ public static class PayController
         }
 
         EventCenter.AddListener("PaymentDelivery", payChannel.OnDelivery);
+        EventCenter.AddListener("TransactionCanceled", OnPayCancel);
+        EventCenter.AddListener("TransactionFailed", OnPayCancel);
+    }
+
+    private static void OnPayCancel(object obj)
+    {
+        payChannel.Clean();
+        tradePID = null;
     }
 
     public static void Pay(ShopListItem item, string reportType, string autoTrade = null)

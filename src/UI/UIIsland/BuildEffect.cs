@@ -37,7 +37,10 @@ public class BuildEffect : MonoBehaviour
 		while(Global.isPopup || Global.camera.focusing)
 		{
 			if (Global.islandData.isCompleted)
+			{
+				Destroy(this);
 				yield break;
+			}
 			yield return 0;
 		}
 		

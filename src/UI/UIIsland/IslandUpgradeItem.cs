@@ -5,6 +5,6 @@ public class IslandUpgradeItem : MonoBehaviour
 {
 	public void upgrade()
 	{
-		SendMessageUpwards("upgradeItem", (transform.parent.parent.name + "_" + transform.parent.name));
+		GetComponentInParent<UIIslandUpgrade>().upgradeItem(transform.parent.parent.name + "_" + transform.parent.name, 0.2f);
 	}
 }

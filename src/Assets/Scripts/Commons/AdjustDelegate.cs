@@ -181,11 +181,6 @@ public class AdjustDelegate : MonoBehaviour
         EventCenter.AddListener("StarChanged", OnStarChanged);
     }
 
-    void OnDestroy() {
-        EventCenter.RemoveListener("GameStart", OnGameStart);
-        EventCenter.RemoveListener("StarChanged", OnStarChanged);
-    }
-
     private static void OnGameStart(object args) {
         string eventToken = string.Empty;
         if (eventTokens.TryGetValue("login", out eventToken)) {

@@ -285,7 +285,7 @@ public class Island : MonoBehaviour
     {
         for (int i = 0; i < buildingCount; i++)
         {
-            string buildingName = GetBuildingName(i, data.buildings[i], data.buildingHps[i]);
+            string buildingName = GetBuildingName(i, data.buildings[i], data.GetBuildingStatus(i));
             if (buildings[i] == null || buildings[i].name != buildingName)
             {
                 yield return CreatBuilding(i);

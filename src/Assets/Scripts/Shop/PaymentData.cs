@@ -382,7 +382,7 @@ public class PaymentData {
 		if(!IsDataBack(official)){
 			return null;
 		}
-		List<ShopListItem> list = paymentData.datas["diamond"];
+		List<ShopListItem> list = GetItemList("diamond");
 		ShopListItem last = null;
 		foreach(ShopListItem item in list){
 			last = item;

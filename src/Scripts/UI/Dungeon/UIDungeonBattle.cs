@@ -125,7 +125,7 @@ public class UIDungeonBattle : MonoBehaviour {
 			while(DungeonSceneManager.data.isRequesting[DungeonData.Classify.join]){
 				yield return null;
 			}
-			if(DungeonSceneManager.data.requestReturn[DungeonData.Classify.join] == -4){
+			if(DungeonSceneManager.data.requestReturn[DungeonData.Classify.join] != 0){
 				inBattle = false;
 				yield return Global.camera.loadingPage.Hide();
 				yield break;

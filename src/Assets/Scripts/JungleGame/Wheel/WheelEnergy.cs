@@ -89,7 +89,7 @@ public class WheelEnergy:MonoBehaviour
             }
             else
             {
-                _EnergyAni(Global.wheelData.energy,(int)ht["energy"],true);
+                _EnergyAni(Global.wheelData.energy,(int)ht["energy"],!ht.ContainsKey("noeffect"));
             }
         }
     }

@@ -132,6 +132,7 @@ public class MapShipGuide : MonoBehaviour
     }
     private void Hide()
     {
+        canRaycast = true;
         if (clickfinger != null)
         {
             clickfinger.GetComponent<GuideClick>().Hide();

@@ -60,7 +60,7 @@ public class UIDungeonRules : MonoBehaviour
     IEnumerator Show()
     {
         int i = 0;
-        List<int> haveTimeCountItem =new List<int>();
+        List<string> haveTimeCountItem =new List<string>();
         List<GameObject> haveTimeCountObj =new List<GameObject>();
         GameObject go = detailTittlePool.Retrive();
         go.transform.SetParent(list.transform);
@@ -73,7 +73,7 @@ public class UIDungeonRules : MonoBehaviour
             if (Language.GetText("UI.Dungeon.Rules.tip" + i.ToString()).Contains("{4}"))
             { 
                 haveTimeCountObj.Add(go);
-               haveTimeCountItem.Add(i);
+               haveTimeCountItem.Add("UI.Dungeon.Rules.tip" + i);
             }
             go.transform.SetParent(list.transform);
             go.transform.localScale = Vector3.one;
@@ -112,7 +112,7 @@ public class UIDungeonRules : MonoBehaviour
             if (Language.GetText("UI.Dungeon.Rules.rewardtip" + i.ToString()).Contains("{4}"))
             {
                 haveTimeCountObj.Add(go);
-                haveTimeCountItem.Add(i);
+                haveTimeCountItem.Add("UI.Dungeon.Rules.rewardtip" + i);
             }
             go.transform.SetParent(list.transform);
             go.transform.localScale = Vector3.one;
@@ -134,12 +134,12 @@ public class UIDungeonRules : MonoBehaviour
         while (popup!=null&& popup.gameObject.activeSelf)
         {
             for (int x = 0; x < haveTimeCountItem.Count; x++) {
-                int id = haveTimeCountItem[x];
-                haveTimeCountObj[x].transform.GetChild(1).GetComponent<Text>().text = string.Format(Language.GetText("UI.Dungeon.Rules.tip" + id), 
+                string id = haveTimeCountItem[x];
+                haveTimeCountObj[x].transform.GetChild(1).GetComponent<Text>().text = string.Format(Language.GetText(id), 
                     Language.GetText("UI.Dungeon.BossName"),
                     DungeonData.dataBase.summonConsume,
                     DungeonData.dataBase.shellNumEveryDay,
-                    DungeonData.dataBase.expireTime,
+                    DungeonData.dataBase.expireTime/3600f,
                     DungeonSceneManager.mInstance.timeRemain);
             }
             yield return new WaitForSeconds(1.0f);

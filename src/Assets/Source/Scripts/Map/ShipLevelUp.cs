@@ -197,14 +197,14 @@ public class ShipLevelUp : MonoBehaviour
     {
         if (uiShipelements == null || uiShipelements.Length < buyLevel || buyLevel <= 0 || uiShipelements[buyLevel - 1] == null)
         {
-            isBuying = true;
+            isBuying = false;
             yield break;
         }
         Coroutine animation_UIShips = StartCoroutine(UIShipShopingAnimation(buyLevel));
         long usrLeftMoney = Global.userData.money - MapManager.Instance.mapModel.IslandInfos[currentPlanet - 1].Ships[buyLevel - 1].Money;
         if (usrLeftMoney < 0)
         {
-            ShortCutManager.quickPayMoeny = usrLeftMoney;
+            ShortCutManager.quickPayMoeny = Global.userData.money - usrLeftMoney;
             ShortCutManager.Show(ShopType.Money);
             isBuying = false;
             Status(false);
@@ -239,6 +239,7 @@ public class ShipLevelUp : MonoBehaviour
                 yield return animation_UIShips;
                 setLevel((Level)(0 + level));
                 yield return new WaitForSeconds(0.5f);
+                isBuying = false;
                 GoBackToMapByBuy();
             }
             else

@@ -117,7 +117,7 @@ public class MapGoldData
             yield break;
         }
         // 在数据更改前增加累计花费的钱数
-        if (levelupCost != 0)
+        if (!isFirst && levelupCost != 0)
         {
             Global.userData.MoneyHaveCost += levelupCost;
         }

@@ -498,6 +498,6 @@ public class UI_Map : MonoBehaviour
             Debug.LogError("大地图还没有初始化完全2");
             return;
         }
-        mFriendForMap.initfriendData(MapManager.Instance.mapModel.IslandInfos[MapManager.Instance.mapModel.GetCurrentIslandNumber() - 1].Friends, tMap);
+        CoroutineProxy.Start(mFriendForMap.initfriendData(MapManager.Instance.mapModel.IslandInfos[MapManager.Instance.mapModel.GetCurrentIslandNumber() - 1].Friends, tMap));
     }
 }

@@ -68,7 +68,7 @@ public class UIDailyBonusItem : MonoBehaviour
                     numText.text = Language.GetText(string.Format("PropName.{0}", reward));
                     num.text = string.Format("X {0}", (long)ht["num"]);
                     num.color = Color.white;
-                    hash.Add("desc", PropertyUtils.GetDescribe4Shop("heart"));
+                    hash.Add("desc", PropertyUtils.GetDescribe4Shop("fish"));
                     break;
                 case "heart":
                     numText.gameObject.SetActive(true);

@@ -34,6 +34,7 @@ public class FriendsController {
 
     void OnLogout(object o) {
         EventCenter.RemoveListener("BindAccount", OnLogout);
+        mInstance = null;
         friendsData = null;
         isNoTiliTrigger = false;
         _hasOpenedOnTrigger = false;

@@ -387,6 +387,7 @@ public class MapScene : MonoBehaviour
                     if (assetBundle == null)
                     {
                         Debug.LogError("Load Error.");
+                        isInitIsland = false;
                         yield break;
                     }
                 }

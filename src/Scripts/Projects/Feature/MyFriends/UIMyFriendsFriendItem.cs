@@ -23,6 +23,10 @@ public class UIMyFriendsFriendItem : MonoBehaviour {
 	UIMyFriends.showType type;
 	UIMyFriends uiMyFriends;
 
+	void Awake () {
+		EventCenter.AddListener("MyFriendNewMsg",OnNewMsg);
+	}
+
 	void OnDestroy () {
 		EventCenter.RemoveListener("MyFriendNewMsg",OnNewMsg);
 	}

@@ -315,7 +315,7 @@ public class AttackTargetPanel : MonoBehaviour {
 				AttackTargetData friend = new AttackTargetData();
 				friend.Parse(friendJson[i]);
 				friend.type = 2;
-				for(int j = 0 ; j < revengeCount ; j ++){
+				for(int j = 0 ; j < datas[(int)TargetTabs.revenge].Length ; j ++){
 					if(friend.uid == datas[(int)TargetTabs.revenge][j].uid){
 						friend = datas[(int)TargetTabs.revenge][j];
 						break;

@@ -158,7 +158,7 @@ public class UIProfile : MonoBehaviour
         ht.Add("fireGet", Utils.FormatNum(Global.tj.fireGet));
         ht.Add("blockTimes", Global.tj.fireTimes - Global.tj.destroyTimes - Global.tj.damageTimes);
 
-        ht.Add("stealSucTimes", Global.tj.stealFailTimes);
+        ht.Add("stealSucTimes", Global.tj.stealSucTimes);
         ht.Add("stealFailTimes", Global.tj.stealFailTimes);
         ht.Add("stealTimes", Global.tj.stealTimes);
         ht.Add("stealGet", Utils.FormatNum(Global.tj.stealGet));

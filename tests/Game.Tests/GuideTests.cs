@@ -1,0 +1,417 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using LitJson;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+// The newbie guide as the game runs it: the local guide server, the step reports, the forced steps, the free energy at the end, skipping.
+[Collection("Engine")]
+public class GuideTests : IDisposable
+{
+	const string Done = "{\"_d\":{\"ret\":0,\"data\":{\"star\":7,\"planet\":{\"cur_planet\":1,\"building\":[{\"lv\":1},{\"lv\":1},{\"lv\":0},{\"lv\":0},{\"lv\":0}]}}}}";
+
+	readonly LoopbackServer server = new LoopbackServer();
+
+	public GuideTests()
+	{
+		GameController controller = GameTestHost.Start(server);
+		EngineHost.Step();
+		// the login scene's own GameStart (the whole island scene) plays no part in the guide's jobs
+		EventCenter.RemoveListener("GameStart", (UnityAction<object>)Delegate.CreateDelegate(typeof(UnityAction<object>), controller, "OnGameStart"));
+		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		Popup.Reset();
+		Global.userData.uid = 1001;
+		Global.userData.maxIslandId = 3;
+		Global.userData.guideReward = JsonMapper.ToObject("{\"vis\":{\"money\":300,\"tili\":20},\"fb\":{\"money\":900,\"tili\":50}}");
+	}
+
+	public void Dispose()
+	{
+		GameTestHost.Clear();
+		server.Dispose();
+	}
+
+	#region Host
+	// The login reply's "guideInfo": one scripted reply per step (index guide - 1).
+	static JsonData GuideInfo()
+	{
+		var steps = new string[11];
+		for (int i = 0; i < steps.Length; i++) steps[i] = "{}";
+		steps[5] = "{\"d\":{\"name\":\"Shark\"}}";
+		steps[9] = "{\"d\":{\"money\":5000}}";
+		steps[10] = "{\"d\":{\"tili\":0}}";
+		return JsonMapper.ToObject("[" + string.Join(",", steps) + "]");
+	}
+
+	// A player who comes back at a step of the guide: the local guide state the game saved.
+	static void StartAt(int step, int tili = 3)
+	{
+		PlayerPrefs.SetString("NewbieGuide.data_1001", "{\"money\":1200,\"tili\":" + tili + ",\"star\":2,\"shield\":1,\"guide\":" + step
+			+ ",\"building\":[{\"lv\":1,\"st\":0,\"hp\":1},{\"lv\":1,\"st\":0,\"hp\":1},{\"lv\":0,\"st\":0,\"hp\":1},{\"lv\":0,\"st\":0,\"hp\":1},{\"lv\":0,\"st\":0,\"hp\":1}]}");
+		Global.userData.guide = step;
+		GuideServer.Initialize(GuideInfo(), null);
+	}
+
+	static GameObject Node(string name, GameObject parent, params Type[] components)
+	{
+		GameObject go = new GameObject(name, components);
+		if (parent != null) go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	static T Inactive<T>(string name, GameObject parent, params Type[] components) where T : Component
+	{
+		GameObject go = Node(name, parent, components);
+		go.SetActive(false);
+		return go.AddComponent<T>();
+	}
+
+	// A prefab in its asset bundle (StreamingAssets), as the build ships it.
+	static void Prefab(string path, GameObject root)
+	{
+		string bundle = Path.Combine(Application.streamingAssetsPath, Config.AssetBundlePath, Utils.GetPlatformFolder(), "assets", path.Substring(0, path.IndexOf('/')).ToLower());
+		Directory.CreateDirectory(Path.GetDirectoryName(bundle));
+		File.WriteAllBytes(bundle, new byte[1]);
+		EngineHost.RegisterAsset(path, root);
+		root.SetActive(true);
+	}
+
+	static bool Run(IEnumerator routine)
+	{
+		bool done = false;
+		CoroutineProxy.Start(Then(routine, () => done = true));
+		return EngineHost.RunUntil(() => done);
+	}
+
+	static IEnumerator Then(IEnumerator routine, Action after)
+	{
+		yield return routine;
+		after();
+	}
+
+	// The game canvas (its layer under the UI) and the UI camera the guide canvas is put on.
+	static void Canvases()
+	{
+		GameObject go = Node("Canvas", null, typeof(Canvas), typeof(CanvasGroup));
+		go.SetActive(false);
+		GameCanvas canvas = go.AddComponent<GameCanvas>();
+		canvas.modal = Node("Modal", go);
+		canvas.underUI = Inactive<CanvasLayer>("UnderUI", go);
+		go.SetActive(true);
+		Global.uiCamera = Node("UI Camera", null, typeof(Camera)).GetComponent<Camera>();
+	}
+
+	// A dim mask: four panels round the hole over the target.
+	static GuideMask Mask(string name, GameObject parent)
+	{
+		GuideMask mask = Inactive<GuideMask>(name, parent, typeof(RectTransform), typeof(CanvasGroup));
+		RectTransform Rect(string n, GameObject p) { return Node(n, p, typeof(RectTransform)).GetComponent<RectTransform>(); }
+		mask.top = Rect("Top", mask.gameObject);
+		mask.bottom = Rect("Bottom", mask.gameObject);
+		mask.right = Rect("Right", mask.gameObject);
+		mask.left = Rect("Left", mask.gameObject);
+		mask.clickArea = Rect("ClickArea", mask.gameObject);
+		mask.clickAreaChild = Node("Highlight", mask.clickArea.gameObject, typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<RectTransform>();
+		return mask;
+	}
+
+	// The "Guide/NewbieGuide" prefab: guide canvas, finger, swipe hint, texts, masks.
+	static void GuidePrefab()
+	{
+		GameObject root = Node("NewbieGuide", null, typeof(Canvas));
+		root.SetActive(false);
+		NewbieGuide guide = root.AddComponent<NewbieGuide>();
+		guide.canvas = root.GetComponent<Canvas>();
+		guide.click = Node("Click", root).AddComponent<GuideClick>();
+		guide.click.content = Node("Finger", guide.click.gameObject, typeof(RectTransform)).transform;
+		guide.swipe = Node("Swipe", root).AddComponent<GuideSwipe>();
+		guide.swipe.content = Node("Hand", guide.swipe.gameObject).transform;
+		guide.texts = Node("Texts", root, typeof(CanvasGroup)).AddComponent<GuideText>();
+		guide.texts.canvasGroup = guide.texts.GetComponent<CanvasGroup>();
+		guide.texts.steal = Node("steal", guide.texts.gameObject);
+		guide.texts.attack1 = Node("attack1", guide.texts.gameObject);
+		guide.texts.attack2 = Node("attack2", guide.texts.gameObject);
+		guide.texts.nextButton = Node("Next", guide.texts.gameObject);
+		guide.texts.role = Node("Role", guide.texts.gameObject);
+		guide.mask = Mask("Mask", root);
+		guide.topMask = Mask("TopMask", root);
+		guide.maskNormalTop = Node("Top", root, typeof(RectTransform)).GetComponent<RectTransform>();
+		GameObject wheelMask = Node("WheelMask", root, typeof(CanvasGroup));
+		guide.wheelMask = wheelMask.AddComponent<WheelMask>();
+		guide.wheelMask.canvasGroup = wheelMask.GetComponent<CanvasGroup>();
+		Prefab("Guide/NewbieGuide", root);
+	}
+
+	List<LoopbackServer.Request> Reports()
+	{
+		return server.Requests.FindAll(r => r.Cgi == "guideNew/process/");
+	}
+	#endregion
+
+	#region Local guide server
+	[Fact]
+	public void ANewGuideStartsFromTheLocalGuideState()
+	{
+		Global.userData.guide = 1;
+		Global.islandData.shield = 2;
+
+		GuideServer.Initialize(GuideInfo(), "1_2, 3_1");
+
+		Assert.Equal(1, Global.userData.guide);
+		Assert.Equal(50000, Global.userData.money);
+		Assert.Equal(8, Global.wheelData.energy);
+		Assert.Equal(0, Global.islandData.shield);
+		Assert.Equal(1, Global.islandData.islandId);
+		Assert.Equal(new[] { 2, 0, 1, 0, 0 }, Global.islandData.buildings);
+	}
+
+	[Fact]
+	public void AFinishedStepIsReportedAndTheGuideGoesOnFromItAfterARestart()
+	{
+		server.Reply("guideNew/process/", Done);
+		StartAt(4);
+
+		GuideServer.StepChanged(0);
+		Assert.True(EngineHost.RunUntil(() => Reports().Count == 1));
+
+		LoopbackServer.Request report = Reports()[0];
+		Assert.Equal("4", report.Form["step"]);
+		Assert.Equal("0", report.Form["subStep"]);
+		Assert.Equal("1", report.Form["finish"]);
+		Assert.Equal(5, Global.userData.guide);
+		Global.userData.guide = 1;
+		GuideServer.Initialize(GuideInfo(), null);
+		Assert.Equal(5, Global.userData.guide);
+	}
+
+	[Fact]
+	public void LoginStepsAreReportedOnlyInTheFirstStep()
+	{
+		server.Reply("guideNew/process/", Done);
+		StartAt(1);
+		GuideServer.ReportForLogin(2);
+		Assert.True(EngineHost.RunUntil(() => Reports().Count == 1));
+		Assert.Equal("1", Reports()[0].Form["step"]);
+		Assert.Equal("2", Reports()[0].Form["subStep"]);
+		Assert.Equal("0", Reports()[0].Form["finish"]);
+
+		StartAt(3);
+		GuideServer.ReportForLogin(3);
+		for (int i = 0; i < 30; i++) EngineHost.Step();
+		Assert.Single(Reports());
+	}
+	#endregion
+
+	#region Forced steps: steal, attack
+	[Fact]
+	public void TheStealStepShowsItsTextAtTheWheelPauseAndReportsTheSteal()
+	{
+		server.Reply("guideNew/process/", Done);
+		StartAt(9);
+		Canvases();
+		GuidePrefab();
+		Assert.True(Run(NewbieGuide.Initialize()));
+		EngineHost.Step();
+		EventCenter.Invoke("GameStart");
+		EventCenter.Invoke("StealStatus", (int)StealStatus.Ready);
+		EngineHost.Step();
+
+		NewbieGuide.wheelAnimationPaused = true;
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<GuideText>().steal.activeSelf));
+		NewbieGuide.wheelAnimationPaused = false;
+		EngineHost.Step();
+		EventCenter.Invoke("StealStatus", (int)StealStatus.Stealing);
+		Assert.True(EngineHost.RunUntil(() => Reports().Count == 1));
+		Assert.Equal("2", Reports()[0].Form["subStep"]);
+
+		NewbieGuide.SetClickTarget("ConfirmButton", Node("Confirm", null, typeof(RectTransform)).transform);
+		EventCenter.Invoke("StealStatus", (int)StealStatus.Stole);
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<GuideClick>().content.gameObject.activeSelf));
+		EventCenter.Invoke("StealStatus", (int)StealStatus.Backing);
+		Assert.True(EngineHost.RunUntil(() => Reports().Count == 2));
+
+		Assert.Equal("9", Reports()[1].Form["step"]);
+		Assert.Equal("1", Reports()[1].Form["finish"]);
+		Assert.Equal(10, Global.userData.guide);
+	}
+
+
+	[Fact]
+	public void TheAttackStepWalksThePlayerThroughTheShotAndReportsIt()
+	{
+		server.Reply("guideNew/process/", Done);
+		StartAt(3);
+		Canvases();
+		GuidePrefab();
+		var wheel = new List<object>();
+		EventCenter.AddListener("ChangeWheelForNewBieGuide", o => wheel.Add(o));
+		Assert.True(Run(NewbieGuide.Initialize()));
+		EngineHost.Step();
+		EventCenter.Invoke("GameStart");
+		EventCenter.Invoke("AttackStatus", (int)AttackStatus.Ready);
+
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<GuideText>().attack2.activeSelf, 600));
+		Assert.Equal(true, Assert.Single(wheel));
+		NewbieGuide.SetClickTarget("AttackSelect", Node("Select", null, typeof(RectTransform)).transform);
+		NewbieGuide.InvokeEvent(GuideEvent.AttackSelectShow);
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<GuideClick>().content.gameObject.activeSelf));
+		EventCenter.Invoke("AttackStatus", (int)AttackStatus.Flying);
+		Assert.True(EngineHost.RunUntil(() => Reports().Count == 1));
+		Assert.Equal("2", Reports()[0].Form["subStep"]);
+
+		NewbieGuide.SetClickTarget("ConfirmButton", Node("Confirm", null, typeof(RectTransform)).transform);
+		EventCenter.Invoke("AttackStatus", (int)AttackStatus.Shooted);
+		EngineHost.Step();
+		EventCenter.Invoke("AttackStatus", (int)AttackStatus.Backing);
+		Assert.True(EngineHost.RunUntil(() => Reports().Count == 2));
+
+		Assert.Equal("3", Reports()[1].Form["step"]);
+		Assert.Equal("1", Reports()[1].Form["finish"]);
+		Assert.Equal(4, Global.userData.guide);
+	}
+	#endregion
+
+	#region Forced step: be attacked
+	[Fact]
+	public void TheBeAttackedStepFakesTheScriptedAttackerHittingTheShield()
+	{
+		server.Reply("guideNew/process/", Done);
+		StartAt(6);
+		Canvases();
+		GuidePrefab();
+		Node("Main Camera", null, typeof(Camera), typeof(Animator), typeof(Shaker)).AddComponent<GameCamera>();
+		var attacks = new List<JsonData>();
+		EventCenter.AddListener("SelfBeAttacked", o => attacks.Add((JsonData)o));
+		Assert.True(Run(NewbieGuide.Initialize()));
+		EngineHost.Step();
+		EventCenter.Invoke("GameStart");
+
+		Assert.True(EngineHost.RunUntil(() => attacks.Count == 1 && Reports().Count == 1));
+
+		Assert.Equal("Shark", (string)attacks[0]["name"]);
+		Assert.True((bool)attacks[0]["defend"]);
+		Assert.Equal(1, (int)attacks[0]["id"]);
+		Assert.True(GuideServer.IsAttacker("Shark"));
+		Assert.Equal(0, Global.islandData.shield);
+		Assert.Equal("6", Reports()[0].Form["step"]);
+		Assert.Equal(7, Global.userData.guide);
+	}
+	#endregion
+
+	#region Free energy and the end of the guide
+	// The "GuideFreeEnergy/GuideFreeEnergy" popup.
+	static void FreeEnergyPrefab()
+	{
+		GameObject root = Node("GuideFreeEnergy", null, typeof(RectTransform), typeof(CanvasGroup));
+		root.SetActive(false);
+		root.AddComponent<Popup>().type = PopupType.Fade;
+		GuideFreeEnergy panel = root.AddComponent<GuideFreeEnergy>();
+		panel.guestTexts = Node("Guest", root);
+		panel.facebookTexts = Node("Facebook", root);
+		Prefab("GuideFreeEnergy/GuideFreeEnergy", root);
+	}
+
+	[Fact]
+	public void FreeEnergyGivesTheGuestRewardAndTheFinalReportEndsTheGuide()
+	{
+		server.Reply("guideNew/process/", Done);
+		StartAt(11);
+		Global.loginType = (int)LoginType.Guest;
+		Global.userData.mNick = "Ann";
+		Canvases();
+		GuidePrefab();
+		FreeEnergyPrefab();
+		bool finished = false;
+		EventCenter.AddListener("NewbieGuideFinish", o => finished = true);
+		Assert.True(Run(NewbieGuide.Initialize()));
+		EngineHost.Step();
+		EventCenter.Invoke("GameStart");
+
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<GuideFreeEnergy>() != null && UnityEngine.Object.FindObjectOfType<GuideFreeEnergy>().GetComponent<Popup>().visible));
+		GuideFreeEnergy panel = UnityEngine.Object.FindObjectOfType<GuideFreeEnergy>();
+		Assert.True(panel.guestTexts.activeSelf);
+		panel.OnGetReward();
+		Assert.True(EngineHost.RunUntil(() => finished));
+
+		LoopbackServer.Request report = Assert.Single(Reports());
+		Assert.Equal("11", report.Form["step"]);
+		Assert.Equal("Ann", report.Form["name"]);
+		Assert.Equal("1500", report.Form["money"]);
+		Assert.Equal("20", report.Form["tili"]);
+		Assert.Equal("0_1_1,0_2_1", report.Form["build"]);
+		Assert.Equal(0, Global.userData.guide);
+		Assert.Equal(7, Global.userData.stars);
+		Assert.False(PlayerPrefs.HasKey("NewbieGuide.data_1001"));
+		Assert.True(EngineHost.RunUntil(() => Global.userData.money == 1500));
+	}
+
+	[Fact]
+	public void AFailedFinalReportIsRetriedUntilTheServerTakesIt()
+	{
+		server.Reply("guideNew/process/", "Internal error", 500);
+		StartAt(11);
+
+		GuideServer.StepChanged();
+		Assert.True(EngineHost.RunUntil(() => Reports().Count >= 3, 600));
+		Assert.Equal(11, Global.userData.guide);
+		Assert.True(Global.locked);
+
+		server.Reply("guideNew/process/", Done);
+		Assert.True(EngineHost.RunUntil(() => Global.userData.guide == 0, 600));
+		Assert.False(Global.locked);
+	}
+	#endregion
+
+	#region Skip
+	// The "SmallFunction/SkipConfirm" popup.
+	static void SkipConfirmPrefab()
+	{
+		GameObject root = Node("SkipConfirm", null, typeof(RectTransform), typeof(CanvasGroup));
+		root.SetActive(false);
+		SkipConfirm confirm = root.AddComponent<SkipConfirm>();
+		confirm.popup = root.AddComponent<Popup>();
+		confirm.popup.type = PopupType.Fade;
+		Prefab("SmallFunction/SkipConfirm", root);
+	}
+
+	[Fact]
+	public void SkippingJumpsToTheFreeEnergyWithTheScriptedMoneyAndNoEnergy()
+	{
+		StartAt(5, tili: 6);
+		Global.islandData.prices = new int[5, 5];
+		Global.islandData.prices[0, 0] = 100;
+		Global.islandData.prices[1, 0] = 200;
+		Global.islandData.prices[2, 0] = 50;
+		SkipConfirmPrefab();
+		var energy = new List<Hashtable>();
+		EventCenter.AddListener("AddEnergy", o => energy.Add((Hashtable)o));
+		// the skip button slides in on the island while the guide is on a step that may be skipped
+		NewbieGuide.skipGuideEnabled = true;
+		Global.gameStatus = GameStatus.Playing;
+		Node("Main Camera", null, typeof(Camera), typeof(Animator), typeof(Shaker)).AddComponent<GameCamera>().status = CameraStatus.Play;
+		SkipButton skip = Inactive<SkipButton>("Skip", null);
+		skip.button = Node("Button", skip.gameObject, typeof(RectTransform)).GetComponent<RectTransform>();
+		skip.gameObject.SetActive(true);
+		EngineHost.Step();
+		Assert.True(skip.button.gameObject.activeSelf);
+		skip.OnSkip();
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<SkipConfirm>() != null && UnityEngine.Object.FindObjectOfType<SkipConfirm>().popup.visible));
+
+		UnityEngine.Object.FindObjectOfType<SkipConfirm>().OnSkip();
+		Assert.True(EngineHost.RunUntil(() => Global.userData.guide == GuideStep.FreeEnergy));
+
+		Assert.Equal(0, (int)Assert.Single(energy)["energy"]);
+		// the scripted end money less what the player spent beyond the guide's own building
+		Assert.Equal(4750, Global.userData.money);
+		// the saved guide state (what a restart resumes from) has the skip's energy
+		Global.userData.guide = 1;
+		GuideServer.Initialize(GuideInfo(), null);
+		Assert.Equal(GuideStep.FreeEnergy, Global.userData.guide);
+		Assert.Equal(0, Global.wheelData.energy);
+	}
+	#endregion
+}

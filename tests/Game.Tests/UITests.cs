@@ -1,0 +1,251 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using LitJson;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using Xunit;
+using static ShopTests;
+
+// The shared UI's jobs: top tips, queued tips, the confirm panel, popups hiding the HUD, the HUD's data and the back key.
+[Collection("Engine")]
+public class UITests : IDisposable
+{
+	readonly LoopbackServer server = new LoopbackServer();
+
+	public UITests()
+	{
+		GameTestHost.Start(server);
+		ShopTests.Start();
+	}
+
+	public void Dispose()
+	{
+		EventCenter.Invoke("Logout");
+		ForgetTexts();
+		GameTestHost.Clear();
+		server.Dispose();
+	}
+
+	#region Top tips and queued tips
+	[Fact]
+	public void TopTipsShowOneAfterAnotherAndARepeatedTipOnlyOnce()
+	{
+		var seen = new List<string>();
+		TopTip.Show("Saved");
+		TopTip.Show("Sent");
+		TopTip.Show("Saved");
+
+		EngineHost.RunUntil(() =>
+		{
+			foreach (string text in ShownTips().Where(t => t.Length > 0))
+				if (seen.Count == 0 || seen[seen.Count - 1] != text) seen.Add(text);
+			return false;
+		}, 300);
+
+		Assert.Equal(new[] { "Saved", "Sent" }, seen);
+		Assert.Empty(ShownTips());
+	}
+
+	[Fact]
+	public void QueuedTipsAreShownOneAtATimeUntilEachIsClosed()
+	{
+		GameObject root = Prefab("SmallFunction/Tips", typeof(Popup), typeof(TipsPanel));
+		TipsPanel tips = root.GetComponent<TipsPanel>();
+		tips.popup = AddPopup(root);
+		tips.tittle = AddText(root, "Title");
+		tips.content = AddText(root, "Content");
+
+		TipsPanel.Show("Login failed", "Error");
+		TipsPanel.Show("Try again");
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<TipsPanel>() != null));
+		TipsPanel shown = UnityEngine.Object.FindObjectOfType<TipsPanel>();
+		Assert.True(EngineHost.RunUntil(() => shown.popup.visible));
+		Assert.Equal("Login failed", shown.content.text);
+		Assert.Equal("Error", shown.tittle.text);
+
+		shown.Hide();
+		Assert.True(EngineHost.RunUntil(() => shown.content.text == "Try again" && shown.popup.visible));
+		Assert.Equal(string.Empty, shown.tittle.text);
+		shown.Hide();
+		Assert.True(EngineHost.RunUntil(() => !shown.gameObject.activeSelf));
+	}
+	#endregion
+
+	#region Confirm panel
+	ConfirmPanel ShowConfirm(ConfirmParms parms)
+	{
+		GameObject root = Prefab("Confirm/ConfirmPanel", typeof(Popup), typeof(ConfirmPanel));
+		AddPopup(root);
+		ConfirmPanel panel = root.GetComponent<ConfirmPanel>();
+		panel.content = AddText(root, "Content");
+		panel.main = Node("Main", root).GetComponent<RectTransform>();
+		panel.confirmButton = Node("Confirm", root, typeof(Button)).GetComponent<Button>();
+		panel.shareToggle = Node("Share", root, typeof(Toggle)).GetComponent<Toggle>();
+		panel.msgIcons = Node("Icons", root).transform;
+		panel.detailPrefab = Node("DetailItem", root);
+		Node("detail", root, typeof(CanvasGroup));
+		Assert.True(Run(ConfirmPanel.Show(parms)));
+		return UnityEngine.Object.FindObjectOfType<ConfirmPanel>();
+	}
+
+	[Theory]
+	[InlineData(false, 1, 0)]
+	[InlineData(true, 0, 1)]
+	public void TheConfirmPanelConfirmsOrSharesAsTheToggleSaysAndRemembersIt(bool share, int confirmed, int shared)
+	{
+		Global.userData.guide = 0;
+		int confirms = 0, shares = 0;
+		var parms = new ConfirmParms(JsonMapper.ToObject("{\"share\":1}"))
+		{
+			content = "You stole 5,000\\ncoins",
+			OnConfirm = () => confirms++,
+			OnShare = () => shares++,
+		};
+		ConfirmPanel panel = ShowConfirm(parms);
+		Assert.Equal("You stole 5,000\ncoins", panel.content.text);
+		Assert.True(panel.shareToggle.gameObject.activeSelf);
+		Assert.True(panel.shareToggle.isOn);
+
+		panel.shareToggle.isOn = share;
+		panel.confirmButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => !panel.gameObject.activeSelf));
+
+		Assert.Equal(confirmed, confirms);
+		Assert.Equal(shared, shares);
+		Assert.Equal(share, ConfirmPanel.ShareIsOn);
+	}
+	#endregion
+
+	#region Popups and the HUD
+	static UIMain Hud()
+	{
+		GameObject hud = Node("UI_Main", assets);
+		GameObject right = Node("Right", hud), left = Node("Left", hud);
+		right.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 100);
+		left.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 100);
+		foreach (string name in new[] { "Shield", "Star", "StarFly", "ShieldEffect", "ShieldExpo", "ShieldCrash" }) Node(name, right);
+		foreach (string name in new[] { "Money", "BuyArea", "CoinFly" }) Node(name, left);
+		UIMain main = hud.AddComponent<UIMain>();
+		main.shieldDisplay = Enumerable.Range(1, 3).Select(i => Node("Shield" + i, right, typeof(Image)).GetComponent<Image>()).ToArray();
+		main.moneyDisplay = AddText(left, "MoneyText");
+		main.starsDisplay = AddText(right, "StarText");
+		ObjectCache cache = hud.AddComponent<ObjectCache>();
+		cache.objects = new UnityEngine.Object[] { new Sprite { name = "dun" }, new Sprite { name = "dundisable1" }, new GameObject("CoinFly"), new GameObject("ShieldTale") };
+		Global.assets.uiMainPrefab = hud;
+		UIMain.Initialize();
+		EngineHost.Step();
+		return UIMain.uimain;
+	}
+
+	[Fact]
+	public void TheHudShowsTheGameDataItIsSent()
+	{
+		UIMain hud = Hud();
+		Global.userData.money = 1234567;
+		Global.userData.stars = 42;
+		Global.islandData.shield = 2;
+
+		EventCenter.Invoke("MainPeoperty");
+
+		Assert.Equal(Utils.FormatNum(1234567), hud.moneyDisplay.text);
+		Assert.Equal("42", hud.starsDisplay.text);
+		Assert.Equal(new[] { true, true, false }, hud.shieldDisplay.Select(s => s.enabled));
+	}
+
+	[Fact]
+	public void AnOpenPopupHidesTheHudAndItsCloseBringsItBack()
+	{
+		UIMain hud = Hud();
+		EventCenter.Invoke("UIMainToggle", true);
+		Assert.True(EngineHost.RunUntil(() => Global.interactable));
+		GameObject go = Node("Panel", null);
+		go.SetActive(false);
+		Popup popup = AddPopup(go);
+		go.SetActive(true);
+		EngineHost.Step();
+
+		Assert.True(Run(popup.Show()));
+		Assert.True(Popup.popupActive);
+		Assert.False(Global.mainUIVisible);
+		Assert.True(EngineHost.RunUntil(() => !hud.transform.FindChild("Right").gameObject.activeSelf));
+
+		Assert.True(Run(popup.Hide()));
+		Assert.False(Popup.popupActive);
+		Assert.True(Global.mainUIVisible);
+		Assert.True(hud.transform.FindChild("Right").gameObject.activeSelf);
+		Assert.False(go.activeSelf);
+	}
+
+	[Fact]
+	public void OnlyTheLastThreeClosedPopupsAreKept()
+	{
+		var popups = new List<Popup>();
+		for (int i = 0; i < 4; i++)
+		{
+			GameObject go = Node("Panel" + i, null);
+			go.SetActive(false);
+			popups.Add(AddPopup(go));
+			go.SetActive(true);
+		}
+		EngineHost.Step();
+
+		foreach (Popup popup in popups)
+		{
+			Assert.True(Run(popup.Show()));
+			Assert.True(Run(popup.Hide()));
+		}
+		EngineHost.Step();
+
+		Assert.True(popups[0] == null);
+		Assert.True(popups.Skip(1).All(p => p != null));
+	}
+	#endregion
+
+	#region Back key
+	// A window as the panels register it: its close hides it and takes it off the back stack.
+	static BackInfo Window(string name, List<string> closed)
+	{
+		var info = new BackInfo(name);
+		info.close = () =>
+		{
+			closed.Add(name);
+			EventCenter.Invoke("CloseWindow", new BackInfo(name));
+		};
+		EventCenter.Invoke("WindowChange", info);
+		return info;
+	}
+
+	[Fact]
+	public void TheBackKeyClosesTheLastOpenedWindowFirst()
+	{
+		EngineHost.Step();
+		var closed = new List<string>();
+		Window("UI_Shop", closed);
+		Window("UIPayVerify", closed);
+		Window("UI_Shop", closed);
+
+		AndroidBtnBack.OnClick();
+		AndroidBtnBack.OnClick();
+
+		Assert.Equal(new[] { "UI_Shop", "UIPayVerify" }, closed);
+	}
+
+	[Fact]
+	public void AWindowClosedWithCleanListEmptiesTheBackStack()
+	{
+		EngineHost.Step();
+		var closed = new List<string>();
+		Window("UI_Shop", closed);
+		Window("UI_DailyTask", closed);
+		EventCenter.Invoke("CloseWindow", new BackInfo("UI_DailyTask") { isCleanList = true });
+		Global.gameStatus = GameStatus.Login;
+
+		AndroidBtnBack.OnClick();
+
+		Assert.Empty(closed);
+	}
+	#endregion
+}
