@@ -9,7 +9,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The friends jobs: claiming a friend's free spin, chatting, adding a friend by UID; and the rules they rest on.
+// The friends jobs: the Friends hub (free spins, requests, chats, tabs), Facebook/Tencent invites, recalling lapsed
+// friends, the leaderboard and visits, the message center, wanted tokens and the profile; and the rules they rest on.
 [Collection("Engine")]
 public class FriendsTests : IDisposable
 {
@@ -55,8 +56,11 @@ public class FriendsTests : IDisposable
 	public void Dispose()
 	{
 		Global.platform = Platform.Oasis;
-		said.ForEach(key => Texts.Remove(key));
+		foreach (var kv in said) { if (kv.Value == null) Texts.Remove(kv.Key); else Texts[kv.Key] = kv.Value; }
 		Global.tj = new StatisticsData();
+		UIMessage.model = null;
+		typeof(InviteModel).GetField("mModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(FriendsController).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		Global.assets.vip = null;
 		Global.assets.heads = null;
 		Global.assets.loadingPrefab = null;
@@ -78,7 +82,7 @@ public class FriendsTests : IDisposable
 	}
 
 	// The build's prefab at a GameAssets path: its asset bundle file, and what the host registers as the prefab.
-	static void Prefab(string path, Action<GameObject> build)
+	static GameObject Prefab(string path, Action<GameObject> build)
 	{
 		string bundle = Path.Combine(Application.streamingAssetsPath, "AssetBundles", "Android", ("assets/" + Path.GetDirectoryName(path)).ToLower());
 		Directory.CreateDirectory(Path.GetDirectoryName(bundle));
@@ -88,6 +92,7 @@ public class FriendsTests : IDisposable
 		build(root);
 		EngineHost.RegisterAsset(path, root);
 		root.SetActive(true);
+		return root;
 	}
 
 	// A VirtualList as the build's scroll views hold it: a ScrollRect whose content has a vertical layout.
@@ -117,11 +122,12 @@ public class FriendsTests : IDisposable
 	}
 
 	// What the language file says for a key (for this test only).
-	readonly List<string> said = new List<string>();
+	readonly Dictionary<string, string> said = new Dictionary<string, string>();
 	static Dictionary<string, string> Texts => (Dictionary<string, string>)typeof(Language).GetField("dictionary", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 	void Say(string key, string text)
 	{
-		said.Add(key);
+		Texts.TryGetValue(key, out string before);
+		said[key] = before;
 		Texts[key] = text;
 	}
 
@@ -204,6 +210,31 @@ public class FriendsTests : IDisposable
 		Assert.Empty(energy);
 		Assert.True(friends.GetFriendByUID(Ann).canClaim);
 		Assert.Equal(3, friends.spinsClaimed);
+	}
+
+	[Fact]
+	public void HandlingAllSendsEveryFriendASpinThenClaimsEveryGiftInOneRequestEach()
+	{
+		Global.wheelData.maxEnergy = 50;
+		Global.wheelData.energy = 30;
+		BuildWheelEnergy();
+		LoadFriends(AnnListed + ",{\"uid\":3003,\"name\":\"Cid\",\"src\":2,\"status\":1}");
+		server.Reply("userfriend/send/", "{\"_d\":{\"ret\":0}}");
+		server.Reply("userfriend/get/", "{\"_d\":{\"ret\":0,\"succ\":\"2002\",\"tili\":35}}");
+		var tasks = Listen("DailyTaskRecord");
+		bool? changed = null;
+
+		friends.HandleAll(c => changed = c);
+		Assert.True(EngineHost.RunUntil(() => changed != null));
+
+		Assert.True(changed);
+		Assert.Equal("2002", LastRequest("userfriend/send/").Form["puid"]); // Cid has had his spin
+		Assert.Equal("2002", LastRequest("userfriend/get/").Form["puid"]);
+		Assert.Equal(35, Global.wheelData.energy);
+		Assert.Equal(4, friends.spinsClaimed);
+		Assert.False(friends.GetFriendByUID(Ann).canSend);
+		Assert.False(friends.GetFriendByUID(Ann).canClaim);
+		Assert.Equal("friend_gift", ((Hashtable)Assert.Single(tasks))["id"]);
 	}
 	#endregion
 
@@ -484,6 +515,78 @@ public class FriendsTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => Toast() == "The invite was not sent"));
 		Assert.Empty(server.Requests);
 	}
+
+	[Fact]
+	public void WhenEveryFriendIsInvitedTheRewardIsClaimedOnceForTheDay()
+	{
+		CachedInvitableFriends("{\"data\":[{\"id\":\"fb1\",\"name\":\"Ann\"},{\"id\":\"fb2\",\"name\":\"Cid\"}]}");
+		PlayerPrefs.SetString("User.Invite" + Self + ".invited", "fb1,fb2");
+		for (int i = 0; i < 3; i++) Say("UI.friends.reward.tips" + i, "tip " + i);
+		Prefab("InviteFriend/UI_friends_GetReward", root =>
+		{
+			AddPopup(root);
+			root.AddComponent<UIGroupAppear>();
+			root.AddComponent<UIfriendsGetReward>().itemPrefab = Child(root, "Item", false);
+			Child(Child(root, "Content"), "Text");
+			Child(root, "OK");
+		});
+		server.Reply("userinvite/sendReward", "{\"_d\":{\"ret\":0,\"money\":900}}");
+		var tasks = Listen("DailyTaskRecord");
+		FriendsController.GetInstance().RequestData();
+
+		FriendsController.GetInstance().Route();
+		Assert.True(EngineHost.RunUntil(() => Shown<UIfriendsGetReward>() != null && Shown<UIfriendsGetReward>().GetComponent<Popup>().visible));
+		Shown<UIfriendsGetReward>().OnGetReward();
+		Assert.True(EngineHost.RunUntil(() => tasks.Count > 0 && !Shown<UIfriendsGetReward>().GetComponent<Popup>().visible));
+
+		Assert.NotNull(LastRequest("userinvite/sendReward"));
+		Assert.True(FriendsController.GetInstance().FriendsData.isRewarded);
+		Assert.Equal("invite", ((Hashtable)tasks[0])["id"]);
+		Assert.Equal(900, Global.userData.money);
+	}
+
+	[Fact]
+	public void TheInviteMilestonesShowTheRewardedStepsAndFlagAFriendWhoseRewardWaits()
+	{
+		typeof(InviteModel).GetField("mModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null); // a fresh game's
+		Prefab("ActivityInvite/UI_ActivityInvite", root =>
+		{
+			AddPopup(root);
+			InviteActivities ui = root.AddComponent<InviteActivities>();
+			ui.itemPrefab = Child(root, "Item", false);
+			ui.virtualList = AddList(root, "List");
+			Fill(ui);
+		});
+		server.Reply("action/detail/", "{\"_d\":{\"ret\":0,\"data\":[{\"reward\":{\"tili\":5},\"info\":{\"uid\":\"7\",\"status\":2}},"
+			+ "{\"reward\":{\"tili\":5},\"info\":{\"uid\":\"8\",\"status\":1}},{\"reward\":{\"money\":500},\"info\":{}}]}}");
+		var notices = Listen("ActivitiesUpdate");
+
+		CoroutineProxy.Start(InviteActivities.show(0));
+		Assert.True(EngineHost.RunUntil(() => Shown<InviteActivities>() != null && Shown<InviteActivities>().virtualList.itemCount == 3));
+
+		Assert.Equal("invite", LastRequest("action/detail/").Form["id"]);
+		Assert.Equal("1/10", Shown<InviteActivities>().transform.FindChild("schedule").GetComponent<Text>().text);
+		Hashtable notice = (Hashtable)Assert.Single(notices);
+		Assert.Equal(true, notice["notice"]);
+		Assert.Equal(false, notice["done"]);
+	}
+
+	[Fact]
+	public void TheFacebookConnectRewardIsClaimedFromTheServerAndThePopupGoes()
+	{
+		Prefab("ConnectFB/ConnectFBReward", root => { AddPopup(root); root.AddComponent<ConnectFBReward>(); });
+		server.Reply("guideNew/conn/", "{\"_d\":{\"ret\":0,\"money\":2500}}");
+		GameObject shown = null;
+		IEnumerator Open() { yield return ConnectFBReward.Initialize(false); shown = ConnectFBReward.Show(); }
+		CoroutineProxy.Start(Open());
+		Assert.True(EngineHost.RunUntil(() => shown != null && shown.GetComponent<Popup>().visible));
+
+		shown.GetComponent<ConnectFBReward>().OnGetReward();
+
+		Assert.True(EngineHost.RunUntil(() => Shown<ConnectFBReward>() == null && !Global.loadingActive));
+		Assert.NotNull(LastRequest("guideNew/conn/"));
+		Assert.Equal(2500, Global.userData.money);
+	}
 	#endregion
 
 	#region Recall lapsed friends
@@ -554,6 +657,24 @@ public class FriendsTests : IDisposable
 
 		Assert.DoesNotContain(server.Requests, r => r.Cgi == "callBackAction/callBack");
 		Assert.Single(UIRecallFriends.currentFriends);
+	}
+
+	[Fact]
+	public void ATencentRecallSendsTheFriendsToTheServerAndDropsThemForToday()
+	{
+		Global.platform = Platform.Tencent;
+		UIRecallFriends recall = OpenRecall();
+		server.Reply("callBackAction/callBack", "{\"_d\":{\"ret\":0,\"data\":{\"tili\":50}}}");
+		var tasks = Listen("DailyTaskRecord");
+
+		recall.Recall_Btn(); // QQ/WeChat answer the message with false; the recall is reported all the same
+		Assert.True(EngineHost.RunUntil(() => UIRecallFriends.currentFriends.Count == 0));
+
+		LoopbackServer.Request request = LastRequest("callBackAction/callBack");
+		Assert.Equal("4004", request.Form["fuid"]);
+		Assert.Equal("1", request.Form["isSendAll"]);
+		Assert.Contains("4004", PlayerPrefs.GetString(Self + "RecallFriendsUIDs"));
+		Assert.Equal("friend_call", ((Hashtable)Assert.Single(tasks))["id"]);
 	}
 
 	[Fact]
@@ -731,9 +852,10 @@ public class FriendsTests : IDisposable
 			Set(hub, "popUp", AddPopup(root));
 			Set(hub, "bg", Child(root, "Bg").AddComponent<RectTransform>());
 			Set(hub, "loading", Child(root, "Loading"));
-			Set(hub, "prefabDelete", Child(root, "Delete", false));
+			Set(hub, "prefabDelete", Prefab("MyFriends/UI_MyFriendDelete", del => { del.AddComponent<UIMyFriendDelete>(); AddPopup(Child(del, "Popup")); }));
 			UIMyFriendsTab tab = Part<UIMyFriendsTab>(root, "Tab", typeof(Canvas), typeof(TabGroup));
-			tab.GetComponent<TabGroup>().buttons = new Button[0];
+			tab.GetComponent<TabGroup>().buttons = new Button[3];
+			for (int i = 0; i < 3; i++) tab.GetComponent<TabGroup>().buttons[i] = Child(tab.gameObject, "Tab" + i).AddComponent<Button>();
 			Set(tab, "uiMyFriends", hub);
 			Set(hub, "tab", tab);
 			Set(hub, "title", Part<UIMyFriendsTitle>(root, "Title", typeof(Canvas)));
@@ -758,27 +880,99 @@ public class FriendsTests : IDisposable
 			GameObject relations = BuildRelations().gameObject;
 			relations.transform.SetParent(root.transform, false);
 			Set(hub, "newFriends", relations.GetComponent<UIMyRelations>());
+			GameObject option = Child(root, "MoreOption");
+			option.AddComponent<UIMyFriendMoreOption>();
+			Child(option, "Text").AddComponent<Text>();
 		});
+	}
+
+	// Opens the hub on its free-spin list (Ann and Cid, Eve's request pending), as UIMenu "FreeSpins" does.
+	VirtualList OpenHub()
+	{
+		server.Reply("userfriend/list/", "{\"_d\":{\"ret\":0,\"max\":50,\"cur\":0,\"list\":[" + AnnListed + ",{\"uid\":3003,\"name\":\"Cid\",\"src\":2}]}}");
+		server.Reply("relation/get/", "{\"_d\":{\"ret\":0,\"data\":[{\"uid\":5,\"name\":\"Eve\",\"status\":1}]}}");
+		HubPrefab();
+		CoroutineProxy.Start(UIMyFriends.Show(UIMyFriends.showType.freeSpins));
+		Assert.True(EngineHost.RunUntil(() => Shown<UIMyFriendsSpins>() != null && friends.isSpinsBack && friends.isRelationBack
+			&& Shown<UIMyFriendsSpins>().transform.FindChild("vlist").GetComponent<VirtualList>().itemCount > 0));
+		return Shown<UIMyFriendsSpins>().transform.FindChild("vlist").GetComponent<VirtualList>();
 	}
 
 	[Fact]
 	public void OpeningTheHubLoadsFriendsAndRequestsAndListsTheFriendsWithThreeInviteRows()
 	{
-		server.Reply("userfriend/list/", "{\"_d\":{\"ret\":0,\"max\":50,\"cur\":0,\"list\":[" + AnnListed + ",{\"uid\":3003,\"name\":\"Cid\",\"src\":2}]}}");
-		server.Reply("relation/get/", "{\"_d\":{\"ret\":0,\"data\":[{\"uid\":5,\"name\":\"Eve\",\"status\":1}]}}");
-		HubPrefab();
 		var windows = Listen("WindowChange");
 
-		CoroutineProxy.Start(UIMyFriends.Show(UIMyFriends.showType.freeSpins));
-		Assert.True(EngineHost.RunUntil(() => Shown<UIMyFriendsSpins>() != null && friends.isSpinsBack && friends.isRelationBack
-			&& Shown<UIMyFriendsSpins>().transform.FindChild("vlist").GetComponent<VirtualList>().itemCount > 0));
+		VirtualList list = OpenHub();
 
-		UIMyFriendsSpins spins = Shown<UIMyFriendsSpins>();
 		Assert.True(UIMyFriends.active);
 		Assert.Equal(UIMyFriends.showType.freeSpins, UIMyFriends.showingPanel);
-		Assert.Equal(2 + 3, spins.transform.FindChild("vlist").GetComponent<VirtualList>().itemCount);
-		Assert.True(spins.transform.FindChild("addNotice").gameObject.activeSelf); // Eve's request waits
+		Assert.Equal(2 + 3, list.itemCount);
+		Assert.True(Shown<UIMyFriendsSpins>().transform.FindChild("addNotice").gameObject.activeSelf); // Eve's request waits
 		Assert.Single(windows);
+	}
+
+	[Fact]
+	public void AFriendsMessageLightsTheChatTabAndTheFirstWorldChatShowsTheSpeakerTip()
+	{
+		OpenHub();
+		Prefab("MyFriends/UI_SpeakerTip", root =>
+		{
+			UISpeakerTip tip = root.AddComponent<UISpeakerTip>();
+			Set(tip, "popUp", AddPopup(root));
+			Set(tip, "btn", Child(root, "Button").AddComponent<Text>());
+			Set(tip, "toggle", Child(root, "Toggle").AddComponent<Toggle>());
+		});
+		Transform tab = Shown<UIMyFriendsTab>().transform;
+		Assert.False(tab.FindChild("chatNotice").gameObject.activeSelf);
+
+		chat.OnRecvMessage(new YIM.TextMessage { ChatType = YIM.ChatType.PrivateChat, SenderID = "2002", Content = "{\"msg\":\"Hi\"}" });
+		EngineHost.Step();
+		Assert.True(tab.FindChild("chatNotice").gameObject.activeSelf);
+
+		tab.FindChild("Tab2").GetComponent<Button>().onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Shown<UISpeakerTip>() != null && Shown<UISpeakerTip>().GetComponent<Popup>().visible));
+		Assert.Equal(UIMyFriends.showType.globalChat, UIMyFriends.showingPanel);
+		Assert.True(Shown<UIMyChat>().GetComponent<Canvas>().enabled);
+		Assert.Equal(1, chat.speakerTipCount);
+	}
+
+	[Theory]
+	[InlineData(0, "UI.MyFriends.addSucc")]
+	[InlineData(-6, "UI.MyFriends.addCD")]
+	[InlineData(-7, "UI.MyFriends.addDailyLimit")]
+	[InlineData(-9, "UI.MyFriends.addLimit")]
+	public void AddingAWorldChatterFromTheHeadMenuSendsTheRequestAndSaysHowItWent(int ret, string key)
+	{
+		Say(key, "told " + key);
+		OpenHub();
+		chat.speakerTipCount = 3; // the speaker tip was seen
+		Shown<UIMyFriendsTab>().transform.FindChild("Tab2").GetComponent<Button>().onClick.Invoke();
+		Assert.Equal(UIMyFriends.showType.globalChat, UIMyFriends.showingPanel);
+		server.Reply("relation/add/", "{\"_d\":{\"ret\":" + ret + "}}");
+
+		UIMyFriendMoreOption.Show(Vector3.zero, 4004);
+		Shown<UIMyFriendMoreOption>().OnBtnClick();
+		Assert.True(EngineHost.RunUntil(() => Toast() == "told " + key));
+
+		Assert.Equal("4004", LastRequest("relation/add/").Form["fuid"]);
+		Assert.Equal("search", LastRequest("relation/add/").Form["src"]);
+		Assert.False(Global.loadingActive);
+	}
+
+	[Fact]
+	public void DeletingAFriendSendsRelationDelAndRefreshesTheFreeSpinList()
+	{
+		VirtualList list = OpenHub();
+		server.Reply("relation/del/", "{\"_d\":{\"ret\":0}}");
+
+		UIMyFriendDelete.Show(Ann);
+		Shown<UIMyFriendDelete>().OnBtnDeleteClick();
+		Assert.True(EngineHost.RunUntil(() => !Global.loadingActive && list.itemCount == 1 + 3));
+
+		Assert.Equal("2002", LastRequest("relation/del/").Form["fuid"]);
+		Assert.False(friends.HasFriend(Ann));
+		Assert.False(Shown<UIMyRelations>().GetComponent<Canvas>().enabled);
 	}
 
 	[Fact]
@@ -895,6 +1089,33 @@ public class FriendsTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => Global.camera.status == CameraStatus.FriendIsland && server.Requests.Count == 2));
 		Assert.Equal("7", LastRequest("userplanet/get/").Form["puid"]);
 	}
+
+	[Fact]
+	public void OvertakingAFriendLetsThePlayerClaimTheRewardOnceAndTheButtonGoes()
+	{
+		Global.userData.beyondFriend = new BeyondFriendData(JsonMapper.ToObject("{\"name\":\"Gus\",\"star\":10,\"reward\":{\"tili\":5,\"money\":300}}"));
+		Global.userData.stars = 12;
+		Prefab("BeyondFriend/BeyondFriendButton", root => Fill(root.AddComponent<BeyondFriendButton>()));
+		Prefab("BeyondFriend/BeyondFriendReward", root =>
+		{
+			BeyondFriendReward reward = root.AddComponent<BeyondFriendReward>();
+			reward.popup = AddPopup(root);
+			Fill(reward);
+		});
+		server.Reply("userfriend/beyond/", "{\"_d\":{\"ret\":0,\"money\":5300}}");
+		CoroutineProxy.Start(BeyondFriendButton.Initialize());
+		Assert.True(EngineHost.RunUntil(() => Shown<BeyondFriendButton>() != null));
+		Assert.True(Shown<BeyondFriendButton>().effect.activeSelf);
+
+		Shown<BeyondFriendButton>().OnClick();
+		Assert.True(EngineHost.RunUntil(() => Shown<BeyondFriendReward>() != null && Shown<BeyondFriendReward>().popup.visible));
+		Assert.Equal("5", Shown<BeyondFriendReward>().energy.text);
+		Shown<BeyondFriendReward>().OnClick();
+
+		Assert.True(EngineHost.RunUntil(() => Shown<BeyondFriendButton>() == null && !Global.loadingActive));
+		Assert.NotNull(LastRequest("userfriend/beyond/"));
+		Assert.Equal(5300, Global.userData.money);
+	}
 	#endregion
 
 	#region Profile
@@ -936,6 +1157,46 @@ public class FriendsTests : IDisposable
 		Assert.Equal("1", profile.FindChild("stealFailTimes").GetComponent<Text>().text);
 		Assert.StartsWith("World ", profile.FindChild("worldRank").GetComponent<Text>().text);
 		Assert.Contains("12", profile.FindChild("worldRank").GetComponent<Text>().text);
+	}
+	#endregion
+
+	#region Horn
+	static void HornPrefab()
+	{
+		Prefab("TopTip/Horn", root =>
+		{
+			root.AddComponent<CanvasGroup>();
+			root.AddComponent<Horn>();
+			GameObject bar = Child(root, "Bar");
+			bar.AddComponent<RectTransform>().sizeDelta = new Vector2(100, 30);
+			Child(bar, "Text").AddComponent<Text>();
+		});
+	}
+
+	[Fact]
+	public void HornMessagesScrollAcrossTheTopOneAfterTheOtherThenTheBarGoes()
+	{
+		HornPrefab();
+		Horn.Show("Sea battle tonight");
+		Assert.True(EngineHost.RunUntil(() => Horn.visible && Shown<Horn>().GetComponentInChildren<Text>().text == "Sea battle tonight"));
+
+		Horn.Show("Double coins");
+		Assert.True(EngineHost.RunUntil(() => Shown<Horn>().GetComponentInChildren<Text>().text == "Double coins"));
+
+		Assert.True(EngineHost.RunUntil(() => !Horn.visible && Shown<Horn>() == null));
+	}
+
+	[Fact]
+	public void NoHornIsShownWhileTheGuideRuns()
+	{
+		HornPrefab();
+		Global.userData.guide = 1;
+
+		Horn.Show("Sea battle tonight");
+		EngineHost.RunUntil(() => false, 10);
+
+		Assert.False(Horn.visible);
+		Assert.Null(Shown<Horn>());
 	}
 	#endregion
 }

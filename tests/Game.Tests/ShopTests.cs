@@ -9,8 +9,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The shop's jobs: goods bought with diamonds are exchanged with the server, too few diamonds offer a diamond pack,
-// and a real-money purchase answers unpaid (the billing stand-in never reports a purchase).
+// The shop's, activities' and daily tasks' jobs: the shop and its tabs, goods bought with diamonds, diamond packs bought
+// with real money (the billing stand-in never reports a purchase; where delivery is tested, the test reports one itself),
+// first pay, quick payment, daily tasks, daily bonus, the activity bar, pushed rewards, gift codes and the cash king.
 [Collection("Engine")]
 public class ShopTests : IDisposable
 {
@@ -164,6 +165,47 @@ public class ShopTests : IDisposable
 		Assert.Equal("fish_heart_1", request.Form["pid"]);
 		Assert.Equal("1", request.Form["num"]);
 		Assert.Equal(40, Global.userData.diamond);
+	}
+
+	[Fact]
+	public void TheTradeConfirmationBuysAsManyPortionsAsTheDiamondsAllow()
+	{
+		LoadCatalogue();
+		server.Reply("paycenter/exchange/", "{\"_d\":{\"ret\":0,\"diamond\":50}}");
+		GameObject root = Prefab("Shop/UITradeVerify", typeof(Popup), typeof(UITradeVerify));
+		AddPopup(root);
+		UITradeVerify verify = root.GetComponent<UITradeVerify>();
+		GameObject spine = Node("Spine", root);
+		spine.SetActive(false);
+		spine.AddComponent<PropSpineController>().spine = Node("Graphic", spine, typeof(Spine.Unity.SkeletonGraphic)).GetComponent<Spine.Unity.SkeletonGraphic>();
+		spine.SetActive(true);
+		SetField(verify, "spine", spine.GetComponent<PropSpineController>());
+		GameObject buttons = Node("Buttons", root, typeof(Image));
+		SetField(verify, "btnPlus", Node("Plus", buttons, typeof(Button)).GetComponent<Button>());
+		SetField(verify, "btnMinus", Node("Minus", buttons, typeof(Button)).GetComponent<Button>());
+		foreach (string field in new[] { "count", "btnCount", "diamondLeft" }) SetField(verify, field, AddText(root, field));
+		Global.uiEffectCamera = Node("UI Effect Camera", null, typeof(Camera)).GetComponent<Camera>();
+		Global.userData.diamond = 800;
+		bool traded = false;
+		EventCenter.AddListener("TRADE_GOODS_SUCC", arg => traded = true);
+		ShopListItem speaker = PaymentData.GetPropItem("speaker");
+
+		TradeController.TradeGoods(speaker, null, ReportType.Shop, speaker.buyType);
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<UITradeVerify>() != null));
+		UITradeVerify shown = UnityEngine.Object.FindObjectOfType<UITradeVerify>();
+		Text count = shown.transform.FindChild("count").GetComponent<Text>(), price = shown.transform.FindChild("btnCount").GetComponent<Text>();
+		Assert.Equal("5", count.text);
+		Assert.Equal("250", price.text);
+		for (int i = 0; i < 3; i++) { shown.OnPlus(); shown.OnPlusCancel(); }
+		Assert.Equal("15", count.text);
+		Assert.Equal("750", price.text);
+		Assert.False(Sent("paycenter/exchange/"));
+
+		shown.OnBtnBuyClick();
+		Assert.True(EngineHost.RunUntil(() => traded));
+		Assert.Equal("3", server.Requests.Single(r => r.Cgi == "paycenter/exchange/").Form["num"]);
+		Assert.Equal(50, Global.userData.diamond);
+		Assert.True(EngineHost.RunUntil(() => !shown.gameObject.activeSelf));
 	}
 
 	[Fact]
@@ -557,11 +599,11 @@ public class ShopTests : IDisposable
 	const string Tasks = "{\"_d\":{\"ret\":0,\"data\":[{\"class\":0,\"id\":\"steal\",\"max\":2,\"done\":1,\"reward\":{\"money\":500}}," +
 		"{\"class\":1,\"id\":\"attack\",\"max\":2,\"done\":0,\"reward\":{\"tili\":5}}]}}";
 
-	static UIDailyTaskItem TaskItem()
+	static UIDailyTaskItem TaskItem(GameObject parent)
 	{
-		GameObject go = Node("TaskItem", null);
-		go.SetActive(false);
-		UIDailyTaskItem item = go.AddComponent<UIDailyTaskItem>();
+		GameObject go = Node("TaskItem", parent, typeof(UIDailyTaskItem));
+		go.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 100);
+		UIDailyTaskItem item = go.GetComponent<UIDailyTaskItem>();
 		SetField(item, "schedule", Node("Schedule", go).GetComponent<RectTransform>());
 		SetField(item, "icon", Node("Icon", go, typeof(Image)).GetComponent<Image>());
 		foreach (string field in new[] { "desc", "proportion", "reward" }) SetField(item, field, AddText(go, field));
@@ -569,8 +611,33 @@ public class ShopTests : IDisposable
 		AddText(btn, "Label");
 		SetField(item, "btn", btn);
 		SetField(item, "done", Node("Done", go));
-		go.SetActive(true);
 		return item;
+	}
+
+	[Fact]
+	public void TheDailyTaskPanelListsTheClaimableTasksFirst()
+	{
+		server.Reply("task/list/", "{\"_d\":{\"ret\":0,\"data\":[{\"class\":0,\"id\":\"steal\",\"max\":2,\"done\":0,\"reward\":{\"money\":500}}," +
+			"{\"class\":1,\"id\":\"attack\",\"max\":2,\"done\":2,\"reward\":{\"tili\":5}}]}}");
+		GameObject root = Prefab("DailyTask/UI_DailyTask", typeof(Popup), typeof(UIDailyTask));
+		UIDailyTask panel = root.GetComponent<UIDailyTask>();
+		SetField(panel, "popup", AddPopup(root));
+		SetField(panel, "loading", Node("Loading", root));
+		SetField(panel, "itemPrefab", TaskItem(assets).gameObject);
+		SetField(panel, "itemSprites", new Sprite[9]);
+		GameObject list = Node("List", root, typeof(ScrollRect), typeof(VirtualList));
+		list.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 400);
+		list.GetComponent<ScrollRect>().content = Node("Content", list, typeof(VerticalLayoutGroup)).GetComponent<RectTransform>();
+		SetField(panel, "list", list.GetComponent<VirtualList>());
+
+		Assert.True(Run(UIDailyTask.Show()));
+		UIDailyTask shown = UnityEngine.Object.FindObjectOfType<UIDailyTask>();
+		Assert.True(EngineHost.RunUntil(() => shown.GetComponentsInChildren<UIDailyTaskItem>().Length == 2));
+
+		Assert.Equal(new[] { "2/2", "0/2" }, shown.GetComponentsInChildren<UIDailyTaskItem>().Select(r => r.transform.FindChild("proportion").GetComponent<Text>().text));
+		var updates = Listen("ActivitiesUpdate");
+		shown.OnBtnCloseClick();
+		Assert.True((bool)((Hashtable)Assert.Single(updates))["notice"]);
 	}
 
 	[Fact]
@@ -591,7 +658,7 @@ public class ShopTests : IDisposable
 		Assert.Same(steal, DailyTaskModule.datas[0]);
 
 		Texts("UI.DailyTask.claim", "UI.DailyTask.btnGo");
-		UIDailyTaskItem item = TaskItem();
+		UIDailyTaskItem item = TaskItem(null);
 		item.Init(steal);
 		Assert.Equal("2/2", item.transform.FindChild("proportion").GetComponent<Text>().text);
 		Assert.Equal("X500", item.transform.FindChild("reward").GetComponent<Text>().text);
@@ -673,6 +740,21 @@ public class ShopTests : IDisposable
 	}
 	#endregion
 
+	#region Day rollover
+	[Fact]
+	public void EachNewDayMovesTheNextRolloverOnByOneDay()
+	{
+		Global.userData.loginTimeStamp = NewDays.LocalTimeStamp;
+		NewDays.init();
+		long first = NewDays.UpdateRemainTime();
+
+		EventCenter.Invoke("NewDays");
+		EventCenter.Invoke("NewDays");
+
+		Assert.InRange(NewDays.UpdateRemainTime() - first, 2 * 86400 - 2, 2 * 86400);
+	}
+	#endregion
+
 	#region Activities
 	[Fact]
 	public void TheActivityListIsAskedUntilTheServerAnswersAndStartsEachActivitysData()
@@ -743,6 +825,31 @@ public class ShopTests : IDisposable
 
 		Assert.False(login.FindChild("redPoint").gameObject.activeSelf);
 		Assert.Equal(1, actList.childCount);
+	}
+	#endregion
+
+	#region Push reward
+	[Fact]
+	public void APushedRewardIsClaimedAndTheLoginTasksGoOnOnceItIsApplied()
+	{
+		server.Reply("reward/action/", "{\"_d\":{\"ret\":0,\"money\":1000}}");
+		Global.userData.money = 1000;
+		GameObject root = Prefab("QuickBuy/UI_PushReward", typeof(Popup), typeof(UIPushReward));
+		AddPopup(root);
+		AddText(Node("Background", Node("Container", root)), "Text");
+		// the scene's reward-effect host, as the main scene holds it
+		Global.uiEffectCamera = Node("UI Effect Camera", null, typeof(Camera)).GetComponent<Camera>();
+		Node("GainEffect", null, typeof(GainEffectModel));
+		EngineHost.Step();
+		bool done = false;
+
+		CoroutineProxy.Start(Then(UIPushReward.Show(JsonMapper.ToObject("{\"money\":500}")), () => done = true));
+		Assert.True(EngineHost.RunUntil(() => Popup.popupActive));
+		UnityEngine.Object.FindObjectOfType<UIPushReward>().GetRewardBtn();
+
+		Assert.True(EngineHost.RunUntil(() => done, 100));
+		Assert.True(Sent("reward/action/"));
+		Assert.False(Popup.popupActive);
 	}
 	#endregion
 

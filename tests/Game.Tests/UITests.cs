@@ -9,7 +9,8 @@ using UnityEngine.UI;
 using Xunit;
 using static ShopTests;
 
-// The shared UI's jobs: top tips, queued tips, the confirm panel, popups hiding the HUD, the HUD's data and the back key.
+// The shared UI's jobs: top tips, queued tips, the confirm panel, popups hiding the HUD, the HUD's data, VIP names and
+// the back key.
 [Collection("Engine")]
 public class UITests : IDisposable
 {
@@ -201,6 +202,98 @@ public class UITests : IDisposable
 
 		Assert.True(popups[0] == null);
 		Assert.True(popups.Skip(1).All(p => p != null));
+	}
+	#endregion
+
+	#region Side menu
+	static UIMenu Menu()
+	{
+		GameObject root = Node("UI_Menu", assets);
+		UIMenu menu = root.AddComponent<UIMenu>();
+		GameObject container = Node("Container", root, typeof(Popup));
+		Node("ClickArea", container);
+		Node("Icon", Node("Shape", Node("Foot", root, typeof(Button))));
+		menu.uiAppear = Node("Items", container, typeof(UIGroupAppear)).GetComponent<UIGroupAppear>();
+		AddText(Node("Label", Node("Shop", menu.uiAppear.gameObject)), "Text");
+		foreach (string field in new[] { "inviteItem", "spinsItem", "dailyBounusItem", "badGuysItem", "leaderboardItem", "mapItem", "mapNotice", "mapCollect",
+			"buildNotice", "petNotice", "inviteNotice", "spinsNotice", "messageNotice", "dailyBonusNotice", "settingsNotice", "menuNotice", "changeName", "optionPet" })
+			SetField(menu, field, Node(field, container));
+		foreach (string field in new[] { "mapNoticeText", "buildNoticeText", "inviteNoticeText", "spinsNoticeText", "dailyBonusNoticeText", "settingsNoticeText",
+			"messageNoticeText", "nick", "money", "diamond", "tili", "level" })
+			SetField(menu, field, AddText(container, field));
+		menu.head = Node("Head", container, typeof(Image), typeof(HeadImage)).GetComponent<HeadImage>();
+		GameObject name = Node("Name", container, typeof(UIMenuName));
+		AddText(name, "Text").gameObject.AddComponent<LayoutElement>();
+		foreach (string field in new[] { "vip", "pencil" }) SetField(name.GetComponent<UIMenuName>(), field, Node(field, name, typeof(Image)));
+		SetField(name.GetComponent<UIMenuName>(), "headBG", Node("HeadBG", name, typeof(Image)).GetComponent<Image>());
+		SetField(menu, "myName", name.GetComponent<UIMenuName>());
+		Global.assets.uiMenuPrefab = root;
+		UIMenu.Initialize();
+		EngineHost.Step();
+		return UnityEngine.Object.FindObjectOfType<UIMenu>();
+	}
+
+	[Fact]
+	public void TheMenuOpensWithThePlayersDataAndTheBackKeyClosesIt()
+	{
+		new GameObject("Main Camera", typeof(Camera), typeof(Animator)).AddComponent<GameCamera>();
+		Global.assets.heads = new[] { new Sprite { name = "head1" }, new Sprite { name = "head2" } };
+		Global.userData.nick = "Ann";
+		Global.userData.head = 2;
+		Global.userData.money = 1234567;
+		Global.userData.diamond = 42;
+		UIMenu menu = Menu();
+		var windows = Listen("WindowChange");
+		var hud = Listen("UIMainToggle");
+
+		menu.ToggleMenu();
+		Assert.True(EngineHost.RunUntil(() => Global.interactable && hud.Count == 1));
+
+		Assert.True(UIMenu.isShow);
+		Assert.Equal("Ann", menu.nick.text);
+		Assert.Equal(Utils.FormatNum(1234567), menu.money.text);
+		Assert.Equal("42", menu.diamond.text);
+		Assert.Equal("head2", menu.head.GetComponent<Image>().sprite.name);
+		Assert.Equal("UI_Menu", ((BackInfo)Assert.Single(windows)).name);
+		Assert.False((bool)hud[0]);
+
+		AndroidBtnBack.OnClick();
+		Assert.True(EngineHost.RunUntil(() => hud.Count == 2 && !menu.transform.FindChild("Container").gameObject.activeSelf));
+		Assert.False(UIMenu.isShow);
+		Assert.True((bool)hud[1]);
+	}
+	#endregion
+
+	#region VIP name
+	[Theory]
+	[InlineData(VIPStatus.vip, true, "vipIcon")]
+	[InlineData(VIPStatus.overdue, true, "overdueIcon")]
+	[InlineData(VIPStatus.notVIP, false, null)]
+	public void AVipNameIsRedWithItsBadgeAndTheHeadFrameFollows(VIPStatus status, bool badge, string icon)
+	{
+		GameObject badgePrefab = Node("VipBadge", assets, typeof(Image), typeof(Button), typeof(VIPImgAsset));
+		VIPImgAsset art = badgePrefab.GetComponent<VIPImgAsset>();
+		art.vipIcon = new Sprite { name = "vipIcon" };
+		art.overdueIcon = new Sprite { name = "overdueIcon" };
+		art.vip = new Sprite { name = "vipHead" };
+		art.normal = new Sprite { name = "normalHead" };
+		Global.assets.vip = art;
+		GameObject go = Node("Nick", null);
+		go.SetActive(false);
+		Text nick = go.AddComponent<Text>();
+		nick.color = Color.white;
+		VIPName name = go.AddComponent<VIPName>();
+		Image head = Node("Head", null, typeof(Image)).GetComponent<Image>();
+		SetField(name, "head", head);
+		go.SetActive(true);
+
+		name.SetVIPStatus(status);
+
+		Assert.Equal(status == VIPStatus.vip ? VIPName.vipColor : Color.white, nick.color);
+		Image shown = go.GetComponentsInChildren<Image>(true).Single(i => i.GetComponent<VIPImgAsset>() != null);
+		Assert.Equal(badge, shown.gameObject.activeSelf);
+		if (badge) Assert.Equal(icon, shown.sprite.name);
+		Assert.Equal(status == VIPStatus.vip ? "vipHead" : "normalHead", head.sprite.name);
 	}
 	#endregion
 

@@ -260,7 +260,7 @@ public class UIMyFriends : MonoBehaviour
     {
         if (null == _instance || !active || _instance.type != type)
             return;
-        _instance.newFriends.Show();
+        if (type == showType.freeSpins) _instance.spins.Show(); else _instance.newFriends.Show();
     }
 
     private void OnDestroy()

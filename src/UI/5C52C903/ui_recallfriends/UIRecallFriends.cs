@@ -460,7 +460,11 @@ public class UIRecallFriends : MonoBehaviour
             queueUids.Enqueue(uids);
             queueFuids.Enqueue(fuids);
         }
-        if (queueUids.Count > 0)
+        if (queueUids.Count > 0 && Global.platform == Platform.Tencent)
+        {
+            TencentRecall(queueUids, queueFuids);
+        }
+        else if (queueUids.Count > 0)
         {
             FacebookRecall(queueUids, queueFuids); //新需求，不在进入到确认框直接调用Facebook召回
         }

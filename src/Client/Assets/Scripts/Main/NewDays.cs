@@ -79,6 +79,6 @@ public class NewDays : MonoBehaviour {
 	private static void OnNewDays(object obj)
 	{
 		days ++;
-		timeStampRefresh+=86400*days;
+		timeStampRefresh+=86400;
 	}
 }

@@ -72,7 +72,7 @@ public class UIPushReward : MonoBehaviour
         {
             yield return 0;
         }
-        while (completed);
+        while (!completed);
     }
 
     public void GetRewardBtn()
