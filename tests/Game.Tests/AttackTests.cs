@@ -1,12 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameTestHost;
 
 // The attack, steal, target list, wanted list and gold mine sign jobs as the game runs them: the wheel's event, the
 // island building click, the list item and skill buttons, the server's reply.
@@ -30,9 +29,6 @@ public class AttackTests : IDisposable
 	public AttackTests()
 	{
 		GameTestHost.Start(server);
-		Popup.Reset();
-		// a fresh start: no asset requests left in the game's statics by an earlier test
-		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		Global.userData.uid = 1001;
 		Global.userData.maxIslandId = 1;
 		Global.userData.money = 5000;
@@ -40,18 +36,13 @@ public class AttackTests : IDisposable
 		EventCenter.AddListener("AttackStatus", s => attackStatus.Add((AttackStatus)s));
 		EventCenter.AddListener("StealStatus", s => stealStatus.Add((StealStatus)s));
 		EventCenter.AddListener("DailyTaskRecord", t => dailyTasks.Add(((Hashtable)t)["id"]));
-		Camera();
+		MainCamera();
 		TopTips();
 	}
 
 	public void Dispose()
 	{
 		GameTestHost.Clear();
-		AssetBundleManager.islandAssets.Remove(1);
-		Global.assets.vip = null;
-		Global.assets.heads = null;
-		Global.assets.loadingPrefab = null;
-		Global.assets.wantedAndPetIcon = null;
 		MapGoldData.requestSuccess = false;
 		UIMapGold.mapGoldData = null;
 		Global.FeedUrl = Global.CdnUrl = null;
@@ -61,30 +52,6 @@ public class AttackTests : IDisposable
 	}
 
 	#region Host
-	// The main camera; its animator's clips end at once (the host calls the clip-end event the camera waits for).
-	static void Camera()
-	{
-		GameObject go = new GameObject("Main Camera", typeof(Camera), typeof(Animator), typeof(Shaker));
-		go.AddComponent<GameCamera>();
-	}
-
-	// What StartScene loads first: the top tip that NetUtils.BadNetwork shows.
-	static void TopTips()
-	{
-		GameObject tip = Node("TopTip", null);
-		TopTip topTip = tip.AddComponent<TopTip>();
-		topTip.panel = tip.transform as RectTransform;
-		topTip.mask = Node("Mask", tip.transform).gameObject;
-		Node("Text", topTip.mask.transform, typeof(Text));
-		Prefab("TopTip/TopTip", tip);
-		Bundle("assets/toptip");
-		Prefab("Prefabs/Common/GlobalCanvas", Node("GlobalCanvas", null, typeof(Canvas)));
-		bool done = false;
-		IEnumerator Load() { yield return TopTip.Initialize(); done = true; }
-		CoroutineProxy.Start(Load());
-		Assert.True(EngineHost.RunUntil(() => done));
-	}
-
 	static bool Run(Func<bool> done, int frames = 3000)
 	{
 		return EngineHost.RunUntil(() =>
@@ -98,42 +65,11 @@ public class AttackTests : IDisposable
 		}, frames);
 	}
 
-	// An asset bundle file in the player's StreamingAssets, as the build ships it; its assets are what the host registered.
-	static void Bundle(string name)
-	{
-		string file = Path.Combine(Application.streamingAssetsPath, Config.AssetBundlePath, Utils.GetPlatformFolder(), name);
-		Directory.CreateDirectory(Path.GetDirectoryName(file));
-		File.WriteAllBytes(file, new byte[1]);
-		AssetBundleManager.Load(name);
-	}
-
-	// A prefab: built inactive (no messages), registered, then active as an asset is.
-	static GameObject Prefab(string path, GameObject root)
-	{
-		EngineHost.RegisterAsset(path, root);
-		root.SetActive(true);
-		return root;
-	}
-
-	static GameObject Node(string name, Transform parent, params Type[] components)
-	{
-		GameObject go = new GameObject(name, typeof(RectTransform));
-		if (parent == null) go.SetActive(false);
-		else go.transform.SetParent(parent, false);
-		foreach (Type t in components) go.AddComponent(t);
-		return go;
-	}
-
 	static T[] Buttons<T>(Transform parent, int count) where T : Component
 	{
 		var buttons = new T[count];
 		for (int i = 0; i < count; i++) buttons[i] = Node("Button" + i, parent, typeof(Image), typeof(Button), typeof(T)).GetComponent<T>();
 		return buttons;
-	}
-
-	static void FadePopup(GameObject go)
-	{
-		go.AddComponent<Popup>().type = PopupType.Fade;
 	}
 
 	// The attack island with its controller, the cannon and shells of Resources/Prefabs/Island, and Attack/AttackSelect.
@@ -156,11 +92,11 @@ public class AttackTests : IDisposable
 		loading.AddComponent<IslandLoading>().text = Node("Text", loading.transform, typeof(Text)).GetComponent<Text>();
 		Prefab("Attack/AttackIslandLoading", loading);
 		GameObject hp = Node("HP", null, typeof(CanvasGroup), typeof(HpManager));
-		typeof(HpManager).GetField("mask", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(hp.GetComponent<HpManager>(), Node("Mask", hp.transform).transform);
+		Set(hp.GetComponent<HpManager>(), "mask", Node("Mask", hp.transform).transform);
 		Prefab("Hp/HP", hp);
-		Bundle("island_1");
-		Bundle("assets/attack");
-		Bundle("assets/hp");
+		LoadBundle("island_1");
+		LoadBundle("assets/attack");
+		LoadBundle("assets/hp");
 
 		GameObject island = new GameObject("AttackIsland");
 		island.transform.position = new Vector3(20f, 0f, -20f); // out in the sea before the camera, as the main scene places it
@@ -176,7 +112,7 @@ public class AttackTests : IDisposable
 		Run(() => Time.time > 0.5f);
 		EventCenter.Invoke("Attack", JsonMapper.ToObject("{\"fireTarget\":" + fireTarget + "}"));
 		AttackSelect select = null;
-		Assert.True(Run(() => (select = UnityEngine.Object.FindObjectOfType<AttackSelect>()) != null && select.buttons[1].button.interactable));
+		Assert.True(Run(() => (select = Shown<AttackSelect>()) != null && select.buttons[1].button.interactable));
 		return select;
 	}
 
@@ -238,8 +174,8 @@ public class AttackTests : IDisposable
 		GameObject selectGo = Node("StealSelect", null);
 		selectGo.AddComponent<StealSelect>().buttons = Buttons<IslandButton>(selectGo.transform, 3);
 		Prefab("Steal/StealSelect", selectGo);
-		Bundle("island_1");
-		Bundle("assets/steal");
+		LoadBundle("island_1");
+		LoadBundle("assets/steal");
 
 		GameObject go = new GameObject("StealIslands");
 		go.SetActive(false);
@@ -267,15 +203,13 @@ public class AttackTests : IDisposable
 		}
 		EventCenter.Invoke("Steal", targets);
 		StealSelect select = null;
-		Assert.True(Run(() => (select = UnityEngine.Object.FindObjectOfType<StealSelect>()) != null && select.buttons[2].button.interactable));
+		Assert.True(Run(() => (select = Shown<StealSelect>()) != null && select.buttons[2].button.interactable));
 		return select;
 	}
 	// What GlobalAssets.LoadAssets keeps for every screen: the heads, the VIP badge, the loading spinner.
 	static void CommonAssets()
 	{
-		Global.assets.heads = new Sprite[30];
-		Global.assets.vip = Node("vip", null, typeof(Image), typeof(Button)).AddComponent<VIPImgAsset>();
-		Global.assets.loadingPrefab = Node("Loading", null);
+		GameTestHost.CommonAssets();
 		Global.assets.wantedAndPetIcon = Node("PetIcon", null).AddComponent<SpriteAssets>();
 		Global.assets.wantedAndPetIcon.sprites = new Sprite[7];
 	}
@@ -288,15 +222,6 @@ public class AttackTests : IDisposable
 	static Button Button(string name, Transform parent)
 	{
 		return Node(name, parent, typeof(Image), typeof(Button)).GetComponent<Button>();
-	}
-
-	// A scroll view laying its items out in a column, with the game's VirtualList on it.
-	static VirtualList List(Transform parent)
-	{
-		GameObject go = Node("List", parent, typeof(ScrollRect));
-		((RectTransform)go.transform).sizeDelta = new Vector2(400f, 600f);
-		go.GetComponent<ScrollRect>().content = (RectTransform)Node("Content", go.transform, typeof(VerticalLayoutGroup)).transform;
-		return go.AddComponent<VirtualList>();
 	}
 
 	// The active list items, in list order.
@@ -369,7 +294,7 @@ public class AttackTests : IDisposable
 		FadePopup(go);
 		set(go.AddComponent<T>(), go.GetComponent<Popup>(), Label(go.transform));
 		Prefab(path, go);
-		Bundle("assets/wanted");
+		LoadBundle("assets/wanted");
 	}
 
 	// Attack/AttackTargetUser: the victim's badge with its shield icon.
@@ -397,7 +322,7 @@ public class AttackTests : IDisposable
 		panel.detailPrefab = Prefab("Confirm/Detail", Node("Detail", null));
 		Node("detail", go.transform, typeof(CanvasGroup));
 		Prefab("Confirm/ConfirmPanel", go);
-		Bundle("assets/confirm");
+		LoadBundle("assets/confirm");
 	}
 
 	// BadGuys/UI_Badman with its week and total lists, and its item BadGuys/UI_BadmanItem.
@@ -432,22 +357,10 @@ public class AttackTests : IDisposable
 		item.btn = Node("Button", itemGo.transform, typeof(Image), typeof(Animator), typeof(Button));
 		item.btnIcon = Node("Icon", itemGo.transform, typeof(Image));
 		item.head = Node("Head", itemGo.transform, typeof(Image), typeof(HeadImage)).GetComponent<HeadImage>();
-		typeof(BadmanListItem).GetField("lv", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(item, Label(itemGo.transform));
+		Set(item, "lv", Label(itemGo.transform));
 		Prefab("BadGuys/UI_BadmanItem", itemGo);
-		Bundle("assets/badguys");
+		LoadBundle("assets/badguys");
 	}
-	// a fresh start: no pet prefabs cached by an earlier test
-	static void FreshPetPrefabs()
-	{
-		foreach (string cache in new[] { "models", "petEffects" })
-			((IDictionary)typeof(Pet).GetField(cache, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-	}
-
-	static void Field(object target, string name, object value)
-	{
-		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-	}
-
 	// PetSkill/UI_SkillSelector and its option PetSkill/UI_SkillPet: the pet skill row of the attack and steal screens.
 	static void SkillSelectorPrefabs()
 	{
@@ -455,22 +368,22 @@ public class AttackTests : IDisposable
 		Node("icon", option.transform, typeof(Image));
 		Node("mp", option.transform, typeof(Image));
 		UISkillPet pet = option.AddComponent<UISkillPet>();
-		Field(pet, "iconOwn", new Sprite[6]);
-		Field(pet, "iconNotOwn", new Sprite[6]);
+		Set(pet, "iconOwn", new Sprite[6]);
+		Set(pet, "iconNotOwn", new Sprite[6]);
 		Prefab("PetSkill/UI_SkillPet", option);
 		GameObject root = Node("UI_SkillSelector", null);
 		FadePopup(root);
 		UISkillSelector selector = root.AddComponent<UISkillSelector>();
-		foreach (string text in new[] { "left", "petNick", "contentText", "energyText" }) Field(selector, text, Label(root.transform));
-		foreach (string rect in new[] { "soon", "energyVolume", "petSocket" }) Field(selector, rect, (RectTransform)Node(rect, root.transform).transform);
-		Field(selector, "icon", (RectTransform)Node("icon", root.transform, typeof(Button)).transform);
+		foreach (string text in new[] { "left", "petNick", "contentText", "energyText" }) Set(selector, text, Label(root.transform));
+		foreach (string rect in new[] { "soon", "energyVolume", "petSocket" }) Set(selector, rect, (RectTransform)Node(rect, root.transform).transform);
+		Set(selector, "icon", (RectTransform)Node("icon", root.transform, typeof(Button)).transform);
 		GameObject content = Node("content", root.transform, typeof(Image));
-		Field(selector, "content", content);
+		Set(selector, "content", content);
 		Transform panel = Node("panel", content.transform).transform;
-		foreach (string go in new[] { "energy", "btnUse", "btnFeed" }) Field(selector, go, Node(go, panel));
-		foreach (string button in new[] { "contentBtn", "btnCloseContent" }) Field(selector, button, Button(button, panel));
+		foreach (string go in new[] { "energy", "btnUse", "btnFeed" }) Set(selector, go, Node(go, panel));
+		foreach (string button in new[] { "contentBtn", "btnCloseContent" }) Set(selector, button, Button(button, panel));
 		Prefab("PetSkill/UI_SkillSelector", root);
-		Bundle("assets/petskill");
+		LoadBundle("assets/petskill");
 	}
 	#endregion
 
@@ -502,7 +415,7 @@ public class AttackTests : IDisposable
 		server.Reply("userplanet/get/", Planet);
 		server.Reply("userweapon/attack/", Hit);
 		AttackTargetPanel panel = AimWithTargets();
-		AttackSelect select = UnityEngine.Object.FindObjectOfType<AttackSelect>();
+		AttackSelect select = Shown<AttackSelect>();
 
 		panel.tabGroup.buttons[0].onClick.Invoke();
 		Items<AttackTargetListItem>(panel.virtualList, 3)[2].buttons[1].onClick.Invoke();
@@ -578,7 +491,7 @@ public class AttackTests : IDisposable
 
 		select.buttons[1].button.onClick.Invoke();
 		ConfirmPanel confirm = null;
-		Assert.True(Run(() => (confirm = UnityEngine.Object.FindObjectOfType<ConfirmPanel>()) != null && attackStatus.Contains(AttackStatus.Shooted)));
+		Assert.True(Run(() => (confirm = Shown<ConfirmPanel>()) != null && attackStatus.Contains(AttackStatus.Shooted)));
 		Assert.Equal("Building damaged! You got $1,000.", confirm.content.text);
 
 		confirm.shareToggle.isOn = share;
@@ -607,7 +520,7 @@ public class AttackTests : IDisposable
 		CoroutineProxy.Start(Open());
 
 		UIBadman badman = null;
-		Assert.True(Run(() => (badman = UnityEngine.Object.FindObjectOfType<UIBadman>()) != null && server.Requests.Count > 0));
+		Assert.True(Run(() => (badman = Shown<UIBadman>()) != null && server.Requests.Count > 0));
 		BadmanListItem[] items = Items<BadmanListItem>(badman.lists[0], 2);
 		Assert.Equal("tongji/list/", server.Requests[0].Cgi);
 		Assert.Equal("1", badman.wantedCount.text);
@@ -643,7 +556,6 @@ public class AttackTests : IDisposable
 		shieldGo.tag = "Island";
 		Node("Break", shieldGo.transform, typeof(Animator));
 		Prefab("Prefabs/Island/ShieldForAttack", shieldGo);
-		FreshPetPrefabs();
 		GameObject turtleGo = Node("Turtle", null);
 		Node("Model", turtleGo.transform, typeof(Animator), typeof(SphereCollider)).tag = "Island";
 		turtleGo.AddComponent<Turtle>();
@@ -654,15 +566,15 @@ public class AttackTests : IDisposable
 		Shell shell = null;
 		Collider blocker = null;
 		Assert.True(Run(() => (shell = Array.Find(UnityEngine.Object.FindObjectsOfType<Shell>(), s => s.gameObject.activeInHierarchy && s.colliderEnabled)) != null
-			&& (blocker = shieldType == 1 ? Global.attackIsland.GetComponentInChildren<BoxCollider>() : UnityEngine.Object.FindObjectOfType<Turtle>()?.GetComponentInChildren<SphereCollider>()) != null));
+			&& (blocker = shieldType == 1 ? Global.attackIsland.GetComponentInChildren<BoxCollider>() : Shown<Turtle>()?.GetComponentInChildren<SphereCollider>()) != null));
 		Assert.Equal(5000, Global.userData.money);
 		shell.SendMessage("OnTriggerEnter", blocker); // the engine's part: the shell's trigger meets the shield or the turtle
 		ConfirmPanel confirm = null;
-		Assert.True(Run(() => (confirm = UnityEngine.Object.FindObjectOfType<ConfirmPanel>()) != null && attackStatus.Contains(AttackStatus.Shooted)));
+		Assert.True(Run(() => (confirm = Shown<ConfirmPanel>()) != null && attackStatus.Contains(AttackStatus.Shooted)));
 
 		Assert.Equal("The shield held. You got $1,000.", confirm.content.text);
 		Assert.Equal(6000, Global.userData.money);
-		AttackTargetUser badge = UnityEngine.Object.FindObjectOfType<AttackTargetUser>();
+		AttackTargetUser badge = Shown<AttackTargetUser>();
 		Assert.Equal("Pirate", badge.nick.text);
 		Assert.Equal(shieldType == 1, badge.shield.gameObject.activeSelf);
 		if (shieldType == 1) Assert.True(blocker.GetComponentInChildren<Animator>().GetBool("collision"));
@@ -678,7 +590,7 @@ public class AttackTests : IDisposable
 		SkillSelectorPrefabs();
 		AttackSelect select = Aim();
 		UISkillSelector selector = null;
-		Assert.True(Run(() => (selector = UnityEngine.Object.FindObjectOfType<UISkillSelector>()) != null && UISkillSelector.active));
+		Assert.True(Run(() => (selector = Shown<UISkillSelector>()) != null && UISkillSelector.active));
 
 		selector.OnOptionClick(2);
 		Assert.True(UISkillSelector.isUsingElectricEel);
@@ -697,7 +609,6 @@ public class AttackTests : IDisposable
 		server.Reply("petNew/list/", "{\"_d\":{\"ret\":0,\"heart\":3,\"pet\":[{\"id\":1,\"isType\":1,\"type\":\"steal\",\"lv\":1,\"mp\":5,\"maxMP\":10,\"sp\":3,\"st\":1,\"time\":600}]}}");
 		server.Reply("userweapon/steal/", "{\"_d\":{\"ret\":0,\"data\":{\"stealInfo\":[" + StealInfo + "," + StealInfo.Replace("Ann", "Bob") + "," + StealInfo.Replace("Ann", "Cid")
 			+ "],\"siteuid\":\"0\",\"king\":false,\"isChanged\":0,\"money\":5600,\"pet\":{\"mp\":2,\"time\":600},\"via\":[{\"t\":\"pet\",\"petId\":1,\"extra\":300}]}}}");
-		FreshPetPrefabs();
 		GameObject fishGo = Node("GoldFish", null);
 		Node("Model", fishGo.transform, typeof(Animator));
 		fishGo.AddComponent<GoldFish>();
@@ -709,13 +620,13 @@ public class AttackTests : IDisposable
 		SkillSelectorPrefabs();
 		StealSelect select = Pick();
 		UISkillSelector selector = null;
-		Assert.True(Run(() => (selector = UnityEngine.Object.FindObjectOfType<UISkillSelector>()) != null && UISkillSelector.active));
+		Assert.True(Run(() => (selector = Shown<UISkillSelector>()) != null && UISkillSelector.active));
 
 		selector.OnOptionClick(1);
 		Assert.True(Run(() => Global.camera.GetComponentInChildren<GoldFish>() != null && !UISkillSelector.isPlayingEffect));
 		select.buttons[1].button.onClick.Invoke();
 		ConfirmPanel confirm = null;
-		Assert.True(Run(() => (confirm = UnityEngine.Object.FindObjectOfType<ConfirmPanel>()) != null && stealStatus.Contains(StealStatus.Stole)));
+		Assert.True(Run(() => (confirm = Shown<ConfirmPanel>()) != null && stealStatus.Contains(StealStatus.Stole)));
 
 		Assert.Equal("1", Assert.Single(server.Requests, r => r.Cgi == "userweapon/steal/").Form["pid"]);
 		Assert.Equal("You stole $300 + $300 from Bob.", confirm.content.text);
@@ -739,7 +650,7 @@ public class AttackTests : IDisposable
 		pearl.particle = Node("Digging", go.transform, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
 		pearl.miners = new[] { Node("Miner", go.transform, typeof(SpriteRenderer)).AddComponent<Miners>() };
 		Prefab("MapGold/Shanbei", go);
-		Bundle("assets/mapgold");
+		LoadBundle("assets/mapgold");
 
 		UIMapGold.InitData(); // as the game does once it starts
 		Assert.True(Run(() => PearlController.pearl != null && PearlController.pearl.woodOnsea.activeSelf));
@@ -816,7 +727,7 @@ public class AttackTests : IDisposable
 		Assert.Equal(5300, Global.userData.money);
 		Assert.Equal(new object[] { "steal" }, dailyTasks);
 		Assert.Equal(new[] { StealStatus.Prepare, StealStatus.Ready, StealStatus.Stealing, StealStatus.Stole }, stealStatus);
-		Assert.Equal("Bob", UnityEngine.Object.FindObjectOfType<StealUserPanel>().selectedUser.nick.text);
+		Assert.Equal("Bob", Shown<StealUserPanel>().selectedUser.nick.text);
 	}
 
 	[Fact]

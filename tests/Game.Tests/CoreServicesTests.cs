@@ -12,14 +12,12 @@ public class CoreServicesTests : IDisposable
 {
 	public CoreServicesTests()
 	{
-		EngineHost.Reset();
-		EventCenter.RemoveAll();
+		GameTestHost.Clear();
 	}
 
 	public void Dispose()
 	{
-		EventCenter.RemoveAll();
-		EngineHost.Reset();
+		GameTestHost.Clear();
 	}
 
 	#region EventCenter
@@ -59,15 +57,6 @@ public class CoreServicesTests : IDisposable
 		EventCenter.Invoke(EventType.CloseWindow, "UIDailyTask");
 		Assert.Equal("UIDailyTask", plain);
 		Assert.Null(typed);
-	}
-
-	[Fact]
-	public void SettingsFiresTheVolumeEventItsListenersRead()
-	{
-		object volume = null;
-		EventCenter.AddListener("AudioSoundVoice", v => volume = v);
-		Settings.soundOff = !Settings.soundOff;
-		Assert.Equal(Settings.sound, volume);
 	}
 
 	[Fact]

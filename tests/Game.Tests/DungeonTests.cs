@@ -1,21 +1,19 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using LitJson;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameTestHost;
 
 // The dungeon (boss raid) jobs as the game runs them: the lobby, summoning and joining a boss, the cannon, friends' hits,
 // the reward popups and lists, inviting friends, the rules.
 [Collection("Engine")]
 public class DungeonTests : IDisposable
 {
-	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
 	const string Entrance = "{\"_d\":{\"ret\":0,\"data\":{\"my_dungeon\":\"1001_7\",\"hp\":4500,\"remain_hp\":3000,\"remain_attack\":5,"
 		+ "\"summon_num\":2,\"props_summon\":1,\"attack_num\":10,\"dungeon_expire\":7200,\"get_call_time\":90,\"call_limit\":1,\"call_num\":0,"
 		+ "\"has_reward\":0,\"downTime\":3600,\"reward_tips\":{\"minDamage\":100,\"mDamage\":500,\"reward\":[{\"money\":1000,\"tili\":5},{\"money\":500,\"tili\":0}]},"
@@ -30,127 +28,30 @@ public class DungeonTests : IDisposable
 	public DungeonTests()
 	{
 		GameTestHost.Start(server);
-		Popup.Reset();
-		Static<IDictionary>(typeof(GameAssets), "requests").Clear();
-		Static<Queue>(typeof(TopTip), "queue").Clear();
-		Static<IDictionary>(typeof(DungeonSceneManager), "assetList").Clear();
-		Static<IDictionary>(typeof(DungeonSceneManager), "objList").Clear();
-		foreach (string field in new[] { "mInstance", "mData", "coroutine" }) typeof(DungeonSceneManager).GetField(field, Any).SetValue(null, null);
+		Field<IDictionary>(typeof(DungeonSceneManager), "assetList").Clear();
+		Field<IDictionary>(typeof(DungeonSceneManager), "objList").Clear();
+		foreach (string field in new[] { "mInstance", "mData", "coroutine" }) Set(typeof(DungeonSceneManager), field, null);
 		DungeonData.dataBase = new DungeonDataBase();
 		UIDungeonRewardGet.isClaim = false;
 		Global.userData.uid = 1001;
-		Global.platform = Platform.Oasis;
 		Texts("UI.Dungeon.Main.Attack", "Attack", "UI.Dungeon.Main.Summon", "Summon", "UI.Dungeon.Battle.Complete", "Already beaten",
 			"Common.badNetworks0", "Bad network", "Common.badNetworks1", "Bad network", "Common.badNetworks2", "Bad network");
-		Camera();
+		MainCamera();
+		LoadingPagePrefab();
 		TopTips();
 		DungeonPrefabs();
 	}
 
 	public void Dispose()
 	{
-		var dictionary = Static<Dictionary<string, string>>(typeof(Language), "dictionary");
-		foreach (string key in texts) dictionary.Remove(key);
-		typeof(Global).GetField("mAssets", Any).SetValue(null, null);
 		ActivityModule.mInstance.extDatas = null;
 		GameTestHost.Clear();
 	}
 
 	#region Host
-	static T Static<T>(Type type, string field)
-	{
-		return (T)type.GetField(field, Any).GetValue(null);
-	}
-
-	static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, Any).SetValue(target, value);
-	}
-
-	// What the language file holds for the keys the checks read (taken out again after the test).
-	readonly List<string> texts = new List<string>();
-	void Texts(params string[] pairs)
-	{
-		var dictionary = Static<Dictionary<string, string>>(typeof(Language), "dictionary");
-		for (int i = 0; i < pairs.Length; i += 2)
-		{
-			dictionary[pairs[i]] = pairs[i + 1];
-			texts.Add(pairs[i]);
-		}
-	}
-
-	static GameObject Node(string name, GameObject parent, params Type[] components)
-	{
-		GameObject go = new GameObject(name, typeof(RectTransform));
-		if (parent == null) go.SetActive(false);
-		else go.transform.SetParent(parent.transform, false);
-		foreach (Type t in components) go.AddComponent(t);
-		return go;
-	}
-
 	static T Add<T>(string name, GameObject parent) where T : Component
 	{
 		return Node(name, parent, typeof(T)).GetComponent<T>();
-	}
-
-	// The build's prefab at a GameAssets path: its asset bundle file in StreamingAssets, and what the host registers.
-	static GameObject Prefab(string path, GameObject root)
-	{
-		string bundle = (GameAssetRequest.directory + path.Substring(0, path.LastIndexOf('/'))).ToLower();
-		string file = Path.Combine(Application.streamingAssetsPath, Config.AssetBundlePath, Utils.GetPlatformFolder(), bundle);
-		Directory.CreateDirectory(Path.GetDirectoryName(file));
-		File.WriteAllBytes(file, new byte[1]);
-		EngineHost.RegisterAsset(path, root);
-		root.SetActive(true);
-		return root;
-	}
-
-	static Popup FadePopup(GameObject go)
-	{
-		Popup popup = go.AddComponent<Popup>();
-		popup.type = PopupType.Fade;
-		return popup;
-	}
-
-	static bool Run(IEnumerator routine, int frames = 3000)
-	{
-		bool done = false;
-		CoroutineProxy.Start(Then(routine, () => done = true));
-		return EngineHost.RunUntil(() => done, frames);
-	}
-
-	static IEnumerator Then(IEnumerator routine, Action after)
-	{
-		yield return routine;
-		after();
-	}
-
-	// The main camera and its loading page; the camera's clips end at once.
-	static void Camera()
-	{
-		Node("Main Camera", null, typeof(Camera), typeof(Animator), typeof(Shaker)).AddComponent<GameCamera>().gameObject.SetActive(true);
-		GameObject loading = Node("LoadingPage", null);
-		Add<Text>("progress", loading);
-		Node("animation", loading, typeof(SkeletonGraphic)).AddComponent<LoadingAnimation>();
-		Prefab("LoadingPage/LoadingPage", loading);
-	}
-
-	// What StartScene loads first: the top tip that NetUtils.BadNetwork and TopTip.Show use.
-	static void TopTips()
-	{
-		GameObject tip = Node("TopTip", null);
-		TopTip topTip = tip.AddComponent<TopTip>();
-		topTip.panel = tip.transform as RectTransform;
-		topTip.mask = Node("Mask", tip);
-		Add<Text>("Text", topTip.mask);
-		Prefab("TopTip/TopTip", tip);
-		Prefab("Prefabs/Common/GlobalCanvas", Node("GlobalCanvas", null, typeof(Canvas)));
-		Assert.True(Run(TopTip.Initialize()));
-	}
-
-	static IEnumerable<string> Tips()
-	{
-		return UnityEngine.Object.FindObjectsOfType<TopTip>().Select(t => t.GetComponentInChildren<Text>().text);
 	}
 
 	// Dungeon/Dungeon (the lair with its manager), its water weed, background and boss, the lobby UI and exit button.
@@ -169,8 +70,9 @@ public class DungeonTests : IDisposable
 		Set(controller, "pointer", Node("Pointer", manager.cannon, typeof(Image)).transform);
 		Set(controller, "dial", Node("Dial", manager.cannon, typeof(Image)).transform);
 		Set(controller, "circle", Node("Circle", manager.cannon, typeof(Image)).transform);
-		Set(controller, "shell", Node("Shell", manager.cannon));
-		Node("Ball", (GameObject)controller.GetType().GetField("shell", Any).GetValue(controller));
+		GameObject shell = Node("Shell", manager.cannon);
+		Node("Ball", shell);
+		Set(controller, "shell", shell);
 		Set(controller, "cannonShootEffect", Node("ShootEffect", manager.cannon));
 		Add<DungeonClickController>("Touch", manager.cannon).controller = controller;
 		manager.shell = Node("FriendShell", root, typeof(DungeonShellPath));
@@ -285,7 +187,7 @@ public class DungeonTests : IDisposable
 		Assert.Equal(CameraStatus.Play, Global.camera.status);
 		Assert.False(Global.locked);
 		Assert.Null(UIDungeonMain.mInstance);
-		Assert.True(EngineHost.RunUntil(() => Tips().Contains("Bad network")));
+		Assert.True(EngineHost.RunUntil(() => ShownTips().Contains("Bad network")));
 	}
 
 	[Fact]
@@ -325,8 +227,8 @@ public class DungeonTests : IDisposable
 			+ "\"remain_time\":3600,\"call_num\":0,\"attack_num\":10,\"remain_attack\":5,\"first\":0}}}");
 
 		UIDungeonMain.mInstance.Create();
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIDungeonUseSummon>() != null));
-		UnityEngine.Object.FindObjectOfType<UIDungeonUseSummon>().EnterDungeon();
+		Assert.True(EngineHost.RunUntil(() => Shown<UIDungeonUseSummon>() != null));
+		Shown<UIDungeonUseSummon>().EnterDungeon();
 		Assert.True(EngineHost.RunUntil(() => UIDungeonBattle.mInstance != null && UIDungeonBattle.mInstance.show, 600));
 
 		Assert.Equal("dungeon/create", server.Requests.Last().Cgi);
@@ -404,7 +306,7 @@ public class DungeonTests : IDisposable
 		server.Reply("dungeon/join", reply, status);
 
 		UIDungeonMain.mInstance.Create();
-		Assert.True(EngineHost.RunUntil(() => Tips().Contains(tip)));
+		Assert.True(EngineHost.RunUntil(() => ShownTips().Contains(tip)));
 		EngineHost.RunUntil(() => false, 30);
 
 		Assert.False(UIDungeonBattle.mInstance.inBattle);
@@ -532,7 +434,7 @@ public class DungeonTests : IDisposable
 		JoinOwnBoss();
 		server.Reply("dungeon/attack", Attack);
 		DungeonClickController touch = null;
-		Assert.True(EngineHost.RunUntil(() => (touch = UnityEngine.Object.FindObjectOfType<DungeonClickController>()) != null
+		Assert.True(EngineHost.RunUntil(() => (touch = Shown<DungeonClickController>()) != null
 			&& UIDungeonBattle.mInstance.remainTime > 0));
 
 		touch.OnPointerDown(null);
@@ -582,22 +484,12 @@ public class DungeonTests : IDisposable
 	#endregion
 
 	#region Rewards and friends
-	// A row prefab with a size, and a virtual list (scroll view, viewport, vertical content) to hold such rows.
+	// A row prefab with a size (a virtual list holds such rows).
 	static GameObject Row(string name, params Type[] components)
 	{
 		GameObject row = Node(name, null, components);
 		((RectTransform)row.transform).sizeDelta = new Vector2(400, 100);
 		return row;
-	}
-
-	static VirtualList List(GameObject parent)
-	{
-		GameObject scroll = Node("Scroll", parent, typeof(ScrollRect));
-		ScrollRect rect = scroll.GetComponent<ScrollRect>();
-		rect.viewport = (RectTransform)Node("Viewport", scroll).transform;
-		rect.viewport.sizeDelta = new Vector2(400, 600);
-		rect.content = (RectTransform)Node("Content", rect.viewport.gameObject, typeof(VerticalLayoutGroup)).transform;
-		return scroll.AddComponent<VirtualList>();
 	}
 
 	static UIDungeonDamageItem DamageItem(GameObject parent)
@@ -638,7 +530,7 @@ public class DungeonTests : IDisposable
 
 		CoroutineProxy.Start(DungeonSceneManager.EnterDungeon(0));
 		UIDungeonRewardGet shown = null;
-		Assert.True(EngineHost.RunUntil(() => (shown = UnityEngine.Object.FindObjectOfType<UIDungeonRewardGet>()) != null && shown.detail.activeSelf));
+		Assert.True(EngineHost.RunUntil(() => (shown = Shown<UIDungeonRewardGet>()) != null && shown.detail.activeSelf));
 		Assert.Equal("1001_6", server.Requests.Last().Form["dungeon_id"]);
 		Assert.Equal("3", shown.shoptext[0].text);
 		Assert.Equal(new[] { true, false }, shown.propImg.Select(i => i.gameObject.activeSelf));
@@ -668,7 +560,7 @@ public class DungeonTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => manager.boss.startingAnimation == "dead"));
 		Assert.False(manager.BossHp.gameObject.activeSelf);
 		UIDungeonRewardGet shown = null;
-		Assert.True(EngineHost.RunUntil(() => (shown = UnityEngine.Object.FindObjectOfType<UIDungeonRewardGet>()) != null && shown.detail.activeSelf));
+		Assert.True(EngineHost.RunUntil(() => (shown = Shown<UIDungeonRewardGet>()) != null && shown.detail.activeSelf));
 		Assert.Equal("1001_7", server.Requests.Last().Form["dungeon_id"]);
 		Assert.Equal("2", shown.shoptext[0].text);
 	}
@@ -695,7 +587,7 @@ public class DungeonTests : IDisposable
 
 		UIDungeonMain.mInstance.RewardList();
 		UIDungeonRewardItem item = null;
-		Assert.True(EngineHost.RunUntil(() => (item = UnityEngine.Object.FindObjectOfType<UIDungeonRewardItem>()) != null));
+		Assert.True(EngineHost.RunUntil(() => (item = Shown<UIDungeonRewardItem>()) != null));
 		Assert.Equal("Ann beat the ", item.text.text);
 		item.Get();
 		Assert.True(EngineHost.RunUntil(() => Global.userData.shell == 6));
@@ -737,8 +629,7 @@ public class DungeonTests : IDisposable
 		list.list = List(list.listPart);
 		list.listContainer = list.list.GetComponent<ScrollRect>().content;
 		Prefab("DungeonUI/UI_DungeonFriendList", ui);
-		Global.assets.heads = new Sprite[27];
-		Global.assets.loadingPrefab = Node("Loading", null);
+		CommonAssets();
 	}
 
 	UIDungeonFriendItem[] ShowFriends(string reply)
@@ -834,9 +725,7 @@ public class DungeonTests : IDisposable
 		invite.NoFriend = Node("NoFriend", ui);
 		invite.toggle = Add<Toggle>("All", ui);
 		Prefab("DungeonUI/UI_DungeonInvite", ui);
-		GameObject vip = Node("VIP", null, typeof(Image), typeof(Button));
-		Global.assets.vip = vip.AddComponent<VIPImgAsset>();
-		Global.assets.loadingPrefab = Node("Loading", null);
+		CommonAssets();
 		UIDungeonBattle battle = JoinOwnBoss();
 		server.Reply("dungeon/inviteList", "{\"_d\":{\"ret\":0,\"data\":[{\"uid\":\"2002\",\"name\":\"Ann\",\"planet\":1,\"version\":1},"
 			+ "{\"uid\":\"3003\",\"name\":\"Bob\",\"planet\":0,\"version\":1}]}}");
@@ -848,10 +737,10 @@ public class DungeonTests : IDisposable
 		UIDungeonInviteItem[] items = UIDungeonInvite.mInstance.list.GetComponentsInChildren<UIDungeonInviteItem>();
 		Assert.Equal(new[] { true, false }, items.Select(i => i.toggle.isOn));
 		items[1].Click();
-		Assert.True(EngineHost.RunUntil(() => Tips().Contains("No island yet")));
+		Assert.True(EngineHost.RunUntil(() => ShownTips().Contains("No island yet")));
 
 		UIDungeonInvite.mInstance.Invite();
-		Assert.True(EngineHost.RunUntil(() => Tips().Contains("Invited")));
+		Assert.True(EngineHost.RunUntil(() => ShownTips().Contains("Invited")));
 		LoopbackServer.Request request = server.Requests.Last();
 		Assert.Equal("dungeon/invite", request.Cgi);
 		Assert.Equal("2002", request.Form["list"]);
@@ -878,8 +767,8 @@ public class DungeonTests : IDisposable
 		EnterLobby();
 
 		UIDungeonMain.mInstance.ShowRules();
-		Func<string[]> rows = () => UnityEngine.Object.FindObjectOfType<UIDungeonRules>().list.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIDungeonRules>() != null && rows().Contains("Summon costs 2")));
+		Func<string[]> rows = () => Shown<UIDungeonRules>().list.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+		Assert.True(EngineHost.RunUntil(() => Shown<UIDungeonRules>() != null && rows().Contains("Summon costs 2")));
 		Assert.Contains(rows(), r => r.StartsWith("A boss stays 2 h, next free one in 00:01:"));
 		EngineHost.RunUntil(() => false, 75);
 
@@ -902,7 +791,7 @@ public class DungeonTests : IDisposable
 
 		Assert.True(Run(UIDungeonUnlock.Init()));
 
-		Assert.Equal("Opens at level 12", UnityEngine.Object.FindObjectOfType<UIDungeonUnlock>().text.text);
+		Assert.Equal("Opens at level 12", Shown<UIDungeonUnlock>().text.text);
 		Assert.Equal(new object[] { false }, events);
 	}
 	#endregion

@@ -1,13 +1,11 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using LitJson;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static GameTestHost;
 
 // The friends jobs: the Friends hub (free spins, requests, chats, tabs), Facebook/Tencent invites, recalling lapsed
 // friends, the leaderboard and visits, the message center, wanted tokens and the profile; and the rules they rest on.
@@ -24,53 +22,23 @@ public class FriendsTests : IDisposable
 	public FriendsTests()
 	{
 		// a fresh game process: no invite singleton left by an earlier test
-		typeof(FriendsController).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Set(typeof(FriendsController), "mInstance", null);
 		GameController controller = GameTestHost.Start(server);
 		Global.userData.uid = Self;
-		Global.platform = Platform.Oasis;
 		friends = controller.GetComponent<MyFriendsMgr>();
 		chat = controller.GetComponent<MyChatMgr>();
-		// What StartScene does: the top-tip pool on the global canvas, from the build's TopTip prefab.
-		EngineHost.RegisterAsset("Prefabs/Common/GlobalCanvas", new GameObject("GlobalCanvas", typeof(RectTransform)));
-		Prefab("TopTip/TopTip", root =>
-		{
-			TopTip tip = root.AddComponent<TopTip>();
-			tip.panel = Child(root, "Panel").AddComponent<RectTransform>();
-			tip.mask = Child(tip.panel.gameObject, "Mask");
-			tip.mask.AddComponent<RectTransform>();
-			Child(tip.mask, "Text").AddComponent<Text>();
-		});
-		// a fresh start: no asset requests or queued toasts left in the game's statics by an earlier test
-		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		// What GlobalAssets.LoadAssets keeps for every screen: the heads, the VIP badge, the loading spinner.
-		Global.assets.heads = new Sprite[30];
-		Global.assets.vip = new GameObject("vip", typeof(Image), typeof(Button)).AddComponent<VIPImgAsset>();
-		Global.assets.loadingPrefab = new GameObject("Loading");
-		bool ready = false;
-		IEnumerator Init() { yield return TopTip.Initialize(); ready = true; }
-		CoroutineProxy.Start(Init());
-		Assert.True(EngineHost.RunUntil(() => ready));
+		CommonAssets();
+		TopTips();
 	}
 
 	public void Dispose()
 	{
-		Global.platform = Platform.Oasis;
-		foreach (var kv in said) { if (kv.Value == null) Texts.Remove(kv.Key); else Texts[kv.Key] = kv.Value; }
 		Global.tj = new StatisticsData();
 		UIMessage.model = null;
-		typeof(InviteModel).GetField("mModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		typeof(FriendsController).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		Global.assets.vip = null;
-		Global.assets.heads = null;
-		Global.assets.loadingPrefab = null;
+		Set(typeof(InviteModel), "mModel", null);
+		Set(typeof(FriendsController), "mInstance", null);
 		GameTestHost.Clear();
 		server.Dispose();
-	}
-
-	static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 	}
 
 	static GameObject Child(GameObject parent, string name, bool active = true)
@@ -79,63 +47,6 @@ public class FriendsTests : IDisposable
 		go.SetActive(active);
 		go.transform.SetParent(parent.transform, false);
 		return go;
-	}
-
-	// The build's prefab at a GameAssets path: its asset bundle file, and what the host registers as the prefab.
-	static GameObject Prefab(string path, Action<GameObject> build)
-	{
-		string bundle = Path.Combine(Application.streamingAssetsPath, "AssetBundles", "Android", ("assets/" + Path.GetDirectoryName(path)).ToLower());
-		Directory.CreateDirectory(Path.GetDirectoryName(bundle));
-		File.WriteAllBytes(bundle, new byte[] { 1 });
-		GameObject root = new GameObject(Path.GetFileName(path), typeof(RectTransform));
-		root.SetActive(false);
-		build(root);
-		EngineHost.RegisterAsset(path, root);
-		root.SetActive(true);
-		return root;
-	}
-
-	// A VirtualList as the build's scroll views hold it: a ScrollRect whose content has a vertical layout.
-	static VirtualList AddList(GameObject parent, string name)
-	{
-		GameObject go = Child(parent, name, false);
-		go.AddComponent<RectTransform>();
-		ScrollRect scroll = go.AddComponent<ScrollRect>();
-		GameObject content = Child(go, "Content");
-		scroll.content = content.AddComponent<RectTransform>();
-		content.AddComponent<VerticalLayoutGroup>();
-		VirtualList list = go.AddComponent<VirtualList>();
-		go.SetActive(true);
-		return list;
-	}
-
-	static T Shown<T>() where T : UnityEngine.Object
-	{
-		return UnityEngine.Object.FindObjectOfType<T>();
-	}
-
-	static Popup AddPopup(GameObject root)
-	{
-		Popup popup = root.AddComponent<Popup>();
-		popup.type = PopupType.Fade;
-		return popup;
-	}
-
-	// What the language file says for a key (for this test only).
-	readonly Dictionary<string, string> said = new Dictionary<string, string>();
-	static Dictionary<string, string> Texts => (Dictionary<string, string>)typeof(Language).GetField("dictionary", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-	void Say(string key, string text)
-	{
-		Texts.TryGetValue(key, out string before);
-		said[key] = before;
-		Texts[key] = text;
-	}
-
-	// The text of the toast shown.
-	static string Toast()
-	{
-		TopTip tip = UnityEngine.Object.FindObjectOfType<TopTip>();
-		return tip == null ? null : tip.GetComponentInChildren<Text>().text;
 	}
 
 	// The wheel's energy counter, which sets the player's energy on "AddEnergy".
@@ -151,13 +62,6 @@ public class FriendsTests : IDisposable
 		Set(energy, "nextTime", Child(extraText, "nextTime").AddComponent<Text>());
 		Child(extraText, "ExtraSpins");
 		go.SetActive(true);
-	}
-
-	List<object> Listen(string name)
-	{
-		var got = new List<object>();
-		EventCenter.AddListener(name, arg => got.Add(arg));
-		return got;
 	}
 
 	void LoadFriends(string listed, int claimed = 3)
@@ -321,7 +225,7 @@ public class FriendsTests : IDisposable
 		go.AddComponent<Canvas>();
 		UIMyRelations relations = go.AddComponent<UIMyRelations>();
 		Set(relations, "inviteInput", Child(go, "Input").AddComponent<InputField>());
-		Set(relations, "vlist", AddList(go, "List"));
+		Set(relations, "vlist", List(go, "List"));
 		Set(relations, "loading", Child(go, "Loading"));
 		Set(relations, "ignoreAll", Child(go, "IgnoreAll"));
 		Set(relations, "prefabRelationItem", Child(go, "RelationItem", false));
@@ -357,7 +261,7 @@ public class FriendsTests : IDisposable
 		UIMyRelations relations = BuildRelations();
 
 		relations.Show();
-		VirtualList list = (VirtualList)typeof(UIMyRelations).GetField("vlist", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(relations);
+		VirtualList list = relations.GetComponentInChildren<VirtualList>();
 		Assert.True(EngineHost.RunUntil(() => list.itemCount == 2));
 		Assert.True(relations.transform.FindChild("IgnoreAll").gameObject.activeSelf);
 		UIMyFriendsRelationItem row = RelationRow();
@@ -433,7 +337,7 @@ public class FriendsTests : IDisposable
 	[Fact]
 	public void AfterARelogInviteWaitsForTheFacebookListThenSaysThereIsNobodyToInvite()
 	{
-		Prefab("NoFriends/UI_friends_NoFriendsToInvite", root => { AddPopup(root); root.AddComponent<UINoFriendsToInvite>(); });
+		Prefab("NoFriends/UI_friends_NoFriendsToInvite", root => { FadePopup(root); root.AddComponent<UINoFriendsToInvite>(); });
 		// what the logout loads: the login screen (controller, buttons, loading bar), then scene 1 with its GameController
 		Prefab("Login/Login", root =>
 		{
@@ -467,13 +371,13 @@ public class FriendsTests : IDisposable
 		CachedInvitableFriends("{\"data\":[{\"id\":\"fb1\",\"name\":\"Ann\"},{\"id\":\"fb2\",\"name\":\"Cid\"}]}");
 		Prefab("InviteFriend/UI_Friends_InviteList", root =>
 		{
-			AddPopup(root);
+			FadePopup(root);
 			UIFriendsInviteList ui = root.AddComponent<UIFriendsInviteList>();
 			ui._mask = Child(root, "Mask");
 			ui._friendInviteItem = Child(root, "Item", false);
 			ui._friendInvite = Child(root, "Invite");
 			Child(Child(ui._friendInvite, "ProgressBar"), "Mask").AddComponent<RectTransform>();
-			ui.virtualList = AddList(root, "List");
+			ui.virtualList = List(root, "List");
 		});
 		FriendsController.GetInstance().RequestData();
 
@@ -492,10 +396,10 @@ public class FriendsTests : IDisposable
 	{
 		Global.platform = Platform.Tencent;
 		Global.loginType = (int)LoginType.WeChat;
-		Say("Tencent.invite.fail", "The invite was not sent");
+		Texts("Tencent.invite.fail", "The invite was not sent");
 		Prefab("InviteFriendTencent/UI_Friends_InviteTencent", root =>
 		{
-			AddPopup(root);
+			FadePopup(root);
 			root.AddComponent<UIGroupAppear>();
 			UIFriendsTencent ui = root.AddComponent<UIFriendsTencent>();
 			ui.itemPrefab = Child(root, "Item", false);
@@ -512,7 +416,7 @@ public class FriendsTests : IDisposable
 		Assert.False(shown.qqButton.gameObject.activeSelf);
 		shown.weixinButton.onClick.Invoke();
 
-		Assert.True(EngineHost.RunUntil(() => Toast() == "The invite was not sent"));
+		Assert.True(EngineHost.RunUntil(() => ShownTips().Contains("The invite was not sent")));
 		Assert.Empty(server.Requests);
 	}
 
@@ -521,10 +425,10 @@ public class FriendsTests : IDisposable
 	{
 		CachedInvitableFriends("{\"data\":[{\"id\":\"fb1\",\"name\":\"Ann\"},{\"id\":\"fb2\",\"name\":\"Cid\"}]}");
 		PlayerPrefs.SetString("User.Invite" + Self + ".invited", "fb1,fb2");
-		for (int i = 0; i < 3; i++) Say("UI.friends.reward.tips" + i, "tip " + i);
+		for (int i = 0; i < 3; i++) Texts("UI.friends.reward.tips" + i, "tip " + i);
 		Prefab("InviteFriend/UI_friends_GetReward", root =>
 		{
-			AddPopup(root);
+			FadePopup(root);
 			root.AddComponent<UIGroupAppear>();
 			root.AddComponent<UIfriendsGetReward>().itemPrefab = Child(root, "Item", false);
 			Child(Child(root, "Content"), "Text");
@@ -548,13 +452,13 @@ public class FriendsTests : IDisposable
 	[Fact]
 	public void TheInviteMilestonesShowTheRewardedStepsAndFlagAFriendWhoseRewardWaits()
 	{
-		typeof(InviteModel).GetField("mModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null); // a fresh game's
+		Set(typeof(InviteModel), "mModel", null); // a fresh game's
 		Prefab("ActivityInvite/UI_ActivityInvite", root =>
 		{
-			AddPopup(root);
+			FadePopup(root);
 			InviteActivities ui = root.AddComponent<InviteActivities>();
 			ui.itemPrefab = Child(root, "Item", false);
-			ui.virtualList = AddList(root, "List");
+			ui.virtualList = List(root, "List");
 			Fill(ui);
 		});
 		server.Reply("action/detail/", "{\"_d\":{\"ret\":0,\"data\":[{\"reward\":{\"tili\":5},\"info\":{\"uid\":\"7\",\"status\":2}},"
@@ -574,7 +478,7 @@ public class FriendsTests : IDisposable
 	[Fact]
 	public void TheFacebookConnectRewardIsClaimedFromTheServerAndThePopupGoes()
 	{
-		Prefab("ConnectFB/ConnectFBReward", root => { AddPopup(root); root.AddComponent<ConnectFBReward>(); });
+		Prefab("ConnectFB/ConnectFBReward", root => { FadePopup(root); root.AddComponent<ConnectFBReward>(); });
 		server.Reply("guideNew/conn/", "{\"_d\":{\"ret\":0,\"money\":2500}}");
 		GameObject shown = null;
 		IEnumerator Open() { yield return ConnectFBReward.Initialize(false); shown = ConnectFBReward.Show(); }
@@ -598,20 +502,20 @@ public class FriendsTests : IDisposable
 	UIRecallFriends OpenRecall()
 	{
 		foreach (string field in new[] { "_root", "friendsData", "currentFriends", "friendsSelectedList" })
-			typeof(UIRecallFriends).GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).SetValue(null, null);
-		typeof(UIRecallFriends).GetField("isFriendsRecalled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			Set(typeof(UIRecallFriends), field, null);
+		Set(typeof(UIRecallFriends), "isFriendsRecalled", false);
 		RecallFriendsData.data = null;
 		Prefab("Recall/UI_RecallFriends", root =>
 		{
 			UIRecallFriends ui = root.AddComponent<UIRecallFriends>();
-			Set(ui, "popup", AddPopup(root));
+			Set(ui, "popup", FadePopup(root));
 			ui.mask = Child(root, "Mask").AddComponent<FadeImage>();
 			ui.nofriends_text = Child(root, "NoFriends");
 			ui.nofriends_text.AddComponent<Text>();
 			ui.loading = Child(root, "Loading");
 			ui._friendRecall = Child(root, "Recall");
 			ui._friendRecallItem = Child(root, "Item", false);
-			ui.virtualList = AddList(root, "List");
+			ui.virtualList = List(root, "List");
 			Set(ui, "progressMask", Child(root, "Progress").AddComponent<RectTransform>());
 			Set(ui, "progressText", Child(root, "ProgressText").AddComponent<Text>());
 			Set(ui, "btnRecall", Child(root, "RecallButton").AddComponent<Image>());
@@ -706,7 +610,7 @@ public class FriendsTests : IDisposable
 		Prefab("Message/UI_Message", root =>
 		{
 			UIMessage ui = root.AddComponent<UIMessage>();
-			ui.popup = AddPopup(root);
+			ui.popup = FadePopup(root);
 			ui.loading = Child(root, "Loading");
 			ui.list = Child(root, "List");
 			ui.empty = Child(root, "Empty");
@@ -714,7 +618,7 @@ public class FriendsTests : IDisposable
 			ui.wantedCount = Child(root, "WantedCount");
 			ui.wantedCountText = Child(root, "WantedCountText").AddComponent<Text>();
 			ui.addWantedEffect = Child(root, "AddWanted").AddComponent<RectTransform>();
-			ui.virtualList = AddList(ui.list, "Scroll");
+			ui.virtualList = List(ui.list, "Scroll");
 			ui.assets = root.AddComponent<ObjectCache>();
 			ui.assets.objects = new UnityEngine.Object[0];
 		});
@@ -785,7 +689,7 @@ public class FriendsTests : IDisposable
 		Prefab("Wanted/UI_Wanted_Use", root =>
 		{
 			UIWantedUse use = root.AddComponent<UIWantedUse>();
-			use.popup = AddPopup(root);
+			use.popup = FadePopup(root);
 			use.content = Child(root, "Content").AddComponent<Text>();
 		});
 		Global.userData.SetWantedCount(2, false);
@@ -809,32 +713,6 @@ public class FriendsTests : IDisposable
 	#endregion
 
 	#region Friends hub
-	// A part of a prefab as the build holds it: each serialized field still empty gets a child of its own
-	// (a GameObject with a Text, a VirtualList with its scroll view, or the component on a child).
-	static T Part<T>(GameObject parent, string name, params Type[] with) where T : Component
-	{
-		GameObject go = Child(parent, name, false);
-		go.AddComponent<RectTransform>();
-		foreach (Type type in with) go.AddComponent(type);
-		T part = go.AddComponent<T>();
-		Fill(part);
-		go.SetActive(true);
-		return part;
-	}
-
-	static void Fill(Component part)
-	{
-		foreach (FieldInfo f in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-		{
-			if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(part) != null) continue;
-			GameObject go = f.FieldType == typeof(VirtualList) ? null : Child(part.gameObject, f.Name);
-			if (f.FieldType == typeof(GameObject)) { go.AddComponent<RectTransform>(); go.AddComponent<Text>(); f.SetValue(part, go); }
-			else if (f.FieldType == typeof(VirtualList)) f.SetValue(part, AddList(part.gameObject, f.Name));
-			else if (f.FieldType == typeof(HeadImage)) { go.AddComponent<Image>(); f.SetValue(part, go.AddComponent<HeadImage>()); }
-			else if (typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(UIMyFriends)) f.SetValue(part, go.AddComponent(f.FieldType));
-		}
-	}
-
 	// A row of the friend lists, as its item prefab holds it.
 	static UIMyFriendsFriendItem FriendRow(GameObject parent)
 	{
@@ -849,10 +727,10 @@ public class FriendsTests : IDisposable
 		Prefab("MyFriends/UI_MyFriends", root =>
 		{
 			UIMyFriends hub = root.AddComponent<UIMyFriends>();
-			Set(hub, "popUp", AddPopup(root));
+			Set(hub, "popUp", FadePopup(root));
 			Set(hub, "bg", Child(root, "Bg").AddComponent<RectTransform>());
 			Set(hub, "loading", Child(root, "Loading"));
-			Set(hub, "prefabDelete", Prefab("MyFriends/UI_MyFriendDelete", del => { del.AddComponent<UIMyFriendDelete>(); AddPopup(Child(del, "Popup")); }));
+			Set(hub, "prefabDelete", Prefab("MyFriends/UI_MyFriendDelete", del => { del.AddComponent<UIMyFriendDelete>(); FadePopup(Child(del, "Popup")); }));
 			UIMyFriendsTab tab = Part<UIMyFriendsTab>(root, "Tab", typeof(Canvas), typeof(TabGroup));
 			tab.GetComponent<TabGroup>().buttons = new Button[3];
 			for (int i = 0; i < 3; i++) tab.GetComponent<TabGroup>().buttons[i] = Child(tab.gameObject, "Tab" + i).AddComponent<Button>();
@@ -919,7 +797,7 @@ public class FriendsTests : IDisposable
 		Prefab("MyFriends/UI_SpeakerTip", root =>
 		{
 			UISpeakerTip tip = root.AddComponent<UISpeakerTip>();
-			Set(tip, "popUp", AddPopup(root));
+			Set(tip, "popUp", FadePopup(root));
 			Set(tip, "btn", Child(root, "Button").AddComponent<Text>());
 			Set(tip, "toggle", Child(root, "Toggle").AddComponent<Toggle>());
 		});
@@ -944,7 +822,7 @@ public class FriendsTests : IDisposable
 	[InlineData(-9, "UI.MyFriends.addLimit")]
 	public void AddingAWorldChatterFromTheHeadMenuSendsTheRequestAndSaysHowItWent(int ret, string key)
 	{
-		Say(key, "told " + key);
+		Texts(key, "told " + key);
 		OpenHub();
 		chat.speakerTipCount = 3; // the speaker tip was seen
 		Shown<UIMyFriendsTab>().transform.FindChild("Tab2").GetComponent<Button>().onClick.Invoke();
@@ -953,7 +831,7 @@ public class FriendsTests : IDisposable
 
 		UIMyFriendMoreOption.Show(Vector3.zero, 4004);
 		Shown<UIMyFriendMoreOption>().OnBtnClick();
-		Assert.True(EngineHost.RunUntil(() => Toast() == "told " + key));
+		Assert.True(EngineHost.RunUntil(() => ShownTips().Contains("told " + key)));
 
 		Assert.Equal("4004", LastRequest("relation/add/").Form["fuid"]);
 		Assert.Equal("search", LastRequest("relation/add/").Form["src"]);
@@ -999,12 +877,6 @@ public class FriendsTests : IDisposable
 	#region Leaderboard and visits
 	const string Ranks = "{\"_d\":{\"ret\":0,\"self\":12,\"list\":[{\"uid\":7,\"name\":\"Gus\",\"star\":30,\"rank\":1},{\"uid\":8,\"name\":\"Hal\",\"star\":20,\"rank\":2}]}}";
 
-	// The main camera, whose animator's moves end at once.
-	static void MainCamera()
-	{
-		new GameObject("Main Camera", typeof(Camera), typeof(Animator), typeof(Shaker)).AddComponent<GameCamera>();
-	}
-
 	// The leaderboard's prefabs: the panel (three tabs, each a list) and its row.
 	static void LeaderboardPrefabs()
 	{
@@ -1012,7 +884,7 @@ public class FriendsTests : IDisposable
 		Prefab("Leaderboard/LeaderboardPanel", root =>
 		{
 			LeaderboardPanel panel = root.AddComponent<LeaderboardPanel>();
-			panel.popup = AddPopup(root);
+			panel.popup = FadePopup(root);
 			panel.inviteItem = Part<InviteListItem>(root, "Invite");
 			panel.connectItem = Part<ConnectListItem>(root, "Connect");
 			panel.tabGroup = Child(root, "Tabs").AddComponent<TabGroup>();
@@ -1020,7 +892,7 @@ public class FriendsTests : IDisposable
 			for (int i = 0; i < 3; i++)
 			{
 				panel.tabGroup.buttons[i] = Child(panel.tabGroup.gameObject, "Tab" + i).AddComponent<Button>();
-				panel.lists[i] = AddList(root, "List" + i);
+				panel.lists[i] = List(root, "List" + i);
 				panel.scrollRects[i] = panel.lists[i].GetComponent<ScrollRect>();
 			}
 			panel.closeButton = Child(root, "Close").AddComponent<Button>();
@@ -1099,7 +971,7 @@ public class FriendsTests : IDisposable
 		Prefab("BeyondFriend/BeyondFriendReward", root =>
 		{
 			BeyondFriendReward reward = root.AddComponent<BeyondFriendReward>();
-			reward.popup = AddPopup(root);
+			reward.popup = FadePopup(root);
 			Fill(reward);
 		});
 		server.Reply("userfriend/beyond/", "{\"_d\":{\"ret\":0,\"money\":5300}}");
@@ -1123,12 +995,12 @@ public class FriendsTests : IDisposable
 	public void TheProfileShowsTheStealStatisticsAndTheRanksFromTheServer()
 	{
 		Global.tj.Parse(JsonMapper.ToObject("{\"steal_total\":5,\"steal_succ\":4,\"steal_fail\":1}"));
-		Say("Map.DailyMoneyForm", "{0}/day");
-		Say("UI.info.world", "World ");
+		Texts("Map.DailyMoneyForm", "{0}/day");
+		Texts("UI.info.world", "World ");
 		UIMain.shields = UIMain.shields ?? new Sprite[2];
 		Prefab("Profile/UI_Profile", root =>
 		{
-			AddPopup(root);
+			FadePopup(root);
 			UIProfile ui = root.AddComponent<UIProfile>();
 			GameObject nick = Child(root, "Nick");
 			nick.AddComponent<Text>();

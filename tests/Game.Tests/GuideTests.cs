@@ -1,12 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using LitJson;
 using UnityEngine;
-using UnityEngine.Events;
 using Xunit;
+using static GameTestHost;
 
 // The newbie guide as the game runs it: the local guide server, the step reports, the forced steps, the free energy at the end, skipping.
 [Collection("Engine")]
@@ -20,10 +18,7 @@ public class GuideTests : IDisposable
 	{
 		GameController controller = GameTestHost.Start(server);
 		EngineHost.Step();
-		// the login scene's own GameStart (the whole island scene) plays no part in the guide's jobs
-		EventCenter.RemoveListener("GameStart", (UnityAction<object>)Delegate.CreateDelegate(typeof(UnityAction<object>), controller, "OnGameStart"));
-		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		Popup.Reset();
+		WithoutGameStart(controller);
 		Global.userData.uid = 1001;
 		Global.userData.maxIslandId = 3;
 		Global.userData.guideReward = JsonMapper.ToObject("{\"vis\":{\"money\":300,\"tili\":20},\"fb\":{\"money\":900,\"tili\":50}}");
@@ -56,13 +51,6 @@ public class GuideTests : IDisposable
 		GuideServer.Initialize(GuideInfo(), null);
 	}
 
-	static GameObject Node(string name, GameObject parent, params Type[] components)
-	{
-		GameObject go = new GameObject(name, components);
-		if (parent != null) go.transform.SetParent(parent.transform, false);
-		return go;
-	}
-
 	static T Inactive<T>(string name, GameObject parent, params Type[] components) where T : Component
 	{
 		GameObject go = Node(name, parent, components);
@@ -70,52 +58,28 @@ public class GuideTests : IDisposable
 		return go.AddComponent<T>();
 	}
 
-	// A prefab in its asset bundle (StreamingAssets), as the build ships it.
-	static void Prefab(string path, GameObject root)
-	{
-		string bundle = Path.Combine(Application.streamingAssetsPath, Config.AssetBundlePath, Utils.GetPlatformFolder(), "assets", path.Substring(0, path.IndexOf('/')).ToLower());
-		Directory.CreateDirectory(Path.GetDirectoryName(bundle));
-		File.WriteAllBytes(bundle, new byte[1]);
-		EngineHost.RegisterAsset(path, root);
-		root.SetActive(true);
-	}
-
-	static bool Run(IEnumerator routine)
-	{
-		bool done = false;
-		CoroutineProxy.Start(Then(routine, () => done = true));
-		return EngineHost.RunUntil(() => done);
-	}
-
-	static IEnumerator Then(IEnumerator routine, Action after)
-	{
-		yield return routine;
-		after();
-	}
-
 	// The game canvas (its layer under the UI) and the UI camera the guide canvas is put on.
 	static void Canvases()
 	{
 		GameObject go = Node("Canvas", null, typeof(Canvas), typeof(CanvasGroup));
-		go.SetActive(false);
 		GameCanvas canvas = go.AddComponent<GameCanvas>();
 		canvas.modal = Node("Modal", go);
 		canvas.underUI = Inactive<CanvasLayer>("UnderUI", go);
 		go.SetActive(true);
-		Global.uiCamera = Node("UI Camera", null, typeof(Camera)).GetComponent<Camera>();
+		Global.uiCamera = new GameObject("UI Camera", typeof(Camera)).GetComponent<Camera>();
 	}
 
 	// A dim mask: four panels round the hole over the target.
 	static GuideMask Mask(string name, GameObject parent)
 	{
-		GuideMask mask = Inactive<GuideMask>(name, parent, typeof(RectTransform), typeof(CanvasGroup));
-		RectTransform Rect(string n, GameObject p) { return Node(n, p, typeof(RectTransform)).GetComponent<RectTransform>(); }
+		GuideMask mask = Inactive<GuideMask>(name, parent, typeof(CanvasGroup));
+		RectTransform Rect(string n, GameObject p) { return Node(n, p).GetComponent<RectTransform>(); }
 		mask.top = Rect("Top", mask.gameObject);
 		mask.bottom = Rect("Bottom", mask.gameObject);
 		mask.right = Rect("Right", mask.gameObject);
 		mask.left = Rect("Left", mask.gameObject);
 		mask.clickArea = Rect("ClickArea", mask.gameObject);
-		mask.clickAreaChild = Node("Highlight", mask.clickArea.gameObject, typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<RectTransform>();
+		mask.clickAreaChild = Node("Highlight", mask.clickArea.gameObject, typeof(UnityEngine.UI.Image)).GetComponent<RectTransform>();
 		return mask;
 	}
 
@@ -123,11 +87,10 @@ public class GuideTests : IDisposable
 	static void GuidePrefab()
 	{
 		GameObject root = Node("NewbieGuide", null, typeof(Canvas));
-		root.SetActive(false);
 		NewbieGuide guide = root.AddComponent<NewbieGuide>();
 		guide.canvas = root.GetComponent<Canvas>();
 		guide.click = Node("Click", root).AddComponent<GuideClick>();
-		guide.click.content = Node("Finger", guide.click.gameObject, typeof(RectTransform)).transform;
+		guide.click.content = Node("Finger", guide.click.gameObject).transform;
 		guide.swipe = Node("Swipe", root).AddComponent<GuideSwipe>();
 		guide.swipe.content = Node("Hand", guide.swipe.gameObject).transform;
 		guide.texts = Node("Texts", root, typeof(CanvasGroup)).AddComponent<GuideText>();
@@ -139,7 +102,7 @@ public class GuideTests : IDisposable
 		guide.texts.role = Node("Role", guide.texts.gameObject);
 		guide.mask = Mask("Mask", root);
 		guide.topMask = Mask("TopMask", root);
-		guide.maskNormalTop = Node("Top", root, typeof(RectTransform)).GetComponent<RectTransform>();
+		guide.maskNormalTop = Node("Top", root).GetComponent<RectTransform>();
 		GameObject wheelMask = Node("WheelMask", root, typeof(CanvasGroup));
 		guide.wheelMask = wheelMask.AddComponent<WheelMask>();
 		guide.wheelMask.canvasGroup = wheelMask.GetComponent<CanvasGroup>();
@@ -221,16 +184,16 @@ public class GuideTests : IDisposable
 		EngineHost.Step();
 
 		NewbieGuide.wheelAnimationPaused = true;
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<GuideText>().steal.activeSelf));
+		Assert.True(EngineHost.RunUntil(() => Shown<GuideText>().steal.activeSelf));
 		NewbieGuide.wheelAnimationPaused = false;
 		EngineHost.Step();
 		EventCenter.Invoke("StealStatus", (int)StealStatus.Stealing);
 		Assert.True(EngineHost.RunUntil(() => Reports().Count == 1));
 		Assert.Equal("2", Reports()[0].Form["subStep"]);
 
-		NewbieGuide.SetClickTarget("ConfirmButton", Node("Confirm", null, typeof(RectTransform)).transform);
+		NewbieGuide.SetClickTarget("ConfirmButton", new GameObject("Confirm", typeof(RectTransform)).transform);
 		EventCenter.Invoke("StealStatus", (int)StealStatus.Stole);
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<GuideClick>().content.gameObject.activeSelf));
+		Assert.True(EngineHost.RunUntil(() => Shown<GuideClick>().content.gameObject.activeSelf));
 		EventCenter.Invoke("StealStatus", (int)StealStatus.Backing);
 		Assert.True(EngineHost.RunUntil(() => Reports().Count == 2));
 
@@ -254,16 +217,16 @@ public class GuideTests : IDisposable
 		EventCenter.Invoke("GameStart");
 		EventCenter.Invoke("AttackStatus", (int)AttackStatus.Ready);
 
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<GuideText>().attack2.activeSelf, 600));
+		Assert.True(EngineHost.RunUntil(() => Shown<GuideText>().attack2.activeSelf, 600));
 		Assert.Equal(true, Assert.Single(wheel));
-		NewbieGuide.SetClickTarget("AttackSelect", Node("Select", null, typeof(RectTransform)).transform);
+		NewbieGuide.SetClickTarget("AttackSelect", new GameObject("Select", typeof(RectTransform)).transform);
 		NewbieGuide.InvokeEvent(GuideEvent.AttackSelectShow);
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<GuideClick>().content.gameObject.activeSelf));
+		Assert.True(EngineHost.RunUntil(() => Shown<GuideClick>().content.gameObject.activeSelf));
 		EventCenter.Invoke("AttackStatus", (int)AttackStatus.Flying);
 		Assert.True(EngineHost.RunUntil(() => Reports().Count == 1));
 		Assert.Equal("2", Reports()[0].Form["subStep"]);
 
-		NewbieGuide.SetClickTarget("ConfirmButton", Node("Confirm", null, typeof(RectTransform)).transform);
+		NewbieGuide.SetClickTarget("ConfirmButton", new GameObject("Confirm", typeof(RectTransform)).transform);
 		EventCenter.Invoke("AttackStatus", (int)AttackStatus.Shooted);
 		EngineHost.Step();
 		EventCenter.Invoke("AttackStatus", (int)AttackStatus.Backing);
@@ -283,7 +246,7 @@ public class GuideTests : IDisposable
 		StartAt(6);
 		Canvases();
 		GuidePrefab();
-		Node("Main Camera", null, typeof(Camera), typeof(Animator), typeof(Shaker)).AddComponent<GameCamera>();
+		MainCamera();
 		var attacks = new List<JsonData>();
 		EventCenter.AddListener("SelfBeAttacked", o => attacks.Add((JsonData)o));
 		Assert.True(Run(NewbieGuide.Initialize()));
@@ -306,9 +269,8 @@ public class GuideTests : IDisposable
 	// The "GuideFreeEnergy/GuideFreeEnergy" popup.
 	static void FreeEnergyPrefab()
 	{
-		GameObject root = Node("GuideFreeEnergy", null, typeof(RectTransform), typeof(CanvasGroup));
-		root.SetActive(false);
-		root.AddComponent<Popup>().type = PopupType.Fade;
+		GameObject root = Node("GuideFreeEnergy", null, typeof(CanvasGroup));
+		FadePopup(root);
 		GuideFreeEnergy panel = root.AddComponent<GuideFreeEnergy>();
 		panel.guestTexts = Node("Guest", root);
 		panel.facebookTexts = Node("Facebook", root);
@@ -331,8 +293,8 @@ public class GuideTests : IDisposable
 		EngineHost.Step();
 		EventCenter.Invoke("GameStart");
 
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<GuideFreeEnergy>() != null && UnityEngine.Object.FindObjectOfType<GuideFreeEnergy>().GetComponent<Popup>().visible));
-		GuideFreeEnergy panel = UnityEngine.Object.FindObjectOfType<GuideFreeEnergy>();
+		Assert.True(EngineHost.RunUntil(() => Shown<GuideFreeEnergy>() != null && Shown<GuideFreeEnergy>().GetComponent<Popup>().visible));
+		GuideFreeEnergy panel = Shown<GuideFreeEnergy>();
 		Assert.True(panel.guestTexts.activeSelf);
 		panel.OnGetReward();
 		Assert.True(EngineHost.RunUntil(() => finished));
@@ -370,11 +332,9 @@ public class GuideTests : IDisposable
 	// The "SmallFunction/SkipConfirm" popup.
 	static void SkipConfirmPrefab()
 	{
-		GameObject root = Node("SkipConfirm", null, typeof(RectTransform), typeof(CanvasGroup));
-		root.SetActive(false);
+		GameObject root = Node("SkipConfirm", null, typeof(CanvasGroup));
 		SkipConfirm confirm = root.AddComponent<SkipConfirm>();
-		confirm.popup = root.AddComponent<Popup>();
-		confirm.popup.type = PopupType.Fade;
+		confirm.popup = FadePopup(root);
 		Prefab("SmallFunction/SkipConfirm", root);
 	}
 
@@ -392,16 +352,16 @@ public class GuideTests : IDisposable
 		// the skip button slides in on the island while the guide is on a step that may be skipped
 		NewbieGuide.skipGuideEnabled = true;
 		Global.gameStatus = GameStatus.Playing;
-		Node("Main Camera", null, typeof(Camera), typeof(Animator), typeof(Shaker)).AddComponent<GameCamera>().status = CameraStatus.Play;
+		MainCamera().status = CameraStatus.Play;
 		SkipButton skip = Inactive<SkipButton>("Skip", null);
-		skip.button = Node("Button", skip.gameObject, typeof(RectTransform)).GetComponent<RectTransform>();
+		skip.button = Node("Button", skip.gameObject).GetComponent<RectTransform>();
 		skip.gameObject.SetActive(true);
 		EngineHost.Step();
 		Assert.True(skip.button.gameObject.activeSelf);
 		skip.OnSkip();
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<SkipConfirm>() != null && UnityEngine.Object.FindObjectOfType<SkipConfirm>().popup.visible));
+		Assert.True(EngineHost.RunUntil(() => Shown<SkipConfirm>() != null && Shown<SkipConfirm>().popup.visible));
 
-		UnityEngine.Object.FindObjectOfType<SkipConfirm>().OnSkip();
+		Shown<SkipConfirm>().OnSkip();
 		Assert.True(EngineHost.RunUntil(() => Global.userData.guide == GuideStep.FreeEnergy));
 
 		Assert.Equal(0, (int)Assert.Single(energy)["energy"]);

@@ -1,12 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameTestHost;
 
 // The own island's jobs as the game runs them: building and repairing, the build panel, the 3D island and its camera.
 [Collection("Engine")]
@@ -15,7 +14,6 @@ public class IslandTests : IDisposable
 	// Island 1 of 2: building 1 at level 1, building 2 damaged at level 1, building 4 done; prices per building and level.
 	const string Planet = "{\"cur_planet\":1,\"star\":3,\"shield\":0,\"building\":[{\"lv\":1,\"hp\":1},{\"lv\":1,\"hp\":0.5},{\"lv\":0,\"hp\":1},{\"lv\":5,\"hp\":1},{\"lv\":0,\"hp\":1}]}";
 	const string Prices = "[[100,200,300,400,500],[110,210,310,410,510],[120,220,320,420,520],[130,230,330,430,530],[140,240,340,440,540]]";
-	const BindingFlags AnyStatic = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
 
 	readonly LoopbackServer server = new LoopbackServer();
 	readonly List<string> events = new List<string>();
@@ -23,10 +21,6 @@ public class IslandTests : IDisposable
 	public IslandTests()
 	{
 		GameTestHost.Start(server);
-		Popup.Reset();
-		// fresh game statics: the global asset pools and the asset requests of an earlier test
-		typeof(Global).GetField("mAssets", AnyStatic).SetValue(null, null);
-		((IDictionary)typeof(GameAssets).GetField("requests", AnyStatic).GetValue(null)).Clear();
 		Global.userData.uid = 1001;
 		Global.userData.maxIslandId = 2;
 		Global.userData.money = 1000;
@@ -41,69 +35,19 @@ public class IslandTests : IDisposable
 	public void Dispose()
 	{
 		GameTestHost.Clear();
-		AssetBundleManager.islandAssets.Remove(1);
 		server.Dispose();
 	}
 
 	#region Host
-	static GameObject Node(string name, Transform parent, params Type[] components)
-	{
-		GameObject go = new GameObject(name, typeof(RectTransform));
-		if (parent == null) go.SetActive(false);
-		else go.transform.SetParent(parent, false);
-		foreach (Type t in components) go.AddComponent(t);
-		return go;
-	}
-
-	// A prefab: built inactive (no messages), registered, then active as an asset is.
-	static GameObject Prefab(string path, GameObject root)
-	{
-		EngineHost.RegisterAsset(path, root);
-		root.SetActive(true);
-		return root;
-	}
-
-	// An asset bundle file in the player's StreamingAssets, as the build ships it; its assets are what the host registered.
-	static void Bundle(string name)
-	{
-		string file = Path.Combine(Application.streamingAssetsPath, Config.AssetBundlePath, Utils.GetPlatformFolder(), name);
-		Directory.CreateDirectory(Path.GetDirectoryName(file));
-		File.WriteAllBytes(file, new byte[1]);
-		AssetBundleManager.Load(name);
-	}
-
-	// What StartScene loads first: the top tip that a failed build shows.
-	static void TopTips()
-	{
-		((Queue)typeof(TopTip).GetField("queue", AnyStatic).GetValue(null)).Clear();
-		GameObject tip = Node("TopTip", null);
-		TopTip topTip = tip.AddComponent<TopTip>();
-		topTip.panel = tip.transform as RectTransform;
-		topTip.mask = Node("Mask", tip.transform);
-		Node("Text", topTip.mask.transform, typeof(Text));
-		Prefab("TopTip/TopTip", tip);
-		Bundle("assets/toptip");
-		Prefab("Prefabs/Common/GlobalCanvas", Node("GlobalCanvas", null, typeof(Canvas)));
-		Assert.True(Run(TopTip.Initialize()));
-	}
-
-	static bool Run(IEnumerator routine)
-	{
-		bool done = false;
-		IEnumerator Then() { yield return routine; done = true; }
-		CoroutineProxy.Start(Then());
-		return EngineHost.RunUntil(() => done);
-	}
-
 	// The main scene: the game canvas, the main camera (its clips end when the host says), the own island with its controller.
 	static Island Scene()
 	{
 		GameObject canvas = Node("Canvas", null, typeof(CanvasGroup));
 		canvas.AddComponent<GameCanvas>().modal = Node("Modal", canvas.transform);
 		canvas.SetActive(true);
-		new GameObject("Main Camera", typeof(Camera), typeof(Animator), typeof(Shaker)).AddComponent<GameCamera>();
-		Bundle("island_1");
-		Bundle("uiisland_1");
+		MainCamera();
+		LoadBundle("island_1");
+		LoadBundle("uiisland_1");
 		GameObject go = new GameObject("SelfIsland");
 		go.SetActive(false);
 		Island island = go.AddComponent<Island>();
@@ -123,7 +67,7 @@ public class IslandTests : IDisposable
 		root.AddComponent<ObjectCache>().objects = new UnityEngine.Object[] { new Material((Shader)null) { name = "BuildingSketch" } };
 		Transform container = Node("Container", root.transform).transform;
 		GameObject content = Node("Content", container, typeof(CanvasGroup));
-		content.AddComponent<Popup>().type = PopupType.Fade;
+		FadePopup(content);
 		Transform images = Node("Images", content.transform).transform, prices = Node("Prices", content.transform).transform;
 		for (int i = 1; i <= 5; i++)
 		{
@@ -141,9 +85,9 @@ public class IslandTests : IDisposable
 		ui.buildAnimator = Node("Container", head.transform, typeof(Animator)).GetComponent<Animator>();
 		ui.closeButton = Node("Close", content.transform, typeof(Button)).GetComponent<Button>();
 		Prefab("Build/UI_Build", root);
-		Bundle("assets/build");
+		LoadBundle("assets/build");
 		Assert.True(Run(UIIslandUpgrade.Initialize()));
-		return UnityEngine.Object.FindObjectOfType<UIIslandUpgrade>();
+		return Shown<UIIslandUpgrade>();
 	}
 
 	// The camera flies to the island: the host ends the clip as the animator's event does.
@@ -177,7 +121,7 @@ public class IslandTests : IDisposable
 	static void ShieldPrefab()
 	{
 		GameObject root = Node("Shield", null);
-		typeof(Shield).GetField("flicker", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(root.AddComponent<Shield>(), Node("Flicker", root.transform));
+		Set(root.AddComponent<Shield>(), "flicker", Node("Flicker", root));
 		Prefab("Prefabs/Island/Shield", root);
 	}
 
@@ -188,7 +132,7 @@ public class IslandTests : IDisposable
 		Node("Spine", effect.transform, typeof(Spine.Unity.SkeletonGraphic));
 		Prefab("BuildEffect/BuildEffect", effect);
 		Prefab("BuildEffect/BuildParticle", Node("BuildParticle", null));
-		Bundle("assets/buildeffect");
+		LoadBundle("assets/buildeffect");
 	}
 
 	// Every building at its last level, or all but the first.
@@ -205,14 +149,7 @@ public class IslandTests : IDisposable
 		RepairPanel panel = root.AddComponent<RepairPanel>();
 		for (int i = 0; i < 5; i++) panel.buttons[i] = Node("Repair" + i, root.transform, typeof(Image), typeof(Button)).AddComponent<RepairButton>();
 		Prefab("Island/RepairPanel", root);
-		Bundle("assets/island");
-	}
-
-	// The login scene's own GameStart (the whole main game) plays no part in the island's jobs.
-	static void WithoutGameControllerStart()
-	{
-		GameController controller = UnityEngine.Object.FindObjectOfType<GameController>();
-		EventCenter.RemoveListener("GameStart", (UnityEngine.Events.UnityAction<object>)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<object>), controller, "OnGameStart"));
+		LoadBundle("assets/island");
 	}
 
 	static string Name(Island island, int index)
@@ -263,11 +200,11 @@ public class IslandTests : IDisposable
 		Island island = Scene();
 		BuildPanel();
 		RepairPanelPrefab();
-		WithoutGameControllerStart();
+		WithoutGameStart(Shown<GameController>());
 		EventCenter.Invoke("GameStart");
 		ToIsland();
 		RepairPanel panel = null;
-		Assert.True(EngineHost.RunUntil(() => (panel = UnityEngine.Object.FindObjectOfType<RepairPanel>()) != null && panel.buttons[1].gameObject.activeSelf));
+		Assert.True(EngineHost.RunUntil(() => (panel = Shown<RepairPanel>()) != null && panel.buttons[1].gameObject.activeSelf));
 		Assert.False(panel.buttons[0].gameObject.activeSelf);
 		Assert.Equal("2_1_1", Name(island, 1));
 		EngineHost.Step();
@@ -512,12 +449,12 @@ public class IslandTests : IDisposable
 		Global.attackIsland = Scene();
 		GameObject prefab = Node("HP", null, typeof(CanvasGroup));
 		HpManager manager = prefab.AddComponent<HpManager>();
-		typeof(HpManager).GetField("mask", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager, Node("Mask", prefab.transform).transform);
+		Set(manager, "mask", Node("Mask", prefab).transform);
 		for (int i = 1; i <= 10; i++)
 		{
 			HpItem item = Node("Hp" + i, prefab.transform).AddComponent<HpItem>();
 			item.code = i;
-			typeof(HpItem).GetField("img", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(item, Node("Image", item.transform, typeof(Image)).GetComponent<Image>());
+			Set(item, "img", Node("Image", item, typeof(Image)).GetComponent<Image>());
 		}
 		GameObject hp = UnityEngine.Object.Instantiate(Prefab("Hp/HP", prefab));
 		hp.AddComponent<HpItemFixed>().Show(1, 0);

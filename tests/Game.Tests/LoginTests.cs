@@ -1,14 +1,12 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
-using System.Reflection;
 using System.Text;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameTestHost;
 
 // Boot to the login screen, the guest, Facebook and QQ/WeChat logins, the login reply, game start, resume, relogin and logout,
 // binding Facebook, server push, localised text and the push token report.
@@ -21,26 +19,84 @@ public class LoginTests : IDisposable
 	public LoginTests()
 	{
 		GameTestHost.Start(server);
-		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		// a fresh launch: the saved login type is read on the first login screen only
-		typeof(LoginController).GetField("firstIn", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
-		Global.autoLoginType = -1;
-		AssetBundleManager.islandAssets.Clear();
 		AssetBundleManager.UnloadIslandAssets();
-		Prefab("Prefabs/Common/Adjust", Node("Adjust", null, typeof(com.adjust.sdk.Adjust)));
-		foreach (FieldInfo field in typeof(FacebookDelegate).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
-			if (typeof(Delegate).IsAssignableFrom(field.FieldType)) field.SetValue(null, null);
 		EngineHost.Step();
 		EventCenter.AddListener("Logout", arg => logouts.Add(arg));
 	}
 
 	public void Dispose()
 	{
-		AssetBundleManager.islandAssets.Clear();
 		GameTestHost.Clear();
 		server.Dispose();
 	}
+
+	#region Host
+	// The login screen's prefabs: Login (controller, buttons, loading bar with tips), the Facebook/guest buttons, the guest warning,
+	// the tips panel, the top tip and the native object with the Facebook SDK's delegate.
+	static void LoginPrefabs()
+	{
+		GameObject login = Node("Login", null, typeof(CanvasGroup));
+		LoginController controller = login.AddComponent<LoginController>();
+		controller.loginButtons = Node("LoginButtons", login.transform, typeof(LoginButtons)).GetComponent<LoginButtons>();
+		LoadingProgress loading = Node("Loading", login.transform, typeof(LoadingProgress)).GetComponent<LoadingProgress>();
+		loading.mask = (RectTransform)Node("Mask", loading.transform).transform;
+		loading.tips = Node("Tips", loading.transform, typeof(Text)).GetComponent<Text>();
+		controller.loadingPanel = loading.transform;
+		controller.describe = Node("Describe", loading.transform, typeof(Text)).GetComponent<Text>();
+		Prefab("Login/Login", login);
+
+		GameObject buttons = Node("FacebookButtons", null, typeof(FacebookButtons));
+		buttons.GetComponent<FacebookButtons>().guestButton = Node("Guest", buttons.transform, typeof(Button)).GetComponent<Button>();
+		buttons.GetComponent<FacebookButtons>().facebookButton = Node("Facebook", buttons.transform, typeof(Button)).GetComponent<Button>();
+		Prefab("Login/FacebookButtons", buttons);
+
+		GameObject remind = Node("FbRemind", null, typeof(CanvasGroup));
+		FadePopup(remind);
+		FbRemind fbRemind = remind.AddComponent<FbRemind>();
+		fbRemind.fbRemind = remind.GetComponent<CanvasGroup>();
+		fbRemind.confirmButton = Node("Confirm", remind.transform, typeof(Button)).GetComponent<Button>();
+		fbRemind.cancelButton = Node("Cancel", remind.transform, typeof(Button)).GetComponent<Button>();
+		fbRemind.spineAni = Node("Shark", remind.transform, typeof(SkeletonGraphic)).GetComponent<SkeletonGraphic>();
+		Prefab("FBRemind/FbRemind", remind);
+
+		GameObject tips = Node("Tips", null);
+		TipsPanel panel = tips.AddComponent<TipsPanel>();
+		GameObject popup = Node("Popup", tips.transform);
+		popup.SetActive(false);
+		panel.popup = FadePopup(popup);
+		panel.tittle = Node("Title", popup.transform, typeof(Text)).GetComponent<Text>();
+		panel.content = Node("Content", popup.transform, typeof(Text)).GetComponent<Text>();
+		Prefab("SmallFunction/Tips", tips);
+
+		TopTipPrefab();
+		Prefab("Prefabs/Common/Native", Node("Native", null, typeof(AndroidNative), typeof(PushDelegate), typeof(FacebookDelegate)));
+	}
+
+	// What StartScene sets up for the login scene: the native object (with the Facebook SDK's delegate) and the top tip.
+	static void StartServices()
+	{
+		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Common/Native"));
+		Assert.True(Run(TopTip.Initialize()));
+	}
+
+	// The login screen as StartScene leaves it: services up, then the login UI over scene 1 with its buttons shown.
+	static void OpenLoginScreen()
+	{
+		LoginPrefabs();
+		StartServices();
+		CoroutineProxy.Start(LoginController.LoadScene());
+		Assert.True(EngineHost.RunUntil(() => Shown<FacebookButtons>() != null && Shown<FacebookButtons>().gameObject.activeInHierarchy));
+	}
+
+	// The login reply of player 1001, whose assets come from the test's server.
+	string LoginReply()
+	{
+		return "{\"_d\":{\"ret\":0,\"uid\":1001,\"mtkey\":\"mt-77\",\"skey\":\"sk-77\",\"name\":\"Captain Ann\",\"cur_pic\":5,\"money\":12500,"
+			+ "\"diamond\":40,\"planet\":{\"star\":9,\"cur_planet\":2,\"building\":[{\"lv\":2,\"hp\":1},{\"lv\":1,\"hp\":1},{\"lv\":0,\"hp\":1},{\"lv\":0,\"hp\":1},{\"lv\":0,\"hp\":1}]},"
+			+ "\"planetConfig\":{\"price\":[[100,200,300,400,500],[100,200,300,400,500],[100,200,300,400,500],[100,200,300,400,500],[100,200,300,400,500]]},\"planetCount\":3,\"AssetBundles\":\"config.json\",\"APP_ROOT\":\"" + server.BaseUrl + "\","
+			+ "\"props\":{\"heart\":4,\"vip\":-1},\"deviceToken\":\"tok-1\"},\"_t\":1500000000}";
+	}
+	#endregion
 
 	static Dictionary<string, string> Fields(WWWForm form)
 	{
@@ -51,14 +107,6 @@ public class LoginTests : IDisposable
 			fields[WebUtility.UrlDecode(kv[0])] = WebUtility.UrlDecode(kv[1]);
 		}
 		return fields;
-	}
-
-	// The messages TopTip.Show has queued (shown one after another at the top of the screen).
-	static List<string> Tips()
-	{
-		var tips = new List<string>();
-		foreach (TopTipData data in (Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)) tips.Add(data.message);
-		return tips;
 	}
 
 	#region FacebookUserData
@@ -120,116 +168,6 @@ public class LoginTests : IDisposable
 	}
 	#endregion
 
-	#region Host
-	// A prefab of the build: built inactive, registered (a GameAssets path also gets its bundle file in StreamingAssets), then active as an asset is.
-	static GameObject Prefab(string path, GameObject root)
-	{
-		if (!path.StartsWith("Prefabs/")) Bundle("assets/" + path.Substring(0, path.LastIndexOf('/')).ToLower());
-		EngineHost.RegisterAsset(path, root);
-		root.SetActive(true);
-		return root;
-	}
-
-	static void Bundle(string name)
-	{
-		string file = Path.Combine(Application.streamingAssetsPath, Config.AssetBundlePath, Utils.GetPlatformFolder(), name);
-		Directory.CreateDirectory(Path.GetDirectoryName(file));
-		File.WriteAllBytes(file, new byte[1]);
-	}
-
-	static GameObject Node(string name, Transform parent, params Type[] components)
-	{
-		GameObject go = new GameObject(name, typeof(RectTransform));
-		if (parent == null) go.SetActive(false);
-		else go.transform.SetParent(parent, false);
-		foreach (Type t in components) go.AddComponent(t);
-		return go;
-	}
-
-	static Popup FadePopup(GameObject go)
-	{
-		Popup popup = go.AddComponent<Popup>();
-		popup.type = PopupType.Fade;
-		return popup;
-	}
-
-	static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
-
-	// The login screen's prefabs: Login (controller, buttons, loading bar with tips), the Facebook/guest buttons, the guest warning,
-	// the tips panel, the top tip and the native object with the Facebook SDK's delegate.
-	static void LoginPrefabs()
-	{
-		GameObject login = Node("Login", null, typeof(CanvasGroup));
-		LoginController controller = login.AddComponent<LoginController>();
-		controller.loginButtons = Node("LoginButtons", login.transform, typeof(LoginButtons)).GetComponent<LoginButtons>();
-		LoadingProgress loading = Node("Loading", login.transform, typeof(LoadingProgress)).GetComponent<LoadingProgress>();
-		loading.mask = (RectTransform)Node("Mask", loading.transform).transform;
-		loading.tips = Node("Tips", loading.transform, typeof(Text)).GetComponent<Text>();
-		controller.loadingPanel = loading.transform;
-		controller.describe = Node("Describe", loading.transform, typeof(Text)).GetComponent<Text>();
-		Prefab("Login/Login", login);
-
-		GameObject buttons = Node("FacebookButtons", null, typeof(FacebookButtons));
-		buttons.GetComponent<FacebookButtons>().guestButton = Node("Guest", buttons.transform, typeof(Button)).GetComponent<Button>();
-		buttons.GetComponent<FacebookButtons>().facebookButton = Node("Facebook", buttons.transform, typeof(Button)).GetComponent<Button>();
-		Prefab("Login/FacebookButtons", buttons);
-
-		GameObject remind = Node("FbRemind", null, typeof(CanvasGroup));
-		FadePopup(remind);
-		FbRemind fbRemind = remind.AddComponent<FbRemind>();
-		fbRemind.fbRemind = remind.GetComponent<CanvasGroup>();
-		fbRemind.confirmButton = Node("Confirm", remind.transform, typeof(Button)).GetComponent<Button>();
-		fbRemind.cancelButton = Node("Cancel", remind.transform, typeof(Button)).GetComponent<Button>();
-		fbRemind.spineAni = Node("Shark", remind.transform, typeof(SkeletonGraphic)).GetComponent<SkeletonGraphic>();
-		Prefab("FBRemind/FbRemind", remind);
-
-		GameObject tips = Node("Tips", null);
-		TipsPanel panel = tips.AddComponent<TipsPanel>();
-		GameObject popup = Node("Popup", tips.transform);
-		popup.SetActive(false);
-		panel.popup = FadePopup(popup);
-		panel.tittle = Node("Title", popup.transform, typeof(Text)).GetComponent<Text>();
-		panel.content = Node("Content", popup.transform, typeof(Text)).GetComponent<Text>();
-		Prefab("SmallFunction/Tips", tips);
-
-		TopTip tip = Node("TopTip", null, typeof(TopTip)).GetComponent<TopTip>();
-		tip.panel = (RectTransform)tip.transform;
-		tip.mask = Node("Mask", tip.transform);
-		Node("Text", tip.mask.transform, typeof(Text));
-		Prefab("TopTip/TopTip", tip.gameObject);
-		Prefab("Prefabs/Common/GlobalCanvas", Node("GlobalCanvas", null, typeof(Canvas)));
-		Prefab("Prefabs/Common/Native", Node("Native", null, typeof(AndroidNative), typeof(PushDelegate), typeof(FacebookDelegate)));
-	}
-
-	// What StartScene sets up for the login scene: the native object (with the Facebook SDK's delegate) and the top tip.
-	static void StartServices()
-	{
-		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Common/Native"));
-		bool done = false;
-		IEnumerator Load() { yield return TopTip.Initialize(); done = true; }
-		CoroutineProxy.Start(Load());
-		Assert.True(EngineHost.RunUntil(() => done));
-	}
-
-	// The login screen as StartScene leaves it: services up, then the login UI over scene 1 with its buttons shown.
-	static void OpenLoginScreen()
-	{
-		LoginPrefabs();
-		StartServices();
-		CoroutineProxy.Start(LoginController.LoadScene());
-		Assert.True(EngineHost.RunUntil(() => Find<FacebookButtons>() != null && Find<FacebookButtons>().gameObject.activeInHierarchy));
-	}
-
-	// The login reply of player 1001, whose assets come from the test's server.
-	string LoginReply()
-	{
-		return "{\"_d\":{\"ret\":0,\"uid\":1001,\"mtkey\":\"mt-77\",\"skey\":\"sk-77\",\"name\":\"Captain Ann\",\"cur_pic\":5,\"money\":12500,"
-			+ "\"diamond\":40,\"planet\":{\"star\":9,\"cur_planet\":2,\"building\":[{\"lv\":2,\"hp\":1},{\"lv\":1,\"hp\":1},{\"lv\":0,\"hp\":1},{\"lv\":0,\"hp\":1},{\"lv\":0,\"hp\":1}]},"
-			+ "\"planetConfig\":{\"price\":[[100,200,300,400,500],[100,200,300,400,500],[100,200,300,400,500],[100,200,300,400,500],[100,200,300,400,500]]},\"planetCount\":3,\"AssetBundles\":\"config.json\",\"APP_ROOT\":\"" + server.BaseUrl + "\","
-			+ "\"props\":{\"heart\":4,\"vip\":-1},\"deviceToken\":\"tok-1\"},\"_t\":1500000000}";
-	}
-	#endregion
-
 	#region Boot and login screen
 	[Fact]
 	public void BootLoadsTheLoginSceneAndShowsTheLoginButtons()
@@ -252,48 +190,41 @@ public class LoginTests : IDisposable
 		startScene.canvasScaler = start.GetComponent<CanvasScaler>();
 
 		start.SetActive(true);
-		Assert.True(EngineHost.RunUntil(() => Find<FacebookButtons>() != null && Find<FacebookButtons>().gameObject.activeInHierarchy));
+		Assert.True(EngineHost.RunUntil(() => Shown<FacebookButtons>() != null && Shown<FacebookButtons>().gameObject.activeInHierarchy));
 
 		Assert.Equal(1, sceneOne);
 		Assert.NotNull(GameObject.Find("Native"));
-		Assert.Null(Find<StartScene>());
+		Assert.Null(Shown<StartScene>());
 		Assert.Equal(GameStatus.Login, Global.gameStatus);
-		Assert.False(Find<LoginController>().loadingPanel.gameObject.activeSelf);
+		Assert.False(Shown<LoginController>().loadingPanel.gameObject.activeSelf);
 		Assert.Empty(server.Requests.FindAll(r => r.Cgi == "game/login/"));
 	}
 	[Fact]
 	public void TencentBuildShowsItsTestNoticeOnceThenTheQQAndWeChatButtons()
 	{
 		Global.platform = Platform.Tencent;
-		try
-		{
-			LoginPrefabs();
-			GameObject buttons = Node("TencentButtons", null, typeof(TencentButtons));
-			buttons.GetComponent<TencentButtons>().QQButton = Node("QQ", buttons.transform, typeof(Button)).GetComponent<Button>();
-			buttons.GetComponent<TencentButtons>().WXButton = Node("WX", buttons.transform, typeof(Button)).GetComponent<Button>();
-			Prefab("Login/TencentButtons", buttons);
-			TecentTestPanel notice = Node("TencentTestPanel", null).AddComponent<TecentTestPanel>();
-			notice.pop = FadePopup(notice.gameObject);
-			notice.button = Node("OK", notice.transform, typeof(Button)).GetComponent<Button>();
-			Prefab("SmallFunction/TencentTestPanel", notice.gameObject);
-			StartServices();
+		LoginPrefabs();
+		GameObject buttons = Node("TencentButtons", null, typeof(TencentButtons));
+		buttons.GetComponent<TencentButtons>().QQButton = Node("QQ", buttons.transform, typeof(Button)).GetComponent<Button>();
+		buttons.GetComponent<TencentButtons>().WXButton = Node("WX", buttons.transform, typeof(Button)).GetComponent<Button>();
+		Prefab("Login/TencentButtons", buttons);
+		TecentTestPanel notice = Node("TencentTestPanel", null).AddComponent<TecentTestPanel>();
+		notice.pop = FadePopup(notice.gameObject);
+		notice.button = Node("OK", notice.transform, typeof(Button)).GetComponent<Button>();
+		Prefab("SmallFunction/TencentTestPanel", notice.gameObject);
+		StartServices();
 
-			CoroutineProxy.Start(LoginController.LoadScene());
-			Assert.True(EngineHost.RunUntil(() => (notice = Find<TecentTestPanel>()) != null && notice.pop.visible));
-			Assert.Null(Find<TencentButtons>());
-			notice.Close();
-			Assert.True(EngineHost.RunUntil(() => Find<TencentButtons>() != null));
+		CoroutineProxy.Start(LoginController.LoadScene());
+		Assert.True(EngineHost.RunUntil(() => (notice = Shown<TecentTestPanel>()) != null && notice.pop.visible));
+		Assert.Null(Shown<TencentButtons>());
+		notice.Close();
+		Assert.True(EngineHost.RunUntil(() => Shown<TencentButtons>() != null));
 
-			Assert.True(notice == null);
-			Assert.True(PlayerPrefs.HasKey("HaveShowTencentTest"));
-			Find<TencentButtons>().QQButton.onClick.Invoke();
-			Assert.Equal(3, Global.loginType);
-			Assert.Equal(Language.GetText("Tencent.connectToQQ"), Find<LoginController>().describe.text);
-		}
-		finally
-		{
-			Global.platform = Platform.Oasis;
-		}
+		Assert.True(notice == null);
+		Assert.True(PlayerPrefs.HasKey("HaveShowTencentTest"));
+		Shown<TencentButtons>().QQButton.onClick.Invoke();
+		Assert.Equal(3, Global.loginType);
+		Assert.Equal(Language.GetText("Tencent.connectToQQ"), Shown<LoginController>().describe.text);
 	}
 	#endregion
 
@@ -304,10 +235,10 @@ public class LoginTests : IDisposable
 		OpenLoginScreen();
 		server.Reply("game/login/", "{\"_d\":{\"ret\":-10001,\"msg\":\"Server maintenance\\r\\nuntil 10:00 UTC\"},\"_t\":1500000000}");
 
-		Find<FacebookButtons>().guestButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => Find<FbRemind>() != null && Find<FbRemind>().GetComponent<Popup>().visible));
-		Find<FbRemind>().cancelButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => Find<TipsPanel>() != null && Find<TipsPanel>().popup.visible && server.Requests.FindAll(r => r.Cgi == "report/info/").Count == 2, 3000));
+		Shown<FacebookButtons>().guestButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Shown<FbRemind>() != null && Shown<FbRemind>().GetComponent<Popup>().visible));
+		Shown<FbRemind>().cancelButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Shown<TipsPanel>() != null && Shown<TipsPanel>().popup.visible && server.Requests.FindAll(r => r.Cgi == "report/info/").Count == 2, 3000));
 
 		List<LoopbackServer.Request> logins = server.Requests.FindAll(r => r.Cgi == "game/login/");
 		Assert.Equal(2, logins.Count);
@@ -320,7 +251,7 @@ public class LoginTests : IDisposable
 		Assert.Equal("0", form["_uid"]);
 		Assert.Equal(0, Global.loginType);
 		Assert.Contains(server.Requests, r => r.Cgi == "report/info/" && r.Form["subType"] == "LoginFailed" && r.Form["error"] == "ret:-10001");
-		Assert.Equal("Server maintenance  until 10:00 UTC", Find<TipsPanel>().content.text);
+		Assert.Equal("Server maintenance  until 10:00 UTC", Shown<TipsPanel>().content.text);
 		Assert.Single(logouts);
 	}
 
@@ -330,9 +261,9 @@ public class LoginTests : IDisposable
 		OpenLoginScreen();
 		server.Reply("game/login/", LoginReply());
 
-		Find<FacebookButtons>().guestButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => Find<FbRemind>() != null && Find<FbRemind>().GetComponent<Popup>().visible));
-		Find<FbRemind>().cancelButton.onClick.Invoke();
+		Shown<FacebookButtons>().guestButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Shown<FbRemind>() != null && Shown<FbRemind>().GetComponent<Popup>().visible));
+		Shown<FbRemind>().cancelButton.onClick.Invoke();
 		Assert.True(EngineHost.RunUntil(() => logouts.Count > 0 && server.Requests.Exists(r => r.Cgi == "report/info/"), 3000));
 
 		Assert.Equal(1001, Global.userData.uid);
@@ -346,7 +277,7 @@ public class LoginTests : IDisposable
 		// the asset config comes from APP_ROOT; without it the login fails, is reported, and the game goes back to the login scene
 		Assert.Contains(server.Requests, r => r.Cgi == "AssetBundles/Android/config.json");
 		Assert.Equal("manifest", server.Requests.Find(r => r.Cgi == "report/info/").Form["error"]);
-		Assert.Contains(Language.GetText("Common.loginFail"), Tips());
+		Assert.Contains(Language.GetText("Common.loginFail"), QueuedTips());
 		Assert.False(PlayerPrefs.HasKey("AutoLoginType"));
 	}
 
@@ -368,16 +299,16 @@ public class LoginTests : IDisposable
 		save.spineAni = Node("Shark", go.transform, typeof(SkeletonGraphic)).GetComponent<SkeletonGraphic>();
 		Prefab("AnotherSave/AnotherSavePanel", go);
 
-		Find<FacebookButtons>().guestButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => (save = Find<AnotherSavePanel>()) != null && save.GetComponent<Popup>().visible));
+		Shown<FacebookButtons>().guestButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => (save = Shown<AnotherSavePanel>()) != null && save.GetComponent<Popup>().visible));
 		Assert.Equal("Captain Ann", save.nickText.text);
 		Assert.Equal("9", save.levelText.text);
 
 		save.confirmButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => Tips().Count > 0));
+		Assert.True(EngineHost.RunUntil(() => QueuedTips().Count > 0));
 
 		Assert.Equal(1, Global.loginType);
-		Assert.Equal(new[] { Language.GetText("Common.connectFBFailed") }, Tips());
+		Assert.Equal(new[] { Language.GetText("Common.connectFBFailed") }, QueuedTips());
 		Assert.Empty(server.Requests.FindAll(r => r.Cgi == "game/login/"));
 	}
 
@@ -388,13 +319,13 @@ public class LoginTests : IDisposable
 		OpenLoginScreen();
 		server.Reply("game/login/", "{\"_d\":{\"ret\":-1}}", 200, 400);
 
-		Find<FacebookButtons>().guestButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => Find<FbRemind>() != null && Find<FbRemind>().GetComponent<Popup>().visible));
-		Find<FbRemind>().cancelButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => Find<LoginController>().describe.text == Language.GetText("Login.prepareLogin")));
+		Shown<FacebookButtons>().guestButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Shown<FbRemind>() != null && Shown<FbRemind>().GetComponent<Popup>().visible));
+		Shown<FbRemind>().cancelButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Shown<LoginController>().describe.text == Language.GetText("Login.prepareLogin")));
 
 		Assert.Equal(GameStatus.Loading, Global.gameStatus);
-		Assert.Contains(Find<LoadingProgress>().tips.text, Language.GetArray("Login.island3_5tips"));
+		Assert.Contains(Shown<LoadingProgress>().tips.text, Language.GetArray("Login.island3_5tips"));
 	}
 	#endregion
 
@@ -404,14 +335,14 @@ public class LoginTests : IDisposable
 	{
 		OpenLoginScreen();
 
-		Find<FacebookButtons>().facebookButton.onClick.Invoke();
-		Assert.Equal(Language.GetText("Login.connectToFacebook"), Find<LoginController>().describe.text);
-		Assert.True(EngineHost.RunUntil(() => Tips().Count > 0));
+		Shown<FacebookButtons>().facebookButton.onClick.Invoke();
+		Assert.Equal(Language.GetText("Login.connectToFacebook"), Shown<LoginController>().describe.text);
+		Assert.True(EngineHost.RunUntil(() => QueuedTips().Count > 0));
 
-		Assert.Equal(new[] { "Could not connect to Facebook." }, Tips());
+		Assert.Equal(new[] { "Could not connect to Facebook." }, QueuedTips());
 		Assert.Equal(1, Global.loginType);
-		Assert.True(Find<LoginController>().loginButtons.gameObject.activeSelf);
-		Assert.False(Find<LoginController>().loadingPanel.gameObject.activeSelf);
+		Assert.True(Shown<LoginController>().loginButtons.gameObject.activeSelf);
+		Assert.False(Shown<LoginController>().loadingPanel.gameObject.activeSelf);
 		Assert.Empty(server.Requests.FindAll(r => r.Cgi == "game/login/"));
 	}
 
@@ -422,12 +353,12 @@ public class LoginTests : IDisposable
 	{
 		OpenLoginScreen();
 
-		if (loginType == 3) Find<LoginController>().OnQQLogin();
-		else Find<LoginController>().OnWXLogin();
-		Assert.True(EngineHost.RunUntil(() => Tips().Count > 0));
+		if (loginType == 3) Shown<LoginController>().OnQQLogin();
+		else Shown<LoginController>().OnWXLogin();
+		Assert.True(EngineHost.RunUntil(() => QueuedTips().Count > 0));
 
-		Assert.Equal(new[] { Language.GetText(tip) }, Tips());
-		Assert.True(Find<LoginController>().loginButtons.gameObject.activeSelf);
+		Assert.Equal(new[] { Language.GetText(tip) }, QueuedTips());
+		Assert.True(Shown<LoginController>().loginButtons.gameObject.activeSelf);
 		Assert.Empty(server.Requests.FindAll(r => r.Cgi == "game/login/"));
 	}
 
@@ -438,9 +369,9 @@ public class LoginTests : IDisposable
 		StartServices();
 
 		EventCenter.Invoke("BindAccount", 1);
-		Assert.True(EngineHost.RunUntil(() => Tips().Count > 0));
+		Assert.True(EngineHost.RunUntil(() => QueuedTips().Count > 0));
 
-		Assert.Equal(new[] { Language.GetText("Common.connectFBFailed") }, Tips());
+		Assert.Equal(new[] { Language.GetText("Common.connectFBFailed") }, QueuedTips());
 		Assert.Empty(server.Requests.FindAll(r => r.Cgi == "game/bind/"));
 		Assert.Empty(logouts);
 	}
@@ -458,7 +389,7 @@ public class LoginTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => server.Requests.Exists(r => r.Cgi == "game/login/")));
 
 		Assert.Equal("0", server.Requests.Find(r => r.Cgi == "game/login/").Form["loginType"]);
-		Assert.Null(Find<FacebookButtons>());
+		Assert.Null(Shown<FacebookButtons>());
 	}
 
 	[Fact]
@@ -466,13 +397,13 @@ public class LoginTests : IDisposable
 	{
 		OpenLoginScreen();
 		server.Reply("game/login/", "{\"_d\":{\"ret\":-1}}");
-		GameController first = Find<GameController>();
+		GameController first = Shown<GameController>();
 		EngineHost.RegisterScene(1, () =>
 		{
 			new GameObject("GameController", typeof(GameController));
 			Global.CgiBaseUrl = server.BaseUrl;
 		});
-		LoginController firstLogin = Find<LoginController>();
+		LoginController firstLogin = Shown<LoginController>();
 		Global.gameStatus = GameStatus.Playing;
 
 		EventCenter.Invoke("Logout", 0);
@@ -480,7 +411,7 @@ public class LoginTests : IDisposable
 
 		Assert.True(first == null);
 		Assert.True(firstLogin == null);
-		Assert.NotNull(Find<GameController>());
+		Assert.NotNull(Shown<GameController>());
 		Assert.Equal("0", server.Requests.Find(r => r.Cgi == "game/login/").Form["loginType"]);
 		Assert.Equal(GameStatus.Loading, Global.gameStatus);
 	}
@@ -488,10 +419,10 @@ public class LoginTests : IDisposable
 	[Fact]
 	public void ReturningAfterTheReloginTimeLogsOutAsTheSameLoginType()
 	{
-		GameController controller = Find<GameController>();
+		GameController controller = Shown<GameController>();
 		Global.gameStatus = GameStatus.Playing;
 		Global.loginType = 1;
-		typeof(GameController).GetField("pauseTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, DateTime.Now.AddSeconds(-Config.ReloginTime - 1));
+		Set(controller, "pauseTime", DateTime.Now.AddSeconds(-Config.ReloginTime - 1));
 
 		controller.SendMessage("OnApplicationPause", false);
 
@@ -502,7 +433,7 @@ public class LoginTests : IDisposable
 	[Fact]
 	public void ReturningAfterTheUpdateTimeRefreshesMoneyAndBuildings()
 	{
-		GameController controller = Find<GameController>();
+		GameController controller = Shown<GameController>();
 		Global.gameStatus = GameStatus.Playing;
 		Global.userData.money = 100;
 		Island island = Node("Island", null).AddComponent<Island>();
@@ -511,7 +442,7 @@ public class LoginTests : IDisposable
 		var updated = new List<object>();
 		EventCenter.AddListener("GameUpdated", arg => updated.Add(arg));
 		server.Reply("game/update/", "{\"_d\":{\"ret\":0,\"money\":777,\"planet\":{\"building\":[{\"lv\":3,\"hp\":1},{\"lv\":1,\"hp\":0.5}]}}}");
-		typeof(GameController).GetField("pauseTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, DateTime.Now.AddSeconds(-Config.UpdateTime - 1));
+		Set(controller, "pauseTime", DateTime.Now.AddSeconds(-Config.UpdateTime - 1));
 
 		controller.SendMessage("OnApplicationPause", false);
 		Assert.True(EngineHost.RunUntil(() => updated.Count > 0));
@@ -526,7 +457,7 @@ public class LoginTests : IDisposable
 	[Fact]
 	public void ReturningAfterAShortPauseChangesNothing()
 	{
-		GameController controller = Find<GameController>();
+		GameController controller = Shown<GameController>();
 		Global.gameStatus = GameStatus.Playing;
 		controller.SendMessage("OnApplicationPause", true);
 
@@ -544,7 +475,7 @@ public class LoginTests : IDisposable
 	{
 		LoginPrefabs();
 		StartServices();
-		new GameObject("Main Camera", typeof(Camera), typeof(Animator)).AddComponent<GameCamera>();
+		MainCamera();
 		for (int id = 1; id <= 3; id++) AssetBundleManager.islandAssets[id] = new IslandAsset { islandId = id, islandAssetBundle = "island_" + id };
 		LitJson.JsonData login = LitJson.JsonMapper.ToObject(LoginReply())["_d"];
 		login["vipReward"] = 1;
@@ -615,7 +546,6 @@ public class LoginTests : IDisposable
 			Global.userData.socketUrl = push.Url;
 			LoginPrefabs();
 			StartServices();
-			SettingsPanel.feedbackNoticeVisible = false;
 			var client = new WebSocketClient();
 			Assert.True(Until(() => { lock (push.Received) return push.Received.Count > 0; }));
 
@@ -632,9 +562,8 @@ public class LoginTests : IDisposable
 			push.Send("{\"msgType\":\"AddAsset\",\"reason\":\"A gift from the crew\",\"money\":5200,\"diamond\":3}");
 			Assert.True(Until(() => Global.userData.money == 5200));
 			Assert.Equal(3, Global.userData.diamond);
-			Assert.Equal(new[] { "A gift from the crew" }, Tips());
+			Assert.Equal(new[] { "A gift from the crew" }, QueuedTips());
 			client.Disconnect();
-			SettingsPanel.feedbackNoticeVisible = false;
 		}
 	}
 	#endregion

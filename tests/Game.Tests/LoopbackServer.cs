@@ -78,6 +78,7 @@ public sealed class LoopbackServer : IDisposable
 			byte[] bytes = Encoding.UTF8.GetBytes(reply.body);
 			context.Response.StatusCode = reply.status;
 			context.Response.ContentType = "application/json";
+			context.Response.ContentLength64 = bytes.Length;
 			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 			context.Response.Close();
 		}

@@ -1,12 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
-using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameTestHost;
 
 // The big map's jobs as the game runs them: entering and leaving the map, the map guide, buying a fishing ship, collecting the fish, the gold mine.
 [Collection("Engine")]
@@ -19,16 +18,14 @@ public class MapTests : IDisposable
 		+ "\"friends\":[{\"uid\":7,\"cur_pic\":2,\"name\":\"Ann\",\"fb_pic\":\"\"}]},"
 		+ "{\"level\":0,\"ship\":[{\"money\":400,\"reward\":40},{\"money\":500,\"reward\":50},{\"money\":600,\"reward\":60}]}]}}";
 	const string FishReply = "{\"_d\":{\"ret\":0,\"fish\":340,\"collectFish\":4,\"recoverTime\":10,\"indicatorTime\":60}}";
-	const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
 	readonly LoopbackServer server = new LoopbackServer();
 
 	public MapTests()
 	{
 		GameTestHost.Start(server);
-		// a fresh start: no map, asset requests or guide left in the game's statics by an earlier test
-		typeof(MapManager).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		// a fresh start: no map or guide left in the game's statics by an earlier test
+		Set(typeof(MapManager), "mInstance", null);
 		MapModel.maxRotation = 0;
 		MapShipGuide.needInit = true;
 		MapShipGuide.isGuiding = false;
@@ -42,77 +39,17 @@ public class MapTests : IDisposable
 
 	public void Dispose()
 	{
-		// the island list the map's bundles were registered in is the game's own static: later logins read it
-		AssetBundleManager.islandAssets.Clear();
 		AssetBundleManager.scenesAssets.Clear();
 		GameTestHost.Clear();
 		server.Dispose();
 	}
 
 	#region Host
-	static bool Run(IEnumerator routine)
-	{
-		bool done = false;
-		CoroutineProxy.Start(Then(routine, () => done = true));
-		return EngineHost.RunUntil(() => done);
-	}
-
-	static IEnumerator Then(IEnumerator routine, Action after)
-	{
-		yield return routine;
-		after();
-	}
-
-	static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, AnyInstance).SetValue(target, value);
-	}
-
-	static GameObject Node(string name, GameObject parent, params Type[] components)
-	{
-		GameObject go = new GameObject(name, components);
-		if (parent != null) go.transform.SetParent(parent.transform, false);
-		return go;
-	}
-
 	static Transform[] Nodes(GameObject parent, int count, params Type[] components)
 	{
 		var nodes = new Transform[count];
 		for (int i = 0; i < count; i++) nodes[i] = Node("e" + i, parent, components).transform;
 		return nodes;
-	}
-
-	// An asset bundle file in the player's StreamingAssets, as the build ships it; its assets are what the host registered.
-	static void Bundle(string name)
-	{
-		string file = Path.Combine(Application.streamingAssetsPath, Config.AssetBundlePath, Utils.GetPlatformFolder(), name);
-		Directory.CreateDirectory(Path.GetDirectoryName(file));
-		File.WriteAllBytes(file, new byte[1]);
-		AssetBundleManager.Load(name);
-	}
-
-	// A prefab: built inactive (no messages), registered, then active as an asset is.
-	static GameObject Prefab(string path, GameObject root)
-	{
-		EngineHost.RegisterAsset(path, root);
-		root.SetActive(true);
-		return root;
-	}
-
-	// What StartScene loads first: the top tip that NetUtils.BadNetwork shows.
-	static void TopTips()
-	{
-		((Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		GameObject tip = Node("TopTip", null, typeof(RectTransform));
-		tip.SetActive(false);
-		TopTip topTip = tip.AddComponent<TopTip>();
-		topTip.panel = tip.transform as RectTransform;
-		topTip.mask = Node("Mask", tip, typeof(RectTransform));
-		Node("Text", topTip.mask, typeof(RectTransform), typeof(Text));
-		Prefab("TopTip/TopTip", tip);
-		Bundle("assets/toptip");
-		Prefab("Prefabs/Common/GlobalCanvas", Node("GlobalCanvas", null, typeof(RectTransform), typeof(Canvas)));
-		Assert.True(Run(TopTip.Initialize()));
 	}
 
 	void LoadMapData()
@@ -121,27 +58,14 @@ public class MapTests : IDisposable
 		Assert.True(Run(MapManager.Instance.RequestMapData()));
 	}
 
-	// The main camera; its animator's clips end at once.
-	static void Camera()
-	{
-		Node("Main Camera", null, typeof(Camera), typeof(Animator), typeof(Shaker)).AddComponent<GameCamera>();
-		GameObject loading = Node("LoadingPage", null);
-		loading.SetActive(false);
-		Node("progress", loading, typeof(RectTransform), typeof(Text));
-		Node("animation", loading, typeof(SkeletonGraphic)).AddComponent<LoadingAnimation>();
-		Prefab("LoadingPage/LoadingPage", loading);
-		Bundle("assets/loadingpage");
-	}
-
 	// The build's map prefabs and asset bundles: the map UI, the map guide, the 3D map with three islands in one sea scene.
 	static GameObject[] MapPrefabs()
 	{
-		GameObject ui = Node("UI_Map", null, typeof(RectTransform));
-		ui.SetActive(false);
+		GameObject ui = Node("UI_Map", null);
 		UI_Map uiMap = ui.AddComponent<UI_Map>();
-		GameObject panels = Node("UI", ui, typeof(RectTransform));
-		foreach (string name in new[] { "Right", "Left", "TotalFishUI" }) Node(name, panels, typeof(RectTransform));
-		Set(uiMap, "Back_FromMapToIsland", Node("Back_FromMapToIsland", panels, typeof(RectTransform)));
+		GameObject panels = Node("UI", ui);
+		foreach (string name in new[] { "Right", "Left", "TotalFishUI" }) Node(name, panels);
+		Set(uiMap, "Back_FromMapToIsland", Node("Back_FromMapToIsland", panels));
 		uiMap.FishCollect = Node("FishCollect", ui);
 		GameObject states = Node("states", uiMap.FishCollect);
 		Node("canCollect", states);
@@ -154,45 +78,40 @@ public class MapTests : IDisposable
 		Prefab("Map/UI_Map", ui);
 
 		GameObject friends = Node("FriendForMap", null);
-		friends.SetActive(false);
 		FriendForMap friendForMap = friends.AddComponent<FriendForMap>();
 		foreach (string name in new[] { "oneFriendGO", "twoFriendGO", "threeFriendGO", "jiantou" }) Set(friendForMap, name, Node(name, friends));
 		Node("head", Node("slot", friends.transform.GetChild(0).gameObject));
 		Prefab("Map/FriendForMap", friends);
-		Bundle("assets/map");
+		LoadBundle("assets/map");
 
 		GameObject guide = Node("MapGuide", null);
-		guide.SetActive(false);
 		MapShipGuide mapShipGuide = guide.AddComponent<MapShipGuide>();
-		GameObject mask = Node("Mask", guide, typeof(RectTransform), typeof(CanvasGroup));
+		GameObject mask = Node("Mask", guide, typeof(CanvasGroup));
 		mask.SetActive(false);
 		GuideMask guideMask = mask.AddComponent<GuideMask>();
-		guideMask.top = Node("Top", mask, typeof(RectTransform)).GetComponent<RectTransform>();
-		guideMask.bottom = Node("Bottom", mask, typeof(RectTransform)).GetComponent<RectTransform>();
-		guideMask.right = Node("Right", mask, typeof(RectTransform)).GetComponent<RectTransform>();
-		guideMask.left = Node("Left", mask, typeof(RectTransform)).GetComponent<RectTransform>();
-		guideMask.clickArea = Node("ClickArea", mask, typeof(RectTransform)).GetComponent<RectTransform>();
-		guideMask.clickAreaChild = Node("Highlight", mask, typeof(RectTransform), typeof(Image)).GetComponent<RectTransform>();
+		guideMask.top = Node("Top", mask).GetComponent<RectTransform>();
+		guideMask.bottom = Node("Bottom", mask).GetComponent<RectTransform>();
+		guideMask.right = Node("Right", mask).GetComponent<RectTransform>();
+		guideMask.left = Node("Left", mask).GetComponent<RectTransform>();
+		guideMask.clickArea = Node("ClickArea", mask).GetComponent<RectTransform>();
+		guideMask.clickAreaChild = Node("Highlight", mask, typeof(Image)).GetComponent<RectTransform>();
 		Set(mapShipGuide, "mask", guideMask);
 		Set(mapShipGuide, "Welcome", Node("Welcome", guide));
 		GuideClick finger = Node("Finger", guide).AddComponent<GuideClick>();
-		finger.content = Node("Hand", finger.gameObject, typeof(RectTransform)).transform;
+		finger.content = Node("Hand", finger.gameObject).transform;
 		Set(mapShipGuide, "clickfinger", finger.gameObject);
 		GameObject seaArea = Node("SeaAreaUIForNewbieGuide", null);
-		seaArea.SetActive(false);
-		Node("Area", seaArea, typeof(RectTransform));
+		Node("Area", seaArea);
 		Prefab("Map/SeaAreaUIForNewbieGuide", seaArea);
 		Prefab("Guide/MapGuide", guide);
-		Bundle("assets/guide");
+		LoadBundle("assets/guide");
 
 		GameObject gangkou = Node("gangkou", null);
-		gangkou.SetActive(false);
 		var ships = new GameObject[3];
 		for (int i = 0; i < 3; i++) ships[i] = Node("Chuan" + (i + 1), gangkou);
 		Set(gangkou.AddComponent<MapGangkou>(), "ships", ships);
 		gangkou.SetActive(true);
 		GameObject map = Node("DaDiTu", null);
-		map.SetActive(false);
 		MapScene scene = map.AddComponent<MapScene>();
 		map.AddComponent<MapOperate>();
 		map.AddComponent<ShipClick>();
@@ -206,12 +125,10 @@ public class MapTests : IDisposable
 		Prefab("Map/ShipLevelUp", ShipPanel());
 
 		GameObject island = Node("Island", null);
-		island.SetActive(false);
 		Node("ShipPosition", island);
 		Node("Root", island);
 		Prefab("Island", island);
 		GameObject road = Node("Road", null);
-		road.SetActive(false);
 		RoadsRootChildren roads = road.AddComponent<RoadsRootChildren>();
 		roads.Roads = new GameObject[3];
 		for (int i = 0; i < 3; i++) roads.Roads[i] = Node("Road" + (i + 1), road);
@@ -219,17 +136,18 @@ public class MapTests : IDisposable
 		for (int i = 1; i <= 3; i++)
 		{
 			AssetBundleManager.islandAssets[i] = new IslandAsset { islandId = i, sceneIndex = 1, mapAssetBundle = "map_" + i };
-			Bundle("map_" + i);
+			LoadBundle("map_" + i);
 		}
 		AssetBundleManager.scenesAssets[1] = new ScenesAssets { sceneId = 1, mapSceneAssetBundle = "map_scene_1" };
-		Bundle("map_scene_1");
+		LoadBundle("map_scene_1");
 		return ships;
 	}
 
 	// What the "Map" menu item does (UIMenu.ClickEventHandler): the map UI, then into the map.
 	void EnterMap()
 	{
-		Camera();
+		MainCamera();
+		LoadingPagePrefab();
 		MapPrefabs();
 		Assert.True(Run(MapManager.Instance.InitMapUI()));
 		MapManager.Instance.ToMap();
@@ -262,7 +180,7 @@ public class MapTests : IDisposable
 		Assert.Equal(340, Global.userData.fishCount);
 		Assert.Equal("12", MapManager.Instance.uiMap.GetComponentInChildren<MapFishCount>().text_fishNumPerDay.text);
 		// island 2's friend over the island
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<FriendForMap>().transform.GetChild(0).gameObject.activeSelf));
+		Assert.True(EngineHost.RunUntil(() => Shown<FriendForMap>().transform.GetChild(0).gameObject.activeSelf));
 	}
 
 	[Fact]
@@ -277,6 +195,9 @@ public class MapTests : IDisposable
 		Assert.Equal(CameraStatus.Play, Global.camera.status);
 		Assert.Null(MapManager.Instance.map.mapScene);
 		Assert.False(Global.locked);
+		Assert.False(MapManager.Instance.mapModel.requesting);
+		Assert.False(MapManager.Instance.mapModel.requestSuccess);
+		Assert.Null(MapManager.Instance.mapModel.IslandInfos);
 	}
 
 	[Fact]
@@ -313,7 +234,7 @@ public class MapTests : IDisposable
 
 		// the player taps island 2's ship instead (what a raycast hit on it runs): the guide steps aside, the map keeps taking taps
 		MapManager.Instance.mapModel.canMove = true;
-		CoroutineProxy.Start((IEnumerator)typeof(ShipClick).GetMethod("ShowUI", AnyInstance).Invoke(MapManager.Instance.map.shipClick, new object[] { 2, true }));
+		CoroutineProxy.Start((IEnumerator)typeof(ShipClick).GetMethod("ShowUI", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(MapManager.Instance.map.shipClick, new object[] { 2, true }));
 		Assert.True(EngineHost.RunUntil(() => MapManager.Instance.mapshipguide.CurrentMapShipGuideStatus == MapShipGuideStatus.Hide, 600));
 		Assert.True(MapShipGuide.canRaycast);
 	}
@@ -335,18 +256,6 @@ public class MapTests : IDisposable
 		Assert.Equal(100, model.GetMoneyForUpgradeShip(2));
 		Assert.Equal(1, model.CanLevelUpShips());
 		Assert.False(MapModel.Value_NeedMapShipGuide);
-	}
-
-	[Fact]
-	public void FailedMapDataRequestIsReportedToTheMapDoor()
-	{
-		server.Reply("bigMap/list", "Internal error", 500);
-
-		Assert.True(Run(MapManager.Instance.RequestMapData()));
-
-		Assert.False(MapManager.Instance.mapModel.requesting);
-		Assert.False(MapManager.Instance.mapModel.requestSuccess);
-		Assert.Null(MapManager.Instance.mapModel.IslandInfos);
 	}
 
 	[Fact]
@@ -382,6 +291,7 @@ public class MapTests : IDisposable
 	static GameObject[] BuildHarbour()
 	{
 		GameObject island = Node("2", null);
+		island.SetActive(true);
 		GameObject gangkouGo = Node("gangkou 0", Node("ShipPosition", island));
 		var ships = new GameObject[3];
 		for (int i = 0; i < 3; i++) ships[i] = Node("Chuan" + (i + 1), gangkouGo);
@@ -390,7 +300,6 @@ public class MapTests : IDisposable
 		gangkou.SetLevel(0);
 
 		GameObject map = Node("DaDiTu", null);
-		map.SetActive(false);
 		MapScene scene = map.AddComponent<MapScene>();
 		MapOperate operate = map.AddComponent<MapOperate>();
 		ShipClick click = map.AddComponent<ShipClick>();
@@ -404,7 +313,6 @@ public class MapTests : IDisposable
 	static GameObject ShipPanel()
 	{
 		GameObject panel = Node("ShipLevelUp", null, typeof(CanvasGroup));
-		panel.SetActive(false);
 		ShipLevelUp shipLevelUp = panel.AddComponent<ShipLevelUp>();
 		var elements = new GameObject[3];
 		for (int i = 0; i < 3; i++)
@@ -423,7 +331,7 @@ public class MapTests : IDisposable
 		Set(shipLevelUp, "button", Node("button", panel));
 		Set(shipLevelUp, "shipLevels", Node("shipLevels", panel));
 		Set(shipLevelUp, "notice", Node("notice", panel));
-		shipLevelUp.background = Node("background", panel, typeof(RectTransform));
+		shipLevelUp.background = Node("background", panel);
 		return panel;
 	}
 
@@ -517,7 +425,6 @@ public class MapTests : IDisposable
 	static UI_Map BuildMapUI()
 	{
 		GameObject root = Node("UI_Map", null);
-		root.SetActive(false);
 		UI_Map uiMap = root.AddComponent<UI_Map>();
 		uiMap.FishCollect = Node("FishCollect", root);
 		GameObject states = Node("states", uiMap.FishCollect);
@@ -528,8 +435,8 @@ public class MapTests : IDisposable
 		Set(uiMap, "FishLoading", Node("FishLoading", root, typeof(Image)).GetComponent<Image>());
 		Set(uiMap, "FishCollectClickEffect", Node("ClickEffect", root, typeof(ParticleSystem)));
 		Set(uiMap, "FishIncreaseEffect", Node("IncreaseEffect", root, typeof(ParticleSystem)));
-		Set(uiMap, "FishPrototype", Node("FishPrototype", root, typeof(RectTransform)));
-		Set(uiMap, "FishEndPositin", Node("FishEndPosition", root, typeof(RectTransform)));
+		Set(uiMap, "FishPrototype", Node("FishPrototype", root));
+		Set(uiMap, "FishEndPositin", Node("FishEndPosition", root));
 		MapManager.Instance.uiMap = uiMap;
 		return uiMap;
 	}

@@ -1,13 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameTestHost;
 
 // The wheel's spins, prizes, energy and cash-king banner, and the pets' roster, carrying, feeding, level-up, skills,
 // entrance and detail page, as the game runs them against the server's replies.
@@ -34,47 +33,13 @@ public class PetWheelTests : IDisposable
 	{
 		GameTestHost.Start(server);
 		Global.userData.uid = 1001;
-		ClearAssetsAndTips();
 	}
 
 	public void Dispose()
 	{
 		UISkillSelector.CleanUsing();
 		GameTestHost.Clear();
-		ClearAssetsAndTips();
 		server.Dispose();
-	}
-
-	// no asset requests or queued top tips left in the game's statics between tests
-	static void ClearAssetsAndTips()
-	{
-		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-	}
-
-	static GameObject Node(string name, Transform parent, params Type[] components)
-	{
-		GameObject go = new GameObject(name, components);
-		go.transform.SetParent(parent, false);
-		return go;
-	}
-
-	static void Field(object target, string name, object value)
-	{
-		target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-	}
-
-	// The build's prefab at a GameAssets path: its asset bundle file, and what the host registers as the prefab.
-	static void Prefab(string path, Action<GameObject> build)
-	{
-		string bundle = Path.Combine(Application.streamingAssetsPath, "AssetBundles", "Android", ("assets/" + Path.GetDirectoryName(path)).ToLower());
-		Directory.CreateDirectory(Path.GetDirectoryName(bundle));
-		File.WriteAllBytes(bundle, new byte[] { 1 });
-		GameObject root = new GameObject(Path.GetFileName(path), typeof(RectTransform));
-		root.SetActive(false);
-		build(root);
-		EngineHost.RegisterAsset(path, root);
-		root.SetActive(true);
 	}
 
 	// A pet's model prefab (Resources "Prefabs/Pet/{id}"): the model's script, its animated body as first child.
@@ -137,9 +102,9 @@ public class PetWheelTests : IDisposable
 		Transform container = Node("Container", meter.transform).transform;
 		Transform extraText = Node("ExtraText", container).transform;
 		WheelEnergy energy = meter.AddComponent<WheelEnergy>();
-		Field(energy, "energy", Node("Energy", container, typeof(Text)).GetComponent<Text>());
-		Field(energy, "nextTime", Node("nextTime", extraText, typeof(Text)).GetComponent<Text>());
-		Field(energy, "extra", Node("ExtraSpins", extraText, typeof(Text)).GetComponent<Text>());
+		Set(energy, "energy", Node("Energy", container, typeof(Text)).GetComponent<Text>());
+		Set(energy, "nextTime", Node("nextTime", extraText, typeof(Text)).GetComponent<Text>());
+		Set(energy, "extra", Node("ExtraSpins", extraText, typeof(Text)).GetComponent<Text>());
 		root.SetActive(true);
 		return wheel;
 	}
@@ -166,28 +131,28 @@ public class PetWheelTests : IDisposable
 		Prefab("PetSkill/UI_SkillPet", root =>
 		{
 			root.AddComponent<Button>();
-			Node("icon", root.transform, typeof(RectTransform), typeof(Image));
-			Node("mp", root.transform, typeof(RectTransform), typeof(Image));
+			Node("icon", root.transform, typeof(Image));
+			Node("mp", root.transform, typeof(Image));
 			UISkillPet option = root.AddComponent<UISkillPet>();
-			Field(option, "iconOwn", new Sprite[6]);
-			Field(option, "iconNotOwn", new Sprite[6]);
+			Set(option, "iconOwn", new Sprite[6]);
+			Set(option, "iconNotOwn", new Sprite[6]);
 		});
 		Prefab("PetSkill/UI_SkillSelector", root =>
 		{
-			root.AddComponent<Popup>().type = PopupType.Fade;
+			FadePopup(root);
 			UISkillSelector selector = root.AddComponent<UISkillSelector>();
 			foreach (string text in new[] { "left", "petNick", "contentText", "energyText" })
-				Field(selector, text, Node(text, root.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+				Set(selector, text, Node(text, root.transform, typeof(Text)).GetComponent<Text>());
 			foreach (string rect in new[] { "soon", "energyVolume", "petSocket" })
-				Field(selector, rect, Node(rect, root.transform, typeof(RectTransform)).GetComponent<RectTransform>());
-			Field(selector, "icon", Node("icon", root.transform, typeof(RectTransform), typeof(Button)).GetComponent<RectTransform>());
-			GameObject content = Node("content", root.transform, typeof(RectTransform), typeof(Image));
-			Field(selector, "content", content);
-			Transform panel = Node("panel", content.transform, typeof(RectTransform)).transform;
+				Set(selector, rect, Node(rect, root.transform).GetComponent<RectTransform>());
+			Set(selector, "icon", Node("icon", root.transform, typeof(Button)).GetComponent<RectTransform>());
+			GameObject content = Node("content", root.transform, typeof(Image));
+			Set(selector, "content", content);
+			Transform panel = Node("panel", content.transform).transform;
 			foreach (string go in new[] { "energy", "btnUse", "btnFeed" })
-				Field(selector, go, Node(go, panel, typeof(RectTransform)));
+				Set(selector, go, Node(go, panel));
 			foreach (string button in new[] { "contentBtn", "btnCloseContent" })
-				Field(selector, button, Node(button, panel, typeof(RectTransform), typeof(Button)).GetComponent<Button>());
+				Set(selector, button, Node(button, panel, typeof(Button)).GetComponent<Button>());
 		});
 	}
 
@@ -196,26 +161,26 @@ public class PetWheelTests : IDisposable
 	{
 		GameObject container = new GameObject("Container", typeof(RectTransform));
 		container.SetActive(false);
-		GameObject go = Node("detail", container.transform, typeof(RectTransform));
+		GameObject go = Node("detail", container.transform);
 		UIPetDetail detail = go.AddComponent<UIPetDetail>();
-		Node("Information", go.transform, typeof(RectTransform));
+		Node("Information", go.transform);
 		foreach (string group in new[] { "canvasGroup", "effectMask" })
-			Field(detail, group, Node(group, go.transform, typeof(RectTransform), typeof(CanvasGroup)).GetComponent<CanvasGroup>());
+			Set(detail, group, Node(group, go.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>());
 		foreach (string text in new[] { "titleLevel", "titleName", "energyText", "describe", "txtBtnBottom" })
-			Field(detail, text, Node(text, go.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
-		Field(detail, "lvUpConsume", Node("lvUpConsume", Node("cost", go.transform).transform, typeof(RectTransform), typeof(Text), typeof(Outline)).GetComponent<Text>());
+			Set(detail, text, Node(text, go.transform, typeof(Text)).GetComponent<Text>());
+		Set(detail, "lvUpConsume", Node("lvUpConsume", Node("cost", go.transform).transform, typeof(Text), typeof(Outline)).GetComponent<Text>());
 		foreach (string child in new[] { "unknown", "descCommon", "descUnlock", "goEnergy" })
-			Field(detail, child, Node(child, go.transform));
+			Set(detail, child, Node(child, go.transform));
 		foreach (string rect in new[] { "volume", "petEffectPos", "updateInfo" })
-			Field(detail, rect, Node(rect, go.transform, typeof(RectTransform)).GetComponent<RectTransform>());
+			Set(detail, rect, Node(rect, go.transform).GetComponent<RectTransform>());
 		foreach (string button in new[] { "btnFeed", "btnLvUp" })
-			Field(detail, button, Node(button, go.transform, typeof(RectTransform), typeof(Button)).GetComponent<Button>());
+			Set(detail, button, Node(button, go.transform, typeof(Button)).GetComponent<Button>());
 		foreach (string line in new[] { "line1", "line2" })
 		{
 			Transform row = Node(line, go.transform).transform;
-			Field(detail, line, new[] { 0, 1, 2 }.Select(i => Node(line + i, row, typeof(RectTransform), typeof(Text)).GetComponent<Text>()).ToArray());
+			Set(detail, line, new[] { 0, 1, 2 }.Select(i => Node(line + i, row, typeof(Text)).GetComponent<Text>()).ToArray());
 		}
-		Field(detail, "shadow", Node("shadow", go.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+		Set(detail, "shadow", Node("shadow", go.transform, typeof(Image)).GetComponent<Image>());
 		container.SetActive(true);
 
 		GameObject effect = new GameObject("addEnergy");
@@ -227,24 +192,6 @@ public class PetWheelTests : IDisposable
 		EngineHost.RegisterAsset("Prefabs/Pet/Effect/addEnergy", effect);
 		effect.SetActive(true);
 		return detail;
-	}
-
-	// What StartScene loads first: the global canvas and the top tip (TopTip bundle) shown on it.
-	static RectTransform TopTips()
-	{
-		EngineHost.RegisterAsset("Prefabs/Common/GlobalCanvas", new GameObject("GlobalCanvas", typeof(RectTransform)));
-		Prefab("TopTip/TopTip", root =>
-		{
-			TopTip tip = root.AddComponent<TopTip>();
-			tip.panel = Node("Panel", root.transform, typeof(RectTransform)).GetComponent<RectTransform>();
-			tip.mask = Node("Mask", tip.panel, typeof(RectTransform));
-			Node("Text", tip.mask.transform, typeof(RectTransform), typeof(Text));
-		});
-		bool ready = false;
-		IEnumerator Load() { yield return TopTip.Initialize(); ready = true; }
-		CoroutineProxy.Start(Load());
-		Assert.True(EngineHost.RunUntil(() => ready));
-		return CanvasSingleton.GetCanvas();
 	}
 
 	#region Wheel
@@ -368,15 +315,14 @@ public class PetWheelTests : IDisposable
 	{
 		server.Reply("zhuanpan/reward/", "{\"_d\":{\"ret\":0,\"tili\":30,\"petId\":4}}");
 		server.Reply("petNew/list/", PetList);
-		new GameObject("Main Camera", typeof(Camera), typeof(Animator), typeof(Shaker)).AddComponent<GameCamera>();
+		MainCamera();
 		Prefab("Wheel/WheelReward", root => { });
 		Prefab("SmallFunction/UI_NewPet", root =>
 		{
 			UINewPet newPet = root.AddComponent<UINewPet>();
-			newPet.popup = root.AddComponent<Popup>();
-			newPet.popup.type = PopupType.Fade;
-			newPet.petName = Node("Name", root.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
-			newPet.petSkillInfo = Node("Skill", root.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+			newPet.popup = FadePopup(root);
+			newPet.petName = Node("Name", root.transform, typeof(Text)).GetComponent<Text>();
+			newPet.petSkillInfo = Node("Skill", root.transform, typeof(Text)).GetComponent<Text>();
 		});
 		for (int i = 0; i < 3; i++) Global.wheelData.NotifyUseEnergy();
 		Wheel wheel = BuildWheel();
@@ -581,7 +527,7 @@ public class PetWheelTests : IDisposable
 		UISkillSelector.GetOptionByID(6).GetComponent<Button>().onClick.Invoke();
 		Transform panel = UISkillSelector.GetOptionByID(6).root.FindChild("content/panel");
 		Assert.True(panel.FindChild("btnFeed").gameObject.activeSelf);
-		Assert.Equal("1/10", UnityEngine.Object.FindObjectOfType<UISkillSelector>().transform.FindChild("energyText").GetComponent<Text>().text);
+		Assert.Equal("1/10", Shown<UISkillSelector>().transform.FindChild("energyText").GetComponent<Text>().text);
 		panel.FindChild("contentBtn").GetComponent<Button>().onClick.Invoke();
 		Assert.True(EngineHost.RunUntil(() => server.Requests.Exists(r => r.Cgi == "petNew/feed/")));
 		Assert.Equal("6", server.Requests.Find(r => r.Cgi == "petNew/feed/").Form["_id"]);
@@ -614,23 +560,23 @@ public class PetWheelTests : IDisposable
 		server.Reply("petNew/list/", PetList);
 		Global.gameStatus = GameStatus.Playing;
 		Global.mainUIVisible = true;
-		new GameObject("Main Camera", typeof(Camera), typeof(Animator), typeof(Shaker)).AddComponent<GameCamera>();
+		MainCamera();
 		// the pet render cameras (GameController starts them after login) and the seahorse drawn on the button
 		GameObject petCamera = new GameObject("PetCamera", typeof(Camera));
 		petCamera.SetActive(false);
 		Node("GameObject", petCamera.transform);
-		Field(petCamera.AddComponent<PetShow>(), "container", Node("Container", petCamera.transform).transform);
+		Set(petCamera.AddComponent<PetShow>(), "container", Node("Container", petCamera.transform).transform);
 		EngineHost.RegisterAsset("Prefabs/Pet/PetCamera", petCamera);
 		PetModelPrefab<Starfish>(5);
 		PetCameraController.Init();
 		Prefab("ActCenter/UI_PetEntrance", root =>
 		{
-			Transform container = Node("Container", root.transform, typeof(RectTransform)).transform;
-			Node("Button", container, typeof(RectTransform), typeof(Image), typeof(Button));
+			Transform container = Node("Container", root.transform).transform;
+			Node("Button", container, typeof(Image), typeof(Button));
 			UIPetEntrance entrance = root.AddComponent<UIPetEntrance>();
-			Field(entrance, "icon", Node("Icon", container, typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>());
+			Set(entrance, "icon", Node("Icon", container, typeof(RawImage)).GetComponent<RawImage>());
 			foreach (string badge in new[] { "newIcon", "up", "notice" })
-				Field(entrance, badge, Node(badge, container, typeof(RectTransform)));
+				Set(entrance, badge, Node(badge, container));
 		});
 
 		LoadPets();
@@ -647,7 +593,8 @@ public class PetWheelTests : IDisposable
 	{
 		server.Reply("petNew/list/", PetList);
 		server.Reply("petNew/feed/", "{\"_d\":{\"ret\":0,\"heart\":2,\"lv\":2,\"mp\":10,\"time\":0}}");
-		RectTransform canvas = TopTips();
+		TopTips();
+		RectTransform canvas = CanvasSingleton.GetCanvas();
 		LoadPets();
 		UIPetDetail detail = BuildDetail();
 		Text energy = detail.transform.FindChild("energyText").GetComponent<Text>();
@@ -680,23 +627,23 @@ public class PetWheelTests : IDisposable
 		Prefab("PetSkill/UI_PetUnlockTip", root =>
 		{
 			root.AddComponent<Button>(); // the dark background closes the tip
-			Transform box = Node("box", Node("container", root.transform, typeof(RectTransform), typeof(CanvasGroup)).transform).transform;
-			Node("name", box, typeof(RectTransform), typeof(Text));
-			Node("btnGo", box, typeof(RectTransform), typeof(Button));
+			Transform box = Node("box", Node("container", root.transform, typeof(CanvasGroup)).transform).transform;
+			Node("name", box, typeof(Text));
+			Node("btnGo", box, typeof(Button));
 			UIPetUnlockTip tip = root.AddComponent<UIPetUnlockTip>();
-			Field(tip, "leTitle", new[] { Node("title", box, typeof(Text), typeof(LayoutElement)).GetComponent<LayoutElement>() });
-			Field(tip, "leContent", new[] { "skill", "unlock" }.Select(n => Node(n, box, typeof(Text), typeof(LayoutElement)).GetComponent<LayoutElement>()).ToArray());
+			Set(tip, "leTitle", new[] { Node("title", box, typeof(Text), typeof(LayoutElement)).GetComponent<LayoutElement>() });
+			Set(tip, "leContent", new[] { "skill", "unlock" }.Select(n => Node(n, box, typeof(Text), typeof(LayoutElement)).GetComponent<LayoutElement>()).ToArray());
 		});
 		LoadPets();
 		CoroutineProxy.Start(UISkillSelector.Show(Pet.attackShows.ToArray()));
 		Assert.True(EngineHost.RunUntil(() => UISkillSelector.active));
-		UnityEngine.Object.FindObjectOfType<UISkillSelector>().transform.FindChild("icon").GetComponent<Button>().onClick.Invoke(); // no pet ready: the row opens on a tap
+		Shown<UISkillSelector>().transform.FindChild("icon").GetComponent<Button>().onClick.Invoke(); // no pet ready: the row opens on a tap
 		Assert.True(EngineHost.RunUntil(() => UISkillSelector.GetOptionByID(6) != null));
 
 		UISkillSelector.GetOptionByID(6).GetComponent<Button>().onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIPetUnlockTip>() != null
-			&& UnityEngine.Object.FindObjectOfType<UIPetUnlockTip>().transform.FindChild("container").GetComponent<CanvasGroup>().alpha > 0.99f));
-		Assert.False(UnityEngine.Object.FindObjectOfType<UIPetUnlockTip>().transform.FindChild("container/box/btnGo").gameObject.activeSelf); // the shark has no "Go"
+		Assert.True(EngineHost.RunUntil(() => Shown<UIPetUnlockTip>() != null
+			&& Shown<UIPetUnlockTip>().transform.FindChild("container").GetComponent<CanvasGroup>().alpha > 0.99f));
+		Assert.False(Shown<UIPetUnlockTip>().transform.FindChild("container/box/btnGo").gameObject.activeSelf); // the shark has no "Go"
 		Assert.Empty(server.Requests.FindAll(r => r.Cgi != "petNew/list/"));
 	}
 
@@ -706,14 +653,14 @@ public class PetWheelTests : IDisposable
 		var carryEffects = new List<object>();
 		EventCenter.AddListener("PetCarryEffect", e => carryEffects.Add(e));
 		Prefab("Pet/UI_PetPropDesc", root =>
-			Field(root.AddComponent<UIPetPropDesc>(), "_content", Node("Text", root.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>()));
+			Set(root.AddComponent<UIPetPropDesc>(), "_content", Node("Text", root.transform, typeof(Text)).GetComponent<Text>()));
 		GameObject icon = new GameObject("Ability", typeof(RectTransform), typeof(Image), typeof(Button), typeof(UIPetPropBtn));
 		icon.transform.position = new Vector3(3, 4, 0);
 		EngineHost.Step();
 
 		icon.GetComponent<Button>().onClick.Invoke();
 		Assert.True(EngineHost.RunUntil(() => carryEffects.Count > 0));
-		UIPetPropDesc desc = UnityEngine.Object.FindObjectOfType<UIPetPropDesc>();
+		UIPetPropDesc desc = Shown<UIPetPropDesc>();
 		Assert.True(EngineHost.RunUntil(() => desc.transform.localScale == Vector3.one)); // it pops up
 		Assert.Equal(new object[] { false }, carryEffects); // the carry sockets' effects pause under it
 		Assert.Equal(3f, desc.transform.position.x, 3);

@@ -1,11 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameTestHost;
 
 // The settings panel and what it opens: sound, logout, binding Facebook, feedback, about; and renaming the guest.
 [Collection("Engine")]
@@ -17,17 +17,12 @@ public class SettingsTests : IDisposable
 	public SettingsTests()
 	{
 		GameTestHost.Start(server);
-		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		Prefab("Prefabs/Common/Adjust", Node("Adjust", null, typeof(com.adjust.sdk.Adjust)));
 		EngineHost.Step();
 		Global.userData.uid = 1001;
 		Global.userData.nick = "Captain Ann";
 		Global.userData.stars = 9;
 		Global.userData.head = 3;
-		Global.assets.heads = new Sprite[30];
-		Global.assets.vip = Node("vip", null, typeof(Image), typeof(Button), typeof(VIPImgAsset)).GetComponent<VIPImgAsset>();
-		Global.assets.loadingPrefab = Node("Loading", null);
+		CommonAssets();
 		foreach (string name in new[] { "Logout", "BindAccount", "UpdateNoticeNum", "WindowChange", "CloseWindow", "AudioSoundVoice" })
 			EventCenter.AddListener(name, arg => events.Add(name));
 		TopTips();
@@ -40,75 +35,9 @@ public class SettingsTests : IDisposable
 	}
 
 	#region Host
-	static GameObject Prefab(string path, GameObject root)
-	{
-		string file = Path.Combine(Application.streamingAssetsPath, Config.AssetBundlePath, Utils.GetPlatformFolder(), "assets", path.Substring(0, path.LastIndexOf('/')).ToLower());
-		Directory.CreateDirectory(Path.GetDirectoryName(file));
-		File.WriteAllBytes(file, new byte[1]);
-		EngineHost.RegisterAsset(path, root);
-		root.SetActive(true);
-		return root;
-	}
-
-	static GameObject Node(string name, Transform parent, params Type[] components)
-	{
-		GameObject go = new GameObject(name, typeof(RectTransform));
-		if (parent == null) go.SetActive(false);
-		else go.transform.SetParent(parent, false);
-		foreach (Type t in components) go.AddComponent(t);
-		return go;
-	}
-
-	// A panel's prefab as the build wires it: each public object field it leaves empty gets a child holding that component.
-	static T Panel<T>(string name, params Type[] extra) where T : Component
-	{
-		GameObject root = Node(name, null, extra);
-		T panel = root.AddComponent<T>();
-		foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
-		{
-			if (field.GetValue(panel) != null && !field.GetValue(panel).Equals(null)) continue;
-			if (field.FieldType == typeof(GameObject)) field.SetValue(panel, Node(field.Name, root.transform));
-			else if (typeof(Component).IsAssignableFrom(field.FieldType))
-			{
-				GameObject go = Node(field.Name, root.transform);
-				field.SetValue(panel, go.GetComponent(field.FieldType) ?? go.AddComponent(field.FieldType));
-			}
-		}
-		return panel;
-	}
-
-	static void TopTips()
-	{
-		TopTip tip = Node("TopTip", null, typeof(TopTip)).GetComponent<TopTip>();
-		tip.panel = (RectTransform)tip.transform;
-		tip.mask = Node("Mask", tip.transform);
-		Node("Text", tip.mask.transform, typeof(Text));
-		Prefab("TopTip/TopTip", tip.gameObject);
-		Prefab("Prefabs/Common/GlobalCanvas", Node("GlobalCanvas", null, typeof(Canvas)));
-		bool done = false;
-		IEnumerator Load() { yield return TopTip.Initialize(); done = true; }
-		CoroutineProxy.Start(Load());
-		Assert.True(EngineHost.RunUntil(() => done));
-	}
-
-	static List<string> Tips()
-	{
-		var tips = new List<string>();
-		foreach (TopTipData data in (Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)) tips.Add(data.message);
-		return tips;
-	}
-
-	static bool Run(IEnumerator routine)
-	{
-		bool done = false;
-		IEnumerator Then() { yield return routine; done = true; }
-		CoroutineProxy.Start(Then());
-		return EngineHost.RunUntil(() => done);
-	}
-
 	static SettingsPanel OpenSettings()
 	{
-		SettingsPanel panel = Panel<SettingsPanel>("SettingsPanel");
+		SettingsPanel panel = Part<SettingsPanel>(null, "SettingsPanel");
 		panel.popup.type = PopupType.Fade;
 		panel.nick.gameObject.AddComponent<Text>();
 		panel.nick.gameObject.AddComponent<VIPName>();
@@ -118,14 +47,13 @@ public class SettingsTests : IDisposable
 		Assert.True(Run(SettingsPanel.Initialize()));
 		SettingsPanel.Show();
 		EngineHost.RunUntil(() => false, 30);
-		return UnityEngine.Object.FindObjectOfType<SettingsPanel>();
+		return Shown<SettingsPanel>();
 	}
 
 	static FeedbackPanel FeedbackPrefab()
 	{
-		FeedbackPanel panel = Panel<FeedbackPanel>("FeedbackPanel", typeof(Popup));
-		panel.popup = panel.GetComponent<Popup>();
-		panel.popup.type = PopupType.Fade;
+		FeedbackPanel panel = Part<FeedbackPanel>(null, "FeedbackPanel", typeof(Popup));
+		panel.popup = FadePopup(panel.gameObject);
 		panel.scrollRect.content = (RectTransform)Node("Content", panel.scrollRect.transform).transform;
 		panel.itemPrefabs = new GameObject[2];
 		for (int i = 0; i < 2; i++)
@@ -228,12 +156,12 @@ public class SettingsTests : IDisposable
 	{
 		Global.userData.version = "1.4.2";
 		SettingsPanel settings = OpenSettings();
-		AboutPanel about = Panel<AboutPanel>("AboutPanel");
+		AboutPanel about = Part<AboutPanel>(null, "AboutPanel");
 		about.popup.type = PopupType.Fade;
 		Prefab("Settings/AboutPanel", about.gameObject);
 
 		settings.aboutButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => (about = UnityEngine.Object.FindObjectOfType<AboutPanel>()) != null && about.popup.visible && about.version.text != ""));
+		Assert.True(EngineHost.RunUntil(() => (about = Shown<AboutPanel>()) != null && about.popup.visible && about.version.text != ""));
 
 		Assert.Equal("User ID: 1001", about.userId.text);
 		Assert.Equal("Version 1.4.2", about.version.text);
@@ -243,11 +171,11 @@ public class SettingsTests : IDisposable
 	public void BackKeyClosesTheTopWindowFirst()
 	{
 		SettingsPanel settings = OpenSettings();
-		AboutPanel about = Panel<AboutPanel>("AboutPanel");
+		AboutPanel about = Part<AboutPanel>(null, "AboutPanel");
 		about.popup.type = PopupType.Fade;
 		Prefab("Settings/AboutPanel", about.gameObject);
 		settings.aboutButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => (about = UnityEngine.Object.FindObjectOfType<AboutPanel>()) != null && about.popup.visible));
+		Assert.True(EngineHost.RunUntil(() => (about = Shown<AboutPanel>()) != null && about.popup.visible));
 
 		AndroidBtnBack.OnClick();
 		Assert.True(EngineHost.RunUntil(() => !about.popup.visible));
@@ -268,7 +196,7 @@ public class SettingsTests : IDisposable
 		SettingsPanel settings = OpenSettings();
 
 		settings.feedbackButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => (panel = UnityEngine.Object.FindObjectOfType<FeedbackPanel>()) != null && Bubbles(panel).Count == 3));
+		Assert.True(EngineHost.RunUntil(() => (panel = Shown<FeedbackPanel>()) != null && Bubbles(panel).Count == 3));
 		EngineHost.Step();
 
 		Assert.Equal("30", server.Requests.Find(r => r.Cgi == "feedback/get/").Form["limit"]);
@@ -292,7 +220,7 @@ public class SettingsTests : IDisposable
 		server.Reply("feedback/submit/", "busy", 500);
 		FeedbackPanel panel = FeedbackPrefab();
 		OpenSettings().feedbackButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => (panel = UnityEngine.Object.FindObjectOfType<FeedbackPanel>()) != null && Bubbles(panel).Count == 1));
+		Assert.True(EngineHost.RunUntil(() => (panel = Shown<FeedbackPanel>()) != null && Bubbles(panel).Count == 1));
 
 		panel.inputField.text = "Where is my chest?";
 		panel.submitButton.onClick.Invoke();
@@ -300,7 +228,7 @@ public class SettingsTests : IDisposable
 
 		Assert.Equal("Where is my chest?", panel.inputField.text);
 		Assert.Single(Bubbles(panel));
-		Assert.Single(Tips());
+		Assert.Single(QueuedTips());
 	}
 
 	[Fact]
@@ -309,7 +237,7 @@ public class SettingsTests : IDisposable
 		server.Reply("feedback/get/", "{\"_d\":{\"ret\":0,\"data\":[]}}");
 		FeedbackPanel panel = FeedbackPrefab();
 		OpenSettings().feedbackButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => (panel = UnityEngine.Object.FindObjectOfType<FeedbackPanel>()) != null && Bubbles(panel).Count == 1));
+		Assert.True(EngineHost.RunUntil(() => (panel = Shown<FeedbackPanel>()) != null && Bubbles(panel).Count == 1));
 		bool fps = FeedbackPanel.Commond.showFPS;
 
 		panel.inputField.text = "@fps";
@@ -336,7 +264,6 @@ public class SettingsTests : IDisposable
 		Assert.Equal("1", server.Requests.Find(r => r.Cgi == "feedback/get/").Form["limit"]);
 		Assert.Equal(badge, SettingsPanel.feedbackNoticeVisible);
 		Assert.Equal(badge, events.Contains("UpdateNoticeNum"));
-		SettingsPanel.feedbackNoticeVisible = false;
 	}
 	#endregion
 
@@ -344,9 +271,8 @@ public class SettingsTests : IDisposable
 	[Fact]
 	public void HelpListsEachQuestionWithItsAnswer()
 	{
-		HelpPanel help = Panel<HelpPanel>("HelpPanel", typeof(Popup));
-		help.popup = help.GetComponent<Popup>();
-		help.popup.type = PopupType.Fade;
+		HelpPanel help = Part<HelpPanel>(null, "HelpPanel", typeof(Popup));
+		help.popup = FadePopup(help.gameObject);
 		HelpListItem item = Node("HelpItem", null, typeof(LayoutElement)).AddComponent<HelpListItem>();
 		item.questionText = Node("Question", Node("Q", item.transform).transform, typeof(Text)).GetComponent<Text>();
 		item.answerText = Node("Answer", Node("A", item.transform).transform, typeof(Text)).GetComponent<Text>();
@@ -355,7 +281,7 @@ public class SettingsTests : IDisposable
 		SettingsPanel settings = OpenSettings();
 
 		settings.helpButton.onClick.Invoke();
-		Assert.True(EngineHost.RunUntil(() => (help = UnityEngine.Object.FindObjectOfType<HelpPanel>()) != null && help.list.childCount == 2));
+		Assert.True(EngineHost.RunUntil(() => (help = Shown<HelpPanel>()) != null && help.list.childCount == 2));
 
 		HelpListItem[] rows = help.list.GetComponentsInChildren<HelpListItem>();
 		Assert.Equal("How do I protect my island?", rows[1].questionText.text);
@@ -366,8 +292,8 @@ public class SettingsTests : IDisposable
 
 	static UIInform InformPrefab()
 	{
-		UIInform inform = Panel<UIInform>("UI_Inform", typeof(Popup));
-		inform.GetComponent<Popup>().type = PopupType.Fade;
+		UIInform inform = Part<UIInform>(null, "UI_Inform", typeof(Popup));
+		FadePopup(inform.gameObject);
 		return Prefab("Confirm/UI_Inform", inform.gameObject).GetComponent<UIInform>();
 	}
 
@@ -378,7 +304,7 @@ public class SettingsTests : IDisposable
 		Global.gameStatus = GameStatus.Playing;
 
 		Assert.True(Run(UIInform.Show(HandleType.Shield, "Bob")));
-		UIInform inform = UnityEngine.Object.FindObjectOfType<UIInform>();
+		UIInform inform = Shown<UIInform>();
 
 		Assert.Equal("Bob attacked you, but your shield held.", inform.content.text);
 		Assert.True(EngineHost.RunUntil(() => inform.GetComponent<Popup>().visible));
@@ -399,22 +325,22 @@ public class SettingsTests : IDisposable
 
 		Assert.True(Run(UIInform.Show(HandleType.Attack, "Bob")));
 
-		Assert.Null(UnityEngine.Object.FindObjectOfType<UIInform>());
+		Assert.Null(Shown<UIInform>());
 	}
 	#endregion
 
 	#region Rename
 	UIChangeName OpenRename()
 	{
-		UIChangeName rename = Panel<UIChangeName>("UI_ChangeName");
+		UIChangeName rename = Part<UIChangeName>(null, "UI_ChangeName");
 		rename.popUp.type = PopupType.Fade;
 		Prefab("SmallFunction/UI_ChangeName", rename.gameObject);
 		GameObject menu = Node("UI_Menu", null);
 		UIMenu uiMenu = menu.AddComponent<UIMenu>();
 		uiMenu.changeName = Node("ChangeName", menu.transform);
-		typeof(UIMenu).GetField("root", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, menu);
+		Set(typeof(UIMenu), "root", menu);
 		Assert.True(Run((IEnumerator)typeof(UIChangeName).GetMethod("Init", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)));
-		return UnityEngine.Object.FindObjectOfType<UIChangeName>();
+		return Shown<UIChangeName>();
 	}
 
 	[Fact]
@@ -433,7 +359,7 @@ public class SettingsTests : IDisposable
 		Assert.Equal("3", request.Form["cur_pic"]);
 		Assert.False(UIMenu.ChangeNameBtn.activeSelf);
 		Assert.Equal("true", PlayerPrefs.GetString("HasChangeName"));
-		Assert.Equal(new[] { Language.GetText("UI.menu.changename.changeSuccess") }, Tips());
+		Assert.Equal(new[] { Language.GetText("UI.menu.changename.changeSuccess") }, QueuedTips());
 	}
 
 	[Theory]
@@ -446,12 +372,12 @@ public class SettingsTests : IDisposable
 
 		rename.inputField.text = name;
 		rename.Change();
-		EngineHost.RunUntil(() => Tips().Count > 0);
+		EngineHost.RunUntil(() => QueuedTips().Count > 0);
 
 		Assert.Equal("Captain Ann", Global.userData.nick);
 		Assert.True(UIMenu.ChangeNameBtn.activeSelf);
 		Assert.Equal(name.Length > 0, server.Requests.Exists(r => r.Cgi == "userinfo/update"));
-		if (name.Length == 0) Assert.Equal(new[] { Language.GetText("UI.menu.changename.noInput") }, Tips());
+		if (name.Length == 0) Assert.Equal(new[] { Language.GetText("UI.menu.changename.noInput") }, QueuedTips());
 	}
 	#endregion
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -8,6 +7,7 @@ using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameTestHost;
 
 // The shop's, activities' and daily tasks' jobs: the shop and its tabs, goods bought with diamonds, diamond packs bought
 // with real money (the billing stand-in never reports a purchase; where delivery is tested, the test reports one itself),
@@ -30,7 +30,6 @@ public class ShopTests : IDisposable
 
 	public ShopTests()
 	{
-		Global.platform = Platform.Oasis;
 		GameTestHost.Start(server);
 		Start();
 	}
@@ -38,55 +37,20 @@ public class ShopTests : IDisposable
 	// What the game has by the time its shop opens: a player, and StartScene's top-tip pool on the global canvas.
 	internal static void Start()
 	{
-		Popup.Reset();
 		Global.userData.uid = 1001;
-		// a fresh start: no asset requests or queued toasts left in the game's statics by an earlier test
-		((IDictionary)typeof(GameAssets).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((Queue)typeof(TopTip).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		assets = new GameObject("Assets");
 		assets.SetActive(false);
 		Global.assets.loadingPrefab = Node("Loading", assets);
 		Global.assets.shopAssets = Node("ShopAssets", assets, typeof(ObjectCache)).GetComponent<ObjectCache>();
-		EngineHost.RegisterAsset("Prefabs/Common/GlobalCanvas", new GameObject("GlobalCanvas", typeof(RectTransform)));
-		TopTip tip = Prefab("TopTip/TopTip", typeof(TopTip)).GetComponent<TopTip>();
-		tip.panel = Node("Panel", tip.gameObject).GetComponent<RectTransform>();
-		tip.mask = Node("Mask", tip.panel.gameObject);
-		Node("Text", tip.mask, typeof(Text));
-		Assert.True(Run(TopTip.Initialize()));
+		TopTips();
 	}
 
 	public void Dispose()
 	{
 		EventCenter.Invoke("Logout");
-		typeof(PayController).GetField("payChannel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new PayGoogle());
-		PayController.loadingActive = false;
-		Global.platform = Platform.Oasis;
-		ForgetTexts();
-		typeof(UIDailyBonus).GetField("mModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Set(typeof(UIDailyBonus), "mModel", null);
 		GameTestHost.Clear();
 		server.Dispose();
-	}
-
-	internal static bool Run(IEnumerator routine)
-	{
-		bool done = false;
-		CoroutineProxy.Start(Then(routine, () => done = true));
-		return EngineHost.RunUntil(() => done);
-	}
-
-	static IEnumerator Then(IEnumerator routine, Action done)
-	{
-		yield return routine;
-		done();
-	}
-
-	// A node of a prefab or of the scene (RectTransform first, as UI objects have).
-	internal static GameObject Node(string name, GameObject parent, params Type[] components)
-	{
-		GameObject go = new GameObject(name, typeof(RectTransform));
-		if (parent != null) go.transform.SetParent(parent.transform, false);
-		foreach (Type type in components) go.AddComponent(type);
-		return go;
 	}
 
 	internal static Text AddText(GameObject root, string name)
@@ -94,35 +58,10 @@ public class ShopTests : IDisposable
 		return Node(name, root, typeof(Text)).GetComponent<Text>();
 	}
 
-	// The build's prefab at a GameAssets path: its asset bundle file, and the prefab the host registers, kept out of
-	// the scene as an asset is (its copies get the messages).
+	// The build's prefab at a GameAssets path, kept out of the scene as an asset is (its copies get the messages).
 	internal static GameObject Prefab(string path, params Type[] components)
 	{
-		string bundle = Path.Combine(Application.streamingAssetsPath, "AssetBundles", "Android", ("assets/" + Path.GetDirectoryName(path)).ToLower());
-		Directory.CreateDirectory(Path.GetDirectoryName(bundle));
-		File.WriteAllBytes(bundle, new byte[] { 1 });
-		GameObject root = Node(Path.GetFileName(path), assets, components);
-		EngineHost.RegisterAsset(path, root);
-		return root;
-	}
-
-	internal static void SetField(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-	}
-
-	internal static Popup AddPopup(GameObject root)
-	{
-		Popup popup = root.GetComponent<Popup>() ?? root.AddComponent<Popup>();
-		popup.type = PopupType.Fade;
-		return popup;
-	}
-
-	internal static List<object> Listen(string evt)
-	{
-		var args = new List<object>();
-		EventCenter.AddListener(evt, arg => args.Add(arg));
-		return args;
+		return GameTestHost.Prefab(path, Node(Path.GetFileName(path), assets, components));
 	}
 
 	bool Sent(string cgi)
@@ -173,26 +112,26 @@ public class ShopTests : IDisposable
 		LoadCatalogue();
 		server.Reply("paycenter/exchange/", "{\"_d\":{\"ret\":0,\"diamond\":50}}");
 		GameObject root = Prefab("Shop/UITradeVerify", typeof(Popup), typeof(UITradeVerify));
-		AddPopup(root);
+		FadePopup(root);
 		UITradeVerify verify = root.GetComponent<UITradeVerify>();
 		GameObject spine = Node("Spine", root);
 		spine.SetActive(false);
 		spine.AddComponent<PropSpineController>().spine = Node("Graphic", spine, typeof(Spine.Unity.SkeletonGraphic)).GetComponent<Spine.Unity.SkeletonGraphic>();
 		spine.SetActive(true);
-		SetField(verify, "spine", spine.GetComponent<PropSpineController>());
+		Set(verify, "spine", spine.GetComponent<PropSpineController>());
 		GameObject buttons = Node("Buttons", root, typeof(Image));
-		SetField(verify, "btnPlus", Node("Plus", buttons, typeof(Button)).GetComponent<Button>());
-		SetField(verify, "btnMinus", Node("Minus", buttons, typeof(Button)).GetComponent<Button>());
-		foreach (string field in new[] { "count", "btnCount", "diamondLeft" }) SetField(verify, field, AddText(root, field));
-		Global.uiEffectCamera = Node("UI Effect Camera", null, typeof(Camera)).GetComponent<Camera>();
+		Set(verify, "btnPlus", Node("Plus", buttons, typeof(Button)).GetComponent<Button>());
+		Set(verify, "btnMinus", Node("Minus", buttons, typeof(Button)).GetComponent<Button>());
+		foreach (string field in new[] { "count", "btnCount", "diamondLeft" }) Set(verify, field, AddText(root, field));
+		Global.uiEffectCamera = new GameObject("UI Effect Camera", typeof(Camera)).GetComponent<Camera>();
 		Global.userData.diamond = 800;
 		bool traded = false;
 		EventCenter.AddListener("TRADE_GOODS_SUCC", arg => traded = true);
 		ShopListItem speaker = PaymentData.GetPropItem("speaker");
 
 		TradeController.TradeGoods(speaker, null, ReportType.Shop, speaker.buyType);
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<UITradeVerify>() != null));
-		UITradeVerify shown = UnityEngine.Object.FindObjectOfType<UITradeVerify>();
+		Assert.True(EngineHost.RunUntil(() => Shown<UITradeVerify>() != null));
+		UITradeVerify shown = Shown<UITradeVerify>();
 		Text count = shown.transform.FindChild("count").GetComponent<Text>(), price = shown.transform.FindChild("btnCount").GetComponent<Text>();
 		Assert.Equal("5", count.text);
 		Assert.Equal("250", price.text);
@@ -231,17 +170,17 @@ public class ShopTests : IDisposable
 		LoadCatalogue();
 		GameObject root = Prefab("Shop/UIPayVerify", typeof(UIPayVerify));
 		UIPayVerify verify = root.GetComponent<UIPayVerify>();
-		SetField(verify, "popUp", AddPopup(root));
-		SetField(verify, "count", AddText(root, "Count"));
-		SetField(verify, "price", AddText(root, "Price"));
+		Set(verify, "popUp", FadePopup(root));
+		Set(verify, "count", AddText(root, "Count"));
+		Set(verify, "price", AddText(root, "Price"));
 		Global.userData.diamond = 30;
 		ShopListItem speaker = PaymentData.GetPropItem("speaker");
 
 		TradeController.TradeGoods(speaker, null, ReportType.Shop, speaker.buyType);
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIPayVerify>() != null));
+		Assert.True(EngineHost.RunUntil(() => Shown<UIPayVerify>() != null));
 		EngineHost.Step();
 
-		UIPayVerify shown = UnityEngine.Object.FindObjectOfType<UIPayVerify>();
+		UIPayVerify shown = Shown<UIPayVerify>();
 		Assert.Equal("500", shown.transform.FindChild("Count").GetComponent<Text>().text);
 		Assert.Equal("$4.99", shown.transform.FindChild("Price").GetComponent<Text>().text);
 		Assert.False(Sent("paycenter/exchange/"));
@@ -279,7 +218,7 @@ public class ShopTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => Sent("androidPay/order/")));
 		EngineHost.RunUntil(() => false, 10);
 
-		UnityEngine.Object.FindObjectOfType<AndroidNative>().OnTransactionComplete("{\"sku\":\"diamond_100\",\"originalJson\":\"\",\"signature\":\"\"}");
+		Shown<AndroidNative>().OnTransactionComplete("{\"sku\":\"diamond_100\",\"originalJson\":\"\",\"signature\":\"\"}");
 		Assert.True(EngineHost.RunUntil(() => Sent("report/info")));
 
 		Assert.Equal("deliveryFail", server.Requests.Single(r => r.Cgi == "report/info").Form["type"]);
@@ -320,16 +259,16 @@ public class ShopTests : IDisposable
 		server.Reply("paycenter/exchange/", "{\"_d\":{\"ret\":0,\"diamond\":700}}");
 		GameObject root = Prefab("VIP/UI_VIP", typeof(UIVIP));
 		UIVIP vip = root.GetComponent<UIVIP>();
-		SetField(vip, "popUp", AddPopup(root));
-		SetField(vip, "timeLeft", AddText(root, "TimeLeft"));
-		SetField(vip, "price", AddText(root, "Price"));
-		SetField(vip, "loading", Node("Loading", root));
+		Set(vip, "popUp", FadePopup(root));
+		Set(vip, "timeLeft", AddText(root, "TimeLeft"));
+		Set(vip, "price", AddText(root, "Price"));
+		Set(vip, "loading", Node("Loading", root));
 		Global.userData.diamond = 1000;
 		bool closed = false;
 
 		CoroutineProxy.Start(UIVIP.Show(() => closed = true));
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIVIP>() != null));
-		UIVIP shown = UnityEngine.Object.FindObjectOfType<UIVIP>();
+		Assert.True(EngineHost.RunUntil(() => Shown<UIVIP>() != null));
+		UIVIP shown = Shown<UIVIP>();
 		Assert.True(EngineHost.RunUntil(() => shown.transform.FindChild("Price").GetComponent<Text>().text == "300"));
 		Assert.False(shown.transform.FindChild("Loading").gameObject.activeSelf);
 
@@ -345,22 +284,21 @@ public class ShopTests : IDisposable
 	{
 		Prefab("Shop/UI_ShopListItem", typeof(UIShopListItem));
 		GameObject root = Prefab("Shop/UI_Shop", typeof(Popup), typeof(UIShop));
-		AddPopup(root);
+		FadePopup(root);
 		UIShop shop = root.GetComponent<UIShop>();
 		Node("Panel", root);
 		shop.titles = Node("Titles", root, typeof(UIShopTitles)).GetComponent<UIShopTitles>();
 		foreach (string title in new[] { "money", "spin", "food", "wanted", "diamond", "fish" })
-			SetField(shop.titles, title, AddText(Node(title, shop.titles.gameObject), "Text").transform.parent.gameObject);
-		GameObject list = Node("List", root, typeof(ScrollRect), typeof(VirtualList));
-		list.GetComponent<ScrollRect>().content = Node("Content", list, typeof(VerticalLayoutGroup)).GetComponent<RectTransform>();
+			Set(shop.titles, title, AddText(Node(title, shop.titles.gameObject), "Text").transform.parent.gameObject);
+		List(root);
 		shop.tabGroup = Node("Tabs", root, typeof(TabGroup)).GetComponent<TabGroup>();
 		shop.tabGroup.buttons = Enumerable.Range(0, 4).Select(i => Node("Tab" + i, shop.tabGroup.gameObject, typeof(Button)).GetComponent<Button>()).ToArray();
 		shop.loading = Node("Loading", root);
 		shop.itemDesc = Node("ItemDesc", root).transform;
 		UIShopTemporary temporary = Node("Temporary", root, typeof(UIShopTemporary)).GetComponent<UIShopTemporary>();
-		SetField(temporary, "btnInvite", Node("Invite", temporary.gameObject, typeof(Image)).GetComponent<Image>());
-		SetField(temporary, "icon", Node("Icon", temporary.gameObject, typeof(Image)).GetComponent<Image>());
-		SetField(shop, "tTemp", temporary);
+		Set(temporary, "btnInvite", Node("Invite", temporary.gameObject, typeof(Image)).GetComponent<Image>());
+		Set(temporary, "icon", Node("Icon", temporary.gameObject, typeof(Image)).GetComponent<Image>());
+		Set(shop, "tTemp", temporary);
 	}
 
 	#region Opening the shop
@@ -382,7 +320,7 @@ public class ShopTests : IDisposable
 		LoopbackServer.Request report = server.Requests.Single(r => r.Cgi == "report/unity");
 		Assert.Equal("openPay", report.Form["type"]);
 		Assert.Equal((tab + 1).ToString(), report.Form["_Tab"]);
-		UIShop shown = UnityEngine.Object.FindObjectOfType<UIShop>();
+		UIShop shown = Shown<UIShop>();
 		Assert.Equal(tab, shown.tabGroup.selectedIndex);
 		Assert.Equal(rows, shown.GetComponentInChildren<VirtualList>().itemCount);
 		Assert.False(shown.loading.activeSelf);
@@ -397,7 +335,7 @@ public class ShopTests : IDisposable
 		Global.userData.diamond = 30;
 		UIShop.Show(0);
 		Assert.True(EngineHost.RunUntil(() => UIShop.active));
-		UIShop shown = UnityEngine.Object.FindObjectOfType<UIShop>();
+		UIShop shown = Shown<UIShop>();
 		VirtualList list = shown.GetComponentInChildren<VirtualList>();
 		Assert.True(EngineHost.RunUntil(() => list.itemCount == 2));
 		EngineHost.Step();
@@ -430,7 +368,7 @@ public class ShopTests : IDisposable
 	// What the billing SDK reports for a finished Google purchase (a test's own call: the stand-in never reports one).
 	void GoogleReports(string sku)
 	{
-		UnityEngine.Object.FindObjectOfType<AndroidNative>().OnTransactionComplete("{\"sku\":\"" + sku + "\",\"originalJson\":\"{}\",\"signature\":\"sig\"}");
+		Shown<AndroidNative>().OnTransactionComplete("{\"sku\":\"" + sku + "\",\"originalJson\":\"{}\",\"signature\":\"sig\"}");
 	}
 
 	[Fact]
@@ -467,7 +405,7 @@ public class ShopTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => Sent("androidPay/order/")));
 		EngineHost.RunUntil(() => false, 10);
 
-		Texts("UI.shop.payFail");
+		Texts("UI.shop.payFail", "Payment failed");
 		GoogleReports("diamond_100");
 		Assert.True(EngineHost.RunUntil(() => !PayController.loadingActive, 400));
 
@@ -487,7 +425,7 @@ public class ShopTests : IDisposable
 		PayController.Pay(PaymentData.GetItemList("diamond")[1], ReportType.Quick, "speaker_5");
 		Assert.True(EngineHost.RunUntil(() => Sent("androidPay/order/")));
 		EngineHost.RunUntil(() => false, 10);
-		UnityEngine.Object.FindObjectOfType<AndroidNative>().OnTransactionCanceled("{}");
+		Shown<AndroidNative>().OnTransactionCanceled("{}");
 
 		GoogleReports("diamond_100");
 		Assert.True(EngineHost.RunUntil(() => Global.userData.diamond != 30));
@@ -497,29 +435,6 @@ public class ShopTests : IDisposable
 		Assert.False(Sent("paycenter/exchange/"));
 	}
 
-	// The texts the build's language file holds for these keys (the tree's Resources ship only the login screens' texts).
-	static readonly List<string> addedTexts = new List<string>();
-	static Dictionary<string, string> LanguageTexts
-	{
-		get { return (Dictionary<string, string>)typeof(Language).GetField("dictionary", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
-	}
-
-	internal static void Texts(params string[] keys)
-	{
-		foreach (string key in keys)
-			if (LanguageTexts.TryAdd(key, key)) addedTexts.Add(key);
-	}
-
-	internal static void ForgetTexts()
-	{
-		foreach (string key in addedTexts) LanguageTexts.Remove(key);
-		addedTexts.Clear();
-	}
-
-	internal static List<string> ShownTips()
-	{
-		return UnityEngine.Object.FindObjectsOfType<TopTip>().Select(t => t.GetComponentInChildren<Text>().text).ToList();
-	}
 	#endregion
 
 	#region First pay
@@ -530,13 +445,13 @@ public class ShopTests : IDisposable
 		server.Reply("report/unity", "{\"_d\":{\"ret\":0}}");
 		server.Reply("androidPay/order/", "{\"_d\":{\"ret\":-1}}");
 		GameObject root = Prefab("FirstPay/UI_FirstPay", typeof(Popup), typeof(UIFirstPay));
-		AddPopup(root);
+		FadePopup(root);
 		UIFirstPay offer = root.GetComponent<UIFirstPay>();
-		foreach (string field in new[] { "buttonPrice", "moneyNum", "tiliNum", "itemNum", "detail" }) SetField(offer, field, AddText(root, field));
-		SetField(offer, "itemImg", Node("Item", root, typeof(Image)).GetComponent<Image>());
-		SetField(offer, "itemSp", new Sprite[3]);
-		SetField(offer, "itemName", Enumerable.Range(0, 3).Select(i => AddText(root, "Name" + i)).ToArray());
-		SetField(offer, "timeUnit", Enumerable.Range(0, 6).Select(i => AddText(root, "Time" + i)).ToArray());
+		foreach (string field in new[] { "buttonPrice", "moneyNum", "tiliNum", "itemNum", "detail" }) Set(offer, field, AddText(root, field));
+		Set(offer, "itemImg", Node("Item", root, typeof(Image)).GetComponent<Image>());
+		Set(offer, "itemSp", new Sprite[3]);
+		Set(offer, "itemName", Enumerable.Range(0, 3).Select(i => AddText(root, "Name" + i)).ToArray());
+		Set(offer, "timeUnit", Enumerable.Range(0, 6).Select(i => AddText(root, "Time" + i)).ToArray());
 		offer.updatePayIcon = Node("PayIcon", root, typeof(Image), typeof(UpdatePayIcon)).GetComponent<UpdatePayIcon>();
 		offer.updatePayIcon.currentIcon = offer.updatePayIcon.GetComponent<Image>();
 		offer.loading = Node("Loading", root);
@@ -547,7 +462,7 @@ public class ShopTests : IDisposable
 
 		UIFirstPay.source = "firstPay_click";
 		Assert.True(Run(UIFirstPay.Show(Utils.Hash("hasOpen", true))));
-		UIFirstPay shown = UnityEngine.Object.FindObjectOfType<UIFirstPay>();
+		UIFirstPay shown = Shown<UIFirstPay>();
 		Assert.True(EngineHost.RunUntil(() => shown.transform.FindChild("buttonPrice").GetComponent<Text>().text == "$1.99"));
 		Assert.Equal(Utils.FormatNum(50000), shown.transform.FindChild("moneyNum").GetComponent<Text>().text);
 		shown.BuyDelegate();
@@ -567,7 +482,7 @@ public class ShopTests : IDisposable
 		LoadCatalogue();
 		server.Reply("report/unity", "{\"_d\":{\"ret\":0}}");
 		GameObject root = Prefab("Shop/UI_QuickPayment", typeof(Popup), typeof(UIQuickPayment));
-		AddPopup(root);
+		FadePopup(root);
 		UIQuickPayment quick = root.GetComponent<UIQuickPayment>();
 		quick.mDiamondNum = AddText(root, "Diamonds");
 		quick.diamondObj = Node("Diamond", root);
@@ -581,8 +496,8 @@ public class ShopTests : IDisposable
 		ShortCutManager.quickPayMoeny = 9000;
 
 		ShortCutManager.Show(ShopType.Money);
-		Assert.True(EngineHost.RunUntil(() => Sent("report/unity") && UnityEngine.Object.FindObjectOfType<UIQuickPayment>() != null));
-		Transform shown = UnityEngine.Object.FindObjectOfType<UIQuickPayment>().transform;
+		Assert.True(EngineHost.RunUntil(() => Sent("report/unity") && Shown<UIQuickPayment>() != null));
+		Transform shown = Shown<UIQuickPayment>().transform;
 		Assert.True(EngineHost.RunUntil(() => shown.FindChild("price_1").GetComponent<Text>().text == "100"));
 
 		Assert.Equal(Utils.FormatNum(10000), shown.FindChild("num_1").GetComponent<Text>().text);
@@ -604,13 +519,14 @@ public class ShopTests : IDisposable
 		GameObject go = Node("TaskItem", parent, typeof(UIDailyTaskItem));
 		go.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 100);
 		UIDailyTaskItem item = go.GetComponent<UIDailyTaskItem>();
-		SetField(item, "schedule", Node("Schedule", go).GetComponent<RectTransform>());
-		SetField(item, "icon", Node("Icon", go, typeof(Image)).GetComponent<Image>());
-		foreach (string field in new[] { "desc", "proportion", "reward" }) SetField(item, field, AddText(go, field));
+		Set(item, "schedule", Node("Schedule", go).GetComponent<RectTransform>());
+		Set(item, "icon", Node("Icon", go, typeof(Image)).GetComponent<Image>());
+		foreach (string field in new[] { "desc", "proportion", "reward" }) Set(item, field, AddText(go, field));
 		GameObject btn = Node("Button", go, typeof(Image));
 		AddText(btn, "Label");
-		SetField(item, "btn", btn);
-		SetField(item, "done", Node("Done", go));
+		Set(item, "btn", btn);
+		Set(item, "done", Node("Done", go));
+		go.SetActive(true);
 		return item;
 	}
 
@@ -621,17 +537,14 @@ public class ShopTests : IDisposable
 			"{\"class\":1,\"id\":\"attack\",\"max\":2,\"done\":2,\"reward\":{\"tili\":5}}]}}");
 		GameObject root = Prefab("DailyTask/UI_DailyTask", typeof(Popup), typeof(UIDailyTask));
 		UIDailyTask panel = root.GetComponent<UIDailyTask>();
-		SetField(panel, "popup", AddPopup(root));
-		SetField(panel, "loading", Node("Loading", root));
-		SetField(panel, "itemPrefab", TaskItem(assets).gameObject);
-		SetField(panel, "itemSprites", new Sprite[9]);
-		GameObject list = Node("List", root, typeof(ScrollRect), typeof(VirtualList));
-		list.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 400);
-		list.GetComponent<ScrollRect>().content = Node("Content", list, typeof(VerticalLayoutGroup)).GetComponent<RectTransform>();
-		SetField(panel, "list", list.GetComponent<VirtualList>());
+		Set(panel, "popup", FadePopup(root));
+		Set(panel, "loading", Node("Loading", root));
+		Set(panel, "itemPrefab", TaskItem(assets).gameObject);
+		Set(panel, "itemSprites", new Sprite[9]);
+		Set(panel, "list", List(root));
 
 		Assert.True(Run(UIDailyTask.Show()));
-		UIDailyTask shown = UnityEngine.Object.FindObjectOfType<UIDailyTask>();
+		UIDailyTask shown = Shown<UIDailyTask>();
 		Assert.True(EngineHost.RunUntil(() => shown.GetComponentsInChildren<UIDailyTaskItem>().Length == 2));
 
 		Assert.Equal(new[] { "2/2", "0/2" }, shown.GetComponentsInChildren<UIDailyTaskItem>().Select(r => r.transform.FindChild("proportion").GetComponent<Text>().text));
@@ -657,7 +570,7 @@ public class ShopTests : IDisposable
 		DailyTaskModule.Sort();
 		Assert.Same(steal, DailyTaskModule.datas[0]);
 
-		Texts("UI.DailyTask.claim", "UI.DailyTask.btnGo");
+		Texts("UI.DailyTask.claim", "Claim", "UI.DailyTask.btnGo", "Go");
 		UIDailyTaskItem item = TaskItem(null);
 		item.Init(steal);
 		Assert.Equal("2/2", item.transform.FindChild("proportion").GetComponent<Text>().text);
@@ -704,12 +617,12 @@ public class ShopTests : IDisposable
 		day.numText = AddText(item, "NumText");
 		day.hook = Node("Hook", item);
 		day.claim = Node("Claim", item, typeof(Button)).GetComponent<Button>();
-		SetField(day, "bg", Node("Bg", item, typeof(Image)).GetComponent<Image>());
+		Set(day, "bg", Node("Bg", item, typeof(Image)).GetComponent<Image>());
 		GameObject root = Prefab("DailyBonus/UI_DailyBonus", typeof(Popup), typeof(UIDailyBonus));
 		UIDailyBonus bonus = root.GetComponent<UIDailyBonus>();
-		bonus.popup = AddPopup(root);
+		bonus.popup = FadePopup(root);
 		bonus.itemPrefab = item;
-		foreach (string field in new[] { "_connectFB", "_doubleTips", "effect", "loading" }) SetField(bonus, field, Node(field, root));
+		foreach (string field in new[] { "_connectFB", "_doubleTips", "effect", "loading" }) Set(bonus, field, Node(field, root));
 		bonus.list = Node("List", root).transform;
 		bonus.fbButton = Node("FB", root, typeof(Button)).GetComponent<Button>();
 		bonus.weixinButton = Node("WeiXin", root, typeof(Button)).GetComponent<Button>();
@@ -717,11 +630,11 @@ public class ShopTests : IDisposable
 		bonus.spine = Node("Spine", root, typeof(Spine.Unity.SkeletonGraphic)).GetComponent<Spine.Unity.SkeletonGraphic>();
 		bonus.desc = Node("Desc", root);
 		AddText(bonus.desc, "Text");
-		Texts("UI.shop.desc.fish", "UI.shop.desc.heart");
+		Texts("UI.shop.desc.fish", "Fish feed pets", "UI.shop.desc.heart", "Hearts fill energy");
 		var windows = Listen("CloseWindow");
 
 		Assert.True(Run(UIDailyBonus.Show()));
-		Transform list = UnityEngine.Object.FindObjectOfType<UIDailyBonus>().list;
+		Transform list = Shown<UIDailyBonus>().list;
 		Assert.True(EngineHost.RunUntil(() => list.childCount == 3));
 		UIDailyBonusItem today = list.GetChild(1).GetComponent<UIDailyBonusItem>();
 		Assert.True(list.GetChild(0).GetComponent<UIDailyBonusItem>().hook.activeSelf);
@@ -797,15 +710,15 @@ public class ShopTests : IDisposable
 		GameObject root = Prefab("ActCenter/ActivityCenter", typeof(Canvas), typeof(ActivityCenter));
 		ActivityCenter center = root.GetComponent<ActivityCenter>();
 		center.container = Node("Container", root).transform;
-		SetField(center, "actList", Node("ActList", root).transform);
-		SetField(center, "extList", Node("ExtList", root).transform);
-		SetField(center, "canvas", root.GetComponent<Canvas>());
-		SetField(center, "particle", Node("Particle", root));
+		Set(center, "actList", Node("ActList", root).transform);
+		Set(center, "extList", Node("ExtList", root).transform);
+		Set(center, "canvas", root.GetComponent<Canvas>());
+		Set(center, "particle", Node("Particle", root));
 		GameObject spread = ActButtonNodes(Node("Spread", center.container.gameObject, typeof(ActiveSpread)));
 		GameObject spreadList = Node("List", spread);
 		Node("Content", spreadList);
-		SetField(spread.GetComponent<ActiveSpread>(), "actList", spreadList.GetComponent<RectTransform>());
-		SetField(center, "spread", spread.GetComponent<ActiveSpread>());
+		Set(spread.GetComponent<ActiveSpread>(), "actList", spreadList.GetComponent<RectTransform>());
+		Set(center, "spread", spread.GetComponent<ActiveSpread>());
 		Prefab("ActCenter/ActivityAssets", typeof(ObjectCache));
 		ActButtonNodes(Prefab("ActCenter/ActButton"));
 
@@ -835,17 +748,17 @@ public class ShopTests : IDisposable
 		server.Reply("reward/action/", "{\"_d\":{\"ret\":0,\"money\":1000}}");
 		Global.userData.money = 1000;
 		GameObject root = Prefab("QuickBuy/UI_PushReward", typeof(Popup), typeof(UIPushReward));
-		AddPopup(root);
+		FadePopup(root);
 		AddText(Node("Background", Node("Container", root)), "Text");
 		// the scene's reward-effect host, as the main scene holds it
-		Global.uiEffectCamera = Node("UI Effect Camera", null, typeof(Camera)).GetComponent<Camera>();
-		Node("GainEffect", null, typeof(GainEffectModel));
+		Global.uiEffectCamera = new GameObject("UI Effect Camera", typeof(Camera)).GetComponent<Camera>();
+		Node("GainEffect", null, typeof(GainEffectModel)).SetActive(true);
 		EngineHost.Step();
 		bool done = false;
 
 		CoroutineProxy.Start(Then(UIPushReward.Show(JsonMapper.ToObject("{\"money\":500}")), () => done = true));
 		Assert.True(EngineHost.RunUntil(() => Popup.popupActive));
-		UnityEngine.Object.FindObjectOfType<UIPushReward>().GetRewardBtn();
+		Shown<UIPushReward>().GetRewardBtn();
 
 		Assert.True(EngineHost.RunUntil(() => done, 100));
 		Assert.True(Sent("reward/action/"));
@@ -858,13 +771,13 @@ public class ShopTests : IDisposable
 	{
 		GameObject root = Prefab("Settings/BonusExchangePanel", typeof(Popup), typeof(BonusExchangePanel));
 		BonusExchangePanel panel = root.GetComponent<BonusExchangePanel>();
-		panel.popup = AddPopup(root);
+		panel.popup = FadePopup(root);
 		panel.inputField = Node("Input", root, typeof(InputField)).GetComponent<InputField>();
 		panel.exchangButton = Node("Exchange", root, typeof(Button)).GetComponent<Button>();
 		panel.fanPageButton = Node("FanPage", root, typeof(Button)).GetComponent<Button>();
 		panel.closeButton = Node("Close", root, typeof(Button)).GetComponent<Button>();
 		Assert.True(Run(BonusExchangePanel.Show()));
-		return UnityEngine.Object.FindObjectOfType<BonusExchangePanel>().gameObject;
+		return Shown<BonusExchangePanel>().gameObject;
 	}
 
 	[Fact]
@@ -893,7 +806,7 @@ public class ShopTests : IDisposable
 	public void ARefusedGiftCodeSaysWhyAndKeepsThePanelOpen(int ret, string text)
 	{
 		server.Reply("code/reward/", "{\"_d\":{\"ret\":" + ret + "}}");
-		Texts(text);
+		Texts(text, "Refused: " + text);
 		BonusExchangePanel panel = GiftCodePanel().GetComponent<BonusExchangePanel>();
 
 		panel.inputField.text = "USED";
@@ -920,10 +833,9 @@ public class ShopTests : IDisposable
 	public void TheCashKingPanelShowsTheKingsNameAndMoneyAndHidesOnSelect()
 	{
 		GameObject go = Node("CashKing", null);
-		go.SetActive(false);
 		CashKingPanel panel = go.AddComponent<CashKingPanel>();
 		panel.canvasGroup = go.AddComponent<CanvasGroup>();
-		AddPopup(Node("Popup", go));
+		FadePopup(Node("Popup", go));
 		panel.headContainer = Node("HeadContainer", go).transform;
 		panel.head = Node("Head", panel.headContainer.gameObject, typeof(Image)).GetComponent<Image>();
 		panel.border = Node("Border", go, typeof(Image)).GetComponent<Image>();

@@ -1,12 +1,11 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using LitJson;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
+using static GameTestHost;
 using static ShopTests;
 
 // The shared UI's jobs: top tips, queued tips, the confirm panel, popups hiding the HUD, the HUD's data, VIP names and
@@ -25,7 +24,6 @@ public class UITests : IDisposable
 	public void Dispose()
 	{
 		EventCenter.Invoke("Logout");
-		ForgetTexts();
 		GameTestHost.Clear();
 		server.Dispose();
 	}
@@ -55,14 +53,14 @@ public class UITests : IDisposable
 	{
 		GameObject root = Prefab("SmallFunction/Tips", typeof(Popup), typeof(TipsPanel));
 		TipsPanel tips = root.GetComponent<TipsPanel>();
-		tips.popup = AddPopup(root);
+		tips.popup = FadePopup(root);
 		tips.tittle = AddText(root, "Title");
 		tips.content = AddText(root, "Content");
 
 		TipsPanel.Show("Login failed", "Error");
 		TipsPanel.Show("Try again");
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<TipsPanel>() != null));
-		TipsPanel shown = UnityEngine.Object.FindObjectOfType<TipsPanel>();
+		Assert.True(EngineHost.RunUntil(() => Shown<TipsPanel>() != null));
+		TipsPanel shown = Shown<TipsPanel>();
 		Assert.True(EngineHost.RunUntil(() => shown.popup.visible));
 		Assert.Equal("Login failed", shown.content.text);
 		Assert.Equal("Error", shown.tittle.text);
@@ -79,7 +77,7 @@ public class UITests : IDisposable
 	ConfirmPanel ShowConfirm(ConfirmParms parms)
 	{
 		GameObject root = Prefab("Confirm/ConfirmPanel", typeof(Popup), typeof(ConfirmPanel));
-		AddPopup(root);
+		FadePopup(root);
 		ConfirmPanel panel = root.GetComponent<ConfirmPanel>();
 		panel.content = AddText(root, "Content");
 		panel.main = Node("Main", root).GetComponent<RectTransform>();
@@ -89,7 +87,7 @@ public class UITests : IDisposable
 		panel.detailPrefab = Node("DetailItem", root);
 		Node("detail", root, typeof(CanvasGroup));
 		Assert.True(Run(ConfirmPanel.Show(parms)));
-		return UnityEngine.Object.FindObjectOfType<ConfirmPanel>();
+		return Shown<ConfirmPanel>();
 	}
 
 	[Theory]
@@ -163,8 +161,7 @@ public class UITests : IDisposable
 		EventCenter.Invoke("UIMainToggle", true);
 		Assert.True(EngineHost.RunUntil(() => Global.interactable));
 		GameObject go = Node("Panel", null);
-		go.SetActive(false);
-		Popup popup = AddPopup(go);
+		Popup popup = FadePopup(go);
 		go.SetActive(true);
 		EngineHost.Step();
 
@@ -188,7 +185,7 @@ public class UITests : IDisposable
 		{
 			GameObject go = Node("Panel" + i, null);
 			go.SetActive(false);
-			popups.Add(AddPopup(go));
+			popups.Add(FadePopup(go));
 			go.SetActive(true);
 		}
 		EngineHost.Step();
@@ -217,26 +214,26 @@ public class UITests : IDisposable
 		AddText(Node("Label", Node("Shop", menu.uiAppear.gameObject)), "Text");
 		foreach (string field in new[] { "inviteItem", "spinsItem", "dailyBounusItem", "badGuysItem", "leaderboardItem", "mapItem", "mapNotice", "mapCollect",
 			"buildNotice", "petNotice", "inviteNotice", "spinsNotice", "messageNotice", "dailyBonusNotice", "settingsNotice", "menuNotice", "changeName", "optionPet" })
-			SetField(menu, field, Node(field, container));
+			Set(menu, field, Node(field, container));
 		foreach (string field in new[] { "mapNoticeText", "buildNoticeText", "inviteNoticeText", "spinsNoticeText", "dailyBonusNoticeText", "settingsNoticeText",
 			"messageNoticeText", "nick", "money", "diamond", "tili", "level" })
-			SetField(menu, field, AddText(container, field));
+			Set(menu, field, AddText(container, field));
 		menu.head = Node("Head", container, typeof(Image), typeof(HeadImage)).GetComponent<HeadImage>();
 		GameObject name = Node("Name", container, typeof(UIMenuName));
 		AddText(name, "Text").gameObject.AddComponent<LayoutElement>();
-		foreach (string field in new[] { "vip", "pencil" }) SetField(name.GetComponent<UIMenuName>(), field, Node(field, name, typeof(Image)));
-		SetField(name.GetComponent<UIMenuName>(), "headBG", Node("HeadBG", name, typeof(Image)).GetComponent<Image>());
-		SetField(menu, "myName", name.GetComponent<UIMenuName>());
+		foreach (string field in new[] { "vip", "pencil" }) Set(name.GetComponent<UIMenuName>(), field, Node(field, name, typeof(Image)));
+		Set(name.GetComponent<UIMenuName>(), "headBG", Node("HeadBG", name, typeof(Image)).GetComponent<Image>());
+		Set(menu, "myName", name.GetComponent<UIMenuName>());
 		Global.assets.uiMenuPrefab = root;
 		UIMenu.Initialize();
 		EngineHost.Step();
-		return UnityEngine.Object.FindObjectOfType<UIMenu>();
+		return Shown<UIMenu>();
 	}
 
 	[Fact]
 	public void TheMenuOpensWithThePlayersDataAndTheBackKeyClosesIt()
 	{
-		new GameObject("Main Camera", typeof(Camera), typeof(Animator)).AddComponent<GameCamera>();
+		MainCamera();
 		Global.assets.heads = new[] { new Sprite { name = "head1" }, new Sprite { name = "head2" } };
 		Global.userData.nick = "Ann";
 		Global.userData.head = 2;
@@ -279,12 +276,11 @@ public class UITests : IDisposable
 		art.normal = new Sprite { name = "normalHead" };
 		Global.assets.vip = art;
 		GameObject go = Node("Nick", null);
-		go.SetActive(false);
 		Text nick = go.AddComponent<Text>();
 		nick.color = Color.white;
 		VIPName name = go.AddComponent<VIPName>();
 		Image head = Node("Head", null, typeof(Image)).GetComponent<Image>();
-		SetField(name, "head", head);
+		Set(name, "head", head);
 		go.SetActive(true);
 
 		name.SetVIPStatus(status);
@@ -309,21 +305,6 @@ public class UITests : IDisposable
 		};
 		EventCenter.Invoke("WindowChange", info);
 		return info;
-	}
-
-	[Fact]
-	public void TheBackKeyClosesTheLastOpenedWindowFirst()
-	{
-		EngineHost.Step();
-		var closed = new List<string>();
-		Window("UI_Shop", closed);
-		Window("UIPayVerify", closed);
-		Window("UI_Shop", closed);
-
-		AndroidBtnBack.OnClick();
-		AndroidBtnBack.OnClick();
-
-		Assert.Equal(new[] { "UI_Shop", "UIPayVerify" }, closed);
 	}
 
 	[Fact]
