@@ -28,6 +28,7 @@ public class UIChatTip : MonoBehaviour
 
 
 	private Hashtable _msgInfo;
+	private int _msgUid;
 
 
 	private RectTransform _tipRectTrans;
@@ -161,7 +162,7 @@ public class UIChatTip : MonoBehaviour
         if (_isGlobalMsg)
             str = ProcessGlobalMsg(ref isVIP);
         else
-            str = ProcessPersonalMsg((int)_msgInfo[MsgTypeKeyUser], ref isVIP);
+            str = ProcessPersonalMsg(_msgUid = (int)_msgInfo[MsgTypeKeyUser], ref isVIP);
         this.curRect.anchoredPosition = Vector2.zero;
         SetupMsgForShow(_curStatus == TipsStatus.OnShow ? newText : curText, str, isVIP);
         _msgInfo = null;
@@ -248,6 +249,7 @@ public class UIChatTip : MonoBehaviour
         if (_curStatus != TipsStatus.OnShow)
             return;
         UIMyFriends.showType showType = _isGlobalMsg ? UIMyFriends.showType.globalChat : UIMyFriends.showType.privateChat;
+        if (!_isGlobalMsg) MyChatMgr.instance.SetChatingUID(_msgUid);
         HidePanel();
         CoroutineProxy.Start(UIMyFriends.Show(showType));
     }
