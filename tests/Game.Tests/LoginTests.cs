@@ -329,6 +329,87 @@ public class LoginTests : IDisposable
 	}
 	#endregion
 
+	#region The whole login
+	// Scene 2 as the build holds it: the game canvas, the main camera, the UI cameras, the own island with its controller.
+	static void MainScene()
+	{
+		EngineHost.RegisterScene(2, () =>
+		{
+			GameObject canvas = Node("Canvas", null, typeof(Canvas), typeof(CanvasGroup));
+			canvas.AddComponent<GameCanvas>().modal = Node("Modal", canvas.transform);
+			canvas.SetActive(true);
+			MainCamera();
+			new GameObject("UI Camera", typeof(Camera));
+			new GameObject("UI Effect Camera", typeof(Camera));
+			GameObject island = new GameObject("SelfIsland");
+			island.SetActive(false);
+			island.AddComponent<Island>();
+			island.AddComponent<IslandController>().canvas = canvas.transform as RectTransform;
+			island.SetActive(true);
+		});
+	}
+
+	// What StartScene loads for every screen (GlobalAssets), with the wheel whose renderers take the island's wheel texture,
+	// and the prefabs the loading screen sets up: the build panel, the map guide, the activity bar.
+	static void GameScreens()
+	{
+		Prefab("Common/ShopAssets", Node("ShopAssets", null, typeof(ObjectCache)));
+		Prefab("Common/HeadAssets", Node("HeadAssets", null, typeof(SpriteAssets)));
+		Prefab("Common/PetIcon", Node("PetIcon", null, typeof(SpriteAssets)));
+		Prefab("Common/vip", Node("vip", null, typeof(Image), typeof(VIPImgAsset)));
+		Prefab("Common/FriendSrcIcon", Node("FriendSrcIcon", null, typeof(FriendSrcIconSprite)));
+		foreach (string path in new[] { "Common/Loading", "Main/UI_Main", "Main/UI_Menu", "Common/SecondPopMask", "Build/UI_Build" })
+			Prefab(path, Node(path.Substring(path.IndexOf('/') + 1), null));
+		Wheel wheel = Part<Wheel>(null, "Wheel");
+		Fill(wheel.wheelButton);
+		foreach (Component part in new Component[] { wheel.cashKingPanel, wheel.rotate, wheel.staticDecoration.transform, wheel.buttonBase }) part.gameObject.AddComponent<MeshRenderer>();
+		foreach (Component part in new Component[] { wheel.underPanel, wheel.energyPanel, wheel.pointer, wheel.leftDecoration.transform, wheel.rightDecoration.transform }) part.gameObject.SetActive(false);
+		Node("Rotate", wheel.wheelRotate, typeof(MeshRenderer));
+		Prefab("Wheel/Wheel", wheel.gameObject);
+		Prefab("Decoration", Node("Decoration", null, typeof(MeshRenderer)));
+		Prefab("Guide/MapGuide", Node("MapGuide", null, typeof(MapShipGuide)));
+		Prefab("ActCenter/ActivityCenter", Part<ActivityCenter>(null, "ActivityCenter").gameObject);
+		Assert.True(Run(Global.assets.LoadAssets()));
+	}
+
+	[Fact]
+	public void GuestLogsInLoadsTheIslandAndTheGameStarts()
+	{
+		OpenLoginScreen();
+		GameScreens();
+		MainScene();
+		server.Reply("game/login/", LoginReply().Replace("config.json", "config-2.json")); // a config of its own: the game caches it on disk
+		server.Reply("AssetBundles/Android/config-2.json", "{\"island\":[{\"id\":1,\"island\":\"island_1\",\"ui_island\":\"ui_island_1\",\"wheel\":\"wheel_1\",\"map\":\"map_1\",\"name\":\"Reef\"},"
+			+ "{\"id\":2,\"island\":\"island_2\",\"ui_island\":\"ui_island_2\",\"wheel\":\"wheel_2\",\"map\":\"map_2\",\"name\":\"Lagoon\"}],\"scene\":[{\"id\":1,\"map_scene\":\"map_scene_1\",\"main_scene\":\"main_scene_1\"}]}");
+		server.Reply("paycenter/get/", "{\"_d\":{\"ret\":0,\"list\":[]}}");
+		foreach (string bundle in new[] { "island_1", "island_2", "ui_island_2", "wheel_2", "main_scene_1" }) Bundle(bundle);
+		List<object> starts = Listen("GameStart");
+
+		Shown<FacebookButtons>().guestButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Shown<FbRemind>() != null && Shown<FbRemind>().GetComponent<Popup>().visible));
+		Shown<FbRemind>().cancelButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => starts.Count > 0 || logouts.Count > 0, 3000));
+		string[] firstRequests = { "feedback/get/", "bigMap/fish", "bigMap/list", "msgcenter/get/" };
+		Assert.True(EngineHost.RunUntil(() => Shown<LoginController>() == null && Array.TrueForAll(firstRequests, cgi => server.Requests.Exists(r => r.Cgi == cgi))));
+
+		Assert.Empty(logouts);
+		Assert.Single(starts);
+		Assert.Equal(GameStatus.Playing, Global.gameStatus);
+		LoopbackServer.Request login = Assert.Single(server.Requests, r => r.Cgi == "game/login/");
+		Assert.Equal("0", login.Form["loginType"]);
+		Assert.Equal("Android", login.Form["assetBundlesFolder"]);
+		Assert.Equal(1001, Global.userData.uid);
+		Assert.Equal("Captain Ann", Global.userData.nick);
+		Assert.Equal(2, Global.islandData.islandId);
+		Assert.Equal(2, Global.userData.maxIslandId); // the asset config knows two islands
+		Assert.Contains(server.Requests, r => r.Cgi == "AssetBundles/Android/config-2.json");
+		Assert.True(Global.selfIsland != null && Global.camera != null && Global.canvas != null);
+		Assert.Equal(0, PlayerPrefs.GetInt("AutoLoginType", -1));
+		Assert.Equal("1001", server.Requests.Find(r => r.Cgi == "feedback/get/").Form["_uid"]);
+		Assert.Equal("mt-77", server.Requests.Find(r => r.Cgi == "feedback/get/").Form["_mtkey"]);
+	}
+	#endregion
+
 	#region Facebook and QQ
 	[Fact]
 	public void FacebookLoginThatNobodySignsIntoGoesBackToTheButtons()

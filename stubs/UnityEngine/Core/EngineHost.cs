@@ -28,7 +28,7 @@ namespace UnityEngine
 		// Folder under which Application's paths lie (a fresh temp folder unless the host sets one).
 		public static string DataRoot
 		{
-			get { return sDataRoot ?? (sDataRoot = Path.Combine(Path.GetTempPath(), "unity-standin-" + Environment.ProcessId)); }
+			get { return sDataRoot ?? (sDataRoot = Path.Combine(Path.GetTempPath(), "unity-standin-" + Guid.NewGuid().ToString("N"))); }
 			set { sDataRoot = value; }
 		}
 		// Unity's Resources folder: src/Assets/Resources, found above the program's folder or the working folder unless set.
