@@ -140,6 +140,20 @@ public class FriendsTests : IDisposable
 		Assert.False(friends.GetFriendByUID(Ann).canClaim);
 		Assert.Equal("friend_gift", ((Hashtable)Assert.Single(tasks))["id"]);
 	}
+
+	[Fact]
+	public void ASpinForAFacebookFriendThatFacebookRefusesIsNotSent()
+	{
+		LoadFriends("{\"uid\":2002,\"name\":\"Ann\",\"src\":1,\"siteuid\":\"fb-2002\",\"status\":2}");
+		bool? sent = null;
+
+		friends.Send1Spin(Ann, ok => sent = ok);
+		Assert.True(EngineHost.RunUntil(() => sent != null));
+
+		Assert.False(sent);
+		Assert.DoesNotContain(server.Requests, r => r.Cgi == "userfriend/send/");
+		Assert.True(friends.GetFriendByUID(Ann).canSend);
+	}
 	#endregion
 
 	#region Chat
@@ -960,6 +974,50 @@ public class FriendsTests : IDisposable
 		Global.camera.PauseAnimation(CameraStatus.FriendIsland); // the host ends the clip, as the animator's event does
 		Assert.True(EngineHost.RunUntil(() => Global.camera.status == CameraStatus.FriendIsland && server.Requests.Count == 2));
 		Assert.Equal("7", LastRequest("userplanet/get/").Form["puid"]);
+	}
+
+	// The main scene's island for visits, and its loading bar; the visited islands' bundles as the build ships them.
+	static Island VisitIsland()
+	{
+		Global.userData.maxIslandId = 9;
+		for (int id = 1; id <= 2; id++) AssetBundleManager.islandAssets[id] = new IslandAsset { islandId = id, islandAssetBundle = "island_" + id, uiIslandAssetBundle = "uiisland_" + id };
+		Bundle("island_1");
+		Bundle("island_2");
+		Prefab("Common/IslandLoading", root => root.AddComponent<IslandLoading>().text = Child(root, "Text").AddComponent<Text>());
+		GameObject go = new GameObject("FriendIsland");
+		go.SetActive(false);
+		Island island = go.AddComponent<Island>();
+		go.AddComponent<FriendIsland>();
+		go.SetActive(true);
+		return island;
+	}
+
+	static string Planet(int islandId) { return "{\"_d\":{\"ret\":0,\"name\":\"Gus\",\"planet\":{\"cur_planet\":" + islandId + ",\"star\":30,\"building\":[{\"lv\":3,\"hp\":1}]}}}"; }
+
+	[Fact]
+	public void AVisitShowsThePlayersIslandAndAVisitAfterGoingBackShowsTheNext()
+	{
+		Global.gameStatus = GameStatus.Playing;
+		MainCamera();
+		Island island = VisitIsland();
+		EngineHost.Step();
+		server.Reply("userplanet/get/", Planet(1));
+
+		EventCenter.Invoke("ToFriendIsland", 7);
+		Assert.True(EngineHost.RunUntil(() => Global.camera.status == CameraStatus.ToFriendIsland));
+		Global.camera.PauseAnimation(CameraStatus.FriendIsland);
+		Assert.True(EngineHost.RunUntil(() => island.visible && island.data != null && island.data.uid == 7, 300));
+
+		EventCenter.Invoke("HideFriendIsland");
+		Global.camera.PauseAnimation(CameraStatus.Play);
+		Assert.True(EngineHost.RunUntil(() => !island.visible && island.data == null, 300));
+
+		server.Reply("userplanet/get/", Planet(2));
+		EventCenter.Invoke("ToFriendIsland", 8);
+		Assert.True(EngineHost.RunUntil(() => Global.camera.status == CameraStatus.ToFriendIsland));
+		Global.camera.PauseAnimation(CameraStatus.FriendIsland);
+		Assert.True(EngineHost.RunUntil(() => island.visible && island.data != null && island.data.uid == 8, 300));
+		Assert.Equal(2, island.data.islandId);
 	}
 
 	[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Text;
 using Spine.Unity;
@@ -678,6 +679,150 @@ public class LoginTests : IDisposable
 		LoopbackServer.Request report = Assert.Single(server.Requests, r => r.Cgi == "report/token/");
 		Assert.Equal("gcm-4711", report.Form["token"]);
 		Assert.Equal("1001", report.Form["_uid"]);
+	}
+	#endregion
+
+	#region Day rollover
+	[Fact]
+	public void WhenTheServersDayEndsTheGameRaisesNewDaysOnce()
+	{
+		var days = Listen("NewDays");
+		Config.TimeZone = 1;
+		NewDays.init();
+		NewDays.UpdateRemainTime((NewDays.LocalTimeStamp / 86400 + 1) * 86400 - 3600); // the server's clock says midnight (UTC+1)
+
+		EngineHost.RunUntil(() => false, 130);
+
+		Assert.Single(days);
+		Assert.InRange(NewDays.remainTime, 86000, 86400);
+	}
+	#endregion
+
+	#region Back key
+	[Fact]
+	public void BackOnTheLoginScreenQuitsAndInPlayAsksFirst()
+	{
+		UIQuit.isForce = false;
+		var log = new List<string>();
+		Application.logMessageReceivedThreaded += (text, stack, type) => log.Add(text);
+		Global.gameStatus = GameStatus.Login;
+
+		AndroidBtnBack.OnClick();
+		Assert.Contains("Application.Quit", log);
+
+		log.Clear();
+		Global.gameStatus = GameStatus.Playing;
+		MainCamera();
+		Prefab("Confirm/UI_Quit", root =>
+		{
+			UIQuit quit = root.AddComponent<UIQuit>();
+			quit.popup = FadePopup(root);
+			quit.confirmButton = Node("Confirm", root, typeof(Button)).GetComponent<Button>();
+			quit.cancelButton = Node("Cancel", root, typeof(Button)).GetComponent<Button>();
+		});
+		UIQuit shown = null;
+		AndroidBtnBack.OnClick();
+		Assert.True(EngineHost.RunUntil(() => (shown = Shown<UIQuit>()) != null && shown.popup.visible));
+		Assert.True(shown.cancelButton.gameObject.activeSelf);
+		Assert.DoesNotContain("Application.Quit", log);
+
+		AndroidBtnBack.OnClick(); // back again takes the question away
+		Assert.True(EngineHost.RunUntil(() => !shown.popup.visible));
+		Assert.DoesNotContain("Application.Quit", log);
+	}
+	#endregion
+
+	#region Facebook share
+	[Theory]
+	[InlineData("")]
+	[InlineData("fb-77")]
+	public void AShareThatFacebookRefusesSaysSoAndClearsTheLoading(string platformUid)
+	{
+		TopTips();
+		Global.FeedUrl = server.BaseUrl + "feed/";
+		Global.CdnUrl = server.BaseUrl;
+		var shares = Listen("FBShare");
+		bool done = false;
+
+		FacebookDelegate.Share("olTime", () => done = true, Utils.Hash("platformUid", platformUid));
+		Assert.True(Global.loadingActive);
+
+		Assert.True(EngineHost.RunUntil(() => done));
+		Assert.False(Global.loadingActive);
+		Assert.Equal(new object[] { "fail" }, shares);
+		EngineHost.Step();
+		Assert.Contains(Language.GetText("Feed.false"), QueuedTips().Concat(ShownTips()));
+	}
+	#endregion
+
+	#region Head images
+	// A head in a row, as the rows hand their player's head on with BroadcastMessage("updateData").
+	static Image Head(GameObject row)
+	{
+		Image head = Node("Head", row, typeof(Image)).GetComponent<Image>();
+		ImgUtils img = head.gameObject.AddComponent<ImgUtils>();
+		img.attr = "head";
+		img.url = string.Empty;
+		return head;
+	}
+
+	[Fact]
+	public void AHeadShowsTheSpriteOrTheNumberedHeadItIsGiven()
+	{
+		CommonAssets();
+		Global.assets.heads[2] = new Sprite { name = "head3" };
+		GameObject row = Node("Row", null);
+		Image head = Head(row);
+		row.SetActive(true);
+		Sprite own = new Sprite { name = "own" };
+
+		row.BroadcastMessage("updateData", Utils.Hash("head", own));
+		Assert.Same(own, head.sprite);
+
+		row.BroadcastMessage("updateData", Utils.Hash("head", "head/3", "head_display", false));
+		Assert.Equal("head3", head.sprite.name);
+		Assert.False(head.enabled);
+	}
+
+	[Fact]
+	public void AnInternetHeadShowsThePlaceholderUntilThePictureComesAndIsFetchedOnce()
+	{
+		CommonAssets();
+		Global.assets.heads[26] = new Sprite { name = "head27" };
+		byte[] png = new Texture2D(4, 6).EncodeToPNG();
+		var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+		probe.Stop();
+		int asked = 0;
+		using (var host = new HttpListener()) // the picture host: answers each picture as a PNG
+		{
+			host.Prefixes.Add(url);
+			host.Start();
+			System.Threading.Tasks.Task.Run(async () =>
+			{
+				while (host.IsListening)
+				{
+					HttpListenerContext c = await host.GetContextAsync();
+					System.Threading.Interlocked.Increment(ref asked);
+					c.Response.ContentType = "image/png";
+					c.Response.OutputStream.Write(png, 0, png.Length);
+					c.Response.Close();
+				}
+			});
+			GameObject row = Node("Row", null);
+			Image first = Head(row), second = Head(row);
+			row.SetActive(true);
+
+			first.BroadcastMessage("updateData", Utils.Hash("head", url + "ann.png"));
+			Assert.Equal("head27", first.sprite.name);
+			Assert.True(EngineHost.RunUntil(() => first.sprite.texture != null));
+			Assert.Equal(6, first.sprite.texture.height);
+
+			second.BroadcastMessage("updateData", Utils.Hash("head", url + "ann.png"));
+			Assert.Same(first.sprite.texture, second.sprite.texture);
+			Assert.Equal(1, asked);
+		}
 	}
 	#endregion
 }

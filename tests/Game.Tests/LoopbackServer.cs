@@ -18,7 +18,7 @@ public sealed class LoopbackServer : IDisposable
 	}
 
 	readonly HttpListener mListener = new HttpListener();
-	readonly Dictionary<string, (int status, string body, int delayMs)> mReplies = new Dictionary<string, (int, string, int)>();
+	readonly Dictionary<string, (int status, byte[] body, int delayMs)> mReplies = new Dictionary<string, (int, byte[], int)>();
 	readonly List<Request> mRequests = new List<Request>();
 
 	// Base URL ending with "/": point Global.CgiBaseUrl at it.
@@ -38,6 +38,12 @@ public sealed class LoopbackServer : IDisposable
 
 	// What the server answers to BaseUrl + cgi (a delay longer than the game's timeout plays a server that hangs).
 	public void Reply(string cgi, string body, int status = 200, int delayMs = 0)
+	{
+		Reply(cgi, Encoding.UTF8.GetBytes(body), status, delayMs);
+	}
+
+	// Bytes (e.g. an image) as the answer.
+	public void Reply(string cgi, byte[] body, int status = 200, int delayMs = 0)
 	{
 		lock (mReplies) mReplies[cgi] = (status, body, delayMs);
 	}
@@ -69,13 +75,13 @@ public sealed class LoopbackServer : IDisposable
 		}
 		lock (mRequests) mRequests.Add(request);
 
-		(int status, string body, int delayMs) reply;
+		(int status, byte[] body, int delayMs) reply;
 		lock (mReplies)
-			if (!mReplies.TryGetValue(request.Cgi, out reply)) reply = (404, string.Empty, 0);
+			if (!mReplies.TryGetValue(request.Cgi, out reply)) reply = (404, new byte[0], 0);
 		if (reply.delayMs > 0) Thread.Sleep(reply.delayMs);
 		try
 		{
-			byte[] bytes = Encoding.UTF8.GetBytes(reply.body);
+			byte[] bytes = reply.body;
 			context.Response.StatusCode = reply.status;
 			context.Response.ContentType = "application/json";
 			context.Response.ContentLength64 = bytes.Length;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
@@ -38,6 +39,7 @@ public class PetWheelTests : IDisposable
 	public void Dispose()
 	{
 		UISkillSelector.CleanUsing();
+		UIPetDetail.isShowing = false; // the game's own statics that outlive the engine's reset
 		GameTestHost.Clear();
 		server.Dispose();
 	}
@@ -53,28 +55,45 @@ public class PetWheelTests : IDisposable
 		root.SetActive(true);
 	}
 
+	// The pet render cameras (GameController starts them after login); the models they draw are registered as they're asked for.
+	static void PetCameras()
+	{
+		GameObject petCamera = new GameObject("PetCamera", typeof(Camera));
+		petCamera.SetActive(false);
+		Node("GameObject", petCamera.transform);
+		Set(petCamera.AddComponent<PetShow>(), "container", Node("Container", petCamera.transform).transform);
+		EngineHost.RegisterAsset("Prefabs/Pet/PetCamera", petCamera);
+		PetCameraController.Init();
+	}
+
 	static string EnergyText(Wheel wheel)
 	{
 		return wheel.transform.FindChild("EnergyPanel/EnergyMeter/Container/Energy").GetComponent<Text>().text;
 	}
 
-	// What the wheel prefab holds for a spin: the Wheel, its rotating body and the prize effects under it.
-	static Wheel BuildWheel()
+	// What the wheel prefab holds for a spin: the Wheel, its rotating body and the prize effects under it (a live wheel, or
+	// the Wheel/Wheel prefab itself).
+	static Wheel BuildWheel() { return BuildWheelAs(false); }
+
+	static Wheel BuildWheelAs(bool prefab)
 	{
 		Global.wheelData.Parse(JsonMapper.ToObject(WheelInfo));
 		GameObject root = new GameObject("Wheel");
 		root.SetActive(false);
 		Wheel wheel = root.AddComponent<Wheel>();
 		wheel.buttonContainer = Node("Button", root.transform).transform;
+		wheel.buttonBase = Node("Base", wheel.buttonContainer, typeof(MeshRenderer)).transform;
 
 		GameObject body = Node("WheelBody", root.transform);
-		Node("Rotate", body.transform, typeof(MeshRenderer));
+		wheel.wheelBody = body.transform;
+		wheel.rotate = Node("Rotate", body.transform, typeof(MeshRenderer)).transform;
+		wheel.staticDecoration = Node("StaticDecoration", body.transform, typeof(MeshRenderer));
 		wheel.wheelRotate = body.AddComponent<WheelRotate>();
 		wheel.wheelRotate.Canvas = Node("Canvas", body.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
 		Transform cashKing = Node("CashKing", Node("Container", wheel.wheelRotate.Canvas.transform).transform).transform;
 		foreach (string attr in new[] { "name", "head" })
 			Node(attr, cashKing, typeof(Text), typeof(UITextManager)).GetComponent<UITextManager>().attr = attr;
-		wheel.cashKingPanel = Node("CashKingPanel", root.transform).transform;
+		wheel.cashKingPanel = Node("CashKingPanel", root.transform, typeof(MeshRenderer)).transform;
 
 		GameObject effects = Node("Effect", root.transform);
 		WheelEffect effect = wheel.wheelEffect = effects.AddComponent<WheelEffect>();
@@ -105,7 +124,8 @@ public class PetWheelTests : IDisposable
 		Set(energy, "energy", Node("Energy", container, typeof(Text)).GetComponent<Text>());
 		Set(energy, "nextTime", Node("nextTime", extraText, typeof(Text)).GetComponent<Text>());
 		Set(energy, "extra", Node("ExtraSpins", extraText, typeof(Text)).GetComponent<Text>());
-		root.SetActive(true);
+		if (prefab) Prefab("Wheel/Wheel", root);
+		else root.SetActive(true);
 		return wheel;
 	}
 
@@ -157,10 +177,10 @@ public class PetWheelTests : IDisposable
 	}
 
 	// The pet book's detail page (UI_Pet's Container/detail) with the fields its prefab sets, and the feeding effect it plays.
-	static UIPetDetail BuildDetail()
+	static UIPetDetail BuildDetail(GameObject container = null)
 	{
-		GameObject container = new GameObject("Container", typeof(RectTransform));
-		container.SetActive(false);
+		bool own = container == null;
+		if (own) container = Node("Container", null);
 		GameObject go = Node("detail", container.transform);
 		UIPetDetail detail = go.AddComponent<UIPetDetail>();
 		Node("Information", go.transform);
@@ -181,7 +201,7 @@ public class PetWheelTests : IDisposable
 			Set(detail, line, new[] { 0, 1, 2 }.Select(i => Node(line + i, row, typeof(Text)).GetComponent<Text>()).ToArray());
 		}
 		Set(detail, "shadow", Node("shadow", go.transform, typeof(Image)).GetComponent<Image>());
-		container.SetActive(true);
+		if (own) container.SetActive(true);
 
 		GameObject effect = new GameObject("addEnergy");
 		effect.SetActive(false);
@@ -378,6 +398,33 @@ public class PetWheelTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => wheel.wheelEffect.addEnergy.text == "+1"));
 		Assert.Equal("31/50", EnergyText(wheel));
 	}
+
+	[Fact]
+	public void LoginBuildsTheWheelWithItsIslandsLooksAndTheCashKing()
+	{
+		Global.islandData.islandId = 1;
+		AssetBundleManager.islandAssets[1] = new IslandAsset { islandId = 1, wheelAssetBundle = "wheel_1" };
+		LoadBundle("wheel_1");
+		Prefab("Decoration", root => Node("Shell", root, typeof(MeshRenderer))); // the island's wheel bundle
+		foreach (string texture in new[] { "Texture", "Button" }) EngineHost.RegisterAsset(texture, new Texture2D(4, 4) { name = "wheel_1/" + texture });
+		Assert.True(EngineHost.RunUntil(() => AssetBundleManager.GetLoaded("wheel_1") != null));
+		Global.assets.wheelPrefab = BuildWheelAs(true).gameObject; // what GlobalAssets loaded
+		Global.wheelData.cashKing = new BasicInfo { name = "Rich", money = 12000, cur_pic = 3 };
+		List<object> looks = Listen("ChangeWheelForNewBieGuide");
+
+		Assert.True(Run(Wheel.Initialize())); // as LoginController does after login
+		Wheel wheel = Shown<Wheel>();
+		Assert.Equal("Wheel", wheel.name);
+		Transform decoration = wheel.transform.FindChild("WheelBody/Decoration");
+		Assert.NotNull(decoration);
+		Assert.Equal("wheel_1/Texture", decoration.GetComponentInChildren<MeshRenderer>().sharedMaterial.mainTexture.name);
+		Assert.Equal("wheel_1/Button", wheel.buttonBase.GetComponent<MeshRenderer>().sharedMaterial.mainTexture.name);
+		Assert.Equal(new object[] { true }, looks); // no newbie guide: the plain wheel
+		Assert.Equal("Rich", wheel.transform.FindChild("WheelBody/Canvas/Container/CashKing/name").GetComponent<Text>().text);
+
+		Assert.True(Run(Wheel.Initialize())); // a second login keeps the one wheel
+		Assert.Single(UnityEngine.Object.FindObjectsOfType<Wheel>());
+	}
 	#endregion
 
 	#region Pet
@@ -561,14 +608,8 @@ public class PetWheelTests : IDisposable
 		Global.gameStatus = GameStatus.Playing;
 		Global.mainUIVisible = true;
 		MainCamera();
-		// the pet render cameras (GameController starts them after login) and the seahorse drawn on the button
-		GameObject petCamera = new GameObject("PetCamera", typeof(Camera));
-		petCamera.SetActive(false);
-		Node("GameObject", petCamera.transform);
-		Set(petCamera.AddComponent<PetShow>(), "container", Node("Container", petCamera.transform).transform);
-		EngineHost.RegisterAsset("Prefabs/Pet/PetCamera", petCamera);
+		PetCameras(); // the seahorse drawn on the button
 		PetModelPrefab<Starfish>(5);
-		PetCameraController.Init();
 		Prefab("ActCenter/UI_PetEntrance", root =>
 		{
 			Transform container = Node("Container", root.transform).transform;
@@ -664,6 +705,174 @@ public class PetWheelTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => desc.transform.localScale == Vector3.one)); // it pops up
 		Assert.Equal(new object[] { false }, carryEffects); // the carry sockets' effects pause under it
 		Assert.Equal(3f, desc.transform.position.x, 3);
+	}
+
+	[Fact]
+	public void StarfishRepairsTheOwnIslandsDamagedBuildingOnceTheGameIsPlaying()
+	{
+		// the own island 1: building 2 at level 1, half destroyed (as IslandTests builds it)
+		Global.userData.maxIslandId = 2;
+		AssetBundleManager.islandAssets[1] = new IslandAsset { islandId = 1, islandAssetBundle = "island_1", uiIslandAssetBundle = "uiisland_1" };
+		Global.islandData.Parse(JsonMapper.ToObject("{\"uid\":1001,\"planet\":{\"cur_planet\":1,\"building\":[{\"lv\":1,\"hp\":1},{\"lv\":1,\"hp\":0.5},{\"lv\":0,\"hp\":1},{\"lv\":0,\"hp\":1},{\"lv\":0,\"hp\":1}]}}"));
+		MainCamera();
+		LoadBundle("island_1");
+		LoadBundle("uiisland_1");
+		Island island = new GameObject("SelfIsland", typeof(Island), typeof(IslandController)).GetComponent<Island>();
+		Global.selfIsland.data = Global.islandData;
+		Assert.True(EngineHost.RunUntil(() => Island.IsIslandLoaded(1)));
+		Assert.True(Run(island.CreatIsland()));
+		Assert.Equal("2_1_1", island.GetBuilding(1).name);
+		PetModelPrefab<Starfish>(5);
+		EngineHost.RegisterAsset("Prefabs/Island/BuildingRepair", new GameObject("BuildingRepair"));
+
+		CoroutineProxy.Start(Pet.RepairSelfIsland(JsonMapper.ToObject("{\"2\":[0.5,1]}"))); // the login reply's "repair"
+		EngineHost.RunUntil(() => false, 30);
+		Assert.Equal(0.5f, Global.islandData.buildingHps[1]); // not before the island is on screen
+		Global.gameStatus = GameStatus.Playing;
+
+		Assert.True(EngineHost.RunUntil(() => island.GetBuilding(1) != null && island.GetBuilding(1).name == "2_1_0" && island.GetBuilding(1).activeSelf));
+		Assert.Equal(1f, Global.islandData.buildingHps[1]);
+		Assert.True(EngineHost.RunUntil(() => GameObject.Find("5(Clone)") == null, 200)); // the starfish leaves
+	}
+
+	[Fact]
+	public void DetailPagesLevelUpButtonSendsThePetAndShowsTheNewLevelAfterTheBurst()
+	{
+		server.Reply("petNew/list/", PetList);
+		server.Reply("petNew/upGrade/", "{\"_d\":{\"ret\":0,\"lv\":3,\"mp\":5,\"maxMP\":12,\"sp\":4,\"nextSp\":5,\"upLv\":150,\"fish\":400,\"rate\":12,\"nextRate\":14,\"time\":60}}");
+		LoadPets();
+		UIPetDetail detail = BuildDetail();
+		// the stats' rows sit in the masked viewport of the scroll view under updateInfo
+		GameObject scroll = Node("Scroll", detail.transform.FindChild("updateInfo"), typeof(ScrollRect));
+		RectTransform viewport = scroll.GetComponent<ScrollRect>().viewport = (RectTransform)Node("Viewport", scroll, typeof(RectMask2D)).transform;
+		foreach (string line in new[] { "line1", "line2" }) detail.transform.FindChild(line).SetParent(viewport, false);
+		Prefab("Prefabs/Pet/Effect/lvUpEn", new GameObject("lvUpEn"));
+		Prefab("Prefabs/Pet/Effect/lvUp", root =>
+		{
+			PetLvUpEffect effect = root.AddComponent<PetLvUpEffect>();
+			effect.mainEffect = Node("main", root);
+			effect.hit = Node("hit", root);
+			effect.movings = new[] { 0, 1, 2 }.Select(i => Node("moving" + i, root).transform).ToArray();
+		});
+		var clicks = new List<object>();
+		EventCenter.AddListener("PetRawImg", e => { if (((Hashtable)e).ContainsKey("click")) clicks.Add(((Hashtable)e)["id"]); });
+		EngineHost.Step();
+		detail.Show(4);
+		Text level = detail.transform.FindChild("titleLevel").GetComponent<Text>();
+		EngineHost.RunUntil(() => !Global.locked);
+
+		detail.transform.FindChild("btnLvUp").GetComponent<Button>().onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => clicks.Count > 0, 300)); // the burst reaches the pet, which plays its click motion
+		Assert.Equal("4", Assert.Single(server.Requests, r => r.Cgi == "petNew/upGrade/").Form["_id"]);
+		Assert.Equal("2", level.text);
+		Assert.True(EngineHost.RunUntil(() => level.text == "3" && !Global.locked, 300));
+		Assert.Equal("150", detail.transform.FindChild("cost/lvUpConsume").GetComponent<Text>().text);
+		Assert.Equal(400, Global.userData.fishCount);
+	}
+
+	[Fact]
+	public void SharkAssistantPeeksOnTheMapAndItsTapOpensTheAssistantPanel()
+	{
+		Global.islandData.islandId = 2;
+		Global.gameStatus = GameStatus.Playing;
+		MainCamera().status = CameraStatus.Map;
+		GameObject canvas = Node("Canvas", null, typeof(Canvas), typeof(CanvasGroup));
+		GameCanvas layers = canvas.AddComponent<GameCanvas>();
+		layers.modal = Node("Modal", canvas);
+		canvas.SetActive(true);
+		layers.underUI = Part<CanvasLayer>(canvas, "UnderUI");
+		Prefab("Main/SharkAssistant", root => root.AddComponent<SharkAssistant>().animator = root.AddComponent<Animator>());
+		Prefab("Main/UIAssistant", root => root.AddComponent<UIAssistant>().popup = FadePopup(root));
+		List<object> windows = Listen("WindowChange");
+		// what LoginController runs after login
+		Assert.True(Run((IEnumerator)typeof(SharkAssistant).GetMethod("Init", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null)));
+		SharkAssistant shark = SharkAssistant.mInstance;
+		EngineHost.Step();
+		Assert.True(shark.animator.GetBool("Show1"));
+		Assert.Same(layers.underUI.adaptive, shark.transform.parent);
+
+		shark.Click();
+		Assert.True(EngineHost.RunUntil(() => UIAssistant.visible));
+		Assert.Equal("UIAssistant(Clone)", ((BackInfo)Assert.Single(windows)).name);
+		EngineHost.Step();
+		Assert.False(shark.animator.GetBool("Show1")); // it hides under its own panel
+	}
+
+	// The pet book (Pet bundle): UI_Pet with its card list, carry sockets, fish and heart counters and detail page; and its card.
+	static void PetBookPrefabs()
+	{
+		Prefab("Pet/UI_PetCard", root =>
+		{
+			root.AddComponent<RectMask2D>(); // the energy light's mask
+			UIPetCard card = root.AddComponent<UIPetCard>();
+			Set(card, "rawImg", Node("rawImg", root, typeof(RawImage)).transform);
+			Set(card, "energyBar", Node("energyBar", root, typeof(Image)).transform);
+			Set(card, "iconGray", new Sprite[6]);
+			Fill(card);
+		});
+		Prefab("Pet/UI_Pet", root =>
+		{
+			FadePopup(root);
+			Transform container = Node("Container", root).transform;
+			foreach (string side in new[] { "left", "right" })
+			{
+				Node("Text", Node(side, container), typeof(Text));
+				Node("+", container.FindChild(side), typeof(Button));
+			}
+			GameObject pets = Node("pets", container, typeof(CanvasGroup));
+			Node("row1", Node("rest", pets));
+			Node("row2", pets.transform.FindChild("rest"));
+			GameObject carry = Node("carry_", pets);
+			Node("sockets", carry);
+			UIPetCarry socket = Node("socket", null, typeof(Image)).AddComponent<UIPetCarry>();
+			Fill(socket);
+			Prefab("Prefabs/Pet/socket", socket.gameObject); // the socket prefab the carry area holds
+			Set(carry.AddComponent<UIPetCarryArea>(), "carryPre", socket.gameObject);
+			UIPets list = pets.AddComponent<UIPets>();
+			Set(list, "effects", new[] { Node("start", null), Node("line", null), Node("end", null) });
+			Set(list, "spirits", Node("spirits", pets));
+			BuildDetail(container.gameObject);
+			Fill(root.AddComponent<UIPet>());
+		});
+	}
+
+	[Fact]
+	public void PetBookLoadsTheRosterAndCarriesARestingPetOnAnEmptySocketSentOnClose()
+	{
+		server.Reply("petNew/list/", PetList);
+		server.Reply("petNew/status/", "{\"_d\":{\"ret\":0,\"pet\":[{\"id\":1,\"st\":1},{\"id\":4,\"st\":1}]}}");
+		MainCamera();
+		CommonAssets();
+		Global.assets.wantedAndPetIcon = Node("PetIcons", null, typeof(SpriteAssets)).GetComponent<SpriteAssets>();
+		Global.assets.wantedAndPetIcon.sprites = new Sprite[7];
+		PetCameras();
+		PetModelPrefab<GoldFish>(1);
+		PetModelPrefab<Octopus>(4);
+		PetBookPrefabs();
+		List<object> windows = Listen("WindowChange");
+
+		CoroutineProxy.Start(UIPet.ShowPets()); // the pet entrance's click
+		Assert.True(EngineHost.RunUntil(() => UIPet.active && UIPet.FindPetCard(6) != null, 300));
+		UIPet book = Shown<UIPet>();
+		Assert.Equal("petNew/list/", Assert.Single(server.Requests).Cgi);
+		Assert.Single(windows);
+		Assert.Equal("500", book.transform.FindChild("Container/left/Text").GetComponent<Text>().text);
+		Assert.Equal("3", book.transform.FindChild("Container/right/Text").GetComponent<Text>().text);
+		Assert.Equal("???", UIPet.FindPetCard(6).transform.FindChild("nick").GetComponent<Text>().text);
+		UIPetCarry[] sockets = book.GetComponentsInChildren<UIPetCarry>();
+		Assert.Equal(new[] { 1, 0, -2 }, sockets.Select(c => c.id)); // pet 1 carried, one free socket, one locked
+
+		sockets[1].OnClick();
+		Assert.True(UIPet.isMask);
+		UIPet.FindPetCard(4).OnPointerClick();
+		Assert.True(EngineHost.RunUntil(() => sockets[1].id == 4 && !UIPet.isMask && !Global.locked, 300)); // pet 4 flies into the socket
+		Assert.Equal(new[] { 1, 4 }, Pet.carryList);
+		Assert.Single(server.Requests);
+
+		book.OnClickBtnBack(); // back: the book closes and sends the carried pets
+		Assert.True(EngineHost.RunUntil(() => server.Requests.Count == 2 && !Pet.isCarring));
+		Assert.Equal("1,4", server.Requests[1].Form["_id"]);
+		Assert.False(UIPet.active);
 	}
 	#endregion
 }

@@ -251,6 +251,34 @@ public class SettingsTests : IDisposable
 		FeedbackPanel.Commond.OnFPS();
 	}
 
+	[Fact]
+	public void TheLogCommandShowsTheLoggerWithTheGamesLogUntilItIsClosed()
+	{
+		Prefab("Prefabs/Common/Logger", root =>
+		{
+			Logger logger = root.AddComponent<Logger>();
+			Fill(logger);
+			logger.textList = new[] { Node("Text", root, typeof(Text)).GetComponent<Text>() };
+		});
+
+		Assert.True(FeedbackPanel.Commond.ExcuteCommond("@LOG"));
+		Logger shown = Shown<Logger>();
+		Assert.NotNull(shown);
+		Assert.Equal(1, PlayerPrefs.GetInt("Debug.Logger"));
+
+		// the game has quit; started again, it logs, and the logger shows it
+		UnityEngine.Object.Destroy(Shown<GameController>().gameObject);
+		EngineHost.Step();
+		GameController next = new GameObject("GameController").AddComponent<GameController>();
+		next.SendMessage("OnApplicationPause", true);
+		Assert.Contains("Game Pause:", shown.textList[0].text);
+
+		shown.OnClose();
+		EngineHost.Step();
+		Assert.Null(Shown<Logger>());
+		Assert.False(FeedbackPanel.Commond.showLogger);
+	}
+
 	[Theory]
 	[InlineData(0, true)]
 	[InlineData(88, false)]

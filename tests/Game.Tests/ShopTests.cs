@@ -11,7 +11,8 @@ using static GameTestHost;
 
 // The shop's, activities' and daily tasks' jobs: the shop and its tabs, goods bought with diamonds, diamond packs bought
 // with real money (the billing stand-in never reports a purchase; where delivery is tested, the test reports one itself),
-// first pay, quick payment, daily tasks, daily bonus, the activity bar, pushed rewards, gift codes and the cash king.
+// first pay, quick payment, daily tasks, daily bonus, the activity bar, the online lottery, the notice board, the puzzle,
+// pushed rewards, gift codes and the cash king.
 [Collection("Engine")]
 public class ShopTests : IDisposable
 {
@@ -49,6 +50,8 @@ public class ShopTests : IDisposable
 	{
 		EventCenter.Invoke("Logout");
 		Set(typeof(UIDailyBonus), "mModel", null);
+		UIPuzzle.mPuzzleData = null;
+		UIPuzzlePieceGet.visible = UIPuzzle.visible = PuzzleAssets.loading = false;
 		GameTestHost.Clear();
 		server.Dispose();
 	}
@@ -70,7 +73,9 @@ public class ShopTests : IDisposable
 	}
 
 	// What the game does after login (PaymentData.Init), with Google Play answering the product query in local prices.
-	void LoadCatalogue()
+	void LoadCatalogue() { LoadCatalogue(server); }
+
+	internal static void LoadCatalogue(LoopbackServer server)
 	{
 		server.Reply("paycenter/get/", "{\"_d\":{\"ret\":0,\"list\":[{\"type\":\"android\"}]}}");
 		server.Reply("paycenter/list/", Catalogue);
@@ -280,7 +285,7 @@ public class ShopTests : IDisposable
 	#endregion
 
 	// The shop popup as the build's Shop/UI_Shop prefab holds it, and its row prefab.
-	void ShopPrefabs()
+	internal static void ShopPrefabs()
 	{
 		Prefab("Shop/UI_ShopListItem", typeof(UIShopListItem));
 		GameObject root = Prefab("Shop/UI_Shop", typeof(Popup), typeof(UIShop));
@@ -361,6 +366,36 @@ public class ShopTests : IDisposable
 		finally { Wheel.playing = false; }
 		Assert.False(UIShop.active);
 		Assert.Empty(server.Requests);
+	}
+	[Fact]
+	public void ADiamondRowOnScreenSparklesAndItsBuyButtonOrdersThePackFromTheStore()
+	{
+		LoadCatalogue();
+		server.Reply("androidPay/order/", "{\"_d\":{\"ret\":0,\"orderId\":\"GPA.1\"}}");
+		ShopPrefabs();
+		UIShopListItem row = Part<UIShopListItem>(assets, "UI_ShopListItem");
+		row.original.gameObject.AddComponent<Text>();
+		AddText(row.send, "New");
+		AddText(row.send, "Old");
+		Part<ShopPropEffect>(row.icon, "Effect");
+		GameTestHost.Prefab("Shop/UI_ShopListItem", row.gameObject);
+		Global.userData.diamond = 30;
+
+		UIShop.Show(3);
+		Assert.True(EngineHost.RunUntil(() => UIShop.active));
+		UIShop shown = Shown<UIShop>();
+		((RectTransform)shown.transform).sizeDelta = new Vector2(400f, 600f);
+		Assert.True(EngineHost.RunUntil(() => shown.GetComponentsInChildren<UIShopListItem>().Length == 2));
+		EngineHost.Step();
+		UIShopListItem first = shown.GetComponentsInChildren<UIShopListItem>()[0];
+		Assert.Equal("$0.99", first.price.text);
+		Assert.True(first.GetComponentInChildren<ShopPropEffect>().starParticle.activeSelf);
+
+		first.OnBtnCLick();
+		Assert.True(EngineHost.RunUntil(() => Sent("androidPay/order/")));
+		LoopbackServer.Request order = server.Requests.Single(r => r.Cgi == "androidPay/order/");
+		Assert.Equal("diamond_100", order.Form["pid"]);
+		Assert.Equal("store", order.Form["src"]);
 	}
 	#endregion
 
@@ -738,6 +773,144 @@ public class ShopTests : IDisposable
 
 		Assert.False(login.FindChild("redPoint").gameObject.activeSelf);
 		Assert.Equal(1, actList.childCount);
+	}
+	#endregion
+
+	#region Online lottery
+	[Fact]
+	public void TheOnlineLotteryDrawsTheServersRewardAndHandsItOverOnClose()
+	{
+		server.Reply("action/detail/", "{\"_d\":{\"ret\":0,\"data\":{\"rewardArr\":{\"1\":\"money,5000\",\"2\":\"tili,10\",\"3\":\"fish,2\",\"4\":\"heart,1\"}," +
+			"\"pic\":{},\"userData\":{\"leftCount\":1,\"needTili\":0,\"todayEnd\":0}}}}");
+		server.Reply("action/reward/", "{\"_d\":{\"ret\":0,\"rewardIndex\":3,\"todayEnd\":1,\"fish\":7}}");
+		UIOnline online = Part<UIOnline>(assets, "UI_Online", typeof(Popup));
+		FadePopup(online.gameObject);
+		GameObject box = Node("box", Node("Container", online));
+		for (int i = 0; i < 4; i++) Node("Slot" + i, box);
+		foreach (string field in new[] { "lottery", "shine" }) online.transform.FindChild(field).gameObject.AddComponent<Image>();
+		UIOnlineItem item = Part<UIOnlineItem>(assets, "Item", typeof(Image));
+		Node("icon", item, typeof(Image));
+		Set(online, "itemPrefab", item.gameObject);
+		GameTestHost.Prefab("Online/UI_Online", online.gameObject);
+		UIOnlineReward reward = Part<UIOnlineReward>(assets, "UI_OnlineReward", typeof(Popup));
+		FadePopup(reward.gameObject);
+		GameObject spine = reward.transform.FindChild("spine").gameObject;
+		spine.GetComponent<PropSpineController>().spine = spine.AddComponent<Spine.Unity.SkeletonGraphic>();
+		GameTestHost.Prefab("Online/UI_OnlineReward", reward.gameObject);
+		Texts("UI.Online.bonusDesc", "You won {0}", "UI.shop.name.fish", "{0} fish");
+		Global.userData.fishCount = 5;
+		var records = Listen("DailyTaskRecord");
+
+		Assert.True(Run(UIOnline.Show()));
+		UIOnline shown = Shown<UIOnline>();
+		Assert.True(EngineHost.RunUntil(() => shown.GetComponentsInChildren<UIOnlineItem>().Length == 4));
+		shown.transform.FindChild("lottery").GetComponent<Button>().onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Shown<UIOnlineReward>() != null && Shown<UIOnlineReward>().active));
+
+		Assert.Equal("olTime", server.Requests.Single(r => r.Cgi == "action/reward/").Form["id"]);
+		Assert.Equal("act_oltime", ((Hashtable)Assert.Single(records))["id"]);
+		Assert.Equal("You won 2 fish", Shown<UIOnlineReward>().transform.FindChild("desc").GetComponent<Text>().text);
+		Assert.Equal(0, OnlineData.leftCount);
+		Shown<UIOnlineReward>().Hide();
+		Assert.Equal(7, Global.userData.fishCount);
+	}
+	#endregion
+
+	#region Notice board
+	[Fact]
+	public void TheNoticeBoardShowsTheLatestChangeLogWithItsPictureOnceADay()
+	{
+		MainCamera();
+		Global.CdnUrl = server.BaseUrl;
+		server.Reply("changeLog/get", "{\"_d\":{\"ret\":0,\"changeLog\":[{\"title\":\"v1.2\",\"img\":\"v12.png\",\"desc\":\"New pets\\nNew islands\"}]}}");
+		server.Reply("img/changeLog/v12.png", new Texture2D(64, 32).EncodeToPNG());
+		UINoticeBoard board = Part<UINoticeBoard>(assets, "UI_NoticeBoard", typeof(Popup));
+		Set(board, "popup", FadePopup(board.gameObject));
+		GameTestHost.Prefab("NoticeBoard/UI_NoticeBoard", board.gameObject);
+		GameTestHost.Prefab("NoticeBoard/UI_NoticeBoardItem", Part<UINoticeBoardItem>(assets, "UI_NoticeBoardItem", typeof(Text)).gameObject);
+
+		Assert.True(Run(UINoticeBoard.RequestData()));
+		UINoticeBoard shown = Shown<UINoticeBoard>();
+		Assert.True(EngineHost.RunUntil(() => shown.GetComponent<Popup>().visible));
+
+		Assert.Equal("v1.2", shown.transform.FindChild("title").GetComponent<Text>().text);
+		Assert.Equal(new[] { "New pets", "New islands" }, shown.GetComponentsInChildren<UINoticeBoardItem>().Select(i => i.transform.FindChild("content").GetComponent<Text>().text));
+		Assert.Equal(64, shown.transform.FindChild("_image").GetComponent<Image>().sprite.texture.width);
+		shown.Close();
+		Assert.True(Run(UINoticeBoard.RequestData()));
+		Assert.Single(server.Requests, r => r.Cgi == "changeLog/get");
+	}
+	#endregion
+
+	#region Puzzle
+	// The puzzle's server: one piece of nine (no. 2) owned, its picture's bundle on the CDN, and the sprites it holds.
+	PuzzleData PuzzleServer()
+	{
+		MainCamera();
+		server.Reply("pic/List/", "{\"_d\":{\"ret\":0,\"data\":{\"reward\":{\"tili\":[1,5],\"money\":[100,500],\"fish\":[1,2]}," +
+			"\"pic\":[0,1,0,0,0,0,0,0,0],\"isComplete\":false,\"picSource\":\"puzzle_a\",\"collectMoney\":1000000}}}");
+		Global.AssetBundleBaseUrl = server.BaseUrl;
+		server.Reply(Config.AssetBundlePath + "/" + Utils.GetPlatformFolder() + "/puzzle_a", new byte[1]);
+		PuzzleAssets pieces = Prefab("Puzzle/PuzzleAssets", typeof(PuzzleAssets)).GetComponent<PuzzleAssets>();
+		pieces.spColor = new Sprite[9];
+		pieces.spNoColor = new Sprite[9];
+		return UIPuzzle.mPuzzleData = new PuzzleData();
+	}
+
+	[Fact]
+	public void APuzzlePieceDropsAfterASpinAndItsPopupShowsTheCount()
+	{
+		PuzzleData data = PuzzleServer();
+		server.Reply("pic/check/", "{\"_d\":{\"ret\":0,\"data\":[{\"2\":1}]}}");
+		UIPuzzlePieceGet get = Part<UIPuzzlePieceGet>(assets, "UI_PuzzlePieceGet", typeof(Popup));
+		get.popUp = FadePopup(get.gameObject);
+		GameTestHost.Prefab("PuzzleGet/UI_PuzzlePieceGet", get.gameObject);
+
+		Assert.True(Run(data.Request()));
+		Assert.Equal("1", server.Requests.Single(r => r.Cgi == "pic/List/").Form["pic"]);
+		Assert.Equal(new[] { 0, 1, 0, 0, 0, 0, 0, 0, 0 }, data.totalPuzzleList);
+		Assert.Equal("fish", data.propName);
+		EventCenter.Invoke("SpinTheWheel");
+		Assert.True(EngineHost.RunUntil(() => UIPuzzlePieceGet.visible));
+
+		Assert.Equal("play", server.Requests.Single(r => r.Cgi == "pic/check/").Form["_checkType"]);
+		Assert.Equal(2, data.totalPuzzleList[1]);
+		Assert.Equal("X 1", UIPuzzlePieceGet.mInstance.pieceCount.text);
+	}
+
+	[Fact]
+	public void ThePuzzleBoardListsThePiecesAndAnOwnedPieceIsPlacedInItsFrame()
+	{
+		PuzzleData data = PuzzleServer();
+		UIPuzzleItem item = Part<UIPuzzleItem>(assets, "UI_PuzzleItem", typeof(Button));
+		GameTestHost.Prefab("Puzzle/UI_PuzzleItem", item.gameObject);
+		GameObject root = Node("UI_Puzzle", assets);
+		root.SetActive(false);
+		UIPuzzle board = root.AddComponent<UIPuzzle>();
+		board.popUp = FadePopup(root);
+		board.useAniImg = Node("UseAni", Node("UseHolder", root), typeof(Image)).GetComponent<Image>();
+		board.bottomList = Node("List", Node("Viewport", Node("Scroll", root, typeof(ScrollRect))));
+		board.box = Node("box", root);
+		Node("Use", Node("Buttons", board.box), typeof(Image), typeof(Button));
+		board.boxBtnSp = new Sprite[2];
+		board.frameContainer = Node("Frame", root);
+		for (int i = 0; i < 9; i++) { GameObject slot = Node("Slot" + i, board.frameContainer); Node("Empty", slot, typeof(Image)); Node("Placed", slot, typeof(Image)); }
+		Fill(board);
+		root.SetActive(true);
+		GameTestHost.Prefab("Puzzle/UI_Puzzle", root);
+
+		Assert.True(Run(UIPuzzle.Show()));
+		UIPuzzle shown = UIPuzzle.mInstance;
+		Assert.Equal(9, shown.bottomList.transform.childCount);
+		Assert.Equal(new[] { "x0", "x1" }, shown.PuzzleList.Take(2).Select(p => p.GetComponent<UIPuzzleItem>().codeNumText.text));
+
+		shown.PuzzleList[1].GetComponent<UIPuzzleItem>().ShowBox();
+		Assert.True(shown.box.activeSelf);
+		shown.UsePuzzle();
+		Transform frame = shown.frameContainer.transform.GetChild(1);
+		Assert.True(EngineHost.RunUntil(() => frame.GetChild(1).gameObject.activeSelf && !frame.GetChild(0).gameObject.activeSelf));
+		Assert.Equal("x0", shown.PuzzleList[1].GetComponent<UIPuzzleItem>().codeNumText.text);
+		Assert.Equal("True", PlayerPrefs.GetString("puzzle_a" + Global.userData.uid + "1"));
 	}
 	#endregion
 

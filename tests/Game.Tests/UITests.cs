@@ -8,8 +8,8 @@ using Xunit;
 using static GameTestHost;
 using static ShopTests;
 
-// The shared UI's jobs: top tips, queued tips, the confirm panel, popups hiding the HUD, the HUD's data, VIP names and
-// the back key.
+// The shared UI's jobs: top tips, queued tips, the confirm panel, popups hiding the HUD, the HUD's data, VIP names,
+// the back key, the menu's items, the way in (UIToPlay) and the reward effect.
 [Collection("Engine")]
 public class UITests : IDisposable
 {
@@ -320,6 +320,76 @@ public class UITests : IDisposable
 		AndroidBtnBack.OnClick();
 
 		Assert.Empty(closed);
+	}
+	#endregion
+
+	#region Menu items, the way in, the reward effect
+	[Fact]
+	public void AMenuItemClosesTheMenuAndOpensItsPanel()
+	{
+		MainCamera();
+		LoadCatalogue(server);
+		ShopPrefabs();
+		UIMenu menu = Menu();
+		var hud = Listen("UIMainToggle");
+		menu.ToggleMenu();
+		Assert.True(EngineHost.RunUntil(() => Global.interactable && hud.Count == 1));
+		ClickDelegate shop = menu.uiAppear.transform.FindChild("Shop").gameObject.AddComponent<ClickDelegate>();
+		shop.type = "menuEvt";
+
+		shop.click();
+		Assert.True(EngineHost.RunUntil(() => UIShop.active && server.Requests.Any(r => r.Cgi == "report/unity")));
+
+		Assert.False(UIMenu.isShow);
+		Assert.Equal("openPay", server.Requests.Single(r => r.Cgi == "report/unity").Form["type"]);
+	}
+
+	[Fact]
+	public void TheWayInShowsAndItsGoButtonTakesTheCameraFromTheIslandToPlay()
+	{
+		GameCamera camera = MainCamera();
+		Set(camera, "mStatus", CameraStatus.Island);
+		Set(camera, "mDestStatus", CameraStatus.Island);
+		GameObject root = Prefab("ToPlay/UI_ToPlay", typeof(Popup), typeof(UIToPlay));
+		FadePopup(root);
+		var windows = Listen("WindowChange");
+
+		UIToPlay.Show();
+		Assert.True(EngineHost.RunUntil(() => Popup.popupActive));
+		Assert.Equal("UI_ToPlay(Clone)", ((BackInfo)Assert.Single(windows)).name);
+
+		Shown<UIToPlay>().Go();
+		Assert.True(EngineHost.RunUntil(() => Global.camera.status == CameraStatus.ToPlay));
+		Assert.True(EngineHost.RunUntil(() => !Popup.popupActive));
+	}
+
+	[Fact]
+	public void AddedGoodsArePlayedOneEffectAtATimeEachClosedByItsButton()
+	{
+		Global.uiEffectCamera = new GameObject("UI Effect Camera", typeof(Camera)).GetComponent<Camera>();
+		UIEffect effect = Part<UIEffect>(null, "UIEffect");
+		effect.mask = Node("Mask", effect, typeof(Image)).AddComponent<FadeImage>();
+		effect.spineController.spine = effect.spineController.gameObject.AddComponent<Spine.Unity.SkeletonGraphic>();
+		GameTestHost.Prefab("Prefabs/Common/UIEffect", effect.gameObject);
+		GameTestHost.Prefab("Prefabs/Common/GainEffect", Node("Background", null));
+		Node("GainEffect", null, typeof(GainEffectModel)).SetActive(true);
+		EngineHost.Step();
+		Global.userData.heart = 1;
+		Global.userData.fishCount = 0;
+
+		UserProperty added = UserProperty.Add(JsonMapper.ToObject("{\"heart\":3,\"fish\":2}"));
+		Assert.True(EngineHost.RunUntil(() => GainEffectModel.active));
+		Text msg = GainEffectModel.Instance.uiEffect.msg;
+		Assert.Equal(4, Global.userData.heart);
+		Assert.Equal(2, Global.userData.fishCount);
+		Assert.Contains(PropertyUtils.PropertyName("heart") + " X 3", msg.text);
+
+		GainEffectModel.Instance.BtnHide.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => msg.text.Contains(PropertyUtils.PropertyName("fish") + " X 2")));
+		Assert.True(GainEffectModel.active);
+		GainEffectModel.Instance.BtnHide.onClick.Invoke();
+		Assert.True(Run(added.WaitForCompletion()));
+		Assert.False(GainEffectModel.active);
 	}
 	#endregion
 }

@@ -132,6 +132,7 @@ public class FriendIsland : MonoBehaviour {
 	}
 
 	private IEnumerator HideIsland() {
+		yield return null;
 		yield return island.Hide(true);
 		hideCoroutine = null;
 		if(operation != null) {
