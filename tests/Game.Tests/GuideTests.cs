@@ -1,12 +1,14 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using LitJson;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static GameTestHost;
 
-// The newbie guide as the game runs it: the local guide server, the step reports, the forced steps, the free energy at the end, skipping.
+// The newbie guide as the game runs it: the local guide server, the step reports, the forced steps, the free energy at the end, skipping; the pet guide.
 [Collection("Engine")]
 public class GuideTests : IDisposable
 {
@@ -26,6 +28,7 @@ public class GuideTests : IDisposable
 
 	public void Dispose()
 	{
+		UISkillSelector.CleanUsing();
 		GameTestHost.Clear();
 		server.Dispose();
 	}
@@ -37,6 +40,7 @@ public class GuideTests : IDisposable
 		var steps = new string[11];
 		for (int i = 0; i < steps.Length; i++) steps[i] = "{}";
 		steps[5] = "{\"d\":{\"name\":\"Shark\"}}";
+		steps[6] = "{\"petNew_list\":{\"ret\":0,\"heart\":3,\"fish\":0,\"pMaxLv\":10,\"tnum\":1,\"pet\":[{\"id\":6,\"isType\":1,\"type\":\"fire\",\"lv\":1,\"mp\":10,\"maxMP\":10,\"sp\":3,\"st\":1}]}}";
 		steps[9] = "{\"d\":{\"money\":5000}}";
 		steps[10] = "{\"d\":{\"tili\":0}}";
 		return JsonMapper.ToObject("[" + string.Join(",", steps) + "]");
@@ -98,6 +102,9 @@ public class GuideTests : IDisposable
 		guide.texts.steal = Node("steal", guide.texts.gameObject);
 		guide.texts.attack1 = Node("attack1", guide.texts.gameObject);
 		guide.texts.attack2 = Node("attack2", guide.texts.gameObject);
+		guide.texts.revenge = Node("revenge", guide.texts.gameObject);
+		foreach (string text in new[] { "welcome", "introduce", "buyBuilding", "toPlay" }) Set(guide.texts, text, Node(text, guide.texts.gameObject));
+		guide.texts.useSkill = Node("useSkill", guide.texts.gameObject);
 		guide.texts.nextButton = Node("Next", guide.texts.gameObject);
 		guide.texts.role = Node("Role", guide.texts.gameObject);
 		guide.mask = Mask("Mask", root);
@@ -169,6 +176,81 @@ public class GuideTests : IDisposable
 	}
 	#endregion
 
+	#region Step 1: build
+	[Fact]
+	public void TheBuildStepRevealsTheIslandAndLeadsToTheFirstBuildingThenToTheWheel()
+	{
+		server.Reply("guideNew/process/", Done);
+		AssetBundleManager.islandAssets[1] = new IslandAsset { islandId = 1, islandAssetBundle = "island_1", uiIslandAssetBundle = "uiisland_1" };
+		Global.islandData.Parse(JsonMapper.ToObject("{\"uid\":1001,\"planetConfig\":{\"price\":[[1,2,3,4,5],[1,2,3,4,5],[100,200,300,400,500],[1,2,3,4,5],[1,2,3,4,5]]},"
+			+ "\"planet\":{\"cur_planet\":1,\"building\":[{\"lv\":0},{\"lv\":0},{\"lv\":0},{\"lv\":0},{\"lv\":0}]}}"));
+		StartAt(1);
+		Canvases();
+		GuidePrefab();
+		Assert.True(Run(NewbieGuide.Initialize()));
+		EngineHost.Step();
+		// the island scene and its build panel (as IslandTests builds them), loaded after the guide as at login
+		IslandTests.Scene();
+		UIIslandUpgrade panel = IslandTests.BuildPanel();
+		Global.canvas.gameObject.AddComponent<Canvas>();
+		NewbieGuide.SetMaskTarget("Money", (RectTransform)Node("Gold", Global.canvas).transform, Vector2.one); // UIMain's money counter
+		UIIslandUpgrade.CalculateBuildNum(null); // GameController's part of GameStart
+		EventCenter.Invoke("GameStart");
+		GuideClick finger = Shown<GuideClick>();
+		Transform images = panel.transform.FindChild("Container/Content/Images");
+
+		// welcome, the island shown, then the finger on the build button
+		Assert.True(EngineHost.RunUntil(() => finger.target != null && finger.target.transform == panel.transform.FindChild("Container/Button"), 900));
+		Assert.Equal(CameraStatus.Island, Global.camera.status);
+		panel.OnBuildButton();
+		Assert.True(EngineHost.RunUntil(() => Reports().Count == 1));
+		Assert.Equal("4", Reports()[0].Form["subStep"]);
+
+		// the finger on the guide's building; buying it is answered by the guide server
+		Assert.True(EngineHost.RunUntil(() => finger.target != null && finger.target.transform == images.FindChild("3/1"), 900));
+		images.FindChild("3/1").GetComponent<ClickDelegate>().click();
+		Assert.True(EngineHost.RunUntil(() => Reports().Count == 2 && Global.userData.guide == 2, 300));
+		Assert.DoesNotContain(server.Requests, r => r.Cgi == "userplanet/buy/");
+		Assert.Equal(1, Global.islandData.buildings[2]);
+		Assert.Equal("1", Reports()[1].Form["finish"]);
+
+		// the panel closed: the player is sent back to the wheel
+		panel.OnClose();
+		Assert.True(EngineHost.RunUntil(() => Shown<GuideText>().toPlay.activeSelf, 300));
+		WheelButtonTarget();
+		CoroutineProxy.Start(Global.camera.Play(CameraStatus.Play));
+		Assert.True(EngineHost.RunUntil(() => Reports().Count == 3, 900));
+		Assert.Equal("2", Reports()[2].Form["step"]);
+		Assert.Equal("1", Reports()[2].Form["subStep"]);
+		Assert.True(EngineHost.RunUntil(() => finger.target.transform.name == "WheelButton" && NewbieGuide.wheelButtonEnabled, 600));
+	}
+
+	// WheelButton's part: its Start gives the guide the wheel's button.
+	static void WheelButtonTarget() { NewbieGuide.SetClickTarget("Wheel", new GameObject("WheelButton", typeof(RectTransform)).transform); }
+	#endregion
+
+	#region Step 2: the first spin
+	[Fact]
+	public void TheFirstSpinIsAnsweredByTheGuideServerWithTheScriptedPrize()
+	{
+		server.Reply("guideNew/process/", Done);
+		// the real wheel, as PetWheelTests builds it (its items: slot 8 is $1000)
+		Wheel wheel = PetWheelTests.BuildWheel();
+		StartAt(2);
+		GuideServer.Initialize(JsonMapper.ToObject(GuideInfo().ToJson().Replace("[{},{}", "[{},{\"d\":{\"rewardId\":8}}")), null);
+		EngineHost.Step();
+
+		wheel.PlayWheel();
+		Assert.True(EngineHost.RunUntil(() => Reports().Count == 1, 600));
+
+		Assert.DoesNotContain(server.Requests, r => r.Cgi == "zhuanpan/play/");
+		Assert.Equal("2", Reports()[0].Form["step"]);
+		Assert.Equal("1", Reports()[0].Form["finish"]);
+		Assert.Equal(3, Global.userData.guide);
+		Assert.True(EngineHost.RunUntil(() => Global.userData.money == 2200, 600));
+	}
+	#endregion
+
 	#region Forced steps: steal, attack
 	[Fact]
 	public void TheStealStepShowsItsTextAtTheWheelPauseAndReportsTheSteal()
@@ -235,6 +317,122 @@ public class GuideTests : IDisposable
 		Assert.Equal("3", Reports()[1].Form["step"]);
 		Assert.Equal("1", Reports()[1].Form["finish"]);
 		Assert.Equal(4, Global.userData.guide);
+	}
+	#endregion
+
+	#region Forced step: revenge
+	[Fact]
+	public void TheRevengeStepLeadsToTheRevengeTabAndTheSharksSkill()
+	{
+		server.Reply("guideNew/process/", Done);
+		StartAt(8);
+		Canvases();
+		GuidePrefab();
+		PetWheelTests.SkillSelectorPrefabs();
+		Assert.True(Run(NewbieGuide.Initialize()));
+		EngineHost.Step();
+		EventCenter.Invoke("GameStart");
+		EventCenter.Invoke("AttackStatus", (int)AttackStatus.Ready);
+		GuideClick finger = Shown<GuideClick>();
+		Transform tab = new GameObject("RevengeTab", typeof(RectTransform)).transform;
+		NewbieGuide.SetClickTarget("RevengeTab", tab);
+		NewbieGuide.SetMaskTarget("AttackFriendsTab", (RectTransform)tab, Vector2.one);
+		Assert.True(EngineHost.RunUntil(() => Shown<GuideText>().revenge.activeSelf));
+		Assert.True(EngineHost.RunUntil(() => finger.target != null && finger.target.transform == tab, 600));
+
+		// the tab opened, then the revenge button pressed
+		NewbieGuide.InvokeEvent(GuideEvent.AttackTabChanged, 2);
+		Assert.True(EngineHost.RunUntil(() => Reports().Count == 1));
+		Transform button = new GameObject("RevengeButton", typeof(RectTransform)).transform;
+		NewbieGuide.SetClickTarget("RevengeButton", button);
+		NewbieGuide.SetMaskTarget("RevengeButton", (RectTransform)button, Vector2.one);
+		Assert.True(EngineHost.RunUntil(() => finger.target != null && finger.target.transform == button));
+		NewbieGuide.InvokeEvent(GuideEvent.AttackTabChanging, true);
+		Assert.True(EngineHost.RunUntil(() => Reports().Count == 2));
+
+		// the skill row (its pets from the guide server): the finger on the shark's option
+		Pet.LoadDatas();
+		Assert.True(EngineHost.RunUntil(() => !Pet.isLoading && Pet.datas.ContainsKey(6)));
+		CoroutineProxy.Start(UISkillSelector.Show(new[] { 6 }));
+		Assert.True(EngineHost.RunUntil(() => UISkillSelector.GetOptionByID(6) != null && finger.target != null && finger.target.transform == UISkillSelector.GetOptionByID(6).GetChild(0), 600));
+		UISkillSelector.GetOptionByID(6).GetComponent<Button>().onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Reports().Count == 3));
+		Assert.True(UISkillSelector.isUsingShark);
+
+		Assert.Equal(new[] { "2", "3", "4" }, Reports().ConvertAll(r => r.Form["subStep"]));
+		Assert.All(Reports(), r => Assert.Equal("8", r.Form["step"]));
+		Assert.DoesNotContain(server.Requests, r => r.Cgi == "petNew/list/");
+	}
+	#endregion
+
+	#region Pet guide: the octopus, then the pet book
+	// The "Guide/PetGuide" prefab: finger, swipe hint, texts, masks.
+	static void PetGuidePrefab()
+	{
+		GameObject root = Node("PetGuide", null);
+		PetGuide guide = root.AddComponent<PetGuide>();
+		guide.click = Node("Click", root).AddComponent<GuideClick>();
+		guide.click.content = Node("Finger", guide.click.gameObject).transform;
+		guide.swipe = Node("Swipe", root).AddComponent<GuideSwipe>();
+		guide.swipe.content = Node("Hand", guide.swipe.gameObject).transform;
+		guide.texts = Inactive<PetGuideTexts>("Texts", root, typeof(CanvasGroup));
+		guide.texts.canvasGroup = guide.texts.GetComponent<CanvasGroup>();
+		foreach (string text in new[] { "getNewPet", "skillInfo", "toUIPet", "introMana", "feed", "levelUp" }) Set(guide.texts, text, Node(text, guide.texts.gameObject));
+		guide.texts.role = Node("Role", root);
+		guide.mask = Mask("Mask", root);
+		guide.topMask = Mask("TopMask", root);
+		guide.maskNormalTop = Node("Top", root).GetComponent<RectTransform>();
+		Prefab("Guide/PetGuide", root);
+	}
+
+	[Fact]
+	public void ThePetGuideLeadsToTheOctopusSkillThenIntoThePetBooksFirstSocket()
+	{
+		server.Reply("petNew/list/", "{\"_d\":{\"ret\":0,\"heart\":3,\"fish\":500,\"pMaxLv\":10,\"tnum\":2,\"pet\":["
+			+ "{\"id\":1,\"isType\":0,\"isOn\":1,\"lv\":1,\"mp\":1,\"maxMP\":10,\"st\":1},"
+			+ "{\"id\":4,\"isType\":1,\"type\":\"steal\",\"isOn\":0,\"lv\":1,\"mp\":10,\"maxMP\":10,\"sp\":3,\"st\":0}]}}");
+		Global.userData.guide = 0;
+		Global.gameStatus = GameStatus.Playing;
+		Global.mainUIVisible = true;
+		MainCamera().status = CameraStatus.Play;
+		CommonAssets();
+		Global.assets.wantedAndPetIcon = Node("PetIcons", null, typeof(SpriteAssets)).GetComponent<SpriteAssets>();
+		Global.assets.wantedAndPetIcon.sprites = new Sprite[7];
+		PetWheelTests.PetCameras();
+		PetWheelTests.SkillSelectorPrefabs();
+		PetWheelTests.PetBookPrefabs();
+		PetWheelTests.PetModelPrefab<GoldFish>(1);
+		PetWheelTests.PetModelPrefab<Octopus>(4);
+		PetWheelTests.PetModelPrefab<Starfish>(5);
+		Prefab("ActCenter/UI_PetEntrance", root =>
+		{
+			Transform container = Node("Container", root.transform).transform;
+			Node("Button", container, typeof(Image), typeof(Button));
+			UIPetEntrance entrance = root.AddComponent<UIPetEntrance>();
+			Set(entrance, "icon", Node("Icon", container, typeof(RawImage)).GetComponent<RawImage>());
+			foreach (string badge in new[] { "newIcon", "up", "notice" }) Set(entrance, badge, Node(badge, container));
+		});
+		PetGuidePrefab();
+		Pet.LoadDatas();
+		Assert.True(EngineHost.RunUntil(() => !Pet.isLoading && Pet.datas.ContainsKey(4) && UIPetEntrance.visible));
+		PetGuide.SetGuideStep(4, 1); // the octopus just won on the wheel
+
+		// what StealController does on the steal: the guide, while the skill row opens
+		Global.camera.status = CameraStatus.Steal;
+		CoroutineProxy.Start(Then(PetGuide.GuideSteal(), () => CoroutineProxy.Start(PetGuide.GuideCheckPet(4))));
+		CoroutineProxy.Start(UISkillSelector.Show(new[] { 4 }));
+		Assert.True(EngineHost.RunUntil(() => PetGuide.guide != null && UISkillSelector.GetOptionByID(4) != null
+			&& PetGuide.guide.click.target != null && PetGuide.guide.click.target.transform == UISkillSelector.GetOptionByID(4).GetChild(0), 300));
+		UISkillSelector.GetOptionByID(4).GetComponent<Button>().onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => PetGuide.isValidStep(4, (int)PetGuideSign.Carry)));
+
+		// back on the island: the finger on the pet entrance, then in the book on the first socket
+		Assert.True(EngineHost.RunUntil(() => !Global.isPopup));
+		Global.camera.status = CameraStatus.Play;
+		Assert.True(EngineHost.RunUntil(() => PetGuide.guide.click.target.transform == UIPetEntrance.btn && PetGuide.guide.texts.toUIPet.activeSelf, 300));
+		CoroutineProxy.Start(UIPet.ShowPets());
+		Assert.True(EngineHost.RunUntil(() => PetGuide.uiPetShow && PetGuide.guide.click.target.transform == UIPet.GetTransForPetGuide(PetGuideTrans.carryArea), 300));
+		Assert.True(PetGuide.guide.texts.introMana.activeSelf);
 	}
 	#endregion
 

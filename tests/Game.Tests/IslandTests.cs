@@ -40,7 +40,7 @@ public class IslandTests : IDisposable
 
 	#region Host
 	// The main scene: the game canvas, the main camera (its clips end when the host says), the own island with its controller.
-	static Island Scene()
+	internal static Island Scene()
 	{
 		GameObject canvas = Node("Canvas", null, typeof(CanvasGroup));
 		canvas.AddComponent<GameCanvas>().modal = Node("Modal", canvas.transform);
@@ -60,7 +60,7 @@ public class IslandTests : IDisposable
 	}
 
 	// The build panel of the build's Build/UI_Build prefab: a 5x5 grid of images (with their click) and prices, the head button.
-	static UIIslandUpgrade BuildPanel()
+	internal static UIIslandUpgrade BuildPanel()
 	{
 		GameObject root = Node("UI_Build", null);
 		UIIslandUpgrade ui = root.AddComponent<UIIslandUpgrade>();
@@ -91,7 +91,7 @@ public class IslandTests : IDisposable
 	}
 
 	// The camera flies to the island: the host ends the clip as the animator's event does.
-	static void ToIsland()
+	internal static void ToIsland()
 	{
 		CoroutineProxy.Start(Global.camera.Play(CameraStatus.Island));
 		Assert.True(EngineHost.RunUntil(() => Global.camera.status == CameraStatus.ToIsland));

@@ -1,13 +1,14 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static GameTestHost;
 
-// The big map's jobs as the game runs them: entering and leaving the map, the map guide, buying a fishing ship, collecting the fish, the gold mine.
+// The big map's jobs as the game runs them: entering and leaving the map, the map guide, buying a fishing ship, collecting the fish, the gold mine; finding a new island; the top-bar counters.
 [Collection("Engine")]
 public class MapTests : IDisposable
 {
@@ -71,6 +72,7 @@ public class MapTests : IDisposable
 		Node("canCollect", states);
 		Node("cannotCollect", states);
 		Node("count", uiMap.FishCollect, typeof(Text));
+		Set(uiMap, "FishPrototype", Node("FishPrototype", ui));
 		GameObject fishCount = Node("FishCount", ui, typeof(Text), typeof(Animator));
 		MapFishCount mapFishCount = fishCount.AddComponent<MapFishCount>();
 		mapFishCount.text_fishNumPerDay = Node("PerDay", fishCount, typeof(Text)).GetComponent<Text>();
@@ -96,7 +98,9 @@ public class MapTests : IDisposable
 		guideMask.clickArea = Node("ClickArea", mask).GetComponent<RectTransform>();
 		guideMask.clickAreaChild = Node("Highlight", mask, typeof(Image)).GetComponent<RectTransform>();
 		Set(mapShipGuide, "mask", guideMask);
-		Set(mapShipGuide, "Welcome", Node("Welcome", guide));
+		GameObject welcome = Node("Welcome", guide);
+		Set(mapShipGuide, "Welcome", welcome);
+		Set(mapShipGuide, "WelComeText", Node("Text", welcome, typeof(Text)).GetComponent<Text>());
 		GuideClick finger = Node("Finger", guide).AddComponent<GuideClick>();
 		finger.content = Node("Hand", finger.gameObject).transform;
 		Set(mapShipGuide, "clickfinger", finger.gameObject);
@@ -236,6 +240,38 @@ public class MapTests : IDisposable
 		MapManager.Instance.mapModel.canMove = true;
 		CoroutineProxy.Start((IEnumerator)typeof(ShipClick).GetMethod("ShowUI", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(MapManager.Instance.map.shipClick, new object[] { 2, true }));
 		Assert.True(EngineHost.RunUntil(() => MapManager.Instance.mapshipguide.CurrentMapShipGuideStatus == MapShipGuideStatus.Hide, 600));
+		Assert.True(MapShipGuide.canRaycast);
+	}
+
+	[Fact]
+	public void TheMapGuideLeadsFromTheFirstShipTierToCollectingTheFish()
+	{
+		server.Reply("bigMap/list", MapList.Replace("\"level\":3", "\"level\":0"));
+		server.Reply("bigMap/fish", "{\"_d\":{\"ret\":0,\"fish\":0,\"collectFish\":12,\"recoverTime\":10,\"indicatorTime\":3600}}");
+		server.Reply("bigMap/buy", "{\"_d\":{\"ret\":0,\"money\":1000,\"planet\":1,\"level\":1,\"collectFish\":12,\"recoverTime\":20,\"indicatorTime\":3600}}");
+		server.Reply("bigMap/collect", "{\"_d\":{\"ret\":0,\"fish\":12,\"collectFish\":0,\"recoverTime\":60,\"indicatorTime\":60}}");
+		Texts("MapGuide.CollectFish", "Collect your fish!");
+		EnterMap();
+		MapShipGuide guide = null;
+		Assert.True(EngineHost.RunUntil(() => (guide = MapManager.Instance.mapshipguide) != null && guide.CurrentMapShipGuideStatus == MapShipGuideStatus.SeaArea, 3000));
+		GuideClick finger = guide.GetComponentInChildren<GuideClick>();
+
+		// the player taps island 1's harbour, as the finger says (what a raycast hit on it runs): the finger moves to the free tier
+		CoroutineProxy.Start((IEnumerator)typeof(ShipClick).GetMethod("ShowUI", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(MapManager.Instance.map.shipClick, new object[] { 1, true }));
+		Assert.True(EngineHost.RunUntil(() => guide.CurrentMapShipGuideStatus == MapShipGuideStatus.UIShip && finger.target != null && finger.target.transform == MapManager.Instance.map.LevelZero, 600));
+		Assert.False(MapShipGuide.canRaycast);
+
+		// the free ship bought: the finger goes to the fish-collect button
+		Shown<ShipLevelUp>().click();
+		Assert.True(EngineHost.RunUntil(() => guide.CurrentMapShipGuideStatus == MapShipGuideStatus.FishCollect && finger.target != null && finger.target.transform == MapManager.Instance.uiMap.MapShipGuide_FishCollect, 600));
+		Assert.Equal("1", Assert.Single(server.Requests, r => r.Cgi == "bigMap/buy").Form["planet"]);
+		Assert.Contains("Collect your fish!", guide.GetComponentsInChildren<Text>(true).Select(t => t.text));
+
+		// collecting ends the guide
+		MapManager.Instance.uiMap.CollectFish();
+		Assert.True(EngineHost.RunUntil(() => guide == null && server.Requests.Exists(r => r.Cgi == "bigMap/collect"), 600));
+		Assert.Equal("12", server.Requests.Find(r => r.Cgi == "bigMap/collect").Form["fish"]);
+		Assert.False(MapShipGuide.isGuiding);
 		Assert.True(MapShipGuide.canRaycast);
 	}
 	#endregion
@@ -517,6 +553,201 @@ public class MapTests : IDisposable
 		EventCenter.Invoke("NewIsland");
 		Assert.True(EngineHost.RunUntil(() => server.Requests.FindAll(r => r.Cgi == "mineShell/list/").Count == 2 && MapGoldData.requestSuccess));
 		Assert.Equal(-1, spent);
+	}
+	// The "Mapgold/UI_MapGold" panel: its popup first, the counters, the claim button with its particles.
+	static UIMapGold MapGoldPanel()
+	{
+		GameObject root = Node("UI_MapGold", null);
+		FadePopup(Node("Panel", root, typeof(CanvasGroup)));
+		UIMapGold ui = root.AddComponent<UIMapGold>();
+		Fill(ui);
+		Node("Text", Node("b", Node("a", ui.unlock)), typeof(Text));
+		Node("Glow", ui.claim);
+		Node("Particle", ui.claim, typeof(ParticleSystem));
+		Prefab("Mapgold/UI_MapGold", root);
+		return ui;
+	}
+
+	// The mine listed, its panel loaded (as PearlController.GoToMapGold does).
+	UIMapGold OpenMapGold()
+	{
+		server.Reply("mineShell/list/", MineList);
+		CommonAssets();
+		MainCamera();
+		MapGoldPanel();
+		UIMapGold.InitData();
+		Assert.True(EngineHost.RunUntil(() => MapGoldData.requestSuccess));
+		Assert.True(Run(UIMapGold.Initialize()));
+		EngineHost.Step();
+		return UIMapGold.uiMapGold;
+	}
+
+	[Fact]
+	public void LevellingUpTheMineBuysTheNextGradeAndCountsTheSpending()
+	{
+		UIMapGold ui = OpenMapGold();
+		server.Reply("mineShell/buy/", MineList.Replace("\"nowGrade\":1", "\"nowGrade\":2").Replace("1200", "900").Replace("\"star\":9", "\"star\":10"));
+		List<object> stars = Listen("StarChanged");
+		long spentBefore = Global.userData.MoneyHaveCost;
+
+		ui.LevelUp();
+		Assert.True(EngineHost.RunUntil(() => UIMapGold.mapGoldData.levelNow == 2));
+
+		Assert.Single(server.Requests, r => r.Cgi == "mineShell/buy/");
+		Assert.Equal(900, Global.userData.money);
+		Assert.Equal(10, Global.userData.__stars);
+		Assert.Single(stars);
+		Assert.Equal(spentBefore + 300, Global.userData.MoneyHaveCost);
+		Assert.False(ui.onRequestLevelUp);
+	}
+
+	[Fact]
+	public void TooLittleMoneyForTheMineOpensTheQuickPaymentAndAMaxedMineSaysSo()
+	{
+		UIMapGold ui = OpenMapGold();
+		Global.userData.money = 100;
+		ui.LevelUp();
+		EngineHost.RunUntil(() => ShortCutManager.quickPayMoeny == 300, 60);
+		Assert.Equal(300, ShortCutManager.quickPayMoeny);
+
+		UIMapGold.mapGoldData.levelNow = UIMapGold.mapGoldData.levelMax;
+		ui.LevelUp();
+		EngineHost.Step();
+		Assert.Contains(Language.GetText("UI.MapGold.levelMax"), QueuedTips().Concat(ShownTips()));
+		Assert.DoesNotContain(server.Requests, r => r.Cgi == "mineShell/buy/");
+	}
+
+	[Fact]
+	public void ClaimingTheMineSendsItsGoldAndEmptiesItDownToWhatIsLeft()
+	{
+		UIMapGold ui = OpenMapGold();
+		server.Reply("mineShell/money/", "{\"_d\":{\"ret\":0,\"totalMoney\":1351,\"retain\":0}}");
+		UIMapGold.mapGoldData.curMoney = 150.4f;
+		List<object> claims = Listen("GoldClaim");
+		List<object> records = Listen("DailyTaskRecord");
+
+		ui.Claim();
+		Assert.True(EngineHost.RunUntil(() => claims.Count == 1));
+
+		Assert.Equal("151", Assert.Single(server.Requests, r => r.Cgi == "mineShell/money/").Form["money"]);
+		Assert.Equal(1351, Global.userData.__money);
+		Assert.Same(ui.CoinPos, claims[0]);
+		Assert.Contains(records, r => (string)((Hashtable)r)["id"] == "collectMine" && (int)((Hashtable)r)["record"] == 151);
+		Assert.True(EngineHost.RunUntil(() => !ui.onClaim && UIMapGold.mapGoldData.curMoney == 0, 300));
+	}
+	#endregion
+
+	#region Find a new island
+	// The "NewIsland/FindNewIslandPanel" popup and the camera path its flight plays.
+	static FindNewIslandPanel FindNewIslandPrefab()
+	{
+		GameObject root = Node("FindNewIslandPanel", null, typeof(CanvasGroup));
+		FadePopup(root);
+		FindNewIslandPanel panel = root.AddComponent<FindNewIslandPanel>();
+		Fill(panel);
+		Prefab("NewIsland/FindNewIslandPanel", root);
+		LoadBundle("assets/newisland");
+		new GameObject("FindNewIslandCameraPath").AddComponent<CameraPathAnimator>();
+		return panel;
+	}
+
+	[Fact]
+	public void ACompletedIslandShowsTheFindPanelAfterTheFlightAndARefusalRebuildsTheIsland()
+	{
+		const string Building = "{\"lv\":5,\"hp\":1}";
+		Global.islandData.Parse(LitJson.JsonMapper.ToObject("{\"uid\":1001,\"planetConfig\":{\"price\":[[1,2,3,4,5],[1,2,3,4,5],[1,2,3,4,5],[1,2,3,4,5],[1,2,3,4,5]]},"
+			+ "\"planet\":{\"cur_planet\":1,\"building\":[" + string.Join(",", Enumerable.Repeat(Building, 5)) + "]}}"));
+		AssetBundleManager.islandAssets[1] = new IslandAsset { islandId = 1, islandAssetBundle = "island_1", uiIslandAssetBundle = "uiisland_1", sceneIndex = 1 };
+		AssetBundleManager.islandAssets[2] = new IslandAsset { islandId = 2, islandAssetBundle = Bundle("island_2"), uiIslandAssetBundle = Bundle("uiisland_2"), wheelAssetBundle = Bundle("wheel_2"), sceneIndex = 1 };
+		AssetBundleManager.scenesAssets[1] = new ScenesAssets { sceneId = 1, mainSceneAssetBundle = Bundle("main_scene_1") };
+		// the refusal carries the island as the server has it: its first building back to level 4
+		server.Reply("userplanet/next/", "{\"_d\":{\"ret\":-2,\"data\":{\"planet\":{\"cur_planet\":1,\"building\":[{\"lv\":4,\"hp\":1}," + string.Join(",", Enumerable.Repeat(Building, 4)) + "]}}}}");
+		Texts("FindNewIsland.title", "A new island!");
+		FindNewIslandPrefab();
+		List<object> toggles = Listen("UIMainToggle");
+		// the island scene as IslandTests builds it; the camera comes to the completed island
+		IslandTests.Scene();
+		IslandTests.ToIsland();
+
+		FindNewIslandPanel panel = null;
+		Assert.True(EngineHost.RunUntil(() => (panel = Shown<FindNewIslandPanel>()) != null && panel.GetComponent<Popup>().visible, 600));
+		Assert.Equal("userplanet/next/", Assert.Single(server.Requests).Cgi);
+		Assert.True(FindNewIslandPanel.isCameraAtEndPos);
+		Assert.Equal("A new island!", panel.title1.text);
+		Assert.True(Global.isFindingNewIsland);
+
+		EngineHost.Step(); // the shown panel's Start hooks its button up
+		panel.confirmButton.onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => Global.islandData.buildings[0] == 4 && !Global.locked, 300));
+		Assert.Single(server.Requests);
+		Assert.Contains(true, toggles);
+		Assert.True(Global.buildButtonVisible);
+		Assert.False(Global.isFindingNewIsland); // the map and its guide are not held back by a find that never happened
+		Assert.True(EngineHost.RunUntil(() => Global.selfIsland.GetBuilding(0).name == "1_4_0", 300));
+	}
+	[Fact]
+	public void TheNewIslandsGiftBoxShowsTheCannonThenTheIslandUpgradeEachWithItsText()
+	{
+		Prefab("NewIslandGift/GiftBox", root => Fill(root.AddComponent<GiftBox>()));
+		Prefab("SmallFunction/UI_FindNewIsland", root => Fill(root.AddComponent<UIFindNewIsland>()));
+		GiftBox.Instance = null;
+
+		Assert.True(Run(GiftBox.Init())); // what the find does once the new island is built
+		GiftBox box = GiftBox.Instance;
+		UIFindNewIsland texts = (UIFindNewIsland)typeof(GiftBox).GetField("texts", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+		bool opened = false;
+		CoroutineProxy.Start(Then(box.OpenGiftBox(), () => opened = true));
+
+		Assert.True(EngineHost.RunUntil(() => box.cannon.activeSelf && texts.CannonInfo.activeSelf, 300));
+		Assert.True(EngineHost.RunUntil(() => box.islandUpgradeEffect.activeSelf && texts.IslandInfo.activeSelf && !box.cannon.activeSelf, 300));
+		Assert.True(EngineHost.RunUntil(() => opened, 300));
+		Assert.False(box.islandUpgradeEffect.activeSelf);
+		Assert.True(box.effectMask.activeSelf);
+		Assert.False(texts.IslandInfo.activeSelf);
+	}
+	#endregion
+
+	#region Top-bar counters
+	[Fact]
+	public void TheMoneyCounterCountsUpToTheNewMoney()
+	{
+		GameObject bar = Node("TopBar", null);
+		MainUIMoney counter = Node("Money", bar, typeof(Text), typeof(Animator)).AddComponent<MainUIMoney>();
+		bar.SetActive(true);
+		Assert.Equal("1,000", counter.GetComponent<Text>().text);
+
+		Global.userData.money = 3500;
+		EngineHost.Step();
+		Assert.NotEqual("3,500", counter.GetComponent<Text>().text);
+		Assert.True(EngineHost.RunUntil(() => counter.GetComponent<Text>().text == "3,500", 200));
+	}
+
+	[Fact]
+	public void AFlyingStarBringsTheStarCounterUpToTheStarsEarned()
+	{
+		GameObject go = Node("Canvas", null, typeof(Canvas), typeof(CanvasGroup));
+		GameCanvas canvas = go.AddComponent<GameCanvas>();
+		canvas.modal = Node("Modal", go);
+		canvas.world = Node("World", go, typeof(Canvas)).GetComponent<Canvas>();
+		go.SetActive(true);
+		Global.uiCamera = new GameObject("UI Camera", typeof(Camera)).GetComponent<Camera>();
+		MainCamera();
+		Prefab("Island/StarFly", Node("StarFly", null, typeof(StarFly)));
+		GameObject bar = Node("TopBar", null);
+		Text count = Node("Stars", bar, typeof(Text)).GetComponent<Text>();
+		count.gameObject.AddComponent<MainUIStar>();
+		StarGain gain = Node("StarGain", bar, typeof(Animator)).AddComponent<StarGain>();
+		gain.effect = Node("Effect", Node("EffectRoot", bar), typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+		Set(gain, "aniController", gain.GetComponent<Animator>());
+		bar.SetActive(true);
+		EngineHost.Step();
+		Global.userData.stars = 4;
+		Global.userData.__stars = 5; // the server's new count, shown once the star lands
+
+		EventCenter.Invoke("StarFly", Vector3.zero);
+		Assert.True(EngineHost.RunUntil(() => StarFly.activeCount == 1, 100));
+		Assert.Equal("4", count.text);
+		Assert.True(EngineHost.RunUntil(() => count.text == "5" && StarFly.activeCount == 0, 100));
 	}
 	#endregion
 }

@@ -45,7 +45,7 @@ public class PetWheelTests : IDisposable
 	}
 
 	// A pet's model prefab (Resources "Prefabs/Pet/{id}"): the model's script, its animated body as first child.
-	static void PetModelPrefab<T>(int id) where T : PetModel
+	internal static void PetModelPrefab<T>(int id) where T : PetModel
 	{
 		GameObject root = new GameObject(id.ToString(), typeof(Animator));
 		root.SetActive(false);
@@ -56,7 +56,7 @@ public class PetWheelTests : IDisposable
 	}
 
 	// The pet render cameras (GameController starts them after login); the models they draw are registered as they're asked for.
-	static void PetCameras()
+	internal static void PetCameras()
 	{
 		GameObject petCamera = new GameObject("PetCamera", typeof(Camera));
 		petCamera.SetActive(false);
@@ -73,7 +73,7 @@ public class PetWheelTests : IDisposable
 
 	// What the wheel prefab holds for a spin: the Wheel, its rotating body and the prize effects under it (a live wheel, or
 	// the Wheel/Wheel prefab itself).
-	static Wheel BuildWheel() { return BuildWheelAs(false); }
+	internal static Wheel BuildWheel() { return BuildWheelAs(false); }
 
 	static Wheel BuildWheelAs(bool prefab)
 	{
@@ -146,7 +146,7 @@ public class PetWheelTests : IDisposable
 	}
 
 	// The attack screen's pet skill row: the selector and its option button (PetSkill bundle).
-	static void SkillSelectorPrefabs()
+	internal static void SkillSelectorPrefabs()
 	{
 		Prefab("PetSkill/UI_SkillPet", root =>
 		{
@@ -799,7 +799,7 @@ public class PetWheelTests : IDisposable
 	}
 
 	// The pet book (Pet bundle): UI_Pet with its card list, carry sockets, fish and heart counters and detail page; and its card.
-	static void PetBookPrefabs()
+	internal static void PetBookPrefabs()
 	{
 		Prefab("Pet/UI_PetCard", root =>
 		{

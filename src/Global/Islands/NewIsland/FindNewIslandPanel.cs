@@ -249,6 +249,7 @@ public class FindNewIslandPanel : MonoBehaviour {
     private void Back2Island(JsonData json = null) {
         Global.camera.animatorEnabled = true;
         mInstance.mVisible = false;
+        Global.isFindingNewIsland = false;
 
         EventCenter.Invoke("UIMainToggle", true);
         EventCenter.Invoke("UIMenuButtonToggle", true);
