@@ -16,7 +16,6 @@ public static class AudioPlayer
 	{
 		public AudioSource source;
 		public AudioType type;
-		public bool loop;
 		public bool paused;
 		public bool waiting;
 	}
@@ -56,7 +55,6 @@ public static class AudioPlayer
 
 		Playing playing = new Playing();
 		playing.type = parms.type;
-		playing.loop = parms.loop;
 		playing.source = host.gameObject.AddComponent<AudioSource>();
 		playing.source.clip = clip;
 		playing.source.loop = parms.loop;
@@ -178,7 +176,7 @@ public static class AudioPlayer
 		foreach (KeyValuePair<int, Playing> kvp in mPlayings)
 		{
 			Playing playing = kvp.Value;
-			if (playing.source == null || (!playing.loop && !playing.paused && !playing.waiting && !playing.source.isPlaying))
+			if (playing.source == null || (!playing.source.loop && !playing.paused && !playing.waiting && !playing.source.isPlaying))
 				ids.Add(kvp.Key);
 		}
 		foreach (int id in ids)

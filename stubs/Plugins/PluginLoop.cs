@@ -21,6 +21,8 @@ internal class PluginLoop : MonoBehaviour
 
 	// Any thread: runs the action on the next frame.
 	internal static void Post(Action action) { mQueue.Enqueue(action); }
+	// Main thread: the same, making the hidden object first if need be.
+	internal static void Later(Action action) { Ensure(); Post(action); }
 
 	void Update()
 	{

@@ -206,14 +206,6 @@ public class AttackTests : IDisposable
 		Assert.True(Run(() => (select = Shown<StealSelect>()) != null && select.buttons[2].button.interactable));
 		return select;
 	}
-	// What GlobalAssets.LoadAssets keeps for every screen: the heads, the VIP badge, the loading spinner.
-	static void CommonAssets()
-	{
-		GameTestHost.CommonAssets();
-		Global.assets.wantedAndPetIcon = Node("PetIcon", null).AddComponent<SpriteAssets>();
-		Global.assets.wantedAndPetIcon.sprites = new Sprite[7];
-	}
-
 	static Text Nick(Transform parent)
 	{
 		return Node("Nick", parent, typeof(Text), typeof(VIPName)).GetComponent<Text>();
@@ -308,23 +300,6 @@ public class AttackTests : IDisposable
 		Prefab("Attack/AttackTargetUser", go);
 	}
 
-	// Confirm/ConfirmPanel: the result text, the confirm button and the share toggle.
-	static void ConfirmPanelPrefab()
-	{
-		GameObject go = Node("ConfirmPanel", null);
-		FadePopup(go);
-		ConfirmPanel panel = go.AddComponent<ConfirmPanel>();
-		panel.content = Label(go.transform);
-		panel.main = (RectTransform)go.transform;
-		panel.confirmButton = Button("Confirm", go.transform);
-		panel.shareToggle = Node("Share", go.transform, typeof(Toggle)).GetComponent<Toggle>();
-		panel.msgIcons = Node("Icons", go.transform).transform;
-		panel.detailPrefab = Prefab("Confirm/Detail", Node("Detail", null));
-		Node("detail", go.transform, typeof(CanvasGroup));
-		Prefab("Confirm/ConfirmPanel", go);
-		LoadBundle("assets/confirm");
-	}
-
 	// BadGuys/UI_Badman with its week and total lists, and its item BadGuys/UI_BadmanItem.
 	static void BadmanPrefabs()
 	{
@@ -360,30 +335,6 @@ public class AttackTests : IDisposable
 		Set(item, "lv", Label(itemGo.transform));
 		Prefab("BadGuys/UI_BadmanItem", itemGo);
 		LoadBundle("assets/badguys");
-	}
-	// PetSkill/UI_SkillSelector and its option PetSkill/UI_SkillPet: the pet skill row of the attack and steal screens.
-	static void SkillSelectorPrefabs()
-	{
-		GameObject option = Node("UI_SkillPet", null, typeof(Button));
-		Node("icon", option.transform, typeof(Image));
-		Node("mp", option.transform, typeof(Image));
-		UISkillPet pet = option.AddComponent<UISkillPet>();
-		Set(pet, "iconOwn", new Sprite[6]);
-		Set(pet, "iconNotOwn", new Sprite[6]);
-		Prefab("PetSkill/UI_SkillPet", option);
-		GameObject root = Node("UI_SkillSelector", null);
-		FadePopup(root);
-		UISkillSelector selector = root.AddComponent<UISkillSelector>();
-		foreach (string text in new[] { "left", "petNick", "contentText", "energyText" }) Set(selector, text, Label(root.transform));
-		foreach (string rect in new[] { "soon", "energyVolume", "petSocket" }) Set(selector, rect, (RectTransform)Node(rect, root.transform).transform);
-		Set(selector, "icon", (RectTransform)Node("icon", root.transform, typeof(Button)).transform);
-		GameObject content = Node("content", root.transform, typeof(Image));
-		Set(selector, "content", content);
-		Transform panel = Node("panel", content.transform).transform;
-		foreach (string go in new[] { "energy", "btnUse", "btnFeed" }) Set(selector, go, Node(go, panel));
-		foreach (string button in new[] { "contentBtn", "btnCloseContent" }) Set(selector, button, Button(button, panel));
-		Prefab("PetSkill/UI_SkillSelector", root);
-		LoadBundle("assets/petskill");
 	}
 	#endregion
 

@@ -353,17 +353,7 @@ public class FriendsTests : IDisposable
 	{
 		Prefab("NoFriends/UI_friends_NoFriendsToInvite", root => { FadePopup(root); root.AddComponent<UINoFriendsToInvite>(); });
 		// what the logout loads: the login screen (controller, buttons, loading bar), then scene 1 with its GameController
-		Prefab("Login/Login", root =>
-		{
-			root.AddComponent<CanvasGroup>();
-			LoginController login = root.AddComponent<LoginController>();
-			login.loginButtons = Child(root, "LoginButtons").AddComponent<LoginButtons>();
-			LoadingProgress loading = Child(root, "Loading").AddComponent<LoadingProgress>();
-			loading.mask = Child(loading.gameObject, "Mask").AddComponent<RectTransform>();
-			loading.tips = Child(loading.gameObject, "Tips").AddComponent<Text>();
-			login.loadingPanel = loading.transform;
-			login.describe = Child(loading.gameObject, "Describe").AddComponent<Text>();
-		});
+		LoginPrefab();
 		EngineHost.RegisterScene(1, () => new GameObject("GameController").AddComponent<GameController>());
 		FriendsController.GetInstance().RequestData();
 		EventCenter.Invoke("Logout");
@@ -949,13 +939,8 @@ public class FriendsTests : IDisposable
 	public void VisitingARankedPlayersIslandFliesTheCameraThereAndAsksForTheIsland()
 	{
 		OpenLeaderboard();
-		Prefab("Common/IslandLoading", root => root.AddComponent<IslandLoading>().text = Child(root, "Text").AddComponent<Text>());
-		GameObject visited = new GameObject("FriendIsland"); // the main scene's island for visits
-		visited.SetActive(false);
-		visited.AddComponent<Island>();
-		visited.AddComponent<FriendIsland>();
-		visited.SetActive(true);
-		server.Reply("userplanet/get/", "{\"_d\":{\"ret\":0,\"name\":\"Gus\",\"planet\":{\"cur_planet\":1,\"star\":30,\"building\":[{\"lv\":3,\"hp\":1}]}}}");
+		VisitIsland();
+		server.Reply("userplanet/get/", Planet(1));
 		// Gus's leaderboard row with its check button, as the list shows it
 		LeaderboardListItem row = Part<LeaderboardListItem>(new GameObject("List"), "Row");
 		LeaderboardData gus = new LeaderboardData();

@@ -169,12 +169,89 @@ public static class GameTestHost
 		}
 	}
 
-	// What GlobalAssets.LoadAssets keeps for every screen: the heads, the VIP badge, the loading spinner.
+	// What GlobalAssets.LoadAssets keeps for every screen: the heads, the VIP badge, the loading spinner, the wanted and pet icons.
 	public static void CommonAssets()
 	{
 		Global.assets.heads = new Sprite[30];
 		Global.assets.vip = Node("vip", null, typeof(Image), typeof(Button), typeof(VIPImgAsset)).GetComponent<VIPImgAsset>();
 		Global.assets.loadingPrefab = Node("Loading", null);
+		Global.assets.wantedAndPetIcon = Node("PetIcons", null, typeof(SpriteAssets)).GetComponent<SpriteAssets>();
+		Global.assets.wantedAndPetIcon.sprites = new Sprite[7];
+	}
+
+	// The attack screen's pet skill row: the selector and its option button (PetSkill bundle).
+	public static void SkillSelectorPrefabs()
+	{
+		Prefab("PetSkill/UI_SkillPet", root =>
+		{
+			root.AddComponent<Button>();
+			Node("icon", root.transform, typeof(Image));
+			Node("mp", root.transform, typeof(Image));
+			UISkillPet option = root.AddComponent<UISkillPet>();
+			Set(option, "iconOwn", new Sprite[6]);
+			Set(option, "iconNotOwn", new Sprite[6]);
+		});
+		Prefab("PetSkill/UI_SkillSelector", root =>
+		{
+			FadePopup(root);
+			UISkillSelector selector = root.AddComponent<UISkillSelector>();
+			foreach (string text in new[] { "left", "petNick", "contentText", "energyText" })
+				Set(selector, text, Node(text, root.transform, typeof(Text)).GetComponent<Text>());
+			foreach (string rect in new[] { "soon", "energyVolume", "petSocket" })
+				Set(selector, rect, Node(rect, root.transform).GetComponent<RectTransform>());
+			Set(selector, "icon", Node("icon", root.transform, typeof(Button)).GetComponent<RectTransform>());
+			GameObject content = Node("content", root.transform, typeof(Image));
+			Set(selector, "content", content);
+			Transform panel = Node("panel", content.transform).transform;
+			foreach (string go in new[] { "energy", "btnUse", "btnFeed" })
+				Set(selector, go, Node(go, panel));
+			foreach (string button in new[] { "contentBtn", "btnCloseContent" })
+				Set(selector, button, Node(button, panel, typeof(Button)).GetComponent<Button>());
+		});
+	}
+
+	// The activity bar's pet button (ActCenter/UI_PetEntrance): the icon, its badges.
+	public static void PetEntrancePrefab()
+	{
+		Prefab("ActCenter/UI_PetEntrance", root =>
+		{
+			Transform container = Node("Container", root.transform).transform;
+			Node("Button", container, typeof(Image), typeof(Button));
+			UIPetEntrance entrance = root.AddComponent<UIPetEntrance>();
+			Set(entrance, "icon", Node("Icon", container, typeof(RawImage)).GetComponent<RawImage>());
+			foreach (string badge in new[] { "newIcon", "up", "notice" }) Set(entrance, badge, Node(badge, container));
+		});
+	}
+
+	// Confirm/ConfirmPanel: the result text, the confirm button and the share toggle.
+	public static void ConfirmPanelPrefab()
+	{
+		GameObject go = Node("ConfirmPanel", null);
+		FadePopup(go);
+		ConfirmPanel panel = go.AddComponent<ConfirmPanel>();
+		panel.content = Node("Text", go, typeof(Text)).GetComponent<Text>();
+		panel.main = (RectTransform)go.transform;
+		panel.confirmButton = Node("Confirm", go, typeof(Image), typeof(Button)).GetComponent<Button>();
+		panel.shareToggle = Node("Share", go, typeof(Toggle)).GetComponent<Toggle>();
+		panel.msgIcons = Node("Icons", go).transform;
+		panel.detailPrefab = Prefab("Confirm/Detail", Node("Detail", null));
+		Node("detail", go, typeof(CanvasGroup));
+		Prefab("Confirm/ConfirmPanel", go);
+		LoadBundle("assets/confirm");
+	}
+
+	// Login/Login: the login controller, its buttons, its loading bar with tips.
+	public static void LoginPrefab()
+	{
+		GameObject login = Node("Login", null, typeof(CanvasGroup));
+		LoginController controller = login.AddComponent<LoginController>();
+		controller.loginButtons = Node("LoginButtons", login.transform, typeof(LoginButtons)).GetComponent<LoginButtons>();
+		LoadingProgress loading = Node("Loading", login.transform, typeof(LoadingProgress)).GetComponent<LoadingProgress>();
+		loading.mask = (RectTransform)Node("Mask", loading.transform).transform;
+		loading.tips = Node("Tips", loading.transform, typeof(Text)).GetComponent<Text>();
+		controller.loadingPanel = loading.transform;
+		controller.describe = Node("Describe", loading.transform, typeof(Text)).GetComponent<Text>();
+		Prefab("Login/Login", login);
 	}
 
 	// What listeners of the event are handed, in order.

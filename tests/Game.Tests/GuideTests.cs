@@ -328,7 +328,7 @@ public class GuideTests : IDisposable
 		StartAt(8);
 		Canvases();
 		GuidePrefab();
-		PetWheelTests.SkillSelectorPrefabs();
+		SkillSelectorPrefabs();
 		Assert.True(Run(NewbieGuide.Initialize()));
 		EngineHost.Step();
 		EventCenter.Invoke("GameStart");
@@ -396,22 +396,13 @@ public class GuideTests : IDisposable
 		Global.mainUIVisible = true;
 		MainCamera().status = CameraStatus.Play;
 		CommonAssets();
-		Global.assets.wantedAndPetIcon = Node("PetIcons", null, typeof(SpriteAssets)).GetComponent<SpriteAssets>();
-		Global.assets.wantedAndPetIcon.sprites = new Sprite[7];
 		PetWheelTests.PetCameras();
-		PetWheelTests.SkillSelectorPrefabs();
+		SkillSelectorPrefabs();
 		PetWheelTests.PetBookPrefabs();
 		PetWheelTests.PetModelPrefab<GoldFish>(1);
 		PetWheelTests.PetModelPrefab<Octopus>(4);
 		PetWheelTests.PetModelPrefab<Starfish>(5);
-		Prefab("ActCenter/UI_PetEntrance", root =>
-		{
-			Transform container = Node("Container", root.transform).transform;
-			Node("Button", container, typeof(Image), typeof(Button));
-			UIPetEntrance entrance = root.AddComponent<UIPetEntrance>();
-			Set(entrance, "icon", Node("Icon", container, typeof(RawImage)).GetComponent<RawImage>());
-			foreach (string badge in new[] { "newIcon", "up", "notice" }) Set(entrance, badge, Node(badge, container));
-		});
+		PetEntrancePrefab();
 		PetGuidePrefab();
 		Pet.LoadDatas();
 		Assert.True(EngineHost.RunUntil(() => !Pet.isLoading && Pet.datas.ContainsKey(4) && UIPetEntrance.visible));

@@ -36,15 +36,7 @@ public class LoginTests : IDisposable
 	// the tips panel, the top tip and the native object with the Facebook SDK's delegate.
 	static void LoginPrefabs()
 	{
-		GameObject login = Node("Login", null, typeof(CanvasGroup));
-		LoginController controller = login.AddComponent<LoginController>();
-		controller.loginButtons = Node("LoginButtons", login.transform, typeof(LoginButtons)).GetComponent<LoginButtons>();
-		LoadingProgress loading = Node("Loading", login.transform, typeof(LoadingProgress)).GetComponent<LoadingProgress>();
-		loading.mask = (RectTransform)Node("Mask", loading.transform).transform;
-		loading.tips = Node("Tips", loading.transform, typeof(Text)).GetComponent<Text>();
-		controller.loadingPanel = loading.transform;
-		controller.describe = Node("Describe", loading.transform, typeof(Text)).GetComponent<Text>();
-		Prefab("Login/Login", login);
+		LoginPrefab();
 
 		GameObject buttons = Node("FacebookButtons", null, typeof(FacebookButtons));
 		buttons.GetComponent<FacebookButtons>().guestButton = Node("Guest", buttons.transform, typeof(Button)).GetComponent<Button>();
@@ -176,11 +168,7 @@ public class LoginTests : IDisposable
 		Bundle(Utils.GetPlatformFolder());
 		Bundle(Config.AudioAssetBundle);
 		LoginPrefabs();
-		Prefab("Common/ShopAssets", Node("ShopAssets", null, typeof(ObjectCache)));
-		Prefab("Common/HeadAssets", Node("HeadAssets", null, typeof(SpriteAssets)));
-		Prefab("Common/PetIcon", Node("PetIcon", null, typeof(SpriteAssets)));
-		Prefab("Common/vip", Node("vip", null, typeof(Image), typeof(VIPImgAsset)));
-		Prefab("Common/FriendSrcIcon", Node("FriendSrcIcon", null, typeof(FriendSrcIconSprite)));
+		CommonPrefabs();
 		foreach (string path in new[] { "Common/Loading", "Main/UI_Main", "Main/UI_Menu", "Wheel/Wheel", "Common/SecondPopMask" })
 			Prefab(path, Node(path.Substring(path.IndexOf('/') + 1), null));
 		int sceneOne = 0;
@@ -350,15 +338,21 @@ public class LoginTests : IDisposable
 		});
 	}
 
-	// What StartScene loads for every screen (GlobalAssets), with the wheel whose renderers take the island's wheel texture,
-	// and the prefabs the loading screen sets up: the build panel, the map guide, the activity bar.
-	static void GameScreens()
+	// The Common bundle's prefabs that GlobalAssets.LoadAssets keeps.
+	static void CommonPrefabs()
 	{
 		Prefab("Common/ShopAssets", Node("ShopAssets", null, typeof(ObjectCache)));
 		Prefab("Common/HeadAssets", Node("HeadAssets", null, typeof(SpriteAssets)));
 		Prefab("Common/PetIcon", Node("PetIcon", null, typeof(SpriteAssets)));
 		Prefab("Common/vip", Node("vip", null, typeof(Image), typeof(VIPImgAsset)));
 		Prefab("Common/FriendSrcIcon", Node("FriendSrcIcon", null, typeof(FriendSrcIconSprite)));
+	}
+
+	// What StartScene loads for every screen (GlobalAssets), with the wheel whose renderers take the island's wheel texture,
+	// and the prefabs the loading screen sets up: the build panel, the map guide, the activity bar.
+	static void GameScreens()
+	{
+		CommonPrefabs();
 		foreach (string path in new[] { "Common/Loading", "Main/UI_Main", "Main/UI_Menu", "Common/SecondPopMask", "Build/UI_Build" })
 			Prefab(path, Node(path.Substring(path.IndexOf('/') + 1), null));
 		Wheel wheel = Part<Wheel>(null, "Wheel");

@@ -145,37 +145,6 @@ public class PetWheelTests : IDisposable
 		return wheel;
 	}
 
-	// The attack screen's pet skill row: the selector and its option button (PetSkill bundle).
-	internal static void SkillSelectorPrefabs()
-	{
-		Prefab("PetSkill/UI_SkillPet", root =>
-		{
-			root.AddComponent<Button>();
-			Node("icon", root.transform, typeof(Image));
-			Node("mp", root.transform, typeof(Image));
-			UISkillPet option = root.AddComponent<UISkillPet>();
-			Set(option, "iconOwn", new Sprite[6]);
-			Set(option, "iconNotOwn", new Sprite[6]);
-		});
-		Prefab("PetSkill/UI_SkillSelector", root =>
-		{
-			FadePopup(root);
-			UISkillSelector selector = root.AddComponent<UISkillSelector>();
-			foreach (string text in new[] { "left", "petNick", "contentText", "energyText" })
-				Set(selector, text, Node(text, root.transform, typeof(Text)).GetComponent<Text>());
-			foreach (string rect in new[] { "soon", "energyVolume", "petSocket" })
-				Set(selector, rect, Node(rect, root.transform).GetComponent<RectTransform>());
-			Set(selector, "icon", Node("icon", root.transform, typeof(Button)).GetComponent<RectTransform>());
-			GameObject content = Node("content", root.transform, typeof(Image));
-			Set(selector, "content", content);
-			Transform panel = Node("panel", content.transform).transform;
-			foreach (string go in new[] { "energy", "btnUse", "btnFeed" })
-				Set(selector, go, Node(go, panel));
-			foreach (string button in new[] { "contentBtn", "btnCloseContent" })
-				Set(selector, button, Node(button, panel, typeof(Button)).GetComponent<Button>());
-		});
-	}
-
 	// The pet book's detail page (UI_Pet's Container/detail) with the fields its prefab sets, and the feeding effect it plays.
 	static UIPetDetail BuildDetail(GameObject container = null)
 	{
@@ -610,15 +579,7 @@ public class PetWheelTests : IDisposable
 		MainCamera();
 		PetCameras(); // the seahorse drawn on the button
 		PetModelPrefab<Starfish>(5);
-		Prefab("ActCenter/UI_PetEntrance", root =>
-		{
-			Transform container = Node("Container", root.transform).transform;
-			Node("Button", container, typeof(Image), typeof(Button));
-			UIPetEntrance entrance = root.AddComponent<UIPetEntrance>();
-			Set(entrance, "icon", Node("Icon", container, typeof(RawImage)).GetComponent<RawImage>());
-			foreach (string badge in new[] { "newIcon", "up", "notice" })
-				Set(entrance, badge, Node(badge, container));
-		});
+		PetEntrancePrefab();
 
 		LoadPets();
 		Assert.True(EngineHost.RunUntil(() => UIPetEntrance.visible));
@@ -843,8 +804,6 @@ public class PetWheelTests : IDisposable
 		server.Reply("petNew/status/", "{\"_d\":{\"ret\":0,\"pet\":[{\"id\":1,\"st\":1},{\"id\":4,\"st\":1}]}}");
 		MainCamera();
 		CommonAssets();
-		Global.assets.wantedAndPetIcon = Node("PetIcons", null, typeof(SpriteAssets)).GetComponent<SpriteAssets>();
-		Global.assets.wantedAndPetIcon.sprites = new Sprite[7];
 		PetCameras();
 		PetModelPrefab<GoldFish>(1);
 		PetModelPrefab<Octopus>(4);

@@ -76,16 +76,7 @@ public class UITests : IDisposable
 	#region Confirm panel
 	ConfirmPanel ShowConfirm(ConfirmParms parms)
 	{
-		GameObject root = Prefab("Confirm/ConfirmPanel", typeof(Popup), typeof(ConfirmPanel));
-		FadePopup(root);
-		ConfirmPanel panel = root.GetComponent<ConfirmPanel>();
-		panel.content = AddText(root, "Content");
-		panel.main = Node("Main", root).GetComponent<RectTransform>();
-		panel.confirmButton = Node("Confirm", root, typeof(Button)).GetComponent<Button>();
-		panel.shareToggle = Node("Share", root, typeof(Toggle)).GetComponent<Toggle>();
-		panel.msgIcons = Node("Icons", root).transform;
-		panel.detailPrefab = Node("DetailItem", root);
-		Node("detail", root, typeof(CanvasGroup));
+		ConfirmPanelPrefab();
 		Assert.True(Run(ConfirmPanel.Show(parms)));
 		return Shown<ConfirmPanel>();
 	}

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// 解析 "key = value" 格式的文本（语言文件、配置文件），每行一项，值中的 \n 还原为换行。
-/// 空行和 # 或 // 开头的注释行跳过；clear 为 true 时先清空字典。
+/// 空行和 # 或 // 开头的注释行跳过。
 /// </summary>
 public static class TextParser
 {
@@ -10,8 +10,6 @@ public static class TextParser
 	{
 		if (dictionary == null)
 			dictionary = new Dictionary<string, string>();
-		else if (clear)
-			dictionary.Clear();
 		if (string.IsNullOrEmpty(text))
 			return;
 

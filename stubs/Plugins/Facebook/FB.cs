@@ -49,7 +49,7 @@ namespace Facebook.Unity
 
 		public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity, string authResponse)
 		{
-			Later(() => { IsInitialized = true; if (onInitComplete != null) onInitComplete(); });
+			PluginLoop.Later(() => { IsInitialized = true; if (onInitComplete != null) onInitComplete(); });
 		}
 
 		public static void ActivateApp() { }
@@ -82,13 +82,7 @@ namespace Facebook.Unity
 
 		static void Answer<T>(FacebookDelegate<T> callback, Result result) where T : class, IResult
 		{
-			Later(() => { if (callback != null) callback(result as T); });
-		}
-
-		static void Later(Action action)
-		{
-			PluginLoop.Ensure();
-			PluginLoop.Post(action);
+			PluginLoop.Later(() => { if (callback != null) callback(result as T); });
 		}
 	}
 }

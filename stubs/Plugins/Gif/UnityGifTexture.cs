@@ -6,9 +6,6 @@ public static class UnityGifTexture
 	public static Texture2D GetTexture(byte[] bytes, FilterMode filterMode, TextureWrapMode wrapMode, bool debugLog)
 	{
 		if (bytes == null || bytes.Length < 10 || bytes[0] != 'G' || bytes[1] != 'I' || bytes[2] != 'F') return null;
-		Texture2D texture = new Texture2D(bytes[6] | bytes[7] << 8, bytes[8] | bytes[9] << 8);
-		texture.filterMode = filterMode;
-		texture.wrapMode = wrapMode;
-		return texture;
+		return new Texture2D(bytes[6] | bytes[7] << 8, bytes[8] | bytes[9] << 8);
 	}
 }

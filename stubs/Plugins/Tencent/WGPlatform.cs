@@ -19,7 +19,7 @@ namespace MSDK
 	{
 		public static void Login(EPlatform platform, Action<LoginRet> callback)
 		{
-			Later(() => callback(new LoginRet { cancelled = true }));
+			PluginLoop.Later(() => callback(new LoginRet { cancelled = true }));
 		}
 
 		public static void SendToFriend(EPlatform platform, string openId, string title, string desc, string mediaTag, Action<bool> callback)
@@ -41,13 +41,7 @@ namespace MSDK
 
 		static void Answer(Action<bool> callback)
 		{
-			Later(() => { if (callback != null) callback(false); });
-		}
-
-		static void Later(Action action)
-		{
-			PluginLoop.Ensure();
-			PluginLoop.Post(action);
+			PluginLoop.Later(() => { if (callback != null) callback(false); });
 		}
 	}
 }

@@ -20,14 +20,12 @@ namespace YIM
 
 		public static void Login(string userID, Action<ErrorCode> onLogin, Action<TextMessage> onRecvMessage)
 		{
-			PluginLoop.Ensure();
-			PluginLoop.Post(() => onLogin(ErrorCode.NotLogin));
+			PluginLoop.Later(() => onLogin(ErrorCode.NotLogin));
 		}
 
 		public static void JoinChatRoom(string roomID, Action<ErrorCode> onJoin)
 		{
-			PluginLoop.Ensure();
-			PluginLoop.Post(() => onJoin(ErrorCode.NotLogin));
+			PluginLoop.Later(() => onJoin(ErrorCode.NotLogin));
 		}
 
 		public static ErrorCode SendTextMessage(string recvID, ChatType chatType, string text, out ulong requestID)

@@ -46,11 +46,11 @@ namespace UnityEngine
 		[NonSerialized] internal bool mAwoken, mStarted;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return EngineHost.Start(this, routine, null); }
-		public Coroutine StartCoroutine(string methodName, object value = null)
+		public Coroutine StartCoroutine(string methodName)
 		{
 			var m = EngineHost.FindMethod(GetType(), methodName);
 			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-			return EngineHost.Start(this, (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }), methodName);
+			return EngineHost.Start(this, (IEnumerator)m.Invoke(this, null), methodName);
 		}
 		public void StopCoroutine(Coroutine routine) { EngineHost.StopCoroutines(c => c == routine); }
 		public void StopCoroutine(IEnumerator routine) { EngineHost.StopCoroutines(c => c.mOwner == this && c.mRoot == routine); }

@@ -43,8 +43,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-					if (t != null && GetComponent(t) == null) AddComponent(t);
+				if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
 			if (type == typeof(RectTransform) && !(transform is RectTransform)) transform.SwapFor(new RectTransform());
 			if (typeof(Transform).IsAssignableFrom(type)) return transform;
 			var c = (Component)Activator.CreateInstance(type, true);

@@ -13,8 +13,6 @@ namespace UnityEngine
 		protected int mWidth, mHeight;
 		public int width { get { return mWidth; } }
 		public int height { get { return mHeight; } }
-		public FilterMode filterMode = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode;
 	}
 
 	public class Texture2D : Texture

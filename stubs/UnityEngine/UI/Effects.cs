@@ -15,7 +15,6 @@ namespace UnityEngine.UI
 		List<UIVertex> mVerts = new List<UIVertex>();
 
 		public int currentVertCount { get { return mVerts.Count; } }
-		public void AddVert(UIVertex v) { mVerts.Add(v); }
 		public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = mVerts[i]; }
 		public void SetUIVertex(UIVertex vertex, int i) { mVerts[i] = vertex; }
 	}

@@ -54,7 +54,6 @@ namespace UnityEngine.UI
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
 		public float minValue { get { return m_MinValue; } set { m_MinValue = value; this.value = m_Value; } }
-		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; this.value = m_Value; } }
 		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public float value
 		{
@@ -72,19 +71,16 @@ namespace UnityEngine.UI
 
 	public class InputField : Selectable
 	{
-		public class SubmitEvent : UnityEvent<string> { }
 		public class OnChangeEvent : UnityEvent<string> { }
 
 		[SerializeField] string m_Text = "";
 		[SerializeField] Text m_TextComponent;
 		[SerializeField] Graphic m_Placeholder;
-		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 		bool mFocused;
 
 		public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
 		public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; } }
-		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public bool isFocused { get { return mFocused; } }
 		public string text
@@ -102,13 +98,7 @@ namespace UnityEngine.UI
 			}
 		}
 		public void ActivateInputField() { mFocused = true; }
-		public void DeactivateInputField()
-		{
-			if (!mFocused)
-				return;
-			mFocused = false;
-			m_OnEndEdit.Invoke(m_Text);
-		}
+		public void DeactivateInputField() { mFocused = false; }
 	}
 
 	public class Dropdown : Selectable

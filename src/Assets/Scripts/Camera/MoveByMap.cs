@@ -3,14 +3,12 @@ using UnityEngine;
 
 /// <summary>
 /// 按记录的位置和角度逐帧移动物体（如镜头沿跟随时记下的路径返回），可在协程中 yield 等待走完。
-/// local 为 true 时记录的是 localPosition/localEulerAngles。
 /// </summary>
 public class MoveByMap : IEnumerator
 {
 	Transform mTarget;
 	Vector3[] mPositions;
 	Vector3[] mEulerAngles;
-	bool mLocal;
 	int mIndex;
 
 	public MoveByMap(Transform target, Vector3[] positions, Vector3[] eulerAngles, bool local)
@@ -18,7 +16,6 @@ public class MoveByMap : IEnumerator
 		mTarget = target;
 		mPositions = positions;
 		mEulerAngles = eulerAngles;
-		mLocal = local;
 	}
 
 	public object Current { get { return null; } }
@@ -27,16 +24,8 @@ public class MoveByMap : IEnumerator
 	{
 		if (mTarget == null || mIndex >= mPositions.Length)
 			return false;
-		if (mLocal)
-		{
-			mTarget.localPosition = mPositions[mIndex];
-			mTarget.localEulerAngles = mEulerAngles[mIndex];
-		}
-		else
-		{
-			mTarget.position = mPositions[mIndex];
-			mTarget.eulerAngles = mEulerAngles[mIndex];
-		}
+		mTarget.position = mPositions[mIndex];
+		mTarget.eulerAngles = mEulerAngles[mIndex];
 		mIndex++;
 		return true;
 	}

@@ -9,13 +9,13 @@ public static class SizeAdaptive
 	const float designHeight = 960f;
 
 	/// <summary>
-	/// 屏幕比设计分辨率宽时，把选中的轴按比例放大；shrink 为 true 时屏幕较窄也按比例缩小
+	/// 屏幕比设计分辨率宽时，把选中的轴按比例放大
 	/// </summary>
 	public static Vector3 Vec3Change(Vector3 scale, bool x, bool y, bool z, bool shrink)
 	{
 		Vector2 resolution = ScreenAdaptive.GetResolution();
 		float rate = resolution.x * designHeight / (resolution.y * designWidth);
-		if (rate <= 1 && !shrink)
+		if (rate <= 1)
 			return scale;
 		if (x) scale.x *= rate;
 		if (y) scale.y *= rate;
