@@ -584,6 +584,34 @@ public class AttackTests : IDisposable
 		Assert.Equal(5600, Global.userData.money);
 		Assert.Equal(2, Pet.datas[1].mp);
 	}
+
+	[Fact]
+	public void TheOctopusStealsFromTheCashKingIslandAndSpendsItsEnergy()
+	{
+		server.Reply("petNew/list/", "{\"_d\":{\"ret\":0,\"heart\":3,\"pet\":[{\"id\":4,\"isType\":1,\"type\":\"cashKing\",\"lv\":1,\"mp\":5,\"maxMP\":10,\"sp\":3,\"st\":1,\"time\":600}]}}");
+		server.Reply("userweapon/steal/", "{\"_d\":{\"ret\":0,\"data\":{\"stealInfo\":[" + StealInfo + "," + StealInfo.Replace("Ann", "Bob") + "," + StealInfo.Replace("Ann", "Cid").Replace("false", "true").Replace("300", "800")
+			+ "],\"siteuid\":\"0\",\"king\":false,\"isChanged\":0,\"money\":5800,\"pet\":{\"mp\":2,\"time\":600}}}}");
+		PetWheelTests.PetModelPrefab<Octopus>(4);
+		Prefab("Steal/CashKingEffect", Node("CashKingEffect", null, typeof(Spine.Unity.SkeletonGraphic)));
+		CommonAssets();
+		ConfirmPanelPrefab();
+		Pet.LoadDatas();
+		Assert.True(Run(() => Pet.datas.ContainsKey(4)));
+		SkillSelectorPrefabs();
+		Pick();
+		Assert.True(Run(() => UISkillSelector.GetOptionByID(4) != null && UISkillSelector.active));
+
+		UISkillSelector.GetOptionByID(4).GetComponent<Button>().onClick.Invoke();
+		ConfirmPanel confirm = null;
+		Assert.True(Run(() => (confirm = Shown<ConfirmPanel>()) != null && Global.userData.money == 5800));
+
+		LoopbackServer.Request request = Assert.Single(server.Requests, r => r.Cgi == "userweapon/steal/");
+		Assert.Equal("4", request.Form["pid"]);
+		Assert.Equal("You robbed the cash king Cid of $800!", confirm.content.text);
+		Assert.Equal("Cid", Shown<StealUserPanel>().selectedUser.nick.text);
+		Assert.Equal("$800", Global.stealController.islands[2].GetComponentInChildren<StealMoney>().money.text); // the king's island, not the one first sent
+		Assert.Equal(2, Pet.datas[4].mp);
+	}
 	#endregion
 
 	#region Gold mine sign
