@@ -397,10 +397,48 @@ public class ShopTests : IDisposable
 		Assert.Equal("diamond_100", order.Form["pid"]);
 		Assert.Equal("store", order.Form["src"]);
 	}
+
+	[Fact]
+	public void ADiamondPackBoughtFromTheShopWithTheServersPricesEndsUnpaid()
+	{
+		server.Reply("paycenter/get/", "{\"_d\":{\"ret\":0,\"list\":[{\"type\":\"android\"}]}}");
+		server.Reply("paycenter/list/", Catalogue);
+		server.Reply("androidPay/order/", "{\"_d\":{\"ret\":0,\"orderId\":\"GPA.1\"}}");
+		Set(typeof(AndroidNative), "products", null); // a fresh process: no product list from Google yet
+		new GameObject("Native").AddComponent<AndroidNative>();
+		ShopPrefabs();
+		UIShopListItem row = Part<UIShopListItem>(assets, "UI_ShopListItem");
+		row.original.gameObject.AddComponent<Text>();
+		AddText(row.send, "New");
+		AddText(row.send, "Old");
+		Part<ShopPropEffect>(row.icon, "Effect");
+		GameTestHost.Prefab("Shop/UI_ShopListItem", row.gameObject);
+		Global.userData.diamond = 30;
+		PaymentData.Init();
+
+		UIShop.Show(3);
+		Assert.True(EngineHost.RunUntil(() => UIShop.active));
+		UIShop shown = Shown<UIShop>();
+		((RectTransform)shown.transform).sizeDelta = new Vector2(400f, 600f);
+		Assert.True(EngineHost.RunUntil(() => shown.GetComponentsInChildren<UIShopListItem>().Length == 2));
+		UIShopListItem first = shown.GetComponentsInChildren<UIShopListItem>()[0];
+		Assert.Equal("0.99", first.price.text);
+		Assert.False(shown.loading.activeSelf);
+
+		first.OnBtnCLick();
+		Assert.True(PayController.loadingActive);
+		Assert.True(EngineHost.RunUntil(() => !PayController.loadingActive));
+
+		Assert.Equal("diamond_100", server.Requests.Single(r => r.Cgi == "androidPay/order/").Form["pid"]);
+		EngineHost.RunUntil(() => false, 30);
+		Assert.False(Sent("androidPay/delivery/"));
+		Assert.Equal(30, Global.userData.diamond);
+	}
 	#endregion
 
 	#region Delivery of a purchase
 	// What the billing SDK reports for a finished Google purchase (a test's own call: the stand-in never reports one).
+	// A test that plays it renames its Native object first, so that the stand-in's cancel, sent to "Native", misses it.
 	void GoogleReports(string sku)
 	{
 		Shown<AndroidNative>().OnTransactionComplete("{\"sku\":\"" + sku + "\",\"originalJson\":\"{}\",\"signature\":\"sig\"}");
@@ -413,6 +451,7 @@ public class ShopTests : IDisposable
 		server.Reply("androidPay/order/", "{\"_d\":{\"ret\":0,\"orderId\":\"GPA.1\"}}");
 		server.Reply("androidPay/delivery/", "{\"_d\":{\"ret\":0}}");
 		Global.userData.diamond = 30;
+		Shown<AndroidNative>().name = "Paying";
 		var records = Listen("DailyTaskRecord");
 		PayController.Pay(PaymentData.GetItemList("diamond")[1], ReportType.Shop);
 		Assert.True(EngineHost.RunUntil(() => Sent("androidPay/order/")));
@@ -436,6 +475,7 @@ public class ShopTests : IDisposable
 		server.Reply("androidPay/order/", "{\"_d\":{\"ret\":0,\"orderId\":\"GPA.1\"}}");
 		server.Reply("androidPay/delivery/", "{\"_d\":{}}");
 		Global.userData.diamond = 30;
+		Shown<AndroidNative>().name = "Paying";
 		PayController.Pay(PaymentData.GetItemList("diamond")[0], ReportType.Shop);
 		Assert.True(EngineHost.RunUntil(() => Sent("androidPay/order/")));
 		EngineHost.RunUntil(() => false, 10);

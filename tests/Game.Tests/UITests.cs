@@ -252,6 +252,27 @@ public class UITests : IDisposable
 	}
 	#endregion
 
+	#region Head pictures
+	[Fact]
+	public void AHeadPictureIsReadBackFromTheDiskCacheAfterARestart()
+	{
+		string url = server.BaseUrl + "pictures/ann.png", md5 = Utils.StringToMD5(url);
+		// what an earlier run left in the disk cache: the picture, and its entry in the cache's list
+		System.IO.Directory.CreateDirectory(Env.dataPath + "img_cache/used_time_text");
+		System.IO.File.WriteAllBytes(Env.dataPath + "img_cache/" + md5 + ".png", new Texture2D(4, 6).EncodeToPNG());
+		System.IO.File.WriteAllText(Env.dataPath + "img_cache/used_time_text/CacheTextureList", md5 + "=" + NewDays.LocalTimeStamp + "\n");
+		GameObject go = Node("Head", null, typeof(Image), typeof(HeadImage));
+		go.SetActive(true);
+
+		go.GetComponent<HeadImage>().SetHead(0, url);
+		Image head = go.GetComponent<Image>();
+		Assert.True(EngineHost.RunUntil(() => head.sprite != null));
+
+		Assert.Equal(6, head.sprite.texture.height);
+		Assert.Empty(server.Requests);
+	}
+	#endregion
+
 	#region VIP name
 	[Theory]
 	[InlineData(VIPStatus.vip, true, "vipIcon")]

@@ -1,4 +1,4 @@
-// Stands in for WWW and WWWForm: real HTTP through HttpClient (file:// read from disk), completion seen on the frame loop.
+// Stands in for WWW and WWWForm: real HTTP through HttpClient (a file: URL, file:/path or file:///path in any case, read from disk), completion seen on the frame loop.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -42,7 +42,7 @@ namespace UnityEngine
 			{
 				if (url.StartsWith("file:", StringComparison.OrdinalIgnoreCase) || url.StartsWith("jar:file:", StringComparison.OrdinalIgnoreCase) || !url.Contains("://"))
 				{
-					string path = url.Contains("://") ? Uri.UnescapeDataString(url.Substring(url.IndexOf("://") + 3)) : url;
+					string path = url.Contains("://") ? Uri.UnescapeDataString(url.Substring(url.IndexOf("://") + 3)) : url.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? Uri.UnescapeDataString(url.Substring(5)) : url;
 					if (!File.Exists(path)) return (new byte[0], "Couldn't open file " + path, received);
 					return (await File.ReadAllBytesAsync(path), null, received);
 				}
