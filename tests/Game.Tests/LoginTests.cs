@@ -657,6 +657,38 @@ public class LoginTests : IDisposable
 		Assert.Equal("Logging in...", go.GetComponent<Text>().text);
 		Assert.Equal(new[] { "Pets help you defend and attack.", "Invite friends to get free spins." }, Language.GetArray("Login.island6_tips"));
 	}
+
+	[Fact]
+	public void ANewerLanguageFileNamedAtLoginIsFetchedAndItsTextsShowAfterARestart()
+	{
+		server.Reply("paycenter/get/", "{\"_d\":{\"ret\":0,\"list\":[]}}");
+		server.Reply("AssetBundles/Android/Language_9f1c.txt", "Login.prepareLogin = Signing in...\n"); // under APP_ROOT, which the login reply points at this server
+		LoginPrefabs();
+		StartServices();
+		MainCamera();
+		for (int id = 1; id <= 3; id++) AssetBundleManager.islandAssets[id] = new IslandAsset { islandId = id, islandAssetBundle = "island_" + id };
+		LitJson.JsonData login = LitJson.JsonMapper.ToObject(LoginReply())["_d"];
+		login["upLanguage"] = "English_Language_9f1c.txt";
+		EventCenter.Invoke("LoginSuccess", login);
+		EventCenter.Invoke("GameStart");
+		string file = System.IO.Path.Combine(Application.persistentDataPath, "Localization", "English", "Language.txt");
+		Assert.True(EngineHost.RunUntil(() => System.IO.File.Exists(file)));
+		try
+		{
+			Language.CurrentLanguage = Language.CurrentLanguage; // the next start reads the texts afresh
+			GameObject go = Node("Status", null, typeof(Text));
+			go.AddComponent<Language>().key = "Login.prepareLogin";
+			go.SetActive(true);
+
+			Assert.Equal("Signing in...", go.GetComponent<Text>().text);
+		}
+		finally
+		{
+			System.IO.File.Delete(file);
+			Language.CurrentLanguage = "English";
+			Language.Initialize();
+		}
+	}
 	#endregion
 
 	#region Native bridges
@@ -689,6 +721,22 @@ public class LoginTests : IDisposable
 
 		Assert.Single(days);
 		Assert.InRange(NewDays.remainTime, 86000, 86400);
+	}
+
+	[Fact]
+	public void ALoginFortySecondsBeforeTheServersMidnightRollsTheDayOverNoSooner()
+	{
+		var days = Listen("NewDays");
+		NewDays._GameStartTimeStamp = 0; // a fresh process
+		server.Reply("paycenter/get/", "{\"_d\":{\"ret\":0,\"list\":[]}}");
+		// the reply as the game's HTTP hook hands it on (the server's time in it): 23:59:20 at the server's UTC+1
+		LitJson.JsonData login = LitJson.JsonMapper.ToObject(LoginReply().Replace("},\"_t\":1500000000}", ",\"timezone\":1,\"_t\":1800053960}}"))["_d"];
+
+		EventCenter.Invoke("LoginSuccess", login);
+		EngineHost.RunUntil(() => false, 130);
+
+		Assert.Empty(days);
+		Assert.InRange(NewDays.UpdateRemainTime(), 1, 40);
 	}
 	#endregion
 

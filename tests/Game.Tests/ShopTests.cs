@@ -354,6 +354,21 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
+	public void TheTencentShopLeavesItsSpinnerOnceTheCatalogueIsBack()
+	{
+		Global.platform = Platform.Tencent;
+		server.Reply("paycenter/get/", "{\"_d\":{\"ret\":0,\"list\":[{\"type\":\"android\"}]}}");
+		server.Reply("paycenter/list/", Catalogue);
+		PaymentData.Init();
+		ShopPrefabs();
+
+		UIShop.Show(0);
+		UIShop shown = null;
+		Assert.True(EngineHost.RunUntil(() => (shown = Shown<UIShop>()) != null && !shown.loading.activeSelf));
+		Assert.Equal(2, shown.GetComponentInChildren<VirtualList>().itemCount);
+	}
+
+	[Fact]
 	public void TheShopDoesNotOpenWhileTheWheelTurns()
 	{
 		ShopPrefabs();

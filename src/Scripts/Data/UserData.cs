@@ -407,7 +407,7 @@ public class UserData
         headUrl = JsonUtils.GetString(json, "fbpic", string.Empty);
         socketUrl = json.Keys.Contains("BRODACAST_URL") && json["BRODACAST_URL"].Count > 0 ? (string)json["BRODACAST_URL"][0] : string.Empty;
         feedTag = JsonUtils.GetString(json, "feedTag", string.Empty);
-        loginTimeStamp = (long)JsonUtils.GetFloat(json, "_t", 0);
+        loginTimeStamp = JsonUtils.GetLong(json, "_t", 0);
 
         Config.TimeZone = JsonUtils.GetInt(json, "timezone", Config.TimeZone);
         guide = JsonUtils.GetInt(json, "guide", 0);

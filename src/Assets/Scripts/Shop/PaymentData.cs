@@ -103,7 +103,7 @@ public class PaymentData {
 					return;
 				}
 			}
-			else if(Utils.IsUnityEditor()){
+			else if(Global.platform == Platform.Tencent || Utils.IsUnityEditor()){
 				isOfficialBack = true;
 				return;
 			}

@@ -99,7 +99,7 @@ public class LanguageCacheFile : MonoBehaviour
         Dictionary<string, string> kv = new Dictionary<string, string>();
 
         string universalLanguagePath = Path.Combine(Application.persistentDataPath, "Localization");
-        universalLanguagePath = Path.Combine(universalLanguagePath, languageType + "/Language");
+        universalLanguagePath = Path.Combine(universalLanguagePath, languageType + "/Language.txt");
 
         bool isDiscard = true;
         if (File.Exists(universalLanguagePath))
@@ -195,6 +195,9 @@ public class LanguageCacheFile : MonoBehaviour
                 signedFileName = signedFileName + StrList[i];
             }
         }
+        urlDict[Language.CurrentLanguage] = Global.AssetBundleBaseUrl + Config.AssetBundlePath + "/" + Utils.GetPlatformFolder() + "/" + signedFileName;
+        fileNameDict[Language.CurrentLanguage] = signedFileName;
+        versionCachekey = Utils.GetVersion();
 
         string configPath = Path.Combine(Application.persistentDataPath, "Localization");
         if (!Directory.Exists(configPath))
