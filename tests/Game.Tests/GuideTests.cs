@@ -227,6 +227,22 @@ public class GuideTests : IDisposable
 
 	// WheelButton's part: its Start gives the guide the wheel's button.
 	static void WheelButtonTarget() { NewbieGuide.SetClickTarget("Wheel", new GameObject("WheelButton", typeof(RectTransform)).transform); }
+
+	[Fact]
+	public void ABuildingBoughtDuringTheGuideStaysPaidForAfterARestart()
+	{
+		Global.islandData.Parse(JsonMapper.ToObject("{\"uid\":1001,\"planetConfig\":{\"price\":[[1,2,3,4,5],[1,2,3,4,5],[100,200,300,400,500],[1,2,3,4,5],[1,2,3,4,5]]}}"));
+		StartAt(3);
+		UIIslandUpgrade panel = IslandTests.BuildPanel();
+
+		panel.transform.FindChild("Container/Content/Images/3/1").GetComponent<ClickDelegate>().click();
+		Assert.Equal(1100, Global.userData.money);
+		for (int i = 0; i < 5; i++) EngineHost.Step(); // the guide server's answer, a frame later as a server's
+
+		GuideServer.Initialize(GuideInfo(), null);
+		Assert.Equal(1100, Global.userData.money);
+		Assert.Equal(1, Global.islandData.buildings[2]);
+	}
 	#endregion
 
 	#region Step 2: the first spin

@@ -101,7 +101,7 @@ public class HttpTests : IDisposable
 
 			HTTPOperation operation = HTTP.Submit("petNew/list/", null, json => reply = json);
 
-			Assert.True(operation.isDone);
+			Assert.True(EngineHost.RunUntil(() => operation.isDone));
 			Assert.Equal(0, (int)reply["ret"]);
 			Assert.Same(reply, operation.GetJsonData());
 			Assert.Empty(server.Requests);

@@ -354,8 +354,8 @@ public class UITests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => !Popup.popupActive));
 	}
 
-	[Fact]
-	public void AddedGoodsArePlayedOneEffectAtATimeEachClosedByItsButton()
+	// The build's Common/UIEffect (its dim mask and Spine) and Common/GainEffect prefabs, and the scene's GainEffect object.
+	static void GainEffectScene()
 	{
 		Global.uiEffectCamera = new GameObject("UI Effect Camera", typeof(Camera)).GetComponent<Camera>();
 		UIEffect effect = Part<UIEffect>(null, "UIEffect");
@@ -365,6 +365,29 @@ public class UITests : IDisposable
 		GameTestHost.Prefab("Prefabs/Common/GainEffect", Node("Background", null));
 		Node("GainEffect", null, typeof(GainEffectModel)).SetActive(true);
 		EngineHost.Step();
+	}
+
+	[Fact]
+	public void TheScreenIsDimmedBehindEachRewardAndClearedWhenItCloses()
+	{
+		GainEffectScene();
+		UserProperty first = UserProperty.Add(JsonMapper.ToObject("{\"heart\":1}"));
+		Assert.True(EngineHost.RunUntil(() => GainEffectModel.active));
+		Image mask = GainEffectModel.Instance.uiEffect.mask.GetComponent<Image>();
+		Assert.True(EngineHost.RunUntil(() => mask.color.a == 1));
+		GainEffectModel.Instance.BtnHide.onClick.Invoke();
+		Assert.True(Run(first.WaitForCompletion()));
+		Assert.Equal(0, mask.color.a);
+
+		UserProperty.Add(JsonMapper.ToObject("{\"fish\":1}"));
+		Assert.True(EngineHost.RunUntil(() => GainEffectModel.active));
+		Assert.True(EngineHost.RunUntil(() => mask.color.a > 0));
+	}
+
+	[Fact]
+	public void AddedGoodsArePlayedOneEffectAtATimeEachClosedByItsButton()
+	{
+		GainEffectScene();
 		Global.userData.heart = 1;
 		Global.userData.fishCount = 0;
 

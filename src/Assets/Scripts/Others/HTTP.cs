@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -20,8 +21,7 @@ public static class HTTP
 		HTTPOperation operation = new HTTPOperation(callback);
 		if (GuideServer.IsGuideRequest(url))
 		{
-			GuideServer.Respond(url, form, operation.Finish);
-			operation.isDone = true;
+			CoroutineProxy.StartWithoutStop(Respond(url, form, operation));
 		}
 		else
 		{
@@ -29,5 +29,13 @@ public static class HTTP
 			CoroutineProxy.StartWithoutStop(operation.Wait());
 		}
 		return operation;
+	}
+
+	// 本地应答也像服务器的回包一样在之后的帧到达
+	static IEnumerator Respond(string url, WWWForm form, HTTPOperation operation)
+	{
+		yield return null;
+		GuideServer.Respond(url, form, operation.Finish);
+		operation.isDone = true;
 	}
 }

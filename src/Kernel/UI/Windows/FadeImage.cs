@@ -12,12 +12,22 @@ public class FadeImage : MonoBehaviour
 
 	Image mImage;
 	float mAlpha = -1;
+	bool mFadeIn;
 
 	public void FadeIn()
 	{
 		gameObject.SetActive(true);
 		StopAllCoroutines();
-		StartCoroutine(Fade(alpha, false));
+		// 父对象未显示时，等显示（OnEnable）后再渐显
+		mFadeIn = !gameObject.activeInHierarchy;
+		if (!mFadeIn)
+			StartCoroutine(Fade(alpha, false));
+	}
+
+	void OnEnable()
+	{
+		if (mFadeIn)
+			FadeIn();
 	}
 
 	public void FadeOut()
@@ -36,6 +46,7 @@ public class FadeImage : MonoBehaviour
 		set
 		{
 			float target = value ? alpha : 0;
+			mFadeIn = false;
 			if (gameObject.activeInHierarchy)
 				StopAllCoroutines();
 			SetAlpha(target);
