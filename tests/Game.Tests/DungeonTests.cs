@@ -707,9 +707,30 @@ public class DungeonTests : IDisposable
 	}
 
 	[Fact]
-	public void CallingFriendsForHelpInvitesTheTickedOnes()
+	public void TheListsWeChatAndQQInvitesGoToTencent()
 	{
-		Texts("UI.Dungeon.InviteFriend.Success", "Invited", "UI.Dungeon.InviteFriend.Island", "No island yet");
+		Global.platform = Platform.Tencent;
+		ShowFriends("{\"_d\":{\"ret\":1,\"data\":[]}}");
+		List<string> log = Logged();
+
+		UIDungeonFriendList.mInstance.InviteWeiXin();
+		UIDungeonFriendList.mInstance.InviteQQ();
+
+		Assert.Equal(2, log.Count(text => text.Contains("Tencent.Invite.tittle0"))); // each invite's title, looked up for QQ/WeChat
+	}
+
+	// The game's log, with its logger on (as @LOG leaves it).
+	static List<string> Logged()
+	{
+		var log = new List<string>();
+		Debug.enabled = true;
+		Application.logMessageReceivedThreaded += (text, stack, type) => log.Add(text);
+		return log;
+	}
+
+	// DungeonUI/UI_DungeonInvite, the friends to call for help, and its row.
+	static void InvitePrefabs()
+	{
 		GameObject row = Row("UI_DungeonInviteItem");
 		UIDungeonInviteItem item = row.AddComponent<UIDungeonInviteItem>();
 		item.toggle = Add<Toggle>("Toggle", row);
@@ -723,9 +744,34 @@ public class DungeonTests : IDisposable
 		invite.connectFbItem = Node("Connect", ui);
 		invite.loading = Node("Loading", ui);
 		invite.NoFriend = Node("NoFriend", ui);
+		invite.NoFriend.SetActive(false);
 		invite.toggle = Add<Toggle>("All", ui);
 		Prefab("DungeonUI/UI_DungeonInvite", ui);
 		CommonAssets();
+	}
+
+	[Fact]
+	public void WithNobodyToCallTheTencentInviteGoesToQQOrWeChat()
+	{
+		Global.platform = Platform.Tencent;
+		InvitePrefabs();
+		UIDungeonBattle battle = JoinOwnBoss();
+		server.Reply("dungeon/inviteList", "{\"_d\":{\"ret\":0,\"data\":[]}}");
+		battle.InviteFriend();
+		Assert.True(EngineHost.RunUntil(() => UIDungeonInvite.mInstance != null && server.Requests.Last().Cgi == "dungeon/inviteList" && !Global.loadingActive));
+		Assert.True(UIDungeonInvite.mInstance.NoFriend.activeSelf);
+		List<string> log = Logged();
+
+		UIDungeonInvite.mInstance.InviteTencent();
+
+		Assert.Contains(log, text => text.Contains("Tencent.Invite.tittle0"));
+	}
+
+	[Fact]
+	public void CallingFriendsForHelpInvitesTheTickedOnes()
+	{
+		Texts("UI.Dungeon.InviteFriend.Success", "Invited", "UI.Dungeon.InviteFriend.Island", "No island yet");
+		InvitePrefabs();
 		UIDungeonBattle battle = JoinOwnBoss();
 		server.Reply("dungeon/inviteList", "{\"_d\":{\"ret\":0,\"data\":[{\"uid\":\"2002\",\"name\":\"Ann\",\"planet\":1,\"version\":1},"
 			+ "{\"uid\":\"3003\",\"name\":\"Bob\",\"planet\":0,\"version\":1}]}}");

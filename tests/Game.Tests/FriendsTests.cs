@@ -503,7 +503,7 @@ public class FriendsTests : IDisposable
 		+ "\"round\":0,\"step1\":1,\"step2\":0,\"step3\":0,\"rewards\":[{\"tili\":10},{\"fish\":2},{\"money\":100}]}}}";
 
 	// Opens the recall panel (its prefab as the build holds it), as ActBtnBase "callBack" does, on a fresh game's statics.
-	UIRecallFriends OpenRecall()
+	UIRecallFriends OpenRecall(string recalledToday = "3003")
 	{
 		foreach (string field in new[] { "_root", "friendsData", "currentFriends", "friendsSelectedList" })
 			Set(typeof(UIRecallFriends), field, null);
@@ -533,7 +533,7 @@ public class FriendsTests : IDisposable
 			}
 		});
 		PlayerPrefs.SetString(Self + "RecallFriendsDate", Self + Utils.GetDate()); // Cid was recalled earlier today
-		PlayerPrefs.SetString(Self + "RecallFriendsUIDs", "3003");
+		PlayerPrefs.SetString(Self + "RecallFriendsUIDs", recalledToday);
 		server.Reply("callBackAction/getcallBackList", RecallList);
 		CoroutineProxy.Start(UIRecallFriends.Show());
 		Assert.True(EngineHost.RunUntil(() => Shown<UIRecallFriends>() != null && !Shown<UIRecallFriends>().loading.activeSelf));
@@ -553,6 +553,15 @@ public class FriendsTests : IDisposable
 		Assert.True(recall.giftBoxs[0].transform.FindChild("Effect").gameObject.activeSelf);
 		Hashtable notice = (Hashtable)notices.FindLast(n => "callBack".Equals(((Hashtable)n)["id"]));
 		Assert.Equal(true, notice["notice"]);
+	}
+
+	[Fact]
+	public void AFriendIsHiddenOnlyByHisOwnIdRecalledToday()
+	{
+		UIRecallFriends recall = OpenRecall("3003,40041");
+
+		Assert.Equal(1, recall.virtualList.itemCount);
+		Assert.Equal("Dee", ((Hashtable)UIRecallFriends.currentFriends[0])["name"]);
 	}
 
 	[Fact]
@@ -583,6 +592,24 @@ public class FriendsTests : IDisposable
 		Assert.Equal("1", request.Form["isSendAll"]);
 		Assert.Contains("4004", PlayerPrefs.GetString(Self + "RecallFriendsUIDs"));
 		Assert.Equal("friend_call", ((Hashtable)Assert.Single(tasks))["id"]);
+	}
+
+	[Fact]
+	public void AGiftNotYetEarnedShowsWhatItsBoxHolds()
+	{
+		UIRecallFriends recall = OpenRecall();
+		Prefab("Recall/RecallActivityReward", root =>
+		{
+			RecallActivityReward preview = root.AddComponent<RecallActivityReward>();
+			Set(preview, "icons", new[] { Child(root, "Icon0").AddComponent<Image>(), Child(root, "Icon1").AddComponent<Image>() });
+			Set(preview, "texts", new[] { Child(root, "Count0").AddComponent<Text>(), Child(root, "Count1").AddComponent<Text>() });
+			Set(preview, "contain", Child(root, "Contain", false));
+		});
+
+		recall.GiftBoxClick(2); // the second box: two fish
+
+		Assert.True(EngineHost.RunUntil(() => Shown<RecallActivityReward>() != null && Shown<RecallActivityReward>().transform.FindChild("Contain").gameObject.activeSelf));
+		Assert.Equal("2", Shown<RecallActivityReward>().transform.FindChild("Count0").GetComponent<Text>().text);
 	}
 
 	[Fact]
@@ -768,11 +795,11 @@ public class FriendsTests : IDisposable
 		});
 	}
 
-	// Opens the hub on its free-spin list (Ann and Cid, Eve's request pending), as UIMenu "FreeSpins" does.
-	VirtualList OpenHub()
+	// Opens the hub on its free-spin list (Ann and Cid, Eve's request pending unless said otherwise), as UIMenu "FreeSpins" does.
+	VirtualList OpenHub(string requests = "{\"uid\":5,\"name\":\"Eve\",\"status\":1}")
 	{
 		server.Reply("userfriend/list/", "{\"_d\":{\"ret\":0,\"max\":50,\"cur\":0,\"list\":[" + AnnListed + ",{\"uid\":3003,\"name\":\"Cid\",\"src\":2}]}}");
-		server.Reply("relation/get/", "{\"_d\":{\"ret\":0,\"data\":[{\"uid\":5,\"name\":\"Eve\",\"status\":1}]}}");
+		server.Reply("relation/get/", "{\"_d\":{\"ret\":0,\"data\":[" + requests + "]}}");
 		HubPrefab();
 		CoroutineProxy.Start(UIMyFriends.Show(UIMyFriends.showType.freeSpins));
 		Assert.True(EngineHost.RunUntil(() => Shown<UIMyFriendsSpins>() != null && friends.isSpinsBack && friends.isRelationBack
@@ -792,6 +819,37 @@ public class FriendsTests : IDisposable
 		Assert.Equal(2 + 3, list.itemCount);
 		Assert.True(Shown<UIMyFriendsSpins>().transform.FindChild("addNotice").gameObject.activeSelf); // Eve's request waits
 		Assert.Single(windows);
+	}
+
+	[Fact]
+	public void WithNoRequestPendingTheHubShowsItsFooterAndAFriendsChatItsTitle()
+	{
+		OpenHub("");
+		Assert.False(Shown<UIMyFriendsSpins>().transform.FindChild("addNotice").gameObject.activeSelf);
+		Assert.True(Shown<UIMyFriendsFootDespose>().GetComponent<Canvas>().enabled); // search, send all, claim all
+
+		chat.SetChatingUID(Ann);
+		Shown<UIMyFriends>().ShowPrivateChat();
+
+		Assert.Equal(UIMyFriends.showType.privateChat, UIMyFriends.showingPanel);
+		Assert.True(Shown<UIMyFriendsTitle>().GetComponent<Canvas>().enabled);
+		Assert.Equal("Ann", Shown<UIMyFriendsTitle>().transform.FindChild("nick").GetComponent<Text>().text);
+	}
+
+	[Fact]
+	public void TheSearchListsTheFriendsMatchingWhatIsTyped()
+	{
+		VirtualList list = OpenHub();
+		UIMyFriendsSpins spins = Shown<UIMyFriendsSpins>();
+		InputField search = spins.transform.FindChild("searchFriend").GetComponent<InputField>();
+		search.onValueChanged.AddListener(spins.OnSearchTextChange); // as the prefab wires it
+		spins.ShowSearch();
+
+		search.text = "an";
+		search.text = "ci";
+
+		Assert.True(EngineHost.RunUntil(() => list.GetComponentsInChildren<UIMyFriendsFriendItem>().Length == 1));
+		Assert.Equal("Cid", list.GetComponentInChildren<UIMyFriendsFriendItem>().transform.FindChild("nick").GetComponent<Text>().text);
 	}
 
 	[Fact]

@@ -152,6 +152,20 @@ public class SettingsTests : IDisposable
 	}
 
 	[Fact]
+	public void TheWeChatButtonInvitesThroughTencent()
+	{
+		Global.platform = Platform.Tencent;
+		SettingsPanel panel = OpenSettings();
+		var log = new List<string>();
+		Debug.enabled = true; // the game's logger on, as @LOG leaves it
+		Application.logMessageReceivedThreaded += (text, stack, type) => log.Add(text);
+
+		panel.weixinButton.onClick.Invoke();
+
+		Assert.Contains(log, text => text.Contains("Tencent.Invite.tittle0")); // the invite's title, looked up for QQ/WeChat
+	}
+
+	[Fact]
 	public void AboutShowsThePlayersIdAndTheVersion()
 	{
 		Global.userData.version = "1.4.2";

@@ -276,6 +276,7 @@ public class SettingsPanel : MonoBehaviour
 
     void OnInviteTencent()
     {
+        FriendsController.GetInstance().TencentFriend.InviteFriend();
     }
 
     void OnDisconnet()

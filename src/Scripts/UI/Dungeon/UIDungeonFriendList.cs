@@ -215,9 +215,11 @@ public class UIDungeonFriendList : MonoBehaviour {
 	}
 
 	public void InviteWeiXin(){
+		FriendsController.GetInstance().TencentFriend.InviteFriend();
 	}
 
 	public void InviteQQ(){
+		FriendsController.GetInstance().TencentFriend.InviteFriend();
 	}
 
 	public void InviteFriends(){

@@ -340,7 +340,7 @@ public class UIRecallFriends : MonoBehaviour
         for (int i = 0; i < currentFriends.Count; i++)
         {
             string uid = (string) ((Hashtable) currentFriends[i])["uid"];
-            if (oldSave.Contains(uid))
+            if (Array.IndexOf(GetStringArray(oldSave), uid) >= 0)
             {
                 currentFriends.RemoveAt(i);
                 i--;

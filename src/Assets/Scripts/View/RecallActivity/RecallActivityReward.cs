@@ -64,7 +64,7 @@ public class RecallActivityReward : MonoBehaviour
         {
             return;
         }
-        for (int i = 0; i < 2; i++)
+        for (int i = 0; i < data.objects.Count; i++)
         {
             icons[i].sprite = PropertyUtils.GetSprite(((RecallRewardItem) data.objects[i]).type);
             SetImageSize(icons[i]);

@@ -157,7 +157,7 @@ public class UIMyFriendsSpins : MonoBehaviour {
 	void Check4ShowAddNotice (object obj) {
 		int num = MyFriendsMgr.instance.relationNotManagedNum;
 		addNotice.SetActive(num > 0);
-		addNotice.GetComponentInChildren<Text>().text = num > 99 ? "99+" : num.ToString();
+		addNotice.GetComponentInChildren<Text>(true).text = num > 99 ? "99+" : num.ToString();
 	}
 
 	public void OnBtnNewFriendClick () {
@@ -193,9 +193,6 @@ public class UIMyFriendsSpins : MonoBehaviour {
 
 		string searchText = searchInput.text.ToLower ();
 		List<MyFriendData> newSiftFriends = MyFriendsMgr.instance.GetFriendsByNick(searchText);
-		if (siftFriends.Count > 0 && siftFriends.Count == newSiftFriends.Count) {
-			return;
-		}
 		newSiftFriends.Sort(new SortNick(searchText).Sort);
 		siftFriends = newSiftFriends;
 		vlist.Rebuild(siftFriends.Count);

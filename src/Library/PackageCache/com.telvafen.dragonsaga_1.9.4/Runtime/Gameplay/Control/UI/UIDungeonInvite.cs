@@ -245,6 +245,6 @@ public class UIDungeonInvite : MonoBehaviour
 
 	public void InviteTencent()
 	{
-		
+		FriendsController.GetInstance().TencentFriend.InviteFriend();
 	}
 }
