@@ -16,7 +16,7 @@ public class MapTests : IDisposable
 	const string MapList = "{\"_d\":{\"ret\":0,\"island\":["
 		+ "{\"level\":3,\"ship\":[{\"money\":0,\"reward\":5},{\"money\":50,\"reward\":8},{\"money\":80,\"reward\":12}]},"
 		+ "{\"level\":0,\"ship\":[{\"money\":100,\"reward\":10},{\"money\":200,\"reward\":20},{\"money\":300,\"reward\":30}],"
-		+ "\"friends\":[{\"uid\":7,\"cur_pic\":2,\"name\":\"Ann\",\"fb_pic\":\"\"}]},"
+		+ "\"friends\":[{\"uid\":7,\"cur_pic\":2,\"name\":\"Ann\",\"fbpic\":\"\"}]},"
 		+ "{\"level\":0,\"ship\":[{\"money\":400,\"reward\":40},{\"money\":500,\"reward\":50},{\"money\":600,\"reward\":60}]}]}}";
 	const string FishReply = "{\"_d\":{\"ret\":0,\"fish\":340,\"collectFish\":4,\"recoverTime\":10,\"indicatorTime\":60}}";
 
@@ -65,7 +65,11 @@ public class MapTests : IDisposable
 		GameObject ui = Node("UI_Map", null);
 		UI_Map uiMap = ui.AddComponent<UI_Map>();
 		GameObject panels = Node("UI", ui);
-		foreach (string name in new[] { "Right", "Left", "TotalFishUI" }) Node(name, panels);
+		foreach (string name in new[] { "Right", "Left" }) Node(name, panels);
+		GameObject totalFish = Node("Total", Node("TotalFishUI", panels));
+		Node("Icon", totalFish);
+		GameObject perDay = Node("PerDay", totalFish);
+		foreach (string name in new[] { "Icon", "Count", "Day" }) Node(name, perDay, typeof(Text)); // "Day": the fish total's '/day'
 		Set(uiMap, "Back_FromMapToIsland", Node("Back_FromMapToIsland", panels));
 		uiMap.FishCollect = Node("FishCollect", ui);
 		GameObject states = Node("states", uiMap.FishCollect);
@@ -82,7 +86,7 @@ public class MapTests : IDisposable
 		GameObject friends = Node("FriendForMap", null);
 		FriendForMap friendForMap = friends.AddComponent<FriendForMap>();
 		foreach (string name in new[] { "oneFriendGO", "twoFriendGO", "threeFriendGO", "jiantou" }) Set(friendForMap, name, Node(name, friends));
-		Node("head", Node("slot", friends.transform.GetChild(0).gameObject));
+		Node("head", Node("slot", friends.transform.GetChild(0).gameObject), typeof(Image), typeof(HeadImage));
 		Prefab("Map/FriendForMap", friends);
 		LoadBundle("assets/map");
 
@@ -150,6 +154,7 @@ public class MapTests : IDisposable
 	// What the "Map" menu item does (UIMenu.ClickEventHandler): the map UI, then into the map.
 	void EnterMap()
 	{
+		CommonAssets();
 		MainCamera();
 		LoadingPagePrefab();
 		MapPrefabs();
@@ -185,6 +190,29 @@ public class MapTests : IDisposable
 		Assert.Equal("12", MapManager.Instance.uiMap.GetComponentInChildren<MapFishCount>().text_fishNumPerDay.text);
 		// island 2's friend over the island
 		Assert.True(EngineHost.RunUntil(() => Shown<FriendForMap>().transform.GetChild(0).gameObject.activeSelf));
+	}
+
+	[Fact]
+	public void TheMapScreenOpensWithItsPerDayLabelFilled()
+	{
+		server.Reply("bigMap/list", MapList);
+		server.Reply("bigMap/fish", FishReply);
+
+		EnterMap();
+		Assert.True(EngineHost.RunUntil(() => MapManager.Instance.mapModel.canMove, 3000));
+
+		Assert.Equal("/day", MapManager.Instance.uiMap.transform.Find("UI/TotalFishUI/Total/PerDay/Day").GetComponent<Text>().text);
+	}
+
+	[Fact]
+	public void AFriendOnTheMapShowsTheirFacebookPicture()
+	{
+		server.Reply("bigMap/list", MapList.Replace("\"cur_pic\":2,\"name\":\"Ann\",\"fbpic\":\"\"", "\"cur_pic\":0,\"name\":\"Ann\",\"fbpic\":\"" + server.BaseUrl + "pictures/ann.jpg\""));
+		server.Reply("bigMap/fish", FishReply);
+
+		EnterMap();
+
+		Assert.True(EngineHost.RunUntil(() => server.Requests.Exists(r => r.Cgi == "pictures/ann.jpg"), 3000));
 	}
 
 	[Fact]

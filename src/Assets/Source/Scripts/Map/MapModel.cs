@@ -121,7 +121,7 @@ public class MapModel
 
     /// <summary>
     /// 解析地图数据.
-    /// {"island":[{"level":0,"ship":[{"money":0,"reward":0},...],"friends":[{"uid":1,"cur_pic":1,"name":"","fb_pic":""}]},...]}
+    /// {"island":[{"level":0,"ship":[{"money":0,"reward":0},...],"friends":[{"uid":1,"cur_pic":1,"name":"","fbpic":""}]},...]}
     /// </summary>
     public void Parse(JsonData json)
     {
@@ -147,7 +147,7 @@ public class MapModel
                 friend.Uid = JsonUtils.GetInt(friends[j], "uid", 0);
                 friend.Cur_pic = JsonUtils.GetInt(friends[j], "cur_pic", 0);
                 friend.Name = JsonUtils.GetString(friends[j], "name", string.Empty);
-                friend.Fb_pic = JsonUtils.GetString(friends[j], "fb_pic", string.Empty);
+                friend.Fb_pic = JsonUtils.GetString(friends[j], "fbpic", string.Empty);
                 friend.IslandNo = i + 1;
                 infos[i].Friends[j] = friend;
             }
