@@ -268,7 +268,7 @@ public class DungeonTests : IDisposable
 	[Fact]
 	public void TheFirstBattleGuidesThePlayerToTheCannon()
 	{
-		Texts("UI.Dungeon.GuideSummon", "Summon the {0}");
+		Texts("UI.Dungeon.GuideSummon", "Summon the {0}", "UI.Dungeon.BossName", "octopus");
 		GameObject ui = Node("DungeonGuide", null);
 		DungeonGuide guide = ui.AddComponent<DungeonGuide>();
 		guide.click = Node("Click", ui).AddComponent<GuideClick>();
@@ -285,7 +285,7 @@ public class DungeonTests : IDisposable
 
 		UIDungeonMain.mInstance.Create();
 		Assert.True(EngineHost.RunUntil(() => DungeonGuide.guide != null && DungeonGuide.guide.summonGuide.activeSelf));
-		Assert.Equal("Summon the ", DungeonGuide.guide.summonText.text);
+		Assert.Equal("Summon the octopus", DungeonGuide.guide.summonText.text);
 		Assert.True(DungeonGuide.guide.inGuide);
 		Assert.False(DungeonSceneManager.mInstance.cannon.activeSelf);
 		Assert.True(EngineHost.RunUntil(() => DungeonGuide.guide.shootGuide.activeSelf));
@@ -568,7 +568,7 @@ public class DungeonTests : IDisposable
 	[Fact]
 	public void TheAssistRewardListShowsWhomThePlayerHelpedAndClaimsARow()
 	{
-		Texts("UI.Dungeon.RewardList.Reward", "{0} beat the {1}");
+		Texts("UI.Dungeon.RewardList.Reward", "{0} beat the {1}", "UI.Dungeon.BossName", "octopus");
 		GameObject row = Row("UI_DungeonRewardItem");
 		row.AddComponent<UIDungeonRewardItem>().text = Add<Text>("Text", row);
 		Prefab("DungeonUI/UI_DungeonRewardItem", row);
@@ -588,7 +588,7 @@ public class DungeonTests : IDisposable
 		UIDungeonMain.mInstance.RewardList();
 		UIDungeonRewardItem item = null;
 		Assert.True(EngineHost.RunUntil(() => (item = Shown<UIDungeonRewardItem>()) != null));
-		Assert.Equal("Ann beat the ", item.text.text);
+		Assert.Equal("Ann beat the octopus", item.text.text);
 		item.Get();
 		Assert.True(EngineHost.RunUntil(() => Global.userData.shell == 6));
 
@@ -711,21 +711,12 @@ public class DungeonTests : IDisposable
 	{
 		Global.platform = Platform.Tencent;
 		ShowFriends("{\"_d\":{\"ret\":1,\"data\":[]}}");
-		List<string> log = Logged();
+		List<string> invites = TencentInvites();
 
 		UIDungeonFriendList.mInstance.InviteWeiXin();
 		UIDungeonFriendList.mInstance.InviteQQ();
 
-		Assert.Equal(2, log.Count(text => text.Contains("Tencent.Invite.tittle0"))); // each invite's title, looked up for QQ/WeChat
-	}
-
-	// The game's log, with its logger on (as @LOG leaves it).
-	static List<string> Logged()
-	{
-		var log = new List<string>();
-		Debug.enabled = true;
-		Application.logMessageReceivedThreaded += (text, stack, type) => log.Add(text);
-		return log;
+		Assert.Equal(2, invites.Count);
 	}
 
 	// DungeonUI/UI_DungeonInvite, the friends to call for help, and its row.
@@ -760,11 +751,11 @@ public class DungeonTests : IDisposable
 		battle.InviteFriend();
 		Assert.True(EngineHost.RunUntil(() => UIDungeonInvite.mInstance != null && server.Requests.Last().Cgi == "dungeon/inviteList" && !Global.loadingActive));
 		Assert.True(UIDungeonInvite.mInstance.NoFriend.activeSelf);
-		List<string> log = Logged();
+		List<string> invites = TencentInvites();
 
 		UIDungeonInvite.mInstance.InviteTencent();
 
-		Assert.Contains(log, text => text.Contains("Tencent.Invite.tittle0"));
+		Assert.Single(invites);
 	}
 
 	[Fact]

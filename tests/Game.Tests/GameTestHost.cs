@@ -285,6 +285,17 @@ public static class GameTestHost
 		}
 	}
 
+	// A Tencent invite (QQ/WeChat) has no sign in the game but the title it looks up for the share: each title is
+	// blanked, so the game's logger (on, as @LOG leaves it) names the one it looked up.
+	public static List<string> TencentInvites()
+	{
+		var log = new List<string>();
+		for (int i = 0; Language.ContainsKey("Tencent.Invite.desc" + i); i++) Texts("Tencent.Invite.tittle" + i, "");
+		Debug.enabled = true;
+		Application.logMessageReceivedThreaded += (text, stack, type) => { if (text.Contains("Tencent.Invite.tittle")) log.Add(text); };
+		return log;
+	}
+
 	static Dictionary<string, string> LanguageTexts => Field<Dictionary<string, string>>(typeof(Language), "dictionary");
 
 	// StartScene's top tip prefab (TopTip bundle) and the global canvas it shows on.

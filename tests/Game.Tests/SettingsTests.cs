@@ -156,13 +156,11 @@ public class SettingsTests : IDisposable
 	{
 		Global.platform = Platform.Tencent;
 		SettingsPanel panel = OpenSettings();
-		var log = new List<string>();
-		Debug.enabled = true; // the game's logger on, as @LOG leaves it
-		Application.logMessageReceivedThreaded += (text, stack, type) => log.Add(text);
+		List<string> invites = TencentInvites();
 
 		panel.weixinButton.onClick.Invoke();
 
-		Assert.Contains(log, text => text.Contains("Tencent.Invite.tittle0")); // the invite's title, looked up for QQ/WeChat
+		Assert.Single(invites);
 	}
 
 	[Fact]
