@@ -693,12 +693,9 @@ public class ShopTests : IDisposable
 	#endregion
 
 	#region Daily bonus
-	[Fact]
-	public void TheDailyBonusShowsTheDaysAndTodaysClaimSendsTheReward()
+	// DailyBonus/UI_DailyBonus and its day row.
+	static void DailyBonusPrefab()
 	{
-		server.Reply("dailybonus/get/", "{\"_d\":{\"ret\":0,\"data\":{\"count\":1,\"isReward\":0,\"rewardList\":[" +
-			"{\"money\":{\"num\":1000,\"img\":\"money\"}},{\"fish\":{\"num\":2,\"img\":\"fish\"}},{\"tili\":{\"num\":5,\"img\":\"tili\"}}]}}}");
-		server.Reply("dailybonus/reward", "{\"_d\":{\"ret\":0,\"fish\":7}}");
 		GameObject item = Node("Item", assets, typeof(UIDailyBonusItem));
 		UIDailyBonusItem day = item.GetComponent<UIDailyBonusItem>();
 		day.icon = Node("Icon", item, typeof(Image)).GetComponent<Image>();
@@ -720,6 +717,15 @@ public class ShopTests : IDisposable
 		bonus.spine = Node("Spine", root, typeof(Spine.Unity.SkeletonGraphic)).GetComponent<Spine.Unity.SkeletonGraphic>();
 		bonus.desc = Node("Desc", root);
 		AddText(bonus.desc, "Text");
+	}
+
+	[Fact]
+	public void TheDailyBonusShowsTheDaysAndTodaysClaimSendsTheReward()
+	{
+		server.Reply("dailybonus/get/", "{\"_d\":{\"ret\":0,\"data\":{\"count\":1,\"isReward\":0,\"rewardList\":[" +
+			"{\"money\":{\"num\":1000,\"img\":\"money\"}},{\"fish\":{\"num\":2,\"img\":\"fish\"}},{\"tili\":{\"num\":5,\"img\":\"tili\"}}]}}}");
+		server.Reply("dailybonus/reward", "{\"_d\":{\"ret\":0,\"fish\":7}}");
+		DailyBonusPrefab();
 		Texts("UI.shop.desc.fish", "Fish feed pets", "UI.shop.desc.heart", "Hearts fill energy");
 		var windows = Listen("CloseWindow");
 
@@ -740,6 +746,19 @@ public class ShopTests : IDisposable
 		Assert.Equal(7, Global.userData.fishCount);
 		Assert.Single(windows);
 		Assert.False(UIDailyBonus.model.canReward);
+	}
+
+	[Fact]
+	public void TheDailyBonusInvitesThroughTencent()
+	{
+		Global.platform = Platform.Tencent;
+		DailyBonusPrefab();
+		Assert.True(Run(UIDailyBonus.Show()));
+		var invites = TencentInvites();
+
+		Shown<UIDailyBonus>().InviteTencent();
+
+		Assert.Single(invites);
 	}
 	#endregion
 
@@ -966,6 +985,25 @@ public class ShopTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => frame.GetChild(1).gameObject.activeSelf && !frame.GetChild(0).gameObject.activeSelf));
 		Assert.Equal("x0", shown.PuzzleList[1].GetComponent<UIPuzzleItem>().codeNumText.text);
 		Assert.Equal("True", PlayerPrefs.GetString("puzzle_a" + Global.userData.uid + "1"));
+	}
+
+	[Fact]
+	public void WithNoFriendToSendAPieceToTheTencentInviteGoesToQQOrWeChat()
+	{
+		Global.platform = Platform.Tencent;
+		server.Reply("userfriend/common/", "{\"_d\":{\"ret\":0,\"friend\":[]}}");
+		GameTestHost.Prefab("Puzzle/UI_PuzzleSendItem", Part<UIPuzzleSendItem>(assets, "UI_PuzzleSendItem").gameObject);
+		UIPuzzleSend send = Part<UIPuzzleSend>(assets, "UI_PuzzleSendList");
+		send.popUp = FadePopup(send.gameObject);
+		GameTestHost.Prefab("Puzzle/UI_PuzzleSendList", send.gameObject);
+
+		UIPuzzleSend.Show();
+		Assert.True(EngineHost.RunUntil(() => UIPuzzleSend.mInstance != null && !UIPuzzleSend.mInstance.sendList.activeSelf));
+		var invites = TencentInvites();
+
+		UIPuzzleSend.mInstance.InviteTencent();
+
+		Assert.Single(invites);
 	}
 	#endregion
 

@@ -225,6 +225,7 @@ public class UIDailyBonus : MonoBehaviour
 
     public void InviteTencent()
     {
+        FriendsController.GetInstance().TencentFriend.InviteFriend();
     }
 
     public static Sprite Tiliping()

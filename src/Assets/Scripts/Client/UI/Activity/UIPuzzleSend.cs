@@ -210,7 +210,7 @@ public class UIPuzzleSend : MonoBehaviour
 
     public void InviteTencent()
     {
-
+        FriendsController.GetInstance().TencentFriend.InviteFriend();
     }
 
     void OnLogout(object obj)
