@@ -285,6 +285,18 @@ public class ShopTests : IDisposable
 	#endregion
 
 	// The shop popup as the build's Shop/UI_Shop prefab holds it, and its row prefab.
+	// The shop, with a row that shows its original price, its send texts and its sparkle.
+	static void ShopRowPrefabs()
+	{
+		ShopPrefabs();
+		UIShopListItem row = Part<UIShopListItem>(assets, "UI_ShopListItem");
+		row.original.gameObject.AddComponent<Text>();
+		AddText(row.send, "New");
+		AddText(row.send, "Old");
+		Part<ShopPropEffect>(row.icon, "Effect");
+		GameTestHost.Prefab("Shop/UI_ShopListItem", row.gameObject);
+	}
+
 	internal static void ShopPrefabs()
 	{
 		Prefab("Shop/UI_ShopListItem", typeof(UIShopListItem));
@@ -387,13 +399,7 @@ public class ShopTests : IDisposable
 	{
 		LoadCatalogue();
 		server.Reply("androidPay/order/", "{\"_d\":{\"ret\":0,\"orderId\":\"GPA.1\"}}");
-		ShopPrefabs();
-		UIShopListItem row = Part<UIShopListItem>(assets, "UI_ShopListItem");
-		row.original.gameObject.AddComponent<Text>();
-		AddText(row.send, "New");
-		AddText(row.send, "Old");
-		Part<ShopPropEffect>(row.icon, "Effect");
-		GameTestHost.Prefab("Shop/UI_ShopListItem", row.gameObject);
+		ShopRowPrefabs();
 		Global.userData.diamond = 30;
 
 		UIShop.Show(3);
@@ -421,13 +427,7 @@ public class ShopTests : IDisposable
 		server.Reply("androidPay/order/", "{\"_d\":{\"ret\":0,\"orderId\":\"GPA.1\"}}");
 		Set(typeof(AndroidNative), "products", null); // a fresh process: no product list from Google yet
 		new GameObject("Native").AddComponent<AndroidNative>();
-		ShopPrefabs();
-		UIShopListItem row = Part<UIShopListItem>(assets, "UI_ShopListItem");
-		row.original.gameObject.AddComponent<Text>();
-		AddText(row.send, "New");
-		AddText(row.send, "Old");
-		Part<ShopPropEffect>(row.icon, "Effect");
-		GameTestHost.Prefab("Shop/UI_ShopListItem", row.gameObject);
+		ShopRowPrefabs();
 		Global.userData.diamond = 30;
 		PaymentData.Init();
 
