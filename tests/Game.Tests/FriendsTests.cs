@@ -556,12 +556,18 @@ public class FriendsTests : IDisposable
 	}
 
 	[Fact]
-	public void AFriendIsHiddenOnlyByHisOwnIdRecalledToday()
+	public void AFriendIsHiddenOnlyByHisOwnIdRecalledTodayAndHisOwnRecallIsSaved()
 	{
+		Global.platform = Platform.Tencent;
 		UIRecallFriends recall = OpenRecall("3003,40041");
 
 		Assert.Equal(1, recall.virtualList.itemCount);
 		Assert.Equal("Dee", ((Hashtable)UIRecallFriends.currentFriends[0])["name"]);
+
+		server.Reply("callBackAction/callBack", "{\"_d\":{\"ret\":0,\"data\":{\"tili\":50}}}");
+		recall.Recall_Btn();
+		Assert.True(EngineHost.RunUntil(() => UIRecallFriends.currentFriends.Count == 0));
+		Assert.Contains("4004", PlayerPrefs.GetString(Self + "RecallFriendsUIDs").Split(','));
 	}
 
 	[Fact]

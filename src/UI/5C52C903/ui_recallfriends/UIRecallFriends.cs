@@ -876,7 +876,7 @@ public class UIRecallFriends : MonoBehaviour
         for (int i = 0; i < currentFriends.Count; i++)
         {
             string uid = (string) ((Hashtable) currentFriends[i])["uid"];
-            if (str_uids.Contains(uid))
+            if (Array.IndexOf(GetStringArray(str_uids), uid) >= 0)
             {
                 currentFriends.RemoveAt(i);
                 friendsSelectedList.RemoveAt(i);
@@ -953,7 +953,7 @@ public class UIRecallFriends : MonoBehaviour
             string[] strArray_unids = GetStringArray(str_uids);
             for (int i = 0; i < strArray_unids.Length; i++)
             {
-                if (!(preSaveUIDs.Contains(strArray_unids[i])))
+                if (Array.IndexOf(GetStringArray(preSaveUIDs), strArray_unids[i]) < 0)
                 {
                     preSaveUIDs = preSaveUIDs + ",";
                     preSaveUIDs += strArray_unids[i];
