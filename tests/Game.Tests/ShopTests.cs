@@ -315,6 +315,7 @@ public class ShopTests : IDisposable
 		UIShopTemporary temporary = Node("Temporary", root, typeof(UIShopTemporary)).GetComponent<UIShopTemporary>();
 		Set(temporary, "btnInvite", Node("Invite", temporary.gameObject, typeof(Image)).GetComponent<Image>());
 		Set(temporary, "icon", Node("Icon", temporary.gameObject, typeof(Image)).GetComponent<Image>());
+		temporary.descTexts = Enumerable.Range(0, 3).Select(i => AddText(temporary.gameObject, "Desc" + i)).ToArray();
 		Set(shop, "tTemp", temporary);
 	}
 
@@ -378,6 +379,33 @@ public class ShopTests : IDisposable
 		UIShop shown = null;
 		Assert.True(EngineHost.RunUntil(() => (shown = Shown<UIShop>()) != null && !shown.loading.activeSelf));
 		Assert.Equal(2, shown.GetComponentInChildren<VirtualList>().itemCount);
+	}
+
+	[Fact]
+	public void TheTencentShopsDiamondTabFillsTheInvitePanelInTheTencentBuildsTexts()
+	{
+		Global.platform = Platform.Tencent;
+		Language.CurrentLanguage = Language.CurrentLanguage; // the texts loaded again, as a Tencent build loads them
+		Language.Initialize();
+		try
+		{
+			ShopPrefabs();
+			UIShop.Show(3);
+			UIShopTemporary panel = null;
+			Assert.True(EngineHost.RunUntil(() => (panel = Shown<UIShop>()?.GetComponentInChildren<UIShopTemporary>()) != null));
+			EngineHost.Step();
+
+			Text[] lines = panel.descTexts;
+			Assert.Equal("发送邀请立即获得30个钻石", lines[0].text);
+			Assert.StartsWith("每天最多可领取120个钻石(今天已领0次)", lines[1].text);
+			Assert.StartsWith("QQ和微信好友加入游戏", lines[2].text);
+		}
+		finally
+		{
+			Global.platform = Platform.Oasis;
+			Language.CurrentLanguage = "English";
+			Language.Initialize();
+		}
 	}
 
 	[Fact]

@@ -46,7 +46,7 @@ public class UIShopTemporary : MonoBehaviour
     {
         gameObject.SetActive(true);
         descTexts[0].text = string.Format(Language.GetText("Tencent.InviteFriend.desc0"), FriendsController.GetInstance().InviteRewardNum);
-        descTexts[1].text = string.Format(Language.GetText("Tencent.InviteFriend.desc1"), FriendsController.GetInstance().InviteRewardNum * FriendsController.GetInstance().InviteFriendsMaxNum);
+        descTexts[1].text = string.Format(Language.GetText("Tencent.InviteFriend.desc1"), FriendsController.GetInstance().InviteRewardNum * FriendsController.GetInstance().InviteFriendsMaxNum, FriendsController.GetInstance().GetRewardNum);
         descTexts[2].text = Language.GetText("Tencent.InviteFriend.desc2");
     }
 
