@@ -393,7 +393,6 @@ public class ShopTests : IDisposable
 			UIShop.Show(3);
 			UIShopTemporary panel = null;
 			Assert.True(EngineHost.RunUntil(() => (panel = Shown<UIShop>()?.GetComponentInChildren<UIShopTemporary>()) != null));
-			EngineHost.Step();
 
 			Text[] lines = panel.descTexts;
 			Assert.Equal("发送邀请立即获得30个钻石", lines[0].text);
