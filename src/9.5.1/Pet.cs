@@ -213,6 +213,7 @@ public class Pet
         }
         yield return new UnityEngine.WaitForSeconds(reloadGap);
         reloadGap *= 1.5f;
+        cWaitAndReloadDatas = null;
         LoadDatas();
     }
 
