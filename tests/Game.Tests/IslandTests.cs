@@ -248,6 +248,23 @@ public class IslandTests : IDisposable
 		Assert.DoesNotContain("DailyTaskRecord:building", events);
 	}
 
+	[Fact]
+	public void AFailedBuildOfADestroyedBuildingPutsItBackDestroyed()
+	{
+		Global.islandData.buildingHps[0] = 0;
+		Scene();
+		UIIslandUpgrade ui = BuildPanel();
+		ToIsland();
+		server.Reply("userplanet/buy/", "{\"_d\":{\"ret\":-1}}");
+
+		Click(ui, "1/2");
+		Assert.True(EngineHost.RunUntil(() => server.Requests.Count > 0 && !UIIslandUpgrade.isRequesting));
+		EngineHost.RunUntil(() => false, 90);
+
+		Assert.Equal(1, Global.islandData.buildings[0]);
+		Assert.Equal(0f, Global.islandData.buildingHps[0]);
+	}
+
 	[Theory]
 	[InlineData("1/1")] // the level it has: no downgrade or rebuy
 	[InlineData("1/3")] // no skipped level

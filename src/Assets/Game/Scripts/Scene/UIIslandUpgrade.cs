@@ -416,6 +416,7 @@ public class UIIslandUpgrade : MonoBehaviour
         else
         {
             islandData.buildings[index] = targetLevel;
+            float mHp = islandData.buildingHps[index];
             islandData.buildingHps[index] = 1;
             Global.userData.__stars++;
             EventCenter.Invoke("Build", Utils.Hash("index", index, "isShowStar", true, "targetLevel", targetLevel, "delay", delay));
@@ -461,6 +462,7 @@ public class UIIslandUpgrade : MonoBehaviour
                         TopTip.Show(Language.GetText("UI.upgrade.buildFailed"));
                     }
                     islandData.buildings[index] = targetLevel - 1;
+                    islandData.buildingHps[index] = mHp;
                     StartCoroutine(Global.selfIsland.CreatBuilding(index, true));
                     refreshData = true;
                 }
