@@ -94,7 +94,13 @@ public class UIBadman : MonoBehaviour
 
 	public static void Show(int tabIndex = 0)
 	{
-		CoroutineProxy.Start(mInstance.ShowInternal(tabIndex));
+		CoroutineProxy.Start(ShowAfterInitialize(tabIndex));
+	}
+
+	private static IEnumerator ShowAfterInitialize(int tabIndex)
+	{
+		yield return Initialize();
+		yield return mInstance.ShowInternal(tabIndex);
 	}
 	
 	public IEnumerator ShowInternal(int tabIndex)
