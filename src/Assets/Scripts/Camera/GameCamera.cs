@@ -518,11 +518,12 @@ public class GameCamera : MonoBehaviour
     {
         busy = true;
 
+        bool wasAnimatorEnabled = animatorEnabled;
         animatorEnabled = false;
         shaker.Shake();
         yield return new WaitForSeconds(duration);
         shaker.Stop();
-        if (animatorEnabled)
+        if (wasAnimatorEnabled)
         {
             yield return new WaitForEndOfFrame();
             animatorEnabled = true;
