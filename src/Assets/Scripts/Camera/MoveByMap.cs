@@ -10,12 +10,14 @@ public class MoveByMap : IEnumerator
 	Vector3[] mPositions;
 	Vector3[] mEulerAngles;
 	int mIndex;
+	bool mLocal;
 
 	public MoveByMap(Transform target, Vector3[] positions, Vector3[] eulerAngles, bool local)
 	{
 		mTarget = target;
 		mPositions = positions;
 		mEulerAngles = eulerAngles;
+		mLocal = local;
 	}
 
 	public object Current { get { return null; } }
@@ -24,8 +26,16 @@ public class MoveByMap : IEnumerator
 	{
 		if (mTarget == null || mIndex >= mPositions.Length)
 			return false;
-		mTarget.position = mPositions[mIndex];
-		mTarget.eulerAngles = mEulerAngles[mIndex];
+		if (mLocal)
+		{
+			mTarget.localPosition = mPositions[mIndex];
+			mTarget.localEulerAngles = mEulerAngles[mIndex];
+		}
+		else
+		{
+			mTarget.position = mPositions[mIndex];
+			mTarget.eulerAngles = mEulerAngles[mIndex];
+		}
 		mIndex++;
 		return true;
 	}
