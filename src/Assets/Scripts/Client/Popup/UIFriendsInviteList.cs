@@ -503,6 +503,7 @@ public class UIFriendsInviteList : MonoBehaviour
             if (json == null)
             {
                 Debug.Log("[UIFriends] userinvite Get json Data is Null");
+                Global.loadingActive = false;
                 return;
             }
             FriendsController.GetInstance().FriendsData.rewardTag = JsonUtils.GetInt(json, "rewardTag", 0) == 1;
