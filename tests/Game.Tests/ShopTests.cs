@@ -1032,6 +1032,32 @@ public class ShopTests : IDisposable
 
 		Assert.Single(invites);
 	}
+
+	[Fact]
+	public void ClearingTheSearchForATencentFriendListsEveryFriendAgain()
+	{
+		Global.platform = Platform.Tencent;
+		CommonAssets();
+		server.Reply("userfriend/common/", "{\"_d\":{\"ret\":0,\"friend\":[{\"uid\":\"2002\",\"name\":\"Ann\",\"siteuid\":\"qq2\"},"
+			+ "{\"uid\":\"3003\",\"name\":\"Bob\",\"siteuid\":\"qq3\"},{\"uid\":\"4004\",\"name\":\"Cid\",\"siteuid\":\"qq4\"}]}}");
+		UIPuzzleSendItem row = Part<UIPuzzleSendItem>(assets, "UI_PuzzleSendItem");
+		row.transform.FindChild("vipName").gameObject.AddComponent<Text>();
+		GameTestHost.Prefab("Puzzle/UI_PuzzleSendItem", row.gameObject);
+		UIPuzzleSend send = Part<UIPuzzleSend>(assets, "UI_PuzzleSendList");
+		send.popUp = FadePopup(send.gameObject);
+		GameTestHost.Prefab("Puzzle/UI_PuzzleSendList", send.gameObject);
+		UIPuzzleSend.Show();
+		Assert.True(EngineHost.RunUntil(() => UIPuzzleSend.mInstance != null && UIPuzzleSend.mInstance.list.itemCount == 3));
+		UIPuzzleSend shown = UIPuzzleSend.mInstance;
+		shown.GetComponentInChildren<InputField>().text = "bob";
+		shown.OnSearchTextChange("bob");
+		Assert.Equal(1, shown.list.itemCount);
+
+		shown.OnBtnSearchCleanClick();
+
+		Assert.True(EngineHost.RunUntil(() => shown.list.GetComponentsInChildren<UIPuzzleSendItem>().Length == 3));
+		Assert.Equal(new[] { "Ann", "Bob", "Cid" }, shown.list.GetComponentsInChildren<UIPuzzleSendItem>().Select(i => i.fbname).OrderBy(n => n));
+	}
 	#endregion
 
 	#region Push reward

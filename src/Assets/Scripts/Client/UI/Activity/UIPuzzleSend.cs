@@ -111,7 +111,7 @@ public class UIPuzzleSend : MonoBehaviour
             item.headUrl = data[index].headUrl;
             item.vip = data[index].vip;
         }
-        if (Global.platform == Platform.Tencent && data[index].siteuid != string.Empty)
+        if (Global.platform == Platform.Tencent)
         {
             item.siteuid = data[index].siteuid;
             
@@ -227,6 +227,7 @@ public class UIPuzzleSend : MonoBehaviour
         if (string.IsNullOrEmpty(this.searchInput.text))
             return;
 
+        this.siftFriends.Clear();
         list.Rebuild(friendList.Count);
         list.GetComponent<ScrollRect>().verticalNormalizedPosition = 1.0f;
         this.searchInput.text = string.Empty;
