@@ -216,6 +216,17 @@ public class FriendsTests : IDisposable
 	}
 
 	[Fact]
+	public void AFriendsPlainMessageThatReadsAsAListIsKeptAsSent()
+	{
+		LoadFriends(AnnListed);
+
+		chat.OnRecvMessage(new YIM.TextMessage { ChatType = YIM.ChatType.PrivateChat, SenderID = "2002", Content = "[1, 2, 3]" });
+		EngineHost.Step();
+
+		Assert.Equal("[1, 2, 3]", chat.GetLastPersonalMsg(Ann).msg);
+	}
+
+	[Fact]
 	public void AFriendRemovedByTheServerTakesTheChatAlong()
 	{
 		LoadFriends(AnnListed);

@@ -33,7 +33,7 @@ public class ChatMsg
         try
         {
             JsonData j = JsonMapper.ToObject(msg);
-            if (j.Keys.Count > 0)
+            if (j.GetJsonType() == JsonType.Object && j.Keys.Count > 0)
                 this.msg = JsonUtils.GetString(j, "msg", string.Empty);
             else
                 this.msg = msg;
