@@ -95,9 +95,9 @@ public class CacheFile : MonoBehaviour
 
                     if (Utils.IsUnityEditor())
                     {
-                        mData["version"] = Utils.GetVersion() + "." + Config.DebugVersion;
-                        mData[fileNameKey] = this.signedFileName;
-                        mData[updateTimeKey] = Utils.ConvertUTCDateTimeInt(DateTime.UtcNow);
+                        tempData["version"] = Utils.GetVersion() + "." + Config.DebugVersion;
+                        tempData[fileNameKey] = this.signedFileName;
+                        tempData[updateTimeKey] = Utils.ConvertUTCDateTimeInt(DateTime.UtcNow);
 
                         // Save in Assets
                         path = Environment.CurrentDirectory.Replace("\\", "/") + "/Assets/Resources/Config/" + fileName;
@@ -134,17 +134,24 @@ public class CacheFile : MonoBehaviour
         if (File.Exists(path))
         {
             fileText = File.ReadAllText(path);
-            this.mData = LitJson.JsonMapper.ToObject(fileText);
-            string oldVersion = JsonUtils.GetString(this.mData, "version", string.Empty);
-            string newVersion = Utils.GetVersion() + "." + Config.DebugVersion;
-            if (newVersion != oldVersion)
+            try
             {
-                isUseLocalData = true;
-                File.Delete(path);
+                this.mData = LitJson.JsonMapper.ToObject(fileText);
+                string oldVersion = JsonUtils.GetString(this.mData, "version", string.Empty);
+                string newVersion = Utils.GetVersion() + "." + Config.DebugVersion;
+                if (newVersion != oldVersion)
+                {
+                    isUseLocalData = true;
+                    File.Delete(path);
+                }
+                else
+                {
+                    isUseLocalData = false;
+                }
             }
-            else
+            catch (Exception e)
             {
-                isUseLocalData = false;
+                Debug.LogError(e.StackTrace);
             }
             Debug.Log(string.Format("[CacheFile] Read file[{0}] form PersistentDataPath.", fileName));
         }
