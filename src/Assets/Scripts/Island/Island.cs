@@ -199,7 +199,7 @@ public class Island : MonoBehaviour
             }
             ChangeAllShader(!mVisible);
             tweener = HOTween.To(transform, 1.0f, new TweenParms().Ease(EaseType.EaseInQuad).Prop("position", hidePosition));
-            while (!tweener.isComplete)
+            while (tweener != null && !tweener.isComplete)
             {
                 yield return 0;
             }
@@ -738,6 +738,7 @@ public class Island : MonoBehaviour
             AssetBundleManager.Unload(name, true);
         }
         name = AssetBundleManager.islandAssets[islandId].islandAssetBundle;
+        cachedAssetBundles.Add(islandId);
         AssetBundleManager.Load(name);
     }
 
