@@ -14,7 +14,7 @@ public class GameObjectUtils
     {
         target.position = localSpace.TransformPoint(target.localPosition);
         target.Rotate(localSpace.eulerAngles, Space.World);
-        target.localScale = new Vector3(target.lossyScale.x / localSpace.localScale.x, target.lossyScale.y / localSpace.localScale.y, target.lossyScale.z / localSpace.localScale.z);
+        target.localScale = new Vector3(target.lossyScale.x * localSpace.localScale.x, target.lossyScale.y * localSpace.localScale.y, target.lossyScale.z * localSpace.localScale.z);
     }
     /// <summary>
     /// Convert local space object to world space with specified local space 
