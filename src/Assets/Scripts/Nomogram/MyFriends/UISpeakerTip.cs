@@ -66,5 +66,6 @@ public class UISpeakerTip : MonoBehaviour
     void OnDestroy()
     {
         _request.Unload();
+        _request = null;
     }
 }
