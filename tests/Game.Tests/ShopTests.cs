@@ -625,6 +625,15 @@ public class ShopTests : IDisposable
 		Assert.Equal("openQuickPay", report.Form["type"]);
 		Assert.Equal("build", report.Form["subType"]);
 	}
+
+	[Fact]
+	public void QuickPaymentOffersTheDiscountedMoneyPackWhenTheSmallerOneFallsShort()
+	{
+		LoadCatalogue();
+		Global.userData.money = 1000;
+
+		Assert.Equal("money_2", PaymentData.GetItemByMoney4QuickPay(12000).pid);
+	}
 	#endregion
 
 	#region Daily tasks

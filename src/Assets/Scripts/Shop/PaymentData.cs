@@ -234,6 +234,7 @@ public class PaymentData {
 	public static List<ShopListItem> GetItemList(string type){
 		if(type.Equals("diamond")){
 			if(paymentData.diamonds == null || !paymentData.diamonds.ContainsKey(official)
+				|| paymentData.diamonds[official] == null
 				|| !paymentData.diamonds[official].ContainsKey(propShowType.show)
 				|| paymentData.diamonds[official][propShowType.show] == null){
 				return new List<ShopListItem>();
@@ -309,7 +310,7 @@ public class PaymentData {
 
 	static int SortPropItem(ShopListItem item1, ShopListItem item2){
 		if(item1.buyItems != null && item1.buyItems.Count > 1){
-			return 1;
+			return (item2.buyItems != null && item2.buyItems.Count > 1) ? 0 : 1;
 		}
 		if(item2.buyItems != null && item2.buyItems.Count > 1){
 			return -1;
@@ -317,7 +318,7 @@ public class PaymentData {
 		if(item2.buyNum > item1.buyNum){
 			return -1;
 		}
-		return 1;
+		return item1.buyNum > item2.buyNum ? 1 : 0;
 	}
 
 	public static ShopListItem GetItemByMoney4QuickPay(long money){
@@ -337,7 +338,7 @@ public class PaymentData {
 		if(needItem == null){
 			needItem = item;
 		}
-		long needNum = Mathf.RoundToInt(needItem.buyNum * (item.quickDis > 1f ? item.quickDis : item.dis > 1f ? item.dis : 1f));
+		long needNum = Mathf.RoundToInt(needItem.buyNum * (needItem.quickDis > 1f ? needItem.quickDis : needItem.dis > 1f ? needItem.dis : 1f));
 		if(needNum < need && needNum < itemNum){
 			needItem = item;
 		}
