@@ -382,6 +382,16 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
+	public void ACataloguePackageWithAnEmptyGoodsListStillLoadsTheShop()
+	{
+		server.Reply("paycenter/get/", "{\"_d\":{\"ret\":0,\"list\":[{\"type\":\"android\"}]}}");
+		server.Reply("paycenter/list/", Catalogue.Replace("\"item\":[", "\"item\":[{\"pid\":\"pack_1\",\"buyType\":6,\"price\":\"60\",\"buyItem\":[]},"));
+		PaymentData.Init();
+
+		Assert.True(EngineHost.RunUntil(() => PaymentData.GetItemList("item").Count == 3));
+	}
+
+	[Fact]
 	public void TheTencentShopsDiamondTabFillsTheInvitePanelInTheTencentBuildsTexts()
 	{
 		Global.platform = Platform.Tencent;

@@ -78,7 +78,7 @@ public class ShopListItem {
 			break;
 		case ShopType.Package: // package
 			subItem = JsonUtils.GetString(json, "package", "fish_heart");
-			if(buyItemJson != null) {
+			if(buyItemJson != null && buyItemJson.GetJsonType() != JsonType.Array) {
 				buyItems = new Dictionary<string, int>();
 				foreach(string key in buyItemJson.Keys)
 				{
