@@ -426,5 +426,18 @@ public class UITests : IDisposable
 		Assert.True(Run(added.WaitForCompletion()));
 		Assert.False(GainEffectModel.active);
 	}
+
+	[Fact]
+	public void ARewardThatMakesAPlayerVipWithoutEffectsKeepsTheServersEnergy()
+	{
+		GainEffectScene();
+		Global.wheelData.energy = 5;
+		var energy = Listen("AddEnergy");
+
+		UserProperty added = UserProperty.Update(JsonMapper.ToObject("{\"vip\":2592000,\"tili\":30}")).Settings(false, false);
+		Assert.True(Run(added.WaitForCompletion()));
+
+		Assert.Equal(30, ((System.Collections.Hashtable)Assert.Single(energy))["energy"]);
+	}
 	#endregion
 }

@@ -422,7 +422,9 @@ public class UserProperty
             {
                 if (!isVIP)
                 {
-					energy = 10;
+					if (energy <= 0) {
+						energy = 10;
+					}
                 }
             }
         }
