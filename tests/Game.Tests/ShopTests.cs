@@ -960,6 +960,24 @@ public class ShopTests : IDisposable
 		Assert.True(Run(UINoticeBoard.RequestData()));
 		Assert.Single(server.Requests, r => r.Cgi == "changeLog/get");
 	}
+
+	[Fact]
+	public void ANoticeWithoutAPictureStillShowsItsTitleAndText()
+	{
+		MainCamera();
+		server.Reply("changeLog/get", "{\"_d\":{\"ret\":0,\"changeLog\":[{\"title\":\"v1.2\",\"img\":\"\",\"desc\":\"New pets\"}]}}");
+		UINoticeBoard board = Part<UINoticeBoard>(assets, "UI_NoticeBoard", typeof(Popup));
+		Set(board, "popup", FadePopup(board.gameObject));
+		GameTestHost.Prefab("NoticeBoard/UI_NoticeBoard", board.gameObject);
+		GameTestHost.Prefab("NoticeBoard/UI_NoticeBoardItem", Part<UINoticeBoardItem>(assets, "UI_NoticeBoardItem", typeof(Text)).gameObject);
+
+		Assert.True(Run(UINoticeBoard.RequestData()));
+		UINoticeBoard shown = Shown<UINoticeBoard>();
+
+		Assert.Equal("v1.2", shown.transform.FindChild("title").GetComponent<Text>().text);
+		Assert.Equal("New pets", shown.GetComponentInChildren<UINoticeBoardItem>().transform.FindChild("content").GetComponent<Text>().text);
+		shown.Close();
+	}
 	#endregion
 
 	#region Puzzle
