@@ -15,6 +15,7 @@ public class WheelMask : MonoBehaviour
 
 	public void Show(bool animation)
 	{
+		HOTween.Kill(this.canvasGroup);
 		base.gameObject.SetActive(true);
 		if (animation)
 		{
