@@ -1011,6 +1011,24 @@ public class FriendsTests : IDisposable
 	}
 
 	[Fact]
+	public void ATabChosenWhileAnotherTabsRanksLoadIsAskedForOnceThatLoadEnds()
+	{
+		Global.gameStatus = GameStatus.Playing;
+		MainCamera();
+		LeaderboardPrefabs();
+		server.Reply("rank/getNew/", Ranks, delayMs: 300);
+		CoroutineProxy.Start(LeaderboardPanel.Initialize());
+		Assert.True(EngineHost.RunUntil(() => Shown<LeaderboardPanel>() != null));
+		LeaderboardPanel panel = Shown<LeaderboardPanel>();
+		LeaderboardPanel.Show(0);
+		Assert.True(EngineHost.RunUntil(() => LastRequest("rank/getNew/") != null));
+
+		panel.tabGroup.buttons[1].onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => panel.lists[1].itemCount == 2));
+		Assert.Equal("local", LastRequest("rank/getNew/").Form["type"]);
+	}
+
+	[Fact]
 	public void VisitingARankedPlayersIslandFliesTheCameraThereAndAsksForTheIsland()
 	{
 		OpenLeaderboard();

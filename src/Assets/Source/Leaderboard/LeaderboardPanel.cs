@@ -180,7 +180,11 @@ public class LeaderboardPanel : MonoBehaviour {
 			yield return 0;
 			ShowMask = true;
 			yield return popup.ShowPanel();
-			if(datas[tabGroup.selectedIndex] == null && !isRequesting) {
+			loading.SetActive(isRequesting);
+			while(isRequesting && loading.activeInHierarchy) {
+				yield return 0;
+			}
+			if(tabGroup.selectedIndex >= 0 && datas[tabGroup.selectedIndex] == null && !isRequesting) {
 				StartCoroutine(RequestData(0f, tabGroup.selectedIndex));
 			}
 			loading.SetActive(isRequesting);
