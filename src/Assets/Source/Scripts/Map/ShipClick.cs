@@ -169,6 +169,7 @@ public class ShipClick : MonoBehaviour
             yield break;
         }
         yield return mMap.mapOperate.MoveToIsLandSlowly(islandNO);
+        while (mShipLevelUp == null) yield return null;
         yield return mShipLevelUp.initData(MapManager.Instance.mapModel.IslandInfos[islandNO - 1], islandNO, mMap.GetShipPositonByNO(islandNO).position.x < MapModel.CentreLine_X ? true : false);
         if (MapManager.Instance.mapModel.IslandInfos[islandNO - 1].CurrentlLevel == 3)
         {
