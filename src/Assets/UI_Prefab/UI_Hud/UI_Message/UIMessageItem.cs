@@ -654,8 +654,9 @@ public class UIMessageItem : MonoBehaviour {
 			int count = SpinnerDropDown.transform.childCount;
 			for (int i = 0; i < count; i++)
 			{
-				Destroy(SpinnerDropDown.transform.GetChild(0).gameObject);
+				Destroy(SpinnerDropDown.transform.GetChild(i).gameObject);
 			}
+			uiMessageDropDownItems = null;
 		}
 		ArrowUp.SetActive(false);
 		this.transform.GetComponent<LayoutElement>().preferredHeight = minHeight;
