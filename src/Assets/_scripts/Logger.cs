@@ -36,14 +36,14 @@ public class Logger : MonoBehaviour
 
     void OnEnable()
     {
-        Application.logMessageReceivedThreaded += LogText;
+        Application.logMessageReceived += LogText;
 
         LeanTouch.OnFingerSwipe += OnFingerSwipe;	
     }
 
     void OnDisable()
     {
-        Application.logMessageReceivedThreaded -= LogText;
+        Application.logMessageReceived -= LogText;
 
         LeanTouch.OnFingerSwipe -= OnFingerSwipe;	
         

@@ -20,9 +20,9 @@ namespace UnityEngine
 	public static class Application
 	{
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
-		public static event LogCallback logMessageReceivedThreaded;
-		internal static void Reset() { logMessageReceivedThreaded = null; targetFrameRate = -1; }
-		internal static void Logged(string message, LogType type) { logMessageReceivedThreaded?.Invoke(message, Environment.StackTrace, type); }
+		public static event LogCallback logMessageReceived, logMessageReceivedThreaded;
+		internal static void Reset() { logMessageReceived = logMessageReceivedThreaded = null; targetFrameRate = -1; }
+		internal static void Logged(string message, LogType type) { logMessageReceived?.Invoke(message, Environment.StackTrace, type); logMessageReceivedThreaded?.Invoke(message, Environment.StackTrace, type); }
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isEditor { get { return false; } }
