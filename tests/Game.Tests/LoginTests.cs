@@ -689,6 +689,31 @@ public class LoginTests : IDisposable
 			Language.Initialize();
 		}
 	}
+
+	[Fact]
+	public void ALanguageFileThatFailsToDownloadIsNotSavedAndTheTextsStay()
+	{
+		server.Reply("paycenter/get/", "{\"_d\":{\"ret\":0,\"list\":[]}}");
+		LoginPrefabs();
+		StartServices();
+		MainCamera();
+		for (int id = 1; id <= 3; id++) AssetBundleManager.islandAssets[id] = new IslandAsset { islandId = id, islandAssetBundle = "island_" + id };
+		LitJson.JsonData login = LitJson.JsonMapper.ToObject(LoginReply())["_d"];
+		login["upLanguage"] = "English_Language_9f1c.txt"; // the server has no such file: the download fails
+		EventCenter.Invoke("LoginSuccess", login);
+		EventCenter.Invoke("GameStart");
+		string file = System.IO.Path.Combine(Application.persistentDataPath, "Localization", "English", "Language.txt");
+		Assert.True(EngineHost.RunUntil(() => server.Requests.Any(r => r.Cgi == "AssetBundles/Android/Language_9f1c.txt")));
+		EngineHost.RunUntil(() => false, 30);
+		try
+		{
+			Assert.False(System.IO.File.Exists(file));
+		}
+		finally
+		{
+			System.IO.File.Delete(file);
+		}
+	}
 	#endregion
 
 	#region Native bridges

@@ -36,6 +36,7 @@ public class LanguageCacheFile : MonoBehaviour
             if (!string.IsNullOrEmpty(www.error))
             {
                 Debug.LogError(www.error);
+                yield break;
             }
             else
             {
@@ -184,6 +185,7 @@ public class LanguageCacheFile : MonoBehaviour
 		#region 对比配置文件
         if(string.IsNullOrEmpty(Global.userData.languageConfig)) yield break;
         string[] StrList = Global.userData.languageConfig.Split('_');
+        signedFileName = string.Empty;
         for (int i = 1; i < StrList.Length; i++)
         {
             if (i != (StrList.Length - 1))
