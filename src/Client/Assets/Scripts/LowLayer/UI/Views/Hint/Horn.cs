@@ -44,11 +44,16 @@ public class Horn : MonoBehaviour {
 	}
 
 	static GameAssetRequest request;
+	static bool loading;
 	static IEnumerator ShowPanel(string msg){
 		#region Create Panel
-		if(horn == null){
+		if(horn == null && loading){
+			while(loading) yield return null;
+		}else if(horn == null){
+			loading = true;
 			request = GameAssets.LoadAsync<GameObject>("TopTip/Horn");
 			yield return request;
+			loading = false;
 
 			GameObject go = GameObject.Instantiate(request.asset as GameObject) as GameObject;
 			go.transform.SetParent(CanvasSingleton.GetCanvas(),false);
