@@ -740,12 +740,19 @@ public class LoginTests : IDisposable
 		var days = Listen("NewDays");
 		Config.TimeZone = 1;
 		NewDays.init();
-		NewDays.UpdateRemainTime((NewDays.LocalTimeStamp / 86400 + 1) * 86400 - 3600); // the server's clock says midnight (UTC+1)
+		NewDays.UpdateRemainTime((NewDays.LocalTimeStamp / 86400 + 1) * 86400 - 3601); // the server's clock says a second to midnight (UTC+1)
+		System.Threading.Thread.Sleep(1100);
 
 		EngineHost.RunUntil(() => false, 130);
 
 		Assert.Single(days);
 		Assert.InRange(NewDays.remainTime, 86000, 86400);
+
+		NewDays.UpdateRemainTime((NewDays.LocalTimeStamp / 86400 + 1) * 86400 - 1800); // half past midnight there: the day has already rolled over
+		EngineHost.RunUntil(() => false, 130);
+
+		Assert.Single(days);
+		Assert.InRange(NewDays.remainTime, 84000, 84600);
 	}
 
 	[Fact]

@@ -57,7 +57,7 @@ public class NewDays : MonoBehaviour {
 	static long timeStampRefresh = 0; 
 	static void TimeCanRefresh(long serverStampNow)
 	{
-			timeStampRefresh =  86400 - serverStampNow % 86400 - timeZone * 3600 + LocalTimeStamp;
+			timeStampRefresh =  86400 - (serverStampNow + timeZone * 3600) % 86400 + LocalTimeStamp;
 	}
 
 	public static long UpdateRemainTime(long stamp = 0)
