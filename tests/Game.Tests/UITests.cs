@@ -250,6 +250,22 @@ public class UITests : IDisposable
 		Assert.False(UIMenu.isShow);
 		Assert.True((bool)hud[1]);
 	}
+
+	[Fact]
+	public void ANameTooWideForTheMenuIsCutAtItsLastSpaceAlsoAfterEmoji()
+	{
+		GameObject name = Node("Name", null, typeof(UIMenuName));
+		Text text = AddText(name, "Text");
+		text.gameObject.AddComponent<LayoutElement>();
+		foreach (string field in new[] { "vip", "pencil" }) Set(name.GetComponent<UIMenuName>(), field, Node(field, name, typeof(Image)));
+		Set(name.GetComponent<UIMenuName>(), "headBG", Node("HeadBG", name, typeof(Image)).GetComponent<Image>());
+		name.SetActive(true);
+		text.text = "\U0001F600\U0001F600\U0001F600\U0001F600\U0001F600\U0001F600 Ann";
+
+		name.GetComponent<UIMenuName>().UpdateStatus();
+
+		Assert.Equal("\U0001F600\U0001F600\U0001F600\U0001F600\U0001F600\U0001F600", text.text);
+	}
 	#endregion
 
 	#region Head pictures

@@ -55,7 +55,7 @@ public class UIMenuName : MonoBehaviour
                 if(index <= 0)
                     break;
                 StringInfo info = new StringInfo(nameText.text);
-                nameText.text = info.SubstringByTextElements(0, index);
+                nameText.text = info.SubstringByTextElements(0, new StringInfo(nameText.text.Substring(0, index)).LengthInTextElements);
             } while (nameText.preferredWidth > maxWidth);
             elt.preferredWidth = Mathf.Min(nameText.preferredWidth, maxWidth);
         }
