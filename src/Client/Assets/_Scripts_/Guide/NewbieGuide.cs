@@ -814,7 +814,7 @@ public class NewbieGuide : MonoBehaviour
 					texts.Hide(true);
 					click.Hide();
 					swipe.Hide();
-					StartCoroutine(Guide());
+					guideCoroutine = StartCoroutine(Guide());
 				}
 				break;
 		}
