@@ -34,6 +34,9 @@ public class FriendsController {
 
     void OnLogout(object o) {
         EventCenter.RemoveListener("BindAccount", OnLogout);
+        EventCenter.RemoveListener("Logout", OnLogout);
+        EventCenter.RemoveListener("NewDays", OnNewDays);
+        EventCenter.RemoveListener("FriendsDataloadFinish", OnFriendsDataUpdateFinish);
         mInstance = null;
         friendsData = null;
         isNoTiliTrigger = false;
