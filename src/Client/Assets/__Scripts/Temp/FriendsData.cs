@@ -67,6 +67,7 @@ public class FriendsData
             } else {
                 if (!requesting) {
                     paging = 0;
+                    jsons.Clear();
                     notInvitedList = new ArrayList();
                     invitedList = new ArrayList();
                     requesting = true;
