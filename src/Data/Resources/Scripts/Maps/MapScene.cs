@@ -165,6 +165,10 @@ public class MapScene : MonoBehaviour
 	public IEnumerator Release()
 	{ 
         mMap.mMapModel.canMove = false;
+        while (initMapSceneParts)
+        {
+            yield return 0;
+        }
        for(int i = 0; i < mMap.mMapModel.IslandId; i++)
         {
             string assetBundleName = AssetBundleManager.islandAssets[i + 1].mapAssetBundle;
