@@ -37,7 +37,7 @@ public class AttackTargetPanel : MonoBehaviour {
 
 	public static bool hasWanted{
 		get{			
-			if(mInstance == null || mInstance.datas == null){
+			if(mInstance == null || mInstance.datas == null || mInstance.datas[(int)TargetTabs.revenge] == null){
 				return false;
 			}else if(mInstance.datas[(int)TargetTabs.revenge].Length <= 1){
 				return false;
