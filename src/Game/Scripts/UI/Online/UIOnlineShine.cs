@@ -47,6 +47,7 @@ public class UIOnlineShine : MonoBehaviour {
 	void Update () {
         if (isBright && Time.frameCount % 15 == 0) {
             RectTransform target;
+            if (System.Array.TrueForAll(stars, s => s.gameObject.activeInHierarchy)) return;
             do {
                 target = stars[Random.Range(0, stars.Length)];
             } while (target.gameObject.activeInHierarchy);
