@@ -37,7 +37,7 @@ public class UIPetUnlockTip : MonoBehaviour
         info.isCleanList = true;
         EventCenter.Invoke("CloseWindow", info);
 
-        StartCoroutine(ShowAnother(id));
+        CoroutineProxy.Start(ShowAnother(id));
     }
 
     IEnumerator ShowAnother(int id)
