@@ -847,6 +847,21 @@ public class ShopTests : IDisposable
 		Assert.True(ActivityModule.mInstance.extDatas["dungeon"].notice);
 	}
 
+	[Fact]
+	public void ANewIslandFoundAfterALogoutBeforeTheActivitiesReloadGoesThrough()
+	{
+		server.Reply("action/get/", "{\"_d\":{\"ret\":0,\"ACT_LIST\":[{\"id\":\"loginReward\",\"redStatus\":1}]," +
+			"\"EXT_LIST\":[{\"id\":\"dungeon\",\"open\":3,\"flick\":1},{\"id\":\"rank\",\"open\":3,\"flick\":1}]}}");
+		bool done = false;
+		CoroutineProxy.Start(Then(ActivityModule.LoadDatas(), () => done = true));
+		Assert.True(EngineHost.RunUntil(() => done));
+		EventCenter.Invoke("Logout");
+		Global.islandData.islandId = 3;
+
+		EventCenter.Invoke("NewIsland");
+		Assert.False(ActivityModule.isDataBack);
+	}
+
 	static GameObject ActButtonNodes(GameObject go)
 	{
 		AddText(go, "time");

@@ -36,7 +36,9 @@ public class ActivityModule {
 	}
 
 	private void OnLogout (object obj) {
+		EventCenter.RemoveListener("Logout", OnLogout);
 		EventCenter.RemoveListener("ActivitiesUpdate", OnNumUpdate);
+		EventCenter.RemoveListener("NewIsland", OnNewIslandEvnt);
 		instance = null;
 	}
 
@@ -230,9 +232,9 @@ public class ActivityModule {
 	{
 		foreach (string key in extDatas.Keys)
 		{
-			if ((mInstance.extDatas[key].open == Global.islandData.islandId)&& (mInstance.extDatas[key].flick == 1))
+			if ((extDatas[key].open == Global.islandData.islandId)&& (extDatas[key].flick == 1))
 			{
-				EventCenter.Invoke("ActivitiesUpdate", Utils.Hash("id", mInstance.extDatas[key].id,"notice", true));
+				EventCenter.Invoke("ActivitiesUpdate", Utils.Hash("id", extDatas[key].id,"notice", true));
 			}
 		}
 	}
