@@ -217,7 +217,7 @@ public class Language : MonoBehaviour {
 					Debug.LogError (string.Format ("Font[{0}] doesn't exist.", fontName));
 				}
 				string charList = SupportedLanguages.GetAllChars(CurrentLanguage);
-				if(!string.IsNullOrEmpty(charList)){
+				if(Language.fonts[i] != null && !string.IsNullOrEmpty(charList)){
 					Language.fonts[i].RequestCharactersInTexture(charList);
 					Debug.Log (fontName + " RequestCharactersInTexture" + Language.fonts[i].material.mainTexture.width +","+ Language.fonts[i].material.mainTexture.height);
 				}
