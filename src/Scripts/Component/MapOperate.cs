@@ -79,7 +79,7 @@ public class MapOperate : MonoBehaviour {
     /// </summary>
     void OnTouchSlide() {
         if (Input.touchCount > 0) {
-            if (Input.GetTouch(0).phase == TouchPhase.Moved && MapManager.Instance.mapModel.Rotation <= 0.009f || Input.GetTouch(0).phase == TouchPhase.Moved && MapManager.Instance.mapModel.Rotation >= MapModel.maxRotation) {
+            if (Input.GetTouch(0).phase == TouchPhase.Moved) {
                 currentSpeed = Mathf.Lerp(currentSpeed, Input.GetAxis("Mouse Y") / Time.deltaTime, 0.5f) * 0.3f;
                 if (Mathf.Abs(currentSpeed) <= minSlideDistance)
                     currentSpeed = 0;
