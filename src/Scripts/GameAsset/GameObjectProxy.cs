@@ -12,8 +12,9 @@ public class GameObjectProxy
 
     public void Load()
     {
-        if (mGameObject == null && request == null)
+        if (mGameObject == null && (request == null || (object)mGameObject != null)) // not loaded, or destroyed with its parent
         {
+            Destroy();
             CoroutineProxy.Start(LoadAsync());
         }
     }
@@ -39,30 +40,32 @@ public class GameObjectProxy
 
     private IEnumerator LoadAsync()
     {
-        request = GameAssets.LoadAsync<GameObject>(path);
+        GameAssetRequest current = GameAssets.LoadAsync<GameObject>(path);
+        request = current;
 
-        yield return request;
+        yield return current;
 
-        mGameObject = (GameObject) Object.Instantiate(request.asset as GameObject);
+        if (request != current)
+            yield break;
+
+        mGameObject = (GameObject) Object.Instantiate(current.asset as GameObject);
 
         mGameObject.SetActive(active);
 
         if (mParent != null)
         {
             mGameObject.transform.SetParent(mParent, mWorldPositionStays);
-
-            if (mPosition != Unassigned)
-            {
-                mGameObject.transform.position = mPosition;
-            }
-
-            if (mEulerAngles != Unassigned)
-            {
-                mGameObject.transform.eulerAngles = mEulerAngles;
-            }
         }
 
-        request = null;
+        if (mPosition != Unassigned)
+        {
+            mGameObject.transform.position = mPosition;
+        }
+
+        if (mEulerAngles != Unassigned)
+        {
+            mGameObject.transform.eulerAngles = mEulerAngles;
+        }
     }
 
     public GameObject gameObject
@@ -105,7 +108,7 @@ public class GameObjectProxy
         {
             mGameObject.SetActive(value);
         }
-        else if (request == null && active == true)
+        else if (active == true)
         {
             Load();
         }
@@ -148,10 +151,12 @@ public class GameObjectProxy
         {
             Object.Destroy(mGameObject);
         }
+        mGameObject = null;
 
         if (request != null)
         {
             request.Unload();
+            request = null;
         }
     }
 }
