@@ -287,6 +287,26 @@ public class UITests : IDisposable
 		Assert.Equal(6, head.sprite.texture.height);
 		Assert.Empty(server.Requests);
 	}
+
+	[Fact]
+	public void AHeadPictureOnARawImageShowsTheDefaultHeadWhileLoadingThenThePicture()
+	{
+		string url = server.BaseUrl + "pictures/ann.png", md5 = Utils.StringToMD5(url);
+		System.IO.Directory.CreateDirectory(Env.dataPath + "img_cache/used_time_text");
+		System.IO.File.WriteAllBytes(Env.dataPath + "img_cache/" + md5 + ".png", new Texture2D(4, 6).EncodeToPNG());
+		System.IO.File.WriteAllText(Env.dataPath + "img_cache/used_time_text/CacheTextureList", md5 + "=" + NewDays.LocalTimeStamp + "\n");
+		Global.assets.heads = new Sprite[30];
+		Global.assets.heads[26] = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+		GameObject go = Node("Head", null, typeof(RawImage), typeof(HeadImage));
+		go.SetActive(true);
+		RawImage head = go.GetComponent<RawImage>();
+
+		go.GetComponent<HeadImage>().SetHead(0, server.BaseUrl + "pictures/bob.png"); // not in the cache: it is downloaded
+		Assert.Same(Global.assets.heads[26].texture, head.texture);
+
+		go.GetComponent<HeadImage>().SetHead(0, url);
+		Assert.True(EngineHost.RunUntil(() => head.texture != null && head.texture.height == 6));
+	}
 	#endregion
 
 	#region VIP name

@@ -94,6 +94,16 @@ public class HeadImage : MonoBehaviour
 
     private void OnDownload() 
     {
+        if (img == null)
+        {
+            RawImage rimg = gameObject.GetComponent<RawImage>();
+            Sprite sprite = Global.GetHead(27);
+            if (rimg != null && sprite != null)
+            {
+                rimg.texture = sprite.texture;
+            }
+            return;
+        }
         if (this.round) 
         {
             img.material = null;
@@ -103,7 +113,14 @@ public class HeadImage : MonoBehaviour
 
     private void ImageLoadFinished(Texture2D image)
     {
-        if (this == null || image==null || img == null){
+        if (this == null || image==null){
+            return;
+        }
+        if (img == null){
+            RawImage rimg = gameObject.GetComponent<RawImage>();
+            if (rimg != null) {
+                rimg.texture = image;
+            }
             return;
         }
         RectTransform rectT = gameObject.GetComponent<RectTransform>();
