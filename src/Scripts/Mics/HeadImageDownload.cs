@@ -251,7 +251,7 @@ public class HeadImageDownload : MonoBehaviour
             IconIndexNode minNode = iconIndexList[0];
             for (int i=1; i<iconIndexList.Count; i++)
             {
-                if (maxUsed < iconIndexList[i].usedTime)
+                if (maxUsed > iconIndexList[i].usedTime)
                 {
                     maxUsed = iconIndexList[i].usedTime;
                     minMD5 = iconIndexList[i].MD5;
