@@ -337,6 +337,7 @@ public class RecallFriendsData
                 if (data.recallRewards[0].canReward != 1 && data.recallRewards[1].canReward != 1 && data.recallRewards[2].canReward != 1)
                 {
                     //update 是否可以领取的数据显示
+                    if (SetRewardStatus == null) SetRewardStatus = (a, b) => { };
                     JsonData js_step = JsonUtils.GetJson(json, "step");
                     if (js_step != null)
                     {
