@@ -185,7 +185,8 @@ public class UIMyChat : MonoBehaviour
 
         Hashtable ht = (Hashtable)obj;
 
-        if (MyChatMgr.instance.isOnGlobalChating && ht.ContainsKey("global") && (bool)ht["global"])
+        bool added = MyChatMgr.instance.isOnGlobalChating && ht.ContainsKey("global") && (bool)ht["global"];
+        if (added)
             vlist.AddItems(1);
 
         if (MyChatMgr.instance.chatingUID > 0 && ht.ContainsKey("uid") && (int)ht["uid"] == MyChatMgr.instance.chatingUID)
@@ -193,7 +194,11 @@ public class UIMyChat : MonoBehaviour
             if (_personalList.Count == 0)
                 _personalList = MyChatMgr.instance.GetPersonalChatList(MyChatMgr.instance.chatingUID);
             vlist.AddItems(1);
+            added = true;
         }
+
+        if (!added)
+            return;
 
         StopAllCoroutines();
         StartCoroutine(ResetBottom());
