@@ -197,6 +197,17 @@ public class FriendsTests : IDisposable
 	}
 
 	[Fact]
+	public void AWorldMessagesSenderNameTooWideIsCutAtItsLastSpaceAlsoAfterEmoji()
+	{
+		UIMyFriendsChat row = Part<UIMyFriendsChat>(null, "Row", typeof(LayoutElement));
+		row.gameObject.SetActive(true);
+
+		row.Init(new GlobalChatMsg(3003, 1, "{\"msg\":\"Hi\",\"nick\":\"\U0001F600\U0001F600\U0001F600\U0001F600\U0001F600\U0001F600 Ann\"}", YIM.ErrorCode.Success));
+
+		Assert.Equal("\U0001F600\U0001F600\U0001F600\U0001F600\U0001F600\U0001F600", row.transform.FindChild("nick").GetComponent<Text>().text);
+	}
+
+	[Fact]
 	public void AFriendsMessageIsNewUntilReadAndAStrangersIsNotKept()
 	{
 		LoadFriends(AnnListed);

@@ -99,7 +99,7 @@ public class UIMyFriendsChat : MonoBehaviour {
 					break;
 				}
 				StringInfo stringInfo = new StringInfo (nick.text);
-				nick.text = stringInfo.SubstringByTextElements (0, index);
+				nick.text = stringInfo.SubstringByTextElements (0, new StringInfo (nick.text.Substring (0, index)).LengthInTextElements);
 			} while (nick.preferredWidth > nickWidth);
 		}
 		nickRect.sizeDelta = new Vector2(nick.preferredWidth, nickRect.sizeDelta.y);
