@@ -88,7 +88,8 @@ public class UIMyFriendsFriendItem : MonoBehaviour {
 		case UIMyFriends.showType.chatList:
 			nick.GetComponent<RectTransform>().anchoredPosition = new Vector2(110, 15);
 			msg.gameObject.SetActive(true);
-			msg.text = MyChatMgr.instance.GetLastPersonalMsg(uid).msg;
+			ChatMsg lastMsg = MyChatMgr.instance.GetLastPersonalMsg(uid);
+			msg.text = lastMsg != null ? lastMsg.msg : "";
 			handleGroup.enabled = false;
 			chat.SetActive(false);
 			notice.SetActive(MyChatMgr.instance.PersonalChatHasNewMsg(uid));
