@@ -339,6 +339,21 @@ public class UITests : IDisposable
 		if (badge) Assert.Equal(icon, shown.sprite.name);
 		Assert.Equal(status == VIPStatus.vip ? "vipHead" : "normalHead", head.sprite.name);
 	}
+
+	[Fact]
+	public void AVipNameTooWideIsCutAtItsLastSpaceAlsoAfterEmoji()
+	{
+		Global.assets.vip = Node("VipBadge", assets, typeof(Image), typeof(Button), typeof(VIPImgAsset)).GetComponent<VIPImgAsset>();
+		GameObject go = Node("Nick", null);
+		((RectTransform)go.transform).sizeDelta = new Vector2(100, 30);
+		Text nick = go.AddComponent<Text>();
+		nick.text = "\U0001F600\U0001F600\U0001F600\U0001F600\U0001F600\U0001F600 Ann";
+		go.AddComponent<VIPName>();
+
+		go.SetActive(true);
+
+		Assert.True(EngineHost.RunUntil(() => nick.text == "\U0001F600\U0001F600\U0001F600\U0001F600\U0001F600\U0001F600", 10));
+	}
 	#endregion
 
 	#region Back key

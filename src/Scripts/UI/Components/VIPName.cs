@@ -111,7 +111,7 @@ public class VIPName : MonoBehaviour , IPointerClickHandler {
 				// cut text 
 				if (index > 0) {
 					StringInfo srcNickname = new StringInfo(txt.text);
-					txt.text = srcNickname.SubstringByTextElements(0, index);	
+					txt.text = srcNickname.SubstringByTextElements(0, new StringInfo(txt.text.Substring(0, index)).LengthInTextElements);	
 					yield return null;	
 				} else {
 					break;	
