@@ -377,6 +377,21 @@ public class DungeonTests : IDisposable
 	}
 
 	[Fact]
+	public void AShotWhoseReplyListsFewerPlayersShowsOnlyThem()
+	{
+		UIDungeonBattle battle = JoinOwnBoss();
+
+		server.Reply("dungeon/attack", Attack.Replace(",{\"uid\":\"2002\",\"name\":\"Ann\",\"damage\":200}", ""));
+		EventCenter.Invoke("DungeonShoot", 0.5f);
+		Assert.True(EngineHost.RunUntil(() => !DungeonSceneManager.data.IsRequesting(DungeonData.Classify.attack)));
+		EventCenter.Invoke("DungeonShellBomb", Utils.Hash("zone", 0.5f, "pos", Vector3.zero));
+		EngineHost.Step();
+
+		UIDungeonDamageItem row = Assert.Single(battle.list.GetComponentsInChildren<UIDungeonDamageItem>());
+		Assert.Equal("400", row.transform.FindChild("Damage").GetComponent<Text>().text);
+	}
+
+	[Fact]
 	public void ASocketHitOnAnotherBossChangesNothing()
 	{
 		JoinOwnBoss();
@@ -407,6 +422,39 @@ public class DungeonTests : IDisposable
 		}));
 		Assert.Equal(string.Empty, DungeonData.dataBase.id);
 		Assert.Equal("00:00:00", battle.timeRemainText.text);
+	}
+
+	[Fact]
+	public void ABattleClockThatRanOutWhileTheGameWasAwayStillLetsTheBossEscape()
+	{
+		GameObject popup = Node("UI_DungeonFailed", null);
+		UIDungeonFailed failed = popup.AddComponent<UIDungeonFailed>();
+		failed.popup = FadePopup(popup);
+		failed.detail = Add<Text>("Detail", popup);
+		Prefab("DungeonUI/UI_DungeonFailed", popup);
+		UIDungeonBattle battle = JoinOwnBoss();
+
+		Set(battle, "timeOver", NewDays.LocalTimeStamp - 5);
+		Assert.True(EngineHost.RunUntil(() => UIDungeonFailed.mInstance != null && UIDungeonFailed.mInstance.popup.visible));
+		Assert.Equal("00:00:00", battle.timeRemainText.text);
+	}
+
+	[Fact]
+	public void RejoiningAfterTheLastBattlesClockWouldHaveRunOutStartsANewClock()
+	{
+		UIDungeonBattle battle = JoinOwnBoss();
+		battle.Exit();
+		Assert.True(EngineHost.RunUntil(() => !battle.inBattle && UIDungeonMain.mInstance.visible));
+		Set(battle, "timeOver", NewDays.LocalTimeStamp - 5); // the left battle's end has passed meanwhile
+		var timeouts = Listen("DungeonTimeout");
+
+		server.Reply("dungeon/join", Join);
+		UIDungeonMain.mInstance.Create();
+		Assert.True(EngineHost.RunUntil(() => battle.show, 600));
+		EngineHost.RunUntil(() => false, 30);
+
+		Assert.Empty(timeouts);
+		Assert.Equal("1001_7", DungeonData.dataBase.id);
 	}
 
 	[Fact]

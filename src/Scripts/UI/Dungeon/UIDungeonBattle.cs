@@ -116,6 +116,7 @@ public class UIDungeonBattle : MonoBehaviour {
 	}
 	private IEnumerator Enter(DungeonData.Classify type){
 		inBattle = true;
+		timeOver = 0;
 
 		if(type == DungeonData.Classify.join){
 			yield return Global.camera.loadingPage.Show();
@@ -183,8 +184,8 @@ public class UIDungeonBattle : MonoBehaviour {
 		}
 
 		if(Time.frameCount%10 == 0){
-			if(timeOver >= NewDays.LocalTimeStamp && DungeonData.dataBase.joinRemainHp > 0){
-				remainTime = timeOver - NewDays.LocalTimeStamp;
+			if(timeOver > 0 && DungeonData.dataBase.joinRemainHp > 0){
+				remainTime = System.Math.Max(0, timeOver - NewDays.LocalTimeStamp);
 				timeRemainText.text = timeRemain;
 			}			
 		}
@@ -205,7 +206,9 @@ public class UIDungeonBattle : MonoBehaviour {
 				temp.transform.localPosition = Vector3.zero;
 				childCount ++;
 			}else{
-				Destroy(list.GetChild(0).gameObject);
+				Transform doomed = list.GetChild(0);
+				doomed.SetParent(null);
+				Destroy(doomed.gameObject);
 				childCount --;
 			}
 		}
