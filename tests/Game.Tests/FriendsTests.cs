@@ -578,7 +578,7 @@ public class FriendsTests : IDisposable
 	}
 
 	[Fact]
-	public void AFriendIsHiddenOnlyByHisOwnIdRecalledTodayAndHisOwnRecallIsSaved()
+	public void AFriendIsHiddenOnlyByHisOwnIdRecalledTodayAndARefusedRecallSavesNothing()
 	{
 		Global.platform = Platform.Tencent;
 		UIRecallFriends recall = OpenRecall("3003,40041");
@@ -587,9 +587,10 @@ public class FriendsTests : IDisposable
 		Assert.Equal("Dee", ((Hashtable)UIRecallFriends.currentFriends[0])["name"]);
 
 		server.Reply("callBackAction/callBack", "{\"_d\":{\"ret\":0,\"data\":{\"tili\":50}}}");
-		recall.Recall_Btn();
-		Assert.True(EngineHost.RunUntil(() => UIRecallFriends.currentFriends.Count == 0));
-		Assert.Contains("4004", PlayerPrefs.GetString(Self + "RecallFriendsUIDs").Split(','));
+		recall.Recall_Btn(); // QQ/WeChat answer the message with false
+		EngineHost.RunUntil(() => false, 10);
+		Assert.Single(UIRecallFriends.currentFriends);
+		Assert.Equal("3003,40041", PlayerPrefs.GetString(Self + "RecallFriendsUIDs"));
 	}
 
 	[Fact]
@@ -605,21 +606,20 @@ public class FriendsTests : IDisposable
 	}
 
 	[Fact]
-	public void ATencentRecallSendsTheFriendsToTheServerAndDropsThemForToday()
+	public void ATencentRecallThatQQRefusesSendsNothingAndKeepsTheFriendListed()
 	{
 		Global.platform = Platform.Tencent;
 		UIRecallFriends recall = OpenRecall();
 		server.Reply("callBackAction/callBack", "{\"_d\":{\"ret\":0,\"data\":{\"tili\":50}}}");
 		var tasks = Listen("DailyTaskRecord");
 
-		recall.Recall_Btn(); // QQ/WeChat answer the message with false; the recall is reported all the same
-		Assert.True(EngineHost.RunUntil(() => UIRecallFriends.currentFriends.Count == 0));
+		recall.Recall_Btn(); // QQ/WeChat answer the message with false: nobody is signed in
+		EngineHost.RunUntil(() => false, 10);
 
-		LoopbackServer.Request request = LastRequest("callBackAction/callBack");
-		Assert.Equal("4004", request.Form["fuid"]);
-		Assert.Equal("1", request.Form["isSendAll"]);
-		Assert.Contains("4004", PlayerPrefs.GetString(Self + "RecallFriendsUIDs"));
-		Assert.Equal("friend_call", ((Hashtable)Assert.Single(tasks))["id"]);
+		Assert.DoesNotContain(server.Requests, r => r.Cgi == "callBackAction/callBack");
+		Assert.Single(UIRecallFriends.currentFriends);
+		Assert.DoesNotContain("4004", PlayerPrefs.GetString(Self + "RecallFriendsUIDs"));
+		Assert.Empty(tasks);
 	}
 
 	[Fact]

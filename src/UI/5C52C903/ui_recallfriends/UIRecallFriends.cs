@@ -766,7 +766,7 @@ public class UIRecallFriends : MonoBehaviour
             }
 
             // 本地存储
-            if (count > 0)
+            if (isSucc && count > 0)
             {
                 for (int i = 0, length = strArray_uid.Length; i < length; i++)
                 {
