@@ -33,7 +33,7 @@ public class HpItemFixed : MonoBehaviour
 		transform.position = Global.attackIsland.transform.TransformPoint(Island.GetDamageConfig(islandId,index))+Vector3.up*0.7f + face*0.2f;
 		gameObject.SetActive(true);
 		
-		HOTween.Kill(this);
+		HOTween.Kill(canvasGroup);
 		HOTween.To(canvasGroup,0.3f,new TweenParms().Prop("alpha",1));
 	}
 	
