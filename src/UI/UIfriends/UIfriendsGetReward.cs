@@ -83,6 +83,7 @@ public class UIfriendsGetReward:MonoBehaviour
 	
 	void ShowInternal(UnityAction onClose = null, bool inviteImmediate = false)
 	{
+		_onClose = onClose;
 		CoroutineProxy.Start(popup.Show(false));
 		
 		BackInfo info = new BackInfo(name);
