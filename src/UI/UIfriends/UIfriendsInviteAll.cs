@@ -95,6 +95,7 @@ public class UIfriendsInviteAll:MonoBehaviour
 	
 	void ShowInternal(UnityAction onClose = null, bool inviteImmediate = false)
 	{
+		_onClose = onClose;
 		CoroutineProxy.Start(popup.Show(false));
 		
 		BackInfo info = new BackInfo(name);
