@@ -764,12 +764,13 @@ class VirtualListItem
     public void CalculateSize()
     {
         LayoutElement layout = rectTransform.GetComponent<LayoutElement>();
+        size = 0;
         if(layout != null)
         {
             size = isVertical ? layout.preferredHeight : layout.preferredWidth;
         }
 
-        if (size == 0)
+        if (size <= 0)
         {
             size = isVertical ? rectTransform.sizeDelta.y : rectTransform.sizeDelta.x;
         }
