@@ -189,15 +189,15 @@ public class LoginController : MonoBehaviour
 	{
 		if (totalProgress >= 0f && totalProgress < 1f)
 		{
-			float num = 0f;
-			float num2 = 0f;
+			float totalWeight = 0f;
+			float weightedProgress = 0f;
 			using (Dictionary<string, AssetBundleOperation>.Enumerator enumerator = bundleOperations.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
-					float num3 = bundleProgressWeights[enumerator.Current.Key];
-					num += num3;
-					num2 += bundleOperations[enumerator.Current.Key].progress * num3;
+					float weight = bundleProgressWeights[enumerator.Current.Key];
+					totalWeight += weight;
+					weightedProgress += bundleOperations[enumerator.Current.Key].progress * weight;
 					if (enumerator.Current.Value.isDone && !string.IsNullOrEmpty(enumerator.Current.Value.error))
 					{
 						Debug.LogError(string.Format("Login failed: Load Asset Bundle failed. AssetBundle Name:{0}  Error:{1}", enumerator.Current.Key, enumerator.Current.Value.error));
@@ -206,15 +206,15 @@ public class LoginController : MonoBehaviour
 					}
 				}
 			}
-			if (num > 0f)
+			if (totalWeight > 0f)
 			{
-				num2 /= num;
+				weightedProgress /= totalWeight;
 			}
-			progress[ProgressKeys.AssetBundle] = num2;
+			progress[ProgressKeys.AssetBundle] = weightedProgress;
 			UpdateProgress();
 			if (status == LoginStatus.LoadResource && needShowProgress)
 			{
-				describe.text = string.Format(Language.GetText("Login.loadingResources1"), (int)(num2 * 100f));
+				describe.text = string.Format(Language.GetText("Login.loadingResources1"), (int)(weightedProgress * 100f));
 			}
 		}
 	}
