@@ -40,7 +40,6 @@ public class InviteIndex : MonoBehaviour {
 				charArray[i] = (char)(charArray[i]+5);
 			}
 		}
-		string tttt = new string(charArray);
-		return tttt.Replace(":", "10");
+		return new string(charArray).Replace(":", "10");
 	}
 }

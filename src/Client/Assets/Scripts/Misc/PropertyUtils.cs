@@ -53,8 +53,7 @@ public class PropertyUtils : MonoBehaviour{
 				list.Add(text);
 		}
 
-		string text2 = string.Join(Language.GetText("UI.actionBonus.and"),list.ToArray());
-		return text2;
+		return string.Join(Language.GetText("UI.actionBonus.and"),list.ToArray());
 	}
 
 	//brief 战斗获得（收获礼物）
