@@ -41,10 +41,10 @@ public class IslandData
         JsonData pc = JsonUtils.GetJson(json, "planetConfig");
         if (pc != null)
         {
-            prices = new int[5, 5];
-            for (int i = 0; i < 5; i++)
+            prices = new int[buildingCount, buildingMaxLevel];
+            for (int i = 0; i < buildingCount; i++)
             {
-                for (int j = 0; j < 5; j++)
+                for (int j = 0; j < buildingMaxLevel; j++)
                 {
                     JsonData jd = JsonUtils.GetJson(pc, "price");
                     prices[i, j] = JsonUtils.ToInt(jd[i][j]);
@@ -56,8 +56,8 @@ public class IslandData
 
     public void ParseBuildings(JsonData json)
     {
-        buildings = new int[5];
-        buildingHps = new float[5];
+        buildings = new int[buildingCount];
+        buildingHps = new float[buildingCount];
         JsonData[] jds = JsonUtils.ToArray(JsonUtils.GetJson(json, "building"));
         if (jds != null)
         {
@@ -77,7 +77,7 @@ public class IslandData
         get
         {
             bool b = true;
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < buildingCount; i++)
             {
                 if (buildings[i] != buildingMaxLevel)
                 {
@@ -97,7 +97,7 @@ public class IslandData
     public int GetBuildingStatus(int index)
     {
         if (buildingHps[index] == 0)
-            return 2;
+            return Building.Destroyed;
         if (buildingHps[index] == 1)
             return 0;
         if (buildingHps[index] > 0 && buildingHps[index] < 1)
@@ -112,7 +112,7 @@ public class IslandData
         if (buildingHps == null)
             buildingHps = this.buildingHps;
         long totalVal = 0;
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < buildingCount; i++)
         {
             for (int j = 0; j < buildings[i]; j++)
                 totalVal += Mathf.CeilToInt(prices[i, j] * (j == buildings[i] - 1 ? buildingHps[i] : 1));

@@ -116,7 +116,7 @@ public class Island : MonoBehaviour
         this.ChangeShader(land, transparent);
         for (int i = 0; i < buildingCount; i++)
         {
-            if (mData != null && mData.buildings[i] > 0 && mData.GetBuildingStatus(i) != 2)
+            if (mData != null && mData.buildings[i] > 0 && mData.GetBuildingStatus(i) != IslandData.Building.Destroyed)
             {
                 ChangeShader(buildings[i], transparent);
             }
@@ -241,7 +241,7 @@ public class Island : MonoBehaviour
             SetMeshEnabled(land, mTranstion);
             for (int i = 0; i < buildingCount; i++)
             {
-                if (mData != null && mData.buildings[i] > 0 && mData.GetBuildingStatus(i) != 2)
+                if (mData != null && mData.buildings[i] > 0 && mData.GetBuildingStatus(i) != IslandData.Building.Destroyed)
                 {
                     SetMeshEnabled(buildings[i], mTranstion);
                 }
@@ -353,13 +353,13 @@ public class Island : MonoBehaviour
             damageEffects[index] = null;
         }
 
-        if (data.buildings[index] <= 0 && data.GetBuildingStatus(index) != 2)
+        if (data.buildings[index] <= 0 && data.GetBuildingStatus(index) != IslandData.Building.Destroyed)
         {
             buildings[index] = null;
             yield break;
         }
         string buildingName = GetBuildingName(index, data.buildings[index], data.GetBuildingStatus(index));
-        if (mData.GetBuildingStatus(index) == 2)
+        if (mData.GetBuildingStatus(index) == IslandData.Building.Destroyed)
         {
             SerializableTransform destroyConfig = GetDestroyConfig(mData.islandId, index);
             if (destroyConfig != null)

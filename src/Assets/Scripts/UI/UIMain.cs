@@ -228,7 +228,7 @@ public class UIMain : MonoBehaviour {
 
 		}
 
-		if (Global.islandData.shield == 3) {
+		if (Global.islandData.shield == IslandData.maxShield) {
 			AudioPlayer.Play ("ShiledGainFail.mp3");        	
 		} else {
 			AudioPlayer.Play ("ShieldFly.mp3");        	
@@ -246,7 +246,7 @@ public class UIMain : MonoBehaviour {
 		destPosition = shield.position;
 		Vector3 localRotation = shieldTransform.localEulerAngles;
 		Tweener tweenCol = null;
-		if (Global.islandData.shield == 3 && Global.islandData.preShield == 3)
+		if (Global.islandData.shield == IslandData.maxShield && Global.islandData.preShield == IslandData.maxShield)
 		{
 			HOTween.To(shieldTransform, 0.6f, new TweenParms().Prop("localEulerAngles",localRotation + Vector3.up * 360f * 1).Ease(EaseType.Linear));
 			Tweener tweenScale = HOTween.To(shieldTransform, 1f, new TweenParms().Prop("localScale",new Vector3(0.08f,0.08f,1f)).Ease(EaseType.EaseOutCirc));
@@ -299,7 +299,7 @@ public class UIMain : MonoBehaviour {
 		Hashtable audioHt = new Hashtable();
 		audioHt["Play"] = 1;
 		shieldTransform.gameObject.SetActive (false);
-		if (Global.islandData.shield == 3 && Global.islandData.preShield == 3)
+		if (Global.islandData.shield == IslandData.maxShield && Global.islandData.preShield == IslandData.maxShield)
 		{
 			audioHt["type"] = "ShieldFail";
 			destPosition = shieldTransform.position;
