@@ -36,7 +36,7 @@ public class SkipButton : MonoBehaviour
 			{
 				UnityEngine.Object.Destroy(this);
 			}
-			else if (Global.camera.status == CameraStatus.Play && Global.userData.guide > 1 && Global.userData.guide < 11 && !Global.isPopup && (Array.IndexOf<int>(this.forbiddenSteps, Global.userData.guide) < 0 || !Wheel.playing))
+			else if (Global.camera.status == CameraStatus.Play && Global.userData.guide > GuideStep.Build && Global.userData.guide < GuideStep.FreeEnergy && !Global.isPopup && (Array.IndexOf<int>(this.forbiddenSteps, Global.userData.guide) < 0 || !Wheel.playing))
 			{
 				if (!this.visible)
 				{

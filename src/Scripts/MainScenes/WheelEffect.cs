@@ -348,7 +348,7 @@ public class WheelEffect: MonoBehaviour {
                     animation.Play();
                 }
                 aniTime = 4.167f;
-                if (Global.userData.guide == 9)
+                if (Global.userData.guide == GuideStep.Steal)
                 {
                     EventCenter.Invoke("Steal", (IslandData[]) ht["islandDatas"]);
                     int audioId = AudioPlayer.Play("WheelWinSteal.mp3");

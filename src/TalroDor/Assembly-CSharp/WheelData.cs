@@ -143,7 +143,7 @@ public class WheelData
 	{
 		get
 		{
-			return Global.userData.guide == 7 || usedEnergy == 3;
+			return Global.userData.guide == GuideStep.GainPet || usedEnergy == 3;
 		}
 	}
 

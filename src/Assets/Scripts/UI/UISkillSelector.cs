@@ -277,7 +277,7 @@ public class UISkillSelector : MonoBehaviour, IDragable {
     */
     static bool selectorEnabled{
         get{
-            return Global.userData.guide == 0 || Global.userData.guide == 8;
+            return Global.userData.guide == 0 || Global.userData.guide == GuideStep.Revenge;
         }
     }
     void HidePanel(){

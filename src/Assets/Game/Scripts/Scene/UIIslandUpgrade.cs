@@ -213,9 +213,9 @@ public class UIIslandUpgrade : MonoBehaviour
     {
         if (mIntance != null)
         {
-            if (Global.userData.guide == 1 || (cheapestIndex >= 0 && (Global.userData.guide > 1 || Global.islandData.islandId == 1)))
+            if (Global.userData.guide == GuideStep.Build || (cheapestIndex >= 0 && (Global.userData.guide > GuideStep.Build || Global.islandData.islandId == 1)))
             {
-                string s = (Global.userData.guide == 1 ? "3/1" : (cheapestIndex + 1) + "/" + cheapestLevel);
+                string s = (Global.userData.guide == GuideStep.Build ? "3/1" : (cheapestIndex + 1) + "/" + cheapestLevel);
                 Transform buildings = mIntance.transform.FindChild("Container/Content/Images");
                 RectTransform tankMask = buildings.Find(s) as RectTransform;
                 NewbieGuide.SetClickTarget("BuyBuilding", tankMask, 1.2f, Vector3.down * 8);
@@ -512,7 +512,7 @@ public class UIIslandUpgrade : MonoBehaviour
                 ShortCutManager.quickPayMoeny = price;
                 ShortCutManager.Show(ShopType.Money);
             }
-            else if (Global.userData.guide > 1)
+            else if (Global.userData.guide > GuideStep.Build)
             {
                 UIToPlay.Show();
             }

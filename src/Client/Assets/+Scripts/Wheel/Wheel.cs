@@ -154,7 +154,7 @@ public class Wheel : MonoBehaviour {
         decoration = GameObject.Instantiate(prefab) as GameObject;
         decoration.name = "Decoration";
         decoration.transform.SetParent(wheelBody, false);
-        if (Global.userData.guide != 0 && Global.userData.guide < 3) {
+        if (Global.userData.guide != 0 && Global.userData.guide < GuideStep.Attack) {
             leftDecoration.gameObject.SetActive(true);
             rightDecoration.gameObject.SetActive(true);
             yield return InitNewbieguideEffect ();
