@@ -247,13 +247,13 @@ public class HeadImageDownload : MonoBehaviour
         if (iconIndexList.Count >= this.maxSize)
         {
             string minMD5 = iconIndexList[0].MD5;
-            long maxUsed = iconIndexList[0].usedTime;
+            long minUsed = iconIndexList[0].usedTime;
             IconIndexNode minNode = iconIndexList[0];
             for (int i=1; i<iconIndexList.Count; i++)
             {
-                if (maxUsed > iconIndexList[i].usedTime)
+                if (minUsed > iconIndexList[i].usedTime)
                 {
-                    maxUsed = iconIndexList[i].usedTime;
+                    minUsed = iconIndexList[i].usedTime;
                     minMD5 = iconIndexList[i].MD5;
                     minNode = iconIndexList[i];
                 }
