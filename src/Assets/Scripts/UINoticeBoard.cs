@@ -140,7 +140,7 @@ public class UINoticeBoard : MonoBehaviour
 		{
 			Debug.LogWarning("公告板图片地址不对", null);
 		}
-		Coroutine c_img = string.IsNullOrEmpty(imgUrl) ? null : CoroutineProxy.Start(this.LoadImage(imgUrl));
+		Coroutine c_img = CoroutineProxy.Start(this.LoadImage(imgUrl));
 		Coroutine c_title = CoroutineProxy.Start(this.LoadTitle(title));
 		Coroutine c_content = CoroutineProxy.Start(this.LoadString(content));
 		yield return c_title;
