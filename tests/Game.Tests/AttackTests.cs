@@ -79,6 +79,7 @@ public class AttackTests : IDisposable
 		GameObject model = Node("AttackCannon", cannon.transform, typeof(Animation));
 		Node("Bone006", Node("Bone01", Node("Dummy01", model.transform).transform).transform);
 		Node("sharkEffect", model.transform);
+		Node("electricEffect", model.transform);
 		Prefab("Prefabs/Island/AttackCannon", cannon);
 		foreach (string shell in new[] { "Prefabs/Island/AttackShell", "Prefabs/Island/AttackElecShell" })
 			Prefab(shell, Node("Shell", null, typeof(Rigidbody), typeof(BoxCollider), typeof(Autorotation), typeof(Shell)));
@@ -547,6 +548,9 @@ public class AttackTests : IDisposable
 		Assert.True(UISkillSelector.isUsingElectricEel);
 		float loaded = Time.time + 3f;
 		Run(() => Time.time > loaded);
+		Transform cannon = Global.camera.transform.Find("Attack/AttackCannon(Clone)/AttackCannon");
+		Assert.True(cannon.Find("electricEffect").gameObject.activeSelf);
+		Assert.False(cannon.Find("sharkEffect").gameObject.activeSelf);
 		select.buttons[1].button.onClick.Invoke();
 		Assert.True(Run(() => attackStatus.Contains(AttackStatus.Shooted)));
 

@@ -205,7 +205,7 @@ public partial class AttackController : MonoBehaviour {
         cannonBody = cannon.FindChild("AttackCannon/Dummy01/Bone01/Bone006");
         sharkEffect = cannon.FindChild("AttackCannon/sharkEffect").gameObject;
         sharkEffect.SetActive(false);
-        electricEffect = cannon.FindChild("AttackCannon/sharkEffect").gameObject;
+        electricEffect = cannon.FindChild("AttackCannon/electricEffect").gameObject;
         electricEffect.SetActive(false);
 
         cannonLoadPosition = cannon.localPosition;
