@@ -75,10 +75,10 @@ public class ShopTests : IDisposable
 	// What the game does after login (PaymentData.Init), with Google Play answering the product query in local prices.
 	void LoadCatalogue() { LoadCatalogue(server); }
 
-	internal static void LoadCatalogue(LoopbackServer server)
+	internal static void LoadCatalogue(LoopbackServer server, string catalogue = Catalogue)
 	{
 		server.Reply("paycenter/get/", "{\"_d\":{\"ret\":0,\"list\":[{\"type\":\"android\"}]}}");
-		server.Reply("paycenter/list/", Catalogue);
+		server.Reply("paycenter/list/", catalogue);
 		PaymentData.Init();
 		Assert.True(EngineHost.RunUntil(() => PaymentData.GetItemList("item").Count > 0));
 		AndroidNative native = new GameObject("Native").AddComponent<AndroidNative>();
@@ -603,10 +603,12 @@ public class ShopTests : IDisposable
 	#endregion
 
 	#region Quick payment
-	[Fact]
-	public void QuickPaymentOffersTheMoneyPackThatCoversTheShortfallAndTheNextOne()
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void QuickPaymentOffersTheMoneyPackThatCoversTheShortfallAndTheNextOne(bool vipOnSale)
 	{
-		LoadCatalogue();
+		LoadCatalogue(server, vipOnSale ? Catalogue : Catalogue.Replace(",{\"pid\":\"vip_30\",\"buyType\":5,\"price\":\"300\",\"buyItem\":{\"vip\":30}}", ""));
 		server.Reply("report/unity", "{\"_d\":{\"ret\":0}}");
 		GameObject root = Prefab("Shop/UI_QuickPayment", typeof(Popup), typeof(UIQuickPayment));
 		FadePopup(root);
@@ -630,7 +632,7 @@ public class ShopTests : IDisposable
 		Assert.Equal(Utils.FormatNum(10000), shown.FindChild("num_1").GetComponent<Text>().text);
 		Assert.Equal(Utils.FormatNum(60000), shown.FindChild("DiscountNew_2").GetComponent<Text>().text);
 		Assert.Equal("400", shown.FindChild("price_2").GetComponent<Text>().text);
-		Assert.Equal("300", shown.FindChild("vip_price").GetComponent<Text>().text);
+		Assert.Equal(vipOnSale ? "300" : "", shown.FindChild("vip_price").GetComponent<Text>().text);
 		LoopbackServer.Request report = server.Requests.Single(r => r.Cgi == "report/unity");
 		Assert.Equal("openQuickPay", report.Form["type"]);
 		Assert.Equal("build", report.Form["subType"]);

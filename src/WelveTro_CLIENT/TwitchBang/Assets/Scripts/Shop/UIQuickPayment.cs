@@ -326,7 +326,7 @@ public class UIQuickPayment : MonoBehaviour
         displayHt["vip_day_display"] = true;
         displayHt["vip_hour_display"] = true;
         displayHt["vip_price_display"] = true;
-        displayHt["vip_price"] = item_vip.price;
+        displayHt["vip_price"] = item_vip != null ? item_vip.price : string.Empty;
 
         displayHt["balance"] = Utils.FormatNum(Global.userData.diamond);
         displayHt["balance_display"] = true;
