@@ -450,8 +450,14 @@ public class IslandTests : IDisposable
 
 		Global.camera.OnFingerSwipe(new Lean.LeanFinger { Direction = Lean.SwipeDirection.Left });
 		Assert.True(EngineHost.RunUntil(() => Global.camera.status == CameraStatus.ToIsland));
+		Global.camera.transform.position = new Vector3(0f, 12f, -20f); // where the clip leaves it, above the sea
 		Global.camera.PauseAnimation(CameraStatus.Island); // the clip's end event
 		Assert.True(EngineHost.RunUntil(() => !Global.camera.busy));
+		Vector3 atIsland = Global.camera.transform.position;
+		Global.camera.twistDegrees -= 30; // what a twist gesture does in the camera's Update
+		Assert.Equal(atIsland.y, Global.camera.transform.position.y);
+		Assert.True(Run(Global.camera.TwistAndPitchBack()));
+		Assert.True(atIsland == Global.camera.transform.position);
 		Global.camera.OnFingerSwipe(new Lean.LeanFinger { Direction = Lean.SwipeDirection.Right });
 		Assert.True(EngineHost.RunUntil(() => Global.camera.status == CameraStatus.ToPlay));
 

@@ -641,7 +641,7 @@ public class GameCamera : MonoBehaviour
             }
             mTwistDegrees = value;
 
-            Vector3 newPosition = Vector3.zero;
+            Vector3 newPosition = transform.position;
             newPosition.x = twistRadius * Mathf.Cos(Mathf.Deg2Rad * mTwistDegrees) + twistCenter.x;
             newPosition.z = twistRadius * Mathf.Sin(Mathf.Deg2Rad * mTwistDegrees) + twistCenter.z;
 
