@@ -656,6 +656,24 @@ public class LoginTests : IDisposable
 		Assert.Equal("English", Language.CurrentLanguage);
 		Assert.Equal("Logging in...", go.GetComponent<Text>().text);
 		Assert.Equal(new[] { "Pets help you defend and attack.", "Invite friends to get free spins." }, Language.GetArray("Login.island6_tips"));
+
+		// A language whose font is the built-in one, with effects off: the effect's colour paints the text.
+		Language.fonts = new Font[1];
+		Set(typeof(Language), "styleTypes", new[] { "DoNotChange" });
+		Set(typeof(Language), "outlineRates", new[] { 1f });
+		Set(typeof(Language), "lineSpacingRates", new[] { 1f });
+		try
+		{
+			GameObject pet = Node("PetName", null, typeof(Text));
+			pet.AddComponent<Language>().effect = Language.TextEffectType.PetBlue;
+			pet.SetActive(true);
+			Assert.Equal((Color)new Color32(8, 149, 180, 255), pet.GetComponent<Text>().color);
+		}
+		finally
+		{
+			Language.CurrentLanguage = "English";
+			Language.Initialize();
+		}
 	}
 
 	[Fact]

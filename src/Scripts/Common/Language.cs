@@ -399,6 +399,8 @@ public class Language : MonoBehaviour {
 			return new Color32(243,81,2,255);
 		case TextColorType.DarkBlue:
 			return new Color32(90,159,168,255);
+		case TextColorType.PetBlue:
+			return new Color32(8,149,180,255);
 		}
 		Debug.LogError("Unkown Text color:" + type);
 		return Color.white;
