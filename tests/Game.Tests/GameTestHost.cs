@@ -275,13 +275,13 @@ public static class GameTestHost
 		after();
 	}
 
-	// What the language file says for these keys (key, text, key, text ...), for this test only.
+	// What the language file says for these keys (key, text, key, text ...; a null text: it lacks the key), for this test only.
 	public static void Texts(params string[] pairs)
 	{
 		for (int i = 0; i < pairs.Length; i += 2)
 		{
 			if (!sTexts.ContainsKey(pairs[i])) sTexts[pairs[i]] = LanguageTexts.TryGetValue(pairs[i], out string before) ? before : null;
-			LanguageTexts[pairs[i]] = pairs[i + 1];
+			if (pairs[i + 1] == null) LanguageTexts.Remove(pairs[i]); else LanguageTexts[pairs[i]] = pairs[i + 1];
 		}
 	}
 

@@ -305,8 +305,9 @@ public class LoginTests : IDisposable
 	public void LoadingShowsTheLoginStatusAndATipForThePlayersIsland()
 	{
 		PlayerPrefs.SetInt("IslandId", 5);
+		Texts("Login.island3_5tips1", null); // the island's single tip
 		OpenLoginScreen();
-		server.Reply("game/login/", "{\"_d\":{\"ret\":-1}}", 200, 400);
+		server.Reply("game/login/", "{\"_d\":{\"ret\":-1}}", 200, 2000);
 
 		Shown<FacebookButtons>().guestButton.onClick.Invoke();
 		Assert.True(EngineHost.RunUntil(() => Shown<FbRemind>() != null && Shown<FbRemind>().GetComponent<Popup>().visible));
@@ -314,7 +315,11 @@ public class LoginTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => Shown<LoginController>().describe.text == Language.GetText("Login.prepareLogin")));
 
 		Assert.Equal(GameStatus.Loading, Global.gameStatus);
-		Assert.Contains(Shown<LoadingProgress>().tips.text, Language.GetArray("Login.island3_5tips"));
+		Assert.Equal(Language.GetText("Login.island3_5tips0"), Shown<LoadingProgress>().tips.text);
+		Time.timeScale = 10f; // the tip stays past its first eight seconds, and the game runs on
+		float later = Time.time + 9f;
+		Assert.True(System.Threading.Tasks.Task.Run(() => EngineHost.RunUntil(() => Time.time > later)).Wait(5000));
+		Assert.Equal(Language.GetText("Login.island3_5tips0"), Shown<LoadingProgress>().tips.text);
 	}
 	#endregion
 

@@ -73,7 +73,7 @@ public class LoadingProgress : MonoBehaviour
 		{
 			var newIndex = Random.Range(0, count);
 			
-			if (newIndex == index)
+			if (newIndex == index && count > 1)
 			{
 				continue;
 			}
