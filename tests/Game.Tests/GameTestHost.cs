@@ -101,7 +101,7 @@ public static class GameTestHost
 	{
 		string file = Path.Combine(Application.streamingAssetsPath, Config.AssetBundlePath, Utils.GetPlatformFolder(), name);
 		Directory.CreateDirectory(Path.GetDirectoryName(file));
-		File.WriteAllBytes(file, new byte[1]);
+		if (!File.Exists(file)) File.WriteAllBytes(file, new byte[1]); // not again while a load reads it
 		return name;
 	}
 
